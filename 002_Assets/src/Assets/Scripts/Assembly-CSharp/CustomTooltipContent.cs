@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class CustomTooltipContent : MonoBehaviour
+{
+	public virtual void SetData(object data)
+	{
+	}
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public abstract class InteractableObject : MonoBehaviour
+{
+	public abstract void Interact();
+}

@@ -1,0 +1,7 @@
+using ModelShark;
+using UnityEngine;
+
+public class PointPlacementDetection : MonoBehaviour
+{
+	public Transform[] placementHeightPoints;
+}

@@ -1,0 +1,10 @@
+using ModelShark;
+using UnityEngine;
+
+public class PresimulateParticleSystem : MonoBehaviour
+{
+	private void Awake()
+	{
+		gameObject.GetComponent<ParticleSystem>().Simulate(30);
+	}
+}

@@ -1,0 +1,4 @@
+using UnityEngine;
+public class CustomPrefabEditorPlacementData : MonoBehaviour {
+    public Vector3 localOffset;
+}

@@ -1,0 +1,5 @@
+using UnityEngine;
+
+public class GridOverlay : MonoBehaviour {
+    public float scale = 2.0f;
+}

@@ -1,0 +1,4 @@
+using UnityEngine;
+using UnityEngine.Networking;
+public class MultiplayerTesting : MonoBehaviour {
+}

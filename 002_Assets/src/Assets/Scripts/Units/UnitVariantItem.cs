@@ -1,0 +1,8 @@
+using UnityEngine.UI;
+
+public class UnitVariantItem : UI_StackPanelItem
+{
+	public Image iconImage;
+
+	public CustomTooltip tooltip;
+}

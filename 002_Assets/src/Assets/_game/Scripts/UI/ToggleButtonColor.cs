@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class ToggleButtonColor : MonoBehaviour
+{
+    public Color highlightedColor = Color.white;
+};

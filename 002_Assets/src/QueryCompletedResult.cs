@@ -1,0 +1,5 @@
+[System.Serializable]
+public class QueryCompletedResult
+{
+    public bool successful;
+}

@@ -1,0 +1,8 @@
+using UnityEngine.UI;
+
+public class ArsenalItem : UI_ListViewItem
+{
+	public Image iconImage;
+
+	public Text nameText;
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+//carrier for the array of sound data
+public class AncientWeaponSoundDataAsset : ScriptableObject
+{
+    public GameManager.AncientWeaponSoundData[] data;
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public class LoadCampaignItem : UI_ListViewItem
+{
+    public Text nameText;
+    public Text descriptionText;
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public class ProjectileSplitter : MonoBehaviour
+{
+	public Rigidbody[] parts;
+
+	private void OnDestroy()
+	{
+	}
+}

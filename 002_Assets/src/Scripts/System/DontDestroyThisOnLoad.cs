@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class DontDestroyThisOnLoad : MonoBehaviour
+{
+    void Awake()
+    {
+        DontDestroyOnLoad(base.gameObject);
+    }
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public struct LandMovementHit
+{
+    public Vector3 position { get; set; }
+}

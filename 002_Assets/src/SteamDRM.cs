@@ -1,0 +1,6 @@
+public static class SteamDRM
+{
+    public static void Validate()
+    {
+    }
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public class SteamWorkshopCustomBattleItem_Own : UI_ListViewItem
+{
+    public Image iconImage;
+    public Text nameText;
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+
+[RequireComponent(typeof(Animation))]
+public class UIAnimationOnEnable : MonoBehaviour
+{
+    void OnEnable()
+    {
+        gameObject.GetComponent<Animation>().Play();
+    }
+}
