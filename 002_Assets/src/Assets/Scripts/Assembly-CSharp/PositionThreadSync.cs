@@ -1,6 +1,6 @@
 using System.Linq;
-using BinConversion;
-using Facepunch.Steamworks;
+using MELDEVEX.BinConversion;
+using Steamworks;
 using ModelShark;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using BinConversion;
-using Facepunch.Steamworks;
+using MELDEVEX.BinConversion;
+using Steamworks;
 using ModelShark;
 using UnityEngine;
 using UnityEngine.UI;

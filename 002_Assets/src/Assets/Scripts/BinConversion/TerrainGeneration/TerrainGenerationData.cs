@@ -1,4 +1,4 @@
-using BinConversion;
+using MELDEVEX.BinConversion;
 using System.Collections.Generic;
 using UnityEngine;
 [System.Serializable]
