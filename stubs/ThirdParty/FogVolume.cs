@@ -1,0 +1,2 @@
+// Stand-in for the Fog Volume 3 package (FogVolumeRenderer, the camera component): plain, renders nothing.
+public class FogVolumeRenderer : UnityEngine.MonoBehaviour { }
