@@ -1,4 +1,4 @@
-using RandomBattlePanel;
+using static RandomBattlePanel;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

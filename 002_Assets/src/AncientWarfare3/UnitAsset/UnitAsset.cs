@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using AncientWarfare3;
 using AncientWarfare3.AW3AI;
-using AncientWarfare3.Localization;
 using UnityEngine;
 
 public class UnitAsset : ScriptableObject

@@ -1,4 +1,3 @@
-using Assets.Scripts.UI._2D;
 
 using UnityEngine;
 using UnityEngine.UI;

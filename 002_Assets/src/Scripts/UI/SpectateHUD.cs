@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using System.Collections.Generic;
-using Utility;
 using UnityEngine.Events;
 using System;
 using UnityEngine.SceneManagement;

@@ -1,10 +1,7 @@
-using Datas;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using Datas.Player;
-using Datas.Unit;
 using AncientWarfare3.ShipMovement;
 using System;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.AI;
 using Ray = UnityEngine.Ray;
-using UI.Element;
 
 public class NavMeshGenerator : MonoBehaviour
 {
