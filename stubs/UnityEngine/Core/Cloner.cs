@@ -59,6 +59,22 @@ namespace UnityEngine
         // Fields Unity serializes (base class first), as JsonUtility reads and writes them.
         public static FieldInfo[] Fields(Type t) => Get(t, unity, false);
 
+        // As Unity's serializer leaves them on a new script: no null string, array, List or [Serializable] class.
+        public static void FillNulls(object o, int depth = 0)
+        {
+            if (depth > 7) return;
+            foreach (var f in Fields(o.GetType()))
+            {
+                var t = f.FieldType;
+                if (f.GetValue(o) != null || typeof(Object).IsAssignableFrom(t)) continue;
+                object v = t == typeof(string) ? "" : t.IsArray ? Array.CreateInstance(t.GetElementType(), 0)
+                    : !t.IsValueType && t.GetConstructor(Type.EmptyTypes) != null ? Activator.CreateInstance(t) : null;
+                if (v == null) continue;
+                if (!t.IsArray && !IsList(t) && t != typeof(string)) FillNulls(v, depth + 1);
+                f.SetValue(o, v);
+            }
+        }
+
         // Fields Instantiate copies: Unity's rule for scripts, every field but delegates for the engine's own types.
         public static FieldInfo[] CloneFields(Type t) => Get(t, all, true);
 

@@ -242,7 +242,12 @@ namespace UnityEngine
         {
             if (t.IsValueType || t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
             {
-                try { return Activator.CreateInstance(t, true); }
+                try
+                {
+                    var o = Activator.CreateInstance(t, true);
+                    if (o is Object && !Serial.IsEngine(t)) Serial.FillNulls(o);
+                    return o;
+                }
                 catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e); }
             }
             return RuntimeHelpers.GetUninitializedObject(t);
