@@ -27,6 +27,11 @@ namespace UnityEngine
 
         public bool Contains(Vector2 p) => p.x >= xMin && p.x < xMax && p.y >= yMin && p.y < yMax;
         public bool Contains(Vector3 p) => Contains((Vector2)p);
+        public bool Contains(Vector3 p, bool allowInverse)
+        {
+            if (!allowInverse) return Contains(p);
+            return ((p.x >= xMin && p.x < xMax) || (p.x <= xMin && p.x > xMax)) && ((p.y >= yMin && p.y < yMax) || (p.y <= yMin && p.y > yMax));
+        }
 
         public static bool operator ==(Rect a, Rect b) => a.Equals(b);
         public static bool operator !=(Rect a, Rect b) => !a.Equals(b);

@@ -146,7 +146,7 @@ public class StrategyModePanel : MonoBehaviour
 		interactionRt.gameObject.SetActive(false);
 		interactionImage = interactionRt.GetComponent<Image>();
 
-		factionSelection.Index = Settings.playerType == PlayerType.Lord ? 0 : 1;
+		factionSelection.Index = Settings.playerType == Unit.UnitType.Blue ? 0 : 1;
 		autoDefendingToggle.isOn = false;
 		selectedOnlyToggle.isOn = false;
 

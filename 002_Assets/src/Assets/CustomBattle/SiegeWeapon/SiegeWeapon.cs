@@ -269,7 +269,7 @@ public abstract class SiegeWeapon : MonoBehaviour, IMountableObject
                 }
 
                 // ai_movement
-                if (canMove && controlUnitAI.behaviour != AI.Behaviour.Attack)
+                if (canMove && controlUnitAI.behaviour != AI.UnitBehaviour.Default)
                 {
                     agent.IsStopped = true;
                     isMoving = false;
@@ -430,7 +430,7 @@ public abstract class SiegeWeapon : MonoBehaviour, IMountableObject
                 agent.speed = speed;
                 agent.SetDestination(target.transform.position);
             }
-            else if (controlUnitAI.behaviour == AI.Behaviour.Attack && doVisibilityTest && target != null)
+            else if (controlUnitAI.behaviour == AI.UnitBehaviour.Default && doVisibilityTest && target != null)
             {
                 if (!controlUnitAI.ExecuteVisibilityTest(target.transform, targetPos))
                 {

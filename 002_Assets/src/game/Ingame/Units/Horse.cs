@@ -67,7 +67,7 @@ public class Horse : Animal
 
         if (d < attackStartDistance && !riderAI.isModern && s == 1)
         {
-            riderAncientAnimationHelper.Attack(Vector3.Distance(currentPos + t.right, currentTargetPos) < Vector3.Distance(currentPos - t.right, currentTargetPos) ? CharacterAnimationHelper.AttackType.RightHandedStab : CharacterAnimationHelper.AttackType.LeftHandedStab);
+            riderAncientAnimationHelper.Attack(Vector3.Distance(currentPos + t.right, currentTargetPos) < Vector3.Distance(currentPos - t.right, currentTargetPos) ? CharacterAnimationHelper.AttackType.Riding_Right : CharacterAnimationHelper.AttackType.Riding_Left);
             agent.SetDestination(currentTargetPos + (!left ? t.right : -t.right) * attackOffset + t.forward * 25, false);
             s++;
             sResetTimer = 2.5f;
