@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (UnityEngine.Rigidbody and its enums): plain, holds what is set, simulates nothing.
+// Stand-in for the Unity engine (UnityEngine.Rigidbody, its joints and enums): plain, holds what is set, simulates nothing.
 namespace UnityEngine
 {
     public enum ForceMode { Force = 0, Acceleration = 5, Impulse = 1, VelocityChange = 2 }
@@ -35,4 +35,11 @@ namespace UnityEngine
         public void Sleep() { }
         public void WakeUp() { }
     }
+
+    public class Joint : Component
+    {
+        public Rigidbody connectedBody { get; set; }
+    }
+
+    public class CharacterJoint : Joint { }
 }
