@@ -13,7 +13,7 @@ using Debug = UnityEngine.Debug;
 
 public static class LandMovementSystemGenerator
 {
-    public static IEnumerator<(float progress, LandMovementSystemData data)> GenerateNavigationData(LandMovementSystemLayer layer, float nodeDistance, TerrainHeightmap heightmap, float terrainSize, float unitRadius, float unitHeight, float maxSlope, List<CoverPointData> coverPoints, float stepHeight = 0.1f)
+    public static IEnumerator<(float progress, LandMovementSystemData data)> GenerateNavigationData(LandMovementSystemLayer layer, float nodeDistance, TerrainHeightmap heightmap, float terrainSize, float unitRadius = 0.5f, float unitHeight = 3.5f, float maxSlope = 55f, List<CoverPointData> coverPoints = null, float stepHeight = 0.1f)
     {
         Stopwatch sw = new Stopwatch();
         sw.Start();
