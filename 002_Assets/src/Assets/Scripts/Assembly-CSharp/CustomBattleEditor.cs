@@ -163,7 +163,7 @@ public partial class CustomBattleEditor : MonoBehaviour
 		return range;
 	}
 
-	private void ColorizePreview(GameObject preview, bool original, Material m)
+	private void ColorizePreview(GameObject preview, bool original, Material m = null)
 	{
 		if (original)
 		{
@@ -480,7 +480,7 @@ public partial class CustomBattleEditor : MonoBehaviour
 			{
 				continue;
 			}
-			PreviewData previewData = new PreviewData(new GameObject[1] { item.gameObject }, 1, item.unitType, item.isObject, item.isEquipment, isVehicle: false, item.isEnvironment, item.variantIndex, null, null);
+			PreviewData previewData = new PreviewData(new GameObject[1] { item.gameObject }, 1, item.unitType, item.isObject, item.isEquipment, false, item.isEnvironment, item.variantIndex, null, null);
 			LayerMask raycastMask = GetRaycastMask(in previewData, false);
 			if (Physics.Raycast(item.transform.position + Vector3.up - Vector3.up * unit.dependsOnOffset * 0.8f, Vector3.down, out var hitInfo, 100f, raycastMask))
 			{

@@ -315,6 +315,7 @@ public class ModularBuilding : MonoBehaviour
 		Pillar,
 		FoundationStairs,
 		Window,
-		Door
+		Door,
+		Invalid = -1
 	}
 }

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
-using CustomBattleData;
+using static CustomBattleData;
 
 public class ShipBehaviourPanel : EditorObjectSettingsPanel
 {

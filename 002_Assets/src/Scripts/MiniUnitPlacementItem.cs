@@ -1,0 +1,6 @@
+using UnityEngine.UI;
+
+public class MiniUnitPlacementItem : UI_ListViewItem {
+	public Image iconImage;
+	public TextTooltip tooltip;
+}
