@@ -1,0 +1,6 @@
+//Fog density steps
+public enum FogAmount
+{
+    None,
+    Light
+}

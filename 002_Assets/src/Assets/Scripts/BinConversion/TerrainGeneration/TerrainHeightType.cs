@@ -1,0 +1,11 @@
+//The height function of RandomEnvironmentNoise
+public enum TerrainHeightType
+{
+    Flat,
+    Plains,
+    Hills,
+    DesertFlat,
+    MoonSurfaceFlat,
+    Mountains,
+    DesertHills
+}
