@@ -312,7 +312,7 @@ public class DebugConsole : MonoBehaviour
             if (ExperimentalPhysicsUpdater.Instance == null)
                 new GameObject("ExperimentalPhysicsUpdater").AddComponent<ExperimentalPhysicsUpdater>();
 
-            Physics.autoSimulation = false;
+            Physics.autoSimulation = !enable;
 
             Instance.WriteLine((enable ? "Enabled" : "Deactivated") + " manual physics update!", Instance.defaultColor);
         } },
