@@ -1,4 +1,3 @@
-using Level;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

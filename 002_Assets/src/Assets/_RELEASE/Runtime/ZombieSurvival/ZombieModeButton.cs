@@ -1,4 +1,3 @@
-using Level;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
