@@ -330,7 +330,7 @@ public class CustomBattleData
 
 		public bool placedOnTerrain;
 
-		public CustomBattleObject(int id, Unit.UnitType type, bool isObject, bool isEquipment, bool isEnvironment, SerializableVector3 pos, SerializableVector3 rot, UnitBehaviour behaviour, bool isCustomUnit, CustomUnitCreator.CustomUnitData customData, ulong genericBuildingId, UnitSpawner.SpawningQueue spawningQueue, float unitSpawnerDirection, int unitSpawnerLimit, bool isOnShip, bool isShip, ShipBehaviour shipBehaviour, ObjectTargetBehaviour objectTargetBehaviour, BuildingDestructionBehaviour buildingBehaviour, DropPlaneData dropPlaneData, bool isCurrentEliminationTarget, WarPlaneData warPlaneData, bool isSquadMember, int variantIndex, HostageData hostageData, HelicopterData helicopterData, TransportVehicleData transportVehicleData, SignSettings signSettings, VehicleColorSettings vehicleColorSettings, ModernWeaponSettings modernWeaponSettings, ShieldFieldSettings shieldFieldSettings, ObjectColorSettings objectColorSettings, FlagSettings flagSettings)
+		public CustomBattleObject(int id, Unit.UnitType type, bool isObject, bool isEquipment, bool isEnvironment, SerializableVector3 pos, SerializableVector3 rot, UnitBehaviour behaviour = null, bool isCustomUnit = false, CustomUnitCreator.CustomUnitData customData = null, ulong genericBuildingId = 0, UnitSpawner.SpawningQueue spawningQueue = null, float unitSpawnerDirection = 0, int unitSpawnerLimit = 0, bool isOnShip = false, bool isShip = false, ShipBehaviour shipBehaviour = null, ObjectTargetBehaviour objectTargetBehaviour = null, BuildingDestructionBehaviour buildingBehaviour = null, DropPlaneData dropPlaneData = null, bool isCurrentEliminationTarget = false, WarPlaneData warPlaneData = null, bool isSquadMember = false, int variantIndex = -1, HostageData hostageData = null, HelicopterData helicopterData = null, TransportVehicleData transportVehicleData = null, SignSettings signSettings = null, VehicleColorSettings vehicleColorSettings = null, ModernWeaponSettings modernWeaponSettings = null, ShieldFieldSettings shieldFieldSettings = null, ObjectColorSettings objectColorSettings = null, FlagSettings flagSettings = null)
 		{
 			this.id = id;
 			this.type = type;
@@ -933,7 +933,7 @@ public class CustomBattleData
 
 		public NonTreeArea nonTreeArea;
 
-		public CustomTerrainData(TerrainType terrainType, TerrainHeightType heightType, TerrainSize terrainSize, CloudAmount cloudAmount, WaterAmount waterAmount, FogAmount fogAmount, DayNightCycleSetting dayNightCycle, int seed, float time, bool weather, bool placeGrass, bool placeRocks, bool placeTrees, HeightmapPoint[] points, List<RoadData> roads, NonTreeArea nonTreeArea)
+		public CustomTerrainData(TerrainType terrainType, TerrainHeightType heightType, TerrainSize terrainSize, CloudAmount cloudAmount, WaterAmount waterAmount, FogAmount fogAmount, DayNightCycleSetting dayNightCycle, int seed, float time, bool weather, bool placeGrass, bool placeRocks, bool placeTrees, HeightmapPoint[] points = null, List<RoadData> roads = null, NonTreeArea nonTreeArea = null)
 		{
 			this.terrainType = terrainType;
 			this.heightType = heightType;

@@ -277,7 +277,7 @@ public class CustomBattleRuntime : MonoBehaviour {
 				// Set hostage type
 				Hostage hostage = gameObject.GetComponent<Hostage>();
 				if (hostage != null) {
-					hostage.ChangeVisuals((data.objects[i].hostageData != null ? data.objects[i].hostageData.hostageType : CustomBattleData.CustomBattleObject.HostageData.HostageType.MaleRegular_1));
+					hostage.ChangeVisuals((data.objects[i].hostageData != null ? data.objects[i].hostageData.hostageType : CustomBattleData.CustomBattleObject.HostageData.HostageType.Naked));
 				}
 
 				// Generalized color changing
@@ -317,7 +317,7 @@ public class CustomBattleRuntime : MonoBehaviour {
 					tower.Prepare();
 					if (data.objects[i].buildingBehaviour != null && !data.objects[i].buildingBehaviour.allowDestruction)
 						tower.forbitDestruction = true;
-					tower.buildingFaction = (data.objects[i].buildingBehaviour != null ? data.objects[i].buildingBehaviour.buildingFaction : CustomBattleData.CustomBattleObject.BuildingDestructionBehaviour.BuildingFaction.InitialFaction);
+					tower.buildingFaction = (data.objects[i].buildingBehaviour != null ? data.objects[i].buildingBehaviour.buildingFaction : CustomBattleData.CustomBattleObject.BuildingDestructionBehaviour.BuildingFaction.Auto);
 
 					// Gate handling
 					CastleGate cg = tower.GetComponent<CastleGate>();
@@ -781,7 +781,7 @@ public class CustomBattleRuntime : MonoBehaviour {
 		SetLoadingProgress((float)(++cs) / (float)steps, "Loading terrain");
 
 		// Apply possible day-night cycle
-		if (data.terrainData.dayNightCycle != CustomBattleData.CustomTerrainData.DayNightCycle.Disabled) {
+		if (data.terrainData.dayNightCycle != DayNightCycleSetting.Off) {
 			terrain.AddComponent<DayNightController>().Init((int)data.terrainData.dayNightCycle, data.terrainData.time, data.terrainData.fogAmount, data.terrainData.weather);
 		}
 
@@ -806,7 +806,7 @@ public class CustomBattleRuntime : MonoBehaviour {
 
 			for (int j = 0; j < _EnvironmentObjects.Length; j++) {
 				// Only combine static objects
-				if (_EnvironmentObjects[j].type == EnvironmentObject.EnvironmentType.Static) {
+				if (_EnvironmentObjects[j].type != EnvironmentDatabase.ED_Object.EnvironmentObjectType.Tree) {
 					staticObjects.Add(_EnvironmentObjects[j].gameObject);
 				}
 			}
@@ -1657,7 +1657,7 @@ public class CustomBattleRuntime : MonoBehaviour {
 			}
 
 			// Update airdrop data
-			if (CurrentCustomBattleData.data.airdropInterval != CustomBattleData.AirdropInterval.Disabled) {
+			if (CurrentCustomBattleData.data.airdropInterval != CustomBattleData.AirdropInterval.Off) {
 				new GameObject("AirdropController").AddComponent<AirdropController>().Init(CurrentCustomBattleData.data.airdropInterval, CurrentCustomBattleData.data.airdropSettings);
 			}
 

@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.Linq;
 using System.Threading;
 using UnityEngine;
+using Debug = UnityEngine.Debug;
 
 public class FoliageManager : MonoBehaviour
 {

@@ -281,7 +281,7 @@ public class ModernWeapon : Weapon, IReceivableObject
 				}
 			}
 			AttachmentDatabase.AD_Object attachment3 = GameManager.attachmentDatabase.GetAttachment(this.attachmentStartData.modificationId);
-			if (attachment3 != null && attachment3.prefab != null && this.allowModificationCustomization && (attachment3.era == Unit.UnitEra.None || attachment3.era == this.era))
+			if (attachment3 != null && attachment3.prefab != null && this.allowModificationCustomization && (attachment3.era == Unit.UnitEra.All || attachment3.era == this.era))
 			{
 				GameObject gameObject3 = UnityEngine.Object.Instantiate<GameObject>(attachment3.prefab);
 				gameObject3.transform.SetParent(base.gameObject.transform);
@@ -312,7 +312,7 @@ public class ModernWeapon : Weapon, IReceivableObject
 				}
 			}
 			AttachmentDatabase.AD_Object attachment4 = GameManager.attachmentDatabase.GetAttachment(this.attachmentStartData.gripId);
-			if (attachment4 != null && attachment4.prefab != null && this.allowGripCustomization && (attachment4.era == Unit.UnitEra.None || attachment4.era == this.era))
+			if (attachment4 != null && attachment4.prefab != null && this.allowGripCustomization && (attachment4.era == Unit.UnitEra.All || attachment4.era == this.era))
 			{
 				GameObject gameObject4 = UnityEngine.Object.Instantiate<GameObject>(attachment4.prefab);
 				gameObject4.transform.SetParent(base.gameObject.transform);
@@ -341,7 +341,7 @@ public class ModernWeapon : Weapon, IReceivableObject
 				gameObject4.transform.localScale = localScale4;
 			}
 			AttachmentDatabase.AD_Object attachment5 = GameManager.attachmentDatabase.GetAttachment(this.attachmentStartData.bayonetId);
-			if (attachment5 != null && attachment5.prefab != null && this.allowBayonetCustomization && (attachment5.era == Unit.UnitEra.None || attachment5.era == this.era))
+			if (attachment5 != null && attachment5.prefab != null && this.allowBayonetCustomization && (attachment5.era == Unit.UnitEra.All || attachment5.era == this.era))
 			{
 				GameObject gameObject5 = UnityEngine.Object.Instantiate<GameObject>(attachment5.prefab);
 				gameObject5.transform.SetParent(base.gameObject.transform);
@@ -380,7 +380,7 @@ public class ModernWeapon : Weapon, IReceivableObject
 			return sight != null && sight.id <= 0;
 		}
 		WeaponSight component = sight.prefab.GetComponent<WeaponSight>();
-		if (component != null && ((!sight.isSpecificOnly || Array.IndexOf<int>(this.allowedSights, sight.id) != -1) && (!this.onlySpecificSights || Array.IndexOf<int>(this.allowedSights, sight.id) != -1) && sight.scopeSize <= this.scopeSize && (component.allowedEras == null || sight.era == Unit.UnitEra.None || Array.IndexOf<Unit.UnitEra>(component.allowedEras, this.era) != -1)))
+		if (component != null && ((!sight.isSpecificOnly || Array.IndexOf<int>(this.allowedSights, sight.id) != -1) && (!this.onlySpecificSights || Array.IndexOf<int>(this.allowedSights, sight.id) != -1) && sight.scopeSize <= this.scopeSize && (component.allowedEras == null || sight.era == Unit.UnitEra.All || Array.IndexOf<Unit.UnitEra>(component.allowedEras, this.era) != -1)))
 		{
 			return true;
 		}
@@ -398,7 +398,7 @@ public class ModernWeapon : Weapon, IReceivableObject
 			return false;
 		}
 		WeaponBarrel component = barrel.prefab.GetComponent<WeaponBarrel>();
-		return component != null && (!component.restrictedCalibers || Array.IndexOf<BulletDatabase.Caliber>(component.allowedCalibers, this.realCaliber) != -1) && (component.allowedEras == null || barrel.era == Unit.UnitEra.None || Array.IndexOf<Unit.UnitEra>(component.allowedEras, this.era) != -1);
+		return component != null && (!component.restrictedCalibers || Array.IndexOf<BulletDatabase.Caliber>(component.allowedCalibers, this.realCaliber) != -1) && (component.allowedEras == null || barrel.era == Unit.UnitEra.All || Array.IndexOf<Unit.UnitEra>(component.allowedEras, this.era) != -1);
 	}
 
 	internal void ClearAttachments()
@@ -1372,7 +1372,8 @@ public class ModernWeapon : Weapon, IReceivableObject
 		FlameThrower,
 		OneShotGrenadeLauncher,
 		Minigun,
-		SingleLowerRepeatRifle
+		SingleLowerRepeatRifle,
+		SMG
 	}
 
 	public enum Caliber

@@ -70,7 +70,7 @@ public class RandomBattleData
         List<Unit.UnitEra> availableUnitEras = new List<Unit.UnitEra>();
         foreach (Unit.UnitEra era in Enum.GetValues(typeof(Unit.UnitEra)))
         {
-            if (era != Unit.UnitEra.None)
+            if (era != Unit.UnitEra.All)
             {
                 if(GameManager.unitDatabase.units.FirstOrDefault(n => n.area == era && n.Prefab != null && n.Prefab.GetComponent<Modern_AI>() == null) != null)
                 {

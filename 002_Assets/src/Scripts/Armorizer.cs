@@ -15,7 +15,7 @@ public static class Armorizer
         // Team material
         var mrs = player.GetComponentsInChildren(typeof(SkinnedMeshRenderer));
         foreach(SkinnedMeshRenderer mr in mrs) {
-            if(type == Unit.UnitType.Friendly) {
+            if(type == Unit.UnitType.Blue) {
                 mr.sharedMaterial = GameManager.BlueUnitMaterial;
             }
             else {

@@ -385,7 +385,7 @@ public class ArsenalInventoryPanel : MonoBehaviour
             }
         };
 
-        var dataOrdered = data.Where(n => ((ArsenalInventoryItemData)n).item.id == -1 || ((eraEnumSelection.GetEnumValue<Unit.UnitEra>() == Unit.UnitEra.Naturals || ((ArsenalInventoryItemData)n).item.era == eraEnumSelection.GetEnumValue<Unit.UnitEra>()) && (string.IsNullOrEmpty(searchInputField.text) || ((ArsenalInventoryItemData)n).item.name.ToLower().Contains(searchInputField.text.ToLower())) && (((ArsenalInventoryItemData)n).item.type != EquipmentDatabase.EquipmentType.SecondaryWeapon && ((ArsenalInventoryItemData)n).item.type != EquipmentDatabase.EquipmentType.Rpg && ((ArsenalInventoryItemData)n).item.type != EquipmentDatabase.EquipmentType.PrimaryWeapon || prefabAllowed(((ArsenalInventoryItemData)n).item.prefab))));
+        var dataOrdered = data.Where(n => ((ArsenalInventoryItemData)n).item.id == -1 || ((eraEnumSelection.GetEnumValue<Unit.UnitEra>() == Unit.UnitEra.All || ((ArsenalInventoryItemData)n).item.era == eraEnumSelection.GetEnumValue<Unit.UnitEra>()) && (string.IsNullOrEmpty(searchInputField.text) || ((ArsenalInventoryItemData)n).item.name.ToLower().Contains(searchInputField.text.ToLower())) && (((ArsenalInventoryItemData)n).item.type != EquipmentDatabase.EquipmentType.SecondaryWeapon && ((ArsenalInventoryItemData)n).item.type != EquipmentDatabase.EquipmentType.Rpg && ((ArsenalInventoryItemData)n).item.type != EquipmentDatabase.EquipmentType.PrimaryWeapon || prefabAllowed(((ArsenalInventoryItemData)n).item.prefab))));
 
         if (dataOrdered != null && dataOrdered.Count() > 0)
         {
@@ -620,7 +620,7 @@ public class ArsenalInventoryPanel : MonoBehaviour
         tempEqData.siegeWeapon = 0;
         tempEqData.vehicleId = 0;
 
-        characterPreview = Armorizer.CreatePlayer(GameManager.IsCustomBattleEditor ? (CustomBattleEditor.Instance.playerTypeSelection.Index == 0 ? Unit.UnitType.PlayerSoldier : Unit.UnitType.PlayerSoldierSkinned) : Settings.playerType, tempEqData);
+        characterPreview = Armorizer.CreatePlayer(GameManager.IsCustomBattleEditor ? (CustomBattleEditor.Instance.playerTypeSelection.Index == 0 ? Unit.UnitType.Blue : Unit.UnitType.Red) : Settings.playerType, tempEqData);
 
         Destroy(characterPreview.GetComponent<CharacterMovementController>());
 

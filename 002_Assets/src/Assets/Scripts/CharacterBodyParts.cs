@@ -318,7 +318,7 @@ public class CharacterBodyParts : MonoBehaviour
 
     public void ChangeMaterialBasedOnUnitType(Unit.UnitType type)
     {
-        combinedRenderer.sharedMaterial = type == Unit.UnitType.Player ? GameManager.BlueUnitMaterial : GameManager.RedUnitMaterial;
+        combinedRenderer.sharedMaterial = type == Unit.UnitType.Blue ? GameManager.BlueUnitMaterial : GameManager.RedUnitMaterial;
     }
 
     private void CutCombinedMesh(BodyPart part)

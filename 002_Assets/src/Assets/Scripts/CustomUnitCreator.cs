@@ -283,7 +283,7 @@ public class CustomUnitCreator : MonoBehaviour
 			(item as CustomUnitItem).nameText.text = data.name;
 
 			(item as CustomUnitItem).iconImage.sprite = null;
-			(item as CustomUnitItem).iconImage.sprite = (Settings.playerType == Settings.PlayerType.Commander) ? data.blueIcon : data.redIcon;
+			(item as CustomUnitItem).iconImage.sprite = (Settings.playerType == Unit.UnitType.Blue) ? data.blueIcon : data.redIcon;
 			(item as CustomUnitItem).deleteButton.onClick.RemoveAllListeners();
 			(item as CustomUnitItem).deleteButton.onClick.AddListener(() =>
 			{
@@ -957,7 +957,7 @@ public class CustomUnitCreator : MonoBehaviour
 			switch (currentSelectedSlot.type)
 			{
 				case UIEquipmentPoint.SlotType.Weapon:
-					list = GameManager.equipmentDatabase.objects.Where(n => (!n.hide && (n.type == EquipmentDatabase.EquipmentType.Weapon || n.type == EquipmentDatabase.EquipmentType.SecondaryWeapon)) && (!z || (n.prefab != null && n.prefab.GetComponent<AncientWeapon>() != null)) && (n.prefab != null && n.prefab.GetComponent<AdvancedWeapon>() == null));
+					list = GameManager.equipmentDatabase.objects.Where(n => (!n.hide && (n.type == EquipmentDatabase.EquipmentType.PrimaryWeapon || n.type == EquipmentDatabase.EquipmentType.SecondaryWeapon)) && (!z || (n.prefab != null && n.prefab.GetComponent<AncientWeapon>() != null)) && (n.prefab != null && n.prefab.GetComponent<AdvancedWeapon>() == null));
 
 					if (sk)
 						list = list.Where(n =>
@@ -1358,7 +1358,7 @@ public class CustomUnitCreator : MonoBehaviour
 		else
 		{
 			currentUnit = Instantiate(defaultUnitPrefab);
-			currentUnit.GetComponent<Unit>().unitType = (zombieToggleSelection.Index == 0) ? ((unitTypeSwitch.Index == 0) ? Unit.UnitType.Blue : Unit.UnitType.Red) : Unit.UnitType.Civilian;
+			currentUnit.GetComponent<Unit>().unitType = (zombieToggleSelection.Index == 0) ? ((unitTypeSwitch.Index == 0) ? Unit.UnitType.Blue : Unit.UnitType.Red) : Unit.UnitType.None;
 			currentCustomUnit = currentUnit.AddComponent<CustomUnit>();
 		}
 
@@ -1430,7 +1430,7 @@ public class CustomUnitCreator : MonoBehaviour
 		}
 
 		//Update idle animation in case unit is sitting
-		currentUnit.GetComponent<Unit>().unitType = (tempData.zombieMode == CustomUnitData.UnitMode.Default || tempData.zombieMode == CustomUnitData.UnitMode.Skeleton) ? Unit.UnitType.Civilian : Unit.UnitType.Blue;
+		currentUnit.GetComponent<Unit>().unitType = (tempData.zombieMode == CustomUnitData.UnitMode.Default || tempData.zombieMode == CustomUnitData.UnitMode.Skeleton) ? Unit.UnitType.None : Unit.UnitType.Blue;
 
 		this.SuperInvoke(() =>
 		{
@@ -2276,7 +2276,7 @@ public class CustomUnitCreator : MonoBehaviour
 		}
 
 		GameObject duplicateObject = (GameObject)Instantiate(Resources.Load(prefabPath));
-		duplicateObject.GetComponent<Unit>().unitType = (cuData.zombieMode == CustomUnitData.UnitMode.Default || cuData.zombieMode == CustomUnitData.UnitMode.Skeleton) ? Unit.UnitType.Civilian : Unit.UnitType.Blue;
+		duplicateObject.GetComponent<Unit>().unitType = (cuData.zombieMode == CustomUnitData.UnitMode.Default || cuData.zombieMode == CustomUnitData.UnitMode.Skeleton) ? Unit.UnitType.None : Unit.UnitType.Blue;
 
 		duplicateObject.GetComponent<UnitEquipment>().data = data;
 

@@ -36,7 +36,8 @@ public class HUDValueItem : MonoBehaviour {
 		HideAddedProgressImage();
 	}
 
-	public void Activate(bool enable) {
+	public void Activate(bool activate = true) {
+		bool enable = activate;
 		if (base.gameObject.activeInHierarchy != enable) {
 			if(!enable) {
 				StopAnimations();

@@ -273,7 +273,7 @@ public class GladiatorArena : MonoBehaviour {
                 medPackId = obj.id;
             } else if (obj.name == "Ammokit") {
                 ammoPackId = obj.id;
-            } else if (obj.era == ArenaGameSettings.Current.unitEra || obj.era == Unit.UnitEra.Any) {
+            } else if (obj.era == ArenaGameSettings.Current.unitEra || obj.era == Unit.UnitEra.All) {
                 if (obj.type == EquipmentDatabase.EquipmentType.Support || obj.type == EquipmentDatabase.EquipmentType.Grenade)
                     allowedSupportIds.Add(obj.id);
             }
@@ -320,12 +320,12 @@ public class GladiatorArena : MonoBehaviour {
             }
         }
 
-        var redCrowds = DynamicMeshCombiner.CombineObjects(redFans.ToArray(), gameObject, setUpLightProbes: true, optimizeMesh: false, useLargeBuffer: false, nonStaticRenderer: false, optimizeMeshThrough3rdParty: false, convert: true);
+        var redCrowds = DynamicMeshCombiner.CombineObjects(redFans.ToArray(), gameObject, true, false, false, false, false, true);
         foreach (var combinedRedFans in redCrowds) {
             combinedRedFans.AddComponent<ArenaFanAnimation>();
         }
 
-        var blueCrowds = DynamicMeshCombiner.CombineObjects(blueFans.ToArray(), gameObject, setUpLightProbes: true, optimizeMesh: false, useLargeBuffer: false, nonStaticRenderer: false, optimizeMeshThrough3rdParty: false, convert: true);
+        var blueCrowds = DynamicMeshCombiner.CombineObjects(blueFans.ToArray(), gameObject, true, false, false, false, false, true);
         foreach (var combinedBlueFans in blueCrowds) {
             combinedBlueFans.AddComponent<ArenaFanAnimation>();
         }

@@ -35,7 +35,7 @@ public class ArenaPreparePanel : MonoBehaviour {
 		equipmentPanel.Init(null);
 		List<string> eraStrings = new List<string>();
 		foreach (Unit.UnitEra era in Enum.GetValues(typeof(Unit.UnitEra))) {
-			if (GameManager.unitDatabase.UnitAmountInEra(era) != 0 && era != Unit.UnitEra.Everything && era != Unit.UnitEra.Prominent && era != Unit.UnitEra.CustomUnit) {
+			if (GameManager.unitDatabase.UnitAmountInEra(era) != 0 && era != Unit.UnitEra.All && era != Unit.UnitEra.Prominent && era != Unit.UnitEra.CustomUnit) {
 				eraStrings.Add(era.ToString());
 			}
 		}
@@ -58,7 +58,7 @@ public class ArenaGameSettings {
 
 	public static ArenaGameSettings Current { get; set; }
 
-	public ArenaGameSettings (ArenaDifficulty difficulty, float fanBalance, Unit.UnitEra unitEra, EquipmentPanel.EquipmentPanelData equipmentData, bool meleeOnly) {
+	public ArenaGameSettings (ArenaDifficulty difficulty, float fanBalance, Unit.UnitEra unitEra, EquipmentPanel.EquipmentPanelData equipmentData, bool meleeOnly = false) {
 		this.difficulty = difficulty;
 		this.fanBalance = fanBalance;
 		this.unitEra = unitEra;

@@ -12,7 +12,7 @@ public class NavmeshGenerationTest : MonoBehaviour
         if(Input.GetKeyDown(KeyCode.U))
         {
             GameObject terrain = new GameObject();
-            FindObjectOfType<NavMeshGenerator>().GenerateNavMesh(NavMeshGenerator.defaultUnitSettings, NavMeshGenerator.defaultUnitIdIndex);
+            FindObjectOfType<NavMeshGenerator>().GenerateNavMesh(NavMeshGenerator.defaultUnitSettings, NavMeshGenerator.defaultUnitIdIndex, false);
         }
     }
 }

@@ -55,7 +55,7 @@ public static class TextureHelper
     /// <param name="tex"></param>
     /// <param name="targetWidth"></param>
     /// <param name="targetHeight"></param>
-    public static void FastRescale(Texture2D tex, int targetWidth, int targetHeight)
+    public static void FastRescale(this Texture2D tex, int targetWidth, int targetHeight)
     {
         Color[] newPixels = new Color[(int)targetWidth * (int)targetHeight];
 

@@ -49,9 +49,9 @@ public class EquipmentPanel : MonoBehaviour
         // Face equipment
         public UnitEquipment.UnitEquipmentData.FaceEquipment[] faceEquipments;
 
-        public EquipmentPanelData(int primaryWeaponId, int secondaryWeaponId, int shieldId, int supportId, int helmetId, int chestPlateId, int armPlateId, int lowerArmPlateId, int legPlateId, int lowerLegPlateId, int bodyClothingId, int legClothingId, int feetClothingId, bool horse, bool elephant, int siegeWeapon, int vehicleId, Tuple<int, int, int, int, int, int> primaryAttachmentData, Tuple<int, int, int, int, int, int> secondaryAttachmentData, Tuple<int, int, int, int, int, int> tertiaryAttachmentData, Tuple<int, int, int, int, int, int> quaternaryAttachmentData, SerializableColor[] bodyClothingColors, SerializableColor[] legClothingColors, SerializableColor[] feetClothingColors, int gloveId, SerializableColor[] gloveClothingColors, int backpackId, SerializableColor[] backpackClothingColors
-            , int tertiaryWeaponId, int quaternaryWeaponId, SerializableColor[] helmetColors, SerializableColor[] chestPlateColors, SerializableColor[] armPlateColors
-            , SerializableColor[] lowerArmPlateColors, SerializableColor[] legPlateColors, SerializableColor[] lowerLegPlateColors, UnitEquipment.UnitEquipmentData.FaceEquipment[] faceEquipments = null)
+        public EquipmentPanelData(int primaryWeaponId, int secondaryWeaponId, int shieldId, int supportId, int helmetId, int chestPlateId, int armPlateId, int lowerArmPlateId, int legPlateId, int lowerLegPlateId, int bodyClothingId, int legClothingId, int feetClothingId, bool horse, bool elephant, int siegeWeapon, int vehicleId, Tuple<int, int, int, int, int, int> primaryAttachmentData = null, Tuple<int, int, int, int, int, int> secondaryAttachmentData = null, Tuple<int, int, int, int, int, int> tertiaryAttachmentData = null, Tuple<int, int, int, int, int, int> quaternaryAttachmentData = null, SerializableColor[] bodyClothingColors = null, SerializableColor[] legClothingColors = null, SerializableColor[] feetClothingColors = null, int gloveId = -1, SerializableColor[] gloveClothingColors = null, int backpackId = -1, SerializableColor[] backpackClothingColors = null
+            , int tertiaryWeaponId = -1, int quaternaryWeaponId = -1, SerializableColor[] helmetColors = null, SerializableColor[] chestPlateColors = null, SerializableColor[] armPlateColors = null
+            , SerializableColor[] lowerArmPlateColors = null, SerializableColor[] legPlateColors = null, SerializableColor[] lowerLegPlateColors = null, UnitEquipment.UnitEquipmentData.FaceEquipment[] faceEquipments = null)
         {
             this.primaryWeaponId = primaryWeaponId; this.secondaryWeaponId = secondaryWeaponId; this.shieldId = shieldId; this.supportId = supportId;
             this.helmetId = helmetId;
@@ -300,7 +300,7 @@ public class EquipmentPanel : MonoBehaviour
         data.elephant = false;
         data.siegeWeapon = 0;
         data.vehicleId = 0;
-        characterPreview = Armorizer.CreatePlayer((GameManager.IsCustomBattleEditor ? (CustomBattleEditor.Instance.playerTypeSelection.Index == 0 ? Unit.UnitType.CLASSIC : Unit.UnitType.MODERN) : Settings.playerType), data);
+        characterPreview = Armorizer.CreatePlayer((GameManager.IsCustomBattleEditor ? (CustomBattleEditor.Instance.playerTypeSelection.Index == 0 ? Unit.UnitType.Blue : Unit.UnitType.Red) : Settings.playerType), data);
         Destroy(characterPreview.GetComponent<CharacterMovementController>());
         foreach (Transform t in characterPreview.GetComponentsInChildren<Transform>())
         {

@@ -245,7 +245,7 @@ public class WarPlanePanel : EditorObjectSettingsPanel
 
     void UpdateDropLocationVisuals()
     {
-        if (dropModeEnumSelection.GetEnumValue<CustomBattleData.CustomBattleObject.WarPlaneData.WarPlaneDropMode>() == CustomBattleData.CustomBattleObject.WarPlaneData.WarPlaneDropMode.flyover)
+        if (dropModeEnumSelection.GetEnumValue<CustomBattleData.CustomBattleObject.WarPlaneData.WarPlaneDropMode>() == CustomBattleData.CustomBattleObject.WarPlaneData.WarPlaneDropMode.Automatic)
         {
             dropLocationText.color = new Color(1f, 1f, 1f, 0.5f);
             setDropLocationButtonIcon.color = new Color(1f, 1f, 1f, 0.5f);

@@ -10,7 +10,7 @@ public class VehicleColorPanel : EditorObjectSettingsPanel
 	protected override void Init()
 	{
 		this.colorSelection.SetData(VehicleColorPanel.themes.ToArray<string>(), 0);
-		this.colorSelection.onValueChanged = (UI_Selection.ValueChanged)Delegate.Combine(this.colorSelection.onValueChanged, new UI_Selection.ValueChanged(delegate
+		this.colorSelection.onValueChanged += new UI_Selection.ValueChanged(delegate
 		{
 			if (this.units != null && this.units.Count > 0)
 			{
@@ -20,7 +20,7 @@ public class VehicleColorPanel : EditorObjectSettingsPanel
 					this.units[num].vehicleColorSettings.materialIndex = this.colorSelection.Index;
 				}
 			}
-		}));
+		});
 	}
 
 	// Token: 0x06002A14 RID: 10772 RVA: 0x000BF004 File Offset: 0x000BD204

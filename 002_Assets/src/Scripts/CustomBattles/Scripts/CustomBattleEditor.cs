@@ -398,7 +398,7 @@ public partial class CustomBattleEditor : MonoBehaviour
                 var armor = cu.GetComponent<Armor>();
                 if (armor != null)
                 {
-                    var colors = armor.GetArmorColors();
+                    var colors = UnitArmorizer.GetArmorColors(armor, null);
                     UnitArmorizer.TryColorizeArmor(armor.gameObject, ref colors);
                 }
             }

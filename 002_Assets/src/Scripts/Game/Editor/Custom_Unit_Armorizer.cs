@@ -37,9 +37,9 @@ public static class UnitArmorizer
 				Object.Destroy(weapon.gameObject);
 			}
 
-			foreach (Shield shield in unit.GetComponentsInChildren<Shield>())
+			foreach (Shield s in unit.GetComponentsInChildren<Shield>())
 			{
-				Object.Destroy(shield.gameObject);
+				Object.Destroy(s.gameObject);
 			}
 
 			foreach (Armor armor in unit.GetComponentsInChildren<Armor>())

@@ -407,7 +407,7 @@ public class AirVehicle : MonoBehaviour
 				var components = places[i].unit.GetComponentsInFirstChildRow<Renderer>();
 				foreach (var comp in components)
 				{
-					comp.sharedMaterial = unit.unitType == UnitType.Player ? GameManager.BlueUnitMaterial : GameManager.RedUnitMaterial;
+					comp.sharedMaterial = unit.unitType == Unit.UnitType.Blue ? GameManager.BlueUnitMaterial : GameManager.RedUnitMaterial;
 				}
 
 				if (GameManager.IsCustomBattleRuntime)

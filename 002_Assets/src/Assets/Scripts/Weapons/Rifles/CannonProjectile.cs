@@ -53,7 +53,7 @@ namespace Assets.Scripts
 
             if (armorComponent != null)
             {
-                if (armorComponent.armorClass != Armor.ArmorClass._Innapropriate_)
+                if (armorComponent.armorClass != Armor.ArmorClass.None)
                 {
                     float decreaseInDamage = armorComponent.Impact(bullet);
                     damageToBe *= decreaseInDamage;

@@ -81,7 +81,7 @@ public class DropPlaneSettingsPanel : EditorObjectSettingsPanel
 
         unitAmount.Add(new Tuple<int, int, CustomUnitCreator.CustomUnitData>(-1, 0, null));
 
-        for (int i = 0; i < GameManager.unitDatabase.units.Count; i++)
+        for (int i = 0; i < GameManager.unitDatabase.units.Length; i++)
         {
             var unit = GameManager.unitDatabase.units[i];
             if (unit.Prefab == null)
@@ -103,7 +103,7 @@ public class DropPlaneSettingsPanel : EditorObjectSettingsPanel
             unitAmount.Add(new Tuple<int, int, CustomUnitCreator.CustomUnitData>(unit.id, 0, null));
         }
 
-        for (int i = 0; i < GameManager.unitDatabase.customUnits.Count; i++)
+        for (int i = 0; i < GameManager.unitDatabase.customUnits.Length; i++)
         {
             var unit = GameManager.unitDatabase.customUnits[i];
             if (unit.customUnitData == null)
