@@ -157,13 +157,15 @@ namespace UnityEngine
             return r.FindAll(type.IsInstanceOfType).ToArray();
         }
 
-        static bool Collect<T>(GameObject go, bool inactive, List<T> r, bool first)
+        // The object called on is always searched (Unity documents this), below it the children active in themselves
+        // (the game reads the parts of a copy it has not activated yet, as LoadingScene does with its markers).
+        static bool Collect<T>(GameObject go, bool inactive, List<T> r, bool first, bool root = true)
         {
-            if (!inactive && !go.activeH) return false;
+            if (!inactive && !root && !go.activeSelfField) return false;
             foreach (var c in go.comps)
                 if (c is T t) { r.Add(t); if (first) return true; }
             foreach (var ch in go.tr.children)
-                if (Collect(ch.go, inactive, r, first) && first) return true;
+                if (Collect(ch.go, inactive, r, first, false) && first) return true;
             return false;
         }
 
