@@ -54,6 +54,7 @@ public class CustomUnitWorkshopLoader : MonoBehaviour
 		GameManager.unitDatabase.RemoveWorkshopUnits();
 
 		var sw = new TSteamWorkshopV2<CustomUnitCreator.CustomUnitData>("/CustomUnit_SteamWorkshop/", new string[] { "Customunit" }, new string[] { "Prefab", "Campaign" });
+		subscribedIds = sw.GetSubscribedItemIds();
 
 		customUnits = new List<CustomUnitCreator.CustomUnitData>();
 		customUnitIds = new List<ulong>();

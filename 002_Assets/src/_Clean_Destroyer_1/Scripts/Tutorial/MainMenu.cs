@@ -7,8 +7,18 @@ public class MainMenu : MonoBehaviour
 
     public GameObject settingsPanel;
 
+    public CustomUnitWorkshopLoader customUnitWorkshopLoader;
+    public CustomPrefabWorkshopLoader customPrefabWorkshopLoader;
+
     private void Awake()
     {
         Instance = this;
+    }
+
+    // Loads the subscribed workshop items in the background; the prefab loader reads the ids the unit loader gets
+    private void Start()
+    {
+        customUnitWorkshopLoader.Init();
+        customPrefabWorkshopLoader.Init();
     }
 }
