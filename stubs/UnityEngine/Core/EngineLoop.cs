@@ -147,22 +147,34 @@ namespace UnityEngine
         }
 
         // Recomputes activeInHierarchy down from go, running Awake/OnEnable or OnDisable where it changes.
+        // As Unity: the whole subtree takes its new active state first, then its scripts get Awake/OnEnable (or
+        // OnDisable) in hierarchy order, so a parent's Awake finds its children active.
         internal static void RefreshActive(GameObject go)
+        {
+            var changed = new List<GameObject>();
+            MarkActive(go, changed);
+            if (changed.Count == 0) return;
+            bool now = changed[0].activeH;
+            foreach (var g in changed)
+            {
+                if (g.isAsset) continue;
+                foreach (var c in g.comps.ToArray())
+                {
+                    if (!(c is MonoBehaviour mb) || g.activeH != now) continue;
+                    if (now) mb.Activate();
+                    else { mb.Deactivate(); mb.StopRoutines(); }
+                }
+            }
+        }
+
+        static void MarkActive(GameObject go, List<GameObject> changed)
         {
             var p = go.tr.parentTr;
             bool now = go.activeSelfField && !go.destroyed && (p == null || p.go.activeH);
             if (now == go.activeH) return;
             go.activeH = now;
-            if (!go.isAsset)
-            {
-                foreach (var c in go.comps.ToArray())
-                {
-                    if (!(c is MonoBehaviour mb) || go.activeH != now) continue;
-                    if (now) mb.Activate();
-                    else { mb.Deactivate(); mb.StopRoutines(); }
-                }
-            }
-            foreach (var ch in go.tr.children.ToArray()) RefreshActive(ch.go);
+            changed.Add(go);
+            foreach (var ch in go.tr.children.ToArray()) MarkActive(ch.go, changed);
         }
 
         internal static void DestroyNow(Object o)
