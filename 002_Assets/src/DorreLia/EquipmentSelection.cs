@@ -33,7 +33,8 @@ public class EquipmentSelection
         {
             return true;
         }
-        if (settings.allowedEras != null && !settings.allowedEras.Any(n => n.item2 && n.item1 == item.era))
+        // Equipment of era All belongs to every era, as EquipmentPanel's era restrictions treat it.
+        if (settings.allowedEras != null && item.era != Unit.UnitEra.All && !settings.allowedEras.Any(n => n.item2 && n.item1 == item.era))
         {
             return false;
         }
