@@ -471,7 +471,9 @@ public class AI : MonoBehaviour, ITargeting
         cachedPos = thisTransform.position;
         nodeArea = agent != null ? agent.NodeArea : -1;
         UClassification c = GetClassification();
-        classificationChanged = c != classification;
+        // Kept set once changed (the manager only reads it): Start and the manager's pass may both update before its thread reads it.
+        if (c != classification)
+            classificationChanged = true;
         classification = c;
     }
 
