@@ -9,9 +9,12 @@ public abstract class BaseSettings {
 
     private string FilePath => Path.Combine (Application.persistentDataPath, FileName + ".json");
 
-    // Throws when nothing was saved yet; the callers then use the defaults and save them
+    // Throws when nothing was saved yet or the file holds nothing; the callers then use the defaults and save them
     protected T Load<T> () where T : BaseSettings {
-        return JsonUtility.FromJson<T> (File.ReadAllText (FilePath));
+        T settings = JsonUtility.FromJson<T> (File.ReadAllText (FilePath));
+        if (settings == null)
+            throw new InvalidDataException (FilePath + " holds no settings");
+        return settings;
     }
 
     protected void Save<T> (T settings) where T : BaseSettings {
