@@ -192,29 +192,41 @@ public partial class CustomBattleEditor : MonoBehaviour
             onPlaceUnitItemClicked.Invoke();
         };
 
-        //toolbar
+        //toolbar; the prefab editor saves and loads prefabs in its own folders
+        string SavePath() => isPrefabEditor ? CustomPrefabEditor.Instance.DefaultSavePath : defaultSavePath;
+        string ThumbnailPath() => isPrefabEditor ? CustomPrefabEditor.Instance.DefaultSaveThumbnailPath : defaultSaveThumbnailPath;
         saveButton.onClick.AddListener(() =>
         {
             fileBrowser.gameObject.SetActive(true);
-            fileBrowser.Init(false, defaultSavePath, defaultSaveThumbnailPath, path => isPrefabEditor ? (object)GetCurrentPrefabData() : GetCurrentBattleData(path), null);
+            fileBrowser.Init(false, SavePath(), ThumbnailPath(), path => isPrefabEditor ? (object)GetCurrentPrefabData() : GetCurrentBattleData(path), null);
         });
-        loadButton.onClick.AddListener(() => { fileBrowser.gameObject.SetActive(true); fileBrowser.Init(true, defaultSavePath, defaultSaveThumbnailPath); });
+        loadButton.onClick.AddListener(() => { fileBrowser.gameObject.SetActive(true); fileBrowser.Init(true, SavePath(), ThumbnailPath()); });
         fileBrowser.onFileSaved += (path, overwrite, data) =>
         {
+            if (fileBrowser.isEquipmentPanel) //the equipment panel's save, handled there
+                return;
             currentSavePath = path;
             lastSaveName = Path.GetFileNameWithoutExtension(path);
             timeSinceLastSave = 0;
-            if (!isPrefabEditor)
+            if (data is CustomPrefabData prefab)
+            {
+                CustomPrefabEditor.Instance.PostSaveDatabaseUpdate(path, overwrite, prefab, CustomPrefabEditor.Instance.SaveIcon(path));
+                MessageSystem.Instance.ShowMessage("Prefab saved at " + path.Replace("\\", "/"), 3f);
+            }
+            else
                 CreateThumbnail(defaultSaveThumbnailPath + lastSaveName + ".png");
             fileBrowser.gameObject.SetActive(false);
         };
         fileBrowser.onFileLoaded += (path, data) =>
         {
-            if (data is CustomBattleData battle)
+            if (data is CustomBattleData || data is CustomPrefabData)
             {
                 currentSavePath = path;
                 fileBrowser.gameObject.SetActive(false);
-                LoadBattle(battle);
+                if (data is CustomPrefabData prefab)
+                    CustomPrefabEditor.Instance.LoadPrefab(prefab);
+                else
+                    LoadBattle((CustomBattleData)data);
             }
         };
         playButton.onClick.AddListener(() =>
