@@ -38,6 +38,7 @@ public class UI_FileBrowser : MonoBehaviour
     private bool isLoad;
     private string basePath, thumbnailBasePath;
     private Func<string, object> gatherSaveData, loadData;
+    private static XmlSerializer equipmentSerializer;
 
     private void Awake()
     {
@@ -111,7 +112,7 @@ public class UI_FileBrowser : MonoBehaviour
             : isCustomPrefabEditor ? typeof(CustomPrefabData)
             : typeof(CustomBattleData);
         using (StreamReader reader = new StreamReader(path))
-            return new XmlSerializer(type).Deserialize(reader);
+            return Serializer(type).Deserialize(reader);
     }
 
     private void Save(string path)
@@ -119,9 +120,17 @@ public class UI_FileBrowser : MonoBehaviour
         bool overwrite = File.Exists(path);
         object data = gatherSaveData(path);
         using (StreamWriter writer = new StreamWriter(path, false))
-            new XmlSerializer(data.GetType()).Serialize(writer, data);
+            Serializer(data.GetType()).Serialize(writer, data);
         if (onFileSaved != null)
             onFileSaved(path, overwrite, data);
+    }
+
+    // An equipment set's attachment data are TupleInt6 (AttachmentPanel) in fields of the plain Tuple type
+    private static XmlSerializer Serializer(Type type)
+    {
+        if (type != typeof(EquipmentPanel.EquipmentPanelData))
+            return new XmlSerializer(type);
+        return equipmentSerializer ?? (equipmentSerializer = new XmlSerializer(type, new[] { typeof(TupleInt6) }));
     }
 
     private void Delete(string path)
