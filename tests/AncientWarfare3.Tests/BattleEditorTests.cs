@@ -221,6 +221,71 @@ namespace AncientWarfare3.Tests
 			Assert.Throws<InvalidOperationException>(() => CustomBattleEditor.GetBattleFromFile(new TextAsset("<CustomBattleData><name>")));
 		}
 
+		[Fact]
+		public void PrefabEditorSavesThroughTheBrowserToThePrefabFolderAndDatabaseAndLoadsItBack()
+		{
+			CustomBattleEditor editor = Editor(out string folder);
+			List<string> errors = Errors();
+			GameManager.customPrefabDatabase = new CustomPrefabDatabase();
+			//the prefab editor's scene: the editor, its closed workshop panel (whose third tab it hides) and the environment
+			editor.steamWorkshopPanel.SetActive(false);
+			ToggleButtonSwitch tabs = Ui("Tabs", editor.steamWorkshopPanel).AddComponent<ToggleButtonSwitch>();
+			tabs.buttons = Enumerable.Range(0, 3).Select(i => Ui("Tab", tabs.gameObject).AddComponent<Button>()).ToArray();
+			editor.steamWorkshopPanel.AddComponent<SteamWorkshopPanel>().panelSwitch = tabs;
+			CustomPrefabEditor prefabEditor = new GameObject("PrefabEditor").AddComponent<CustomPrefabEditor>();
+			prefabEditor.cbe = editor;
+			prefabEditor.reg = new GameObject("Environment").AddComponent<RandomEnvironmentGenerator>();
+			prefabEditor.toolbarModifications = new CustomPrefabEditor.ToolbarModification[0];
+			prefabEditor.loadSaveItemPrefab = editor.fileBrowser.stackPanel.itemPrefab;
+			EngineLoop.RunFrame();
+			CustomBattleEditorUnit soldier = Place(new CustomBattleEditor.PreviewData(null, 1, Unit.UnitType.Blue), new Vector3(10, 0, 20), 90);
+			Place(new CustomBattleEditor.PreviewData(null, 1, Unit.UnitType.None, true), new Vector3(15, 0, 25), 45);
+
+			Browse(editor, editor.saveButton, "Gate");
+			EngineLoop.Run(3);
+			Assert.True(File.Exists(Path.Combine(folder, "CustomPrefabs", "Gate.xml")));
+			Assert.True(File.Exists(Path.Combine(folder, "CustomPrefabs", "Thumbnails", "Gate.png")));
+			Assert.False(File.Exists(Path.Combine(folder, "CustomBattles", "Gate.xml")));
+			CustomPrefabDatabase.CP_Object saved = Assert.Single(GameManager.customPrefabDatabase.objects);
+			Assert.Equal(("Gate", 2), (saved.name, saved.data.objects.Length));
+			Assert.False(editor.fileBrowser.gameObject.activeSelf);
+
+			Destroy(soldier.gameObject);
+			Browse(editor, editor.loadButton, "Gate");
+			for (int i = 0; i < 20 && AsyncOperationPanel.Instance.IsActive; i++) EngineLoop.RunFrame();
+			EngineLoop.RunFrame();
+			Assert.Equal("", string.Join("\n", errors.Where(n => !n.Contains("Panel.Update") && !n.Contains("FindButtons")).Take(2)));
+			Assert.False(editor.fileBrowser.gameObject.activeSelf);
+			CustomBattleEditorUnit[] units = CustomBattleEditorUnit.Instances.OrderBy(n => n.transform.position.x).ToArray();
+			Assert.DoesNotContain(soldier, units);
+			Assert.Equal(new[] { (1, false, new Vector3(10, 0, 20), 90f), (1, true, new Vector3(15, 0, 25), 45f) },
+				units.Select(n => (n.id, n.isObject, n.transform.position, Mathf.Round(n.transform.eulerAngles.y))));
+
+			Destroy(units[0].gameObject);
+			EngineLoop.RunFrame();
+			Browse(editor, editor.saveButton, "Gate"); //overwritten: its database entry is updated, not added again
+			EngineLoop.Run(3);
+			Assert.Single(Assert.Single(GameManager.customPrefabDatabase.objects).data.objects);
+		}
+
+		[Fact]
+		public void EquipmentSetSavedThroughTheEditorsBrowserIsTheEquipmentPanelsAlone()
+		{
+			CustomBattleEditor editor = Editor(out string folder);
+			editor.equipmentPanel.fileBrowser = editor.fileBrowser; //one browser in the scene, shared
+			editor.equipmentPanelButton.onClick.Invoke();
+			EngineLoop.RunFrame();
+
+			Browse(editor, editor.equipmentPanel.saveButton, "Kit");
+			EngineLoop.Run(3);
+			Assert.True(File.Exists(Path.Combine(folder, "PlayerEquipments", "Kit.xml")));
+			Assert.Equal("Equipment set saved!", MessageSystem.Instance.messageText.text);
+			Assert.False(editor.fileBrowser.gameObject.activeSelf);
+			Assert.Empty(Directory.GetFiles(Path.Combine(folder, "CustomBattles", "Thumbnails")));
+			editor.playButton.onClick.Invoke();
+			Assert.Equal("New Battle", CurrentCustomBattleData.data.name);
+		}
+
 		static void Destroy(GameObject go) => UnityEngine.Object.Destroy(go);
 	}
 }
