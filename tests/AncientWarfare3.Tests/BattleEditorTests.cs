@@ -24,7 +24,7 @@ namespace AncientWarfare3.Tests
 			["objectFilterSelection"] = "ObjectDatabase+OD_Object+ObjectFilterCategory", ["environmentFilterSelection"] = "EnvironmentDatabase+ED_Object+EnvironmentObjectType",
 		};
 
-		static GameObject Ui(string name, GameObject parent)
+		internal static GameObject Ui(string name, GameObject parent)
 		{
 			GameObject go = new GameObject(name, typeof(RectTransform));
 			if (parent != null) go.transform.SetParent(parent.transform, false);
@@ -32,7 +32,7 @@ namespace AncientWarfare3.Tests
 		}
 
 		// A scene object for a serialized field of the given type, its own fields filled the same way down to the depth.
-		static object Make(Type t, string name, GameObject parent, int depth)
+		internal static object Make(Type t, string name, GameObject parent, int depth)
 		{
 			if (t == typeof(GameObject)) return Ui(name, parent);
 			if (t == typeof(Material)) return new Material(Shader.Find("Standard"));
@@ -66,7 +66,7 @@ namespace AncientWarfare3.Tests
 			return c;
 		}
 
-		static void Fill(Component c, int depth)
+		internal static void Fill(Component c, int depth)
 		{
 			foreach (FieldInfo f in c.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
 			{
@@ -149,7 +149,7 @@ namespace AncientWarfare3.Tests
 			editor.fileBrowser.confirmButton.onClick.Invoke();
 		}
 
-		static List<string> Errors()
+		internal static List<string> Errors()
 		{
 			List<string> errors = new List<string>();
 			Application.logMessageReceived += (text, stack, type) => { if (type == LogType.Exception || type == LogType.Error) errors.Add(text + stack); };
