@@ -2,16 +2,20 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using AncientWarfare3.AW3Aero;
+using AncientWarfare3.ShipMovement;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 using Caliber = BulletDatabase.Caliber;
 using ScopeSize = AttachmentDatabase.ScopeSize;
+using ShipBehaviourType = CustomBattleData.CustomBattleObject.ShipBehaviour.ShipBehaviourType;
 
 namespace AncientWarfare3.Tests
 {
-	// Weapons fitted from the attachment and bullet databases, the airdrop, vehicle colour schemes and the war plane's flight.
+	// Weapons fitted from the attachment and bullet databases, the airdrop, vehicle colour schemes, the war plane's flight and
+	// ships at sea.
 	public class WeaponsAndVehiclesTests
 	{
 		// A prefab asset, as the game's prefabs are: built once, outside the scene, no Awake or Update.
@@ -348,6 +352,212 @@ namespace AncientWarfare3.Tests
 			}
 			Assert.True(closest < 15f, "closest " + closest);
 			Assert.Equal(go.transform.forward * plane.wpController.ForwardSpeed, go.GetComponent<Rigidbody>().velocity);
+		}
+
+		// The sea as CustomBattleRuntime makes it: MovementGrid2D generated from the terrain's heightmap (3 m cells;
+		// deeper than 3 m is water, shallower is land for the ships, above -1.55 m its coast). Its worker finds the paths.
+		static void Sea(int cells, System.Func<int, int, float> height)
+		{
+			var verts = new List<Vector3>();
+			for (int x = 0; x <= cells; x++)
+				for (int z = 0; z <= cells; z++)
+					verts.Add(new Vector3(x, height(x, z) / 3f, z));
+			TerrainHeightmap heightmap = new TerrainHeightmap(verts, cells);
+			MovementGrid2D.GenerateGrid(ref heightmap);
+		}
+
+		static Transform Part(string name, Transform parent, Vector3 local)
+		{
+			Transform part = new GameObject(name).transform;
+			part.SetParent(parent, false);
+			part.localPosition = local;
+			return part;
+		}
+
+		// A ship as its prefab holds it: tagged "Ship", its unit, the deck's MovementGrid, the cannons along its sides with
+		// their gunner and ball prefabs; placed by CustomBattleRuntime in loading mode with the editor's behaviour.
+		static Ship Warship(Unit.UnitType side, Vector3 position, ShipBehaviourType behaviour, params Ship.CannonDirection[] cannons)
+		{
+			GameObject gunner = Prefab("Prefabs/ShipGunner", go =>
+			{
+				go.AddComponent<Unit>();
+				go.AddComponent<Rigidbody>();
+				go.AddComponent<ShipControlUnit>();
+				go.AddComponent<CharacterBodyParts>();
+				go.AddComponent<HealthComponent>();
+			});
+			GameObject ball = Prefab("Prefabs/Ball" + side, go => go.AddComponent<Rigidbody>());
+
+			GameObject ship = new GameObject(side + "Ship");
+			ship.SetActive(false);
+			ship.tag = "Ship";
+			ship.transform.position = position;
+			ship.AddComponent<Unit>().unitType = side;
+			MovementGrid deck = ship.AddComponent<MovementGrid>();
+			deck.gridData = ScriptableObject.CreateInstance<MovementGridData>();
+			// 3 x 7 deck nodes 2 m apart, each linked to the next across and along
+			deck.gridData.Nodes = Enumerable.Range(0, 21).Select(i => new Node(i % 3 * 2f - 2f, 1f, i / 3 * 2f - 6f, true,
+				new[] { i - 3, i + 3, i % 3 > 0 ? i - 1 : -1, i % 3 < 2 ? i + 1 : -1 }.Where(n => n >= 0 && n < 21).ToArray())).ToArray();
+			Ship s = ship.AddComponent<Ship>();
+			s.jumpOffPoints = new[] { Vector3.left, Vector3.right }.Select(side =>
+			{
+				ShipJumpOffPoint point = Part("JumpOff", ship.transform, side * 2f + Vector3.up).gameObject.AddComponent<ShipJumpOffPoint>();
+				point.selfTransform = point.transform;
+				point.transform.localRotation = Quaternion.LookRotation(side);
+				return point;
+			}).ToArray();
+			s.cannons = new ShipCannon[cannons.Length];
+			for (int i = 0; i < cannons.Length; i++)
+			{
+				Vector3 aim = cannons[i] == Ship.CannonDirection.Left ? Vector3.left : cannons[i] == Ship.CannonDirection.Right ? Vector3.right : cannons[i] == Ship.CannonDirection.Front ? Vector3.forward : -Vector3.forward;
+				Transform at = Part(cannons[i] + "Cannon" + i, ship.transform, aim * 2f + Vector3.up + Vector3.forward * (i % 2 * 4f - 2f));
+				at.localRotation = Quaternion.LookRotation(aim);
+				ShipCannon cannon = s.cannons[i] = at.gameObject.AddComponent<ShipCannon>();
+				cannon.direction = cannons[i];
+				cannon.bulletSpawnPoint = Part("Muzzle", at, Vector3.forward);
+				cannon.controlUnitSpawnPoint = Part("Gunner", at, -Vector3.forward);
+				cannon.controlUnitPrefab = gunner;
+				cannon.projectilePrefab = ball;
+				cannon.shotParticleSystem = at.gameObject.AddComponent<ParticleSystem>();
+				cannon.smokeParticleSystem = Part("Smoke", at, Vector3.zero).gameObject.AddComponent<ParticleSystem>();
+			}
+			s.isLoadingMode = true;
+			s.behaviourType = behaviour;
+			ship.SetActive(true);
+			return s;
+		}
+
+		// CustomBattleRuntime's last loading step: the ship target manager, the ships leave loading mode.
+		static void SetSail()
+		{
+			ShipTargetManager.Create();
+			foreach (Ship ship in Ship.AllShips) ship.isLoadingMode = false;
+		}
+
+		static void EndBattle()
+		{
+			// The flag stands for the runtime scene; no later test runs in it
+			typeof(GameManager).GetField("isCustomBattleRuntime", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+			EngineLoop.Reset();
+		}
+
+		[Fact]
+		public void LandingShipSailsAroundTheReefToTheCoastAndLetsItsCrewOff()
+		{
+			EngineLoop.Reset();
+			GameManager.SimulateCustomBattleRuntime();
+			try
+			{
+				// Open water, a reef across the straight course (x 48..72 m, z 51..57 m) in its shoal, the coast from z 108 m.
+				Sea(40, (x, z) => z >= 36 ? 1f : x >= 16 && x <= 24 && z >= 17 && z <= 19 ? -2f : x >= 15 && x <= 25 && z >= 16 && z <= 20 ? -6f : -12f);
+				Ship ship = Warship(Unit.UnitType.Blue, new Vector3(60f, 0f, 15f), ShipBehaviourType.Landing);
+				EngineLoop.RunFrame();
+				MovementAgent sailor = new GameObject("Sailor").AddComponent<MovementAgent>();
+				sailor.transform.position = ship.transform.position + Vector3.up;
+				sailor.SetGrid(ship.GetComponent<MovementGrid>());
+				ship.EnablePathfindingIfNotEnabled(sailor);
+				SetSail();
+
+				Vector3 coast = new Vector3(60f, 0f, 108f);
+				bool overReef = false;
+				for (int i = 0; i < 60 * 90 && sailor.enabled; i++)
+				{
+					EngineLoop.RunFrame();
+					Thread.Sleep(1);
+					Vector3 p = ship.transform.position;
+					overReef |= p.x > 48f && p.x < 72f && p.z > 51f && p.z < 57f;
+				}
+				Assert.True(ship.HasCoastTarget);
+				Assert.Equal(coast, ship.CoastTargetNode.GlobalPosition);
+				Assert.False(overReef);
+				Assert.False(sailor.enabled);
+				Assert.True(Mathp.FlatDistance(ship.transform.position, coast) < ship.rotationRadius * 0.5f, "at " + ship.transform.position);
+				// landed: it stays
+				Vector3 landed = ship.transform.position;
+				EngineLoop.Run(60);
+				Assert.Equal(landed.x, ship.transform.position.x);
+				Assert.Equal(landed.z, ship.transform.position.z);
+			}
+			finally
+			{
+				EndBattle();
+			}
+		}
+
+		[Fact]
+		public void ShipFiresTheBroadsideFacingTheEnemyShipOnlyOnceReloaded()
+		{
+			EngineLoop.Reset();
+			GameManager.SimulateCustomBattleRuntime();
+			try
+			{
+				Sea(40, (x, z) => -12f);
+				new GameObject("UnitManager").AddComponent<UnitManagerV2>();
+				var sides = new[] { Ship.CannonDirection.Left, Ship.CannonDirection.Left, Ship.CannonDirection.Right, Ship.CannonDirection.Right, Ship.CannonDirection.Front, Ship.CannonDirection.Back };
+				// Sailing side by side 35 m apart: the red ship is on the blue one's left, the blue on the red one's right.
+				Ship blue = Warship(Unit.UnitType.Blue, new Vector3(80f, 0f, 20f), ShipBehaviourType.Attack, sides);
+				Ship red = Warship(Unit.UnitType.Red, new Vector3(45f, 0f, 20f), ShipBehaviourType.Attack, sides);
+				blue.experience = red.experience = 1f;
+				EngineLoop.RunFrame();
+				SetSail();
+
+				System.Func<Unit.UnitType, Rigidbody[]> balls = side => Object.FindObjectsOfType<Rigidbody>().Where(n => n.name == "Ball" + side + "(Clone)").ToArray();
+				EngineLoop.Run(60);
+				Assert.Equal(2, balls(Unit.UnitType.Blue).Length);
+				Assert.Equal(2, balls(Unit.UnitType.Red).Length);
+				Assert.All(balls(Unit.UnitType.Blue), b => Assert.True(b.velocity.x < -90f && b.transform.position.x < blue.transform.position.x));
+				Assert.All(balls(Unit.UnitType.Red), b => Assert.True(b.velocity.x > 90f && b.transform.position.x > red.transform.position.x));
+
+				// reloading takes 8 s for a crew of full experience
+				EngineLoop.Run(60 * 6);
+				Assert.Equal(2, balls(Unit.UnitType.Blue).Length);
+				EngineLoop.Run(60 * 2);
+				Assert.Equal(4, balls(Unit.UnitType.Blue).Length);
+				Assert.Equal(4, balls(Unit.UnitType.Red).Length);
+			}
+			finally
+			{
+				EndBattle();
+			}
+		}
+		[Fact]
+		public void BoardingShipTiesTheDecksWithARopeSoItsSailorWalksOverToTheEnemyDeck()
+		{
+			EngineLoop.Reset();
+			GameManager.SimulateCustomBattleRuntime();
+			try
+			{
+				Sea(40, (x, z) => -12f);
+				Ship blue = Warship(Unit.UnitType.Blue, new Vector3(80f, 0f, 20f), ShipBehaviourType.Attack);
+				Ship red = Warship(Unit.UnitType.Red, new Vector3(47f, 0f, 20f), ShipBehaviourType.Attack);
+				red.boardingType = CustomBattleData.CustomBattleObject.ShipBehaviour.BoardingBehaviourType.Off;
+				EngineLoop.RunFrame();
+				MovementAgent sailor = new GameObject("Sailor").AddComponent<MovementAgent>();
+				sailor.transform.position = blue.transform.TransformPoint(new Vector3(2f, 1f, 4f));
+				sailor.SetGrid(blue.GetComponent<MovementGrid>());
+				SetSail();
+
+				EngineLoop.Run(60);
+				Assert.NotNull(Object.FindObjectOfType<LineRenderer>());
+				Assert.False(MovementGrid.GridsConnected(blue.GetComponent<MovementGrid>(), red.GetComponent<MovementGrid>()));
+				EngineLoop.Run(90);
+				Assert.True(MovementGrid.GridsConnected(blue.GetComponent<MovementGrid>(), red.GetComponent<MovementGrid>()));
+
+				MovementGrid redDeck = red.GetComponent<MovementGrid>();
+				Node goal = redDeck.PlaceOnGrid(red.transform.TransformPoint(new Vector3(-2f, 1f, -4f)));
+				sailor.SetDestination(goal);
+				for (int i = 0; i < 600 && sailor.CurrentNode != goal; i++)
+				{
+					EngineLoop.RunFrame();
+					Thread.Sleep(1);
+				}
+				Assert.Same(goal, sailor.CurrentNode);
+				Assert.Same(redDeck, sailor.CurrentGrid);
+			}
+			finally
+			{
+				EndBattle();
+			}
 		}
 	}
 }
