@@ -24,7 +24,7 @@ namespace AncientWarfare3.Tests
 			["objectFilterSelection"] = "ObjectDatabase+OD_Object+ObjectFilterCategory", ["environmentFilterSelection"] = "EnvironmentDatabase+ED_Object+EnvironmentObjectType",
 		};
 
-		internal static GameObject Ui(string name, GameObject parent)
+		internal static GameObject Ui(string name, GameObject parent = null)
 		{
 			GameObject go = new GameObject(name, typeof(RectTransform));
 			if (parent != null) go.transform.SetParent(parent.transform, false);

@@ -4,6 +4,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
+using static AncientWarfare3.Tests.BattleEditorTests;
 
 namespace AncientWarfare3.Tests
 {
@@ -11,13 +12,6 @@ namespace AncientWarfare3.Tests
 	// driven as their callers do; the settings files and the object pools the game keeps across scenes.
 	public class MenusAndSettingsTests
 	{
-		static GameObject Ui(string name, GameObject parent = null)
-		{
-			GameObject go = new GameObject(name, typeof(RectTransform));
-			if (parent != null) go.transform.SetParent(parent.transform, false);
-			return go;
-		}
-
 		static Button TextButton(string name, GameObject parent)
 		{
 			Button button = Ui(name, parent).AddComponent<Button>();

@@ -11,6 +11,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
+using static AncientWarfare3.Tests.BattleEditorTests;
 
 namespace AncientWarfare3.Tests
 {
@@ -57,13 +58,6 @@ namespace AncientWarfare3.Tests
 			public readonly List<NetworkMessage> received = new List<NetworkMessage>();
 
 			public override void ReceiveMessage(ref NetworkMessage message) => received.Add(message);
-		}
-
-		static GameObject Ui(string name, GameObject parent = null)
-		{
-			GameObject go = new GameObject(name, typeof(RectTransform));
-			if (parent != null) go.transform.SetParent(parent.transform, false);
-			return go;
 		}
 
 		// The stats panel prefab MP opens when a game starts: a canvas group, its player list and its stats text.

@@ -2,19 +2,13 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static AncientWarfare3.Tests.BattleEditorTests;
 
 namespace AncientWarfare3.Tests
 {
 	// The game's generic controls, driven through their buttons, sliders and lists as a player would.
 	public class UIControlTests
 	{
-		static GameObject Ui(string name, GameObject parent = null)
-		{
-			GameObject go = new GameObject(name, typeof(RectTransform));
-			if (parent != null) go.transform.SetParent(parent.transform, false);
-			return go;
-		}
-
 		static Button ArrowButton(GameObject parent, string name, float x)
 		{
 			Button button = Ui(name, parent).AddComponent<Button>();
