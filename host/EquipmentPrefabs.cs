@@ -67,7 +67,7 @@ namespace AncientWarfare3.Host
 		// An automatic rifle of the modern era: a magazine, bullets and shells from the pools, a small sight.
 		static GameObject Rifle()
 		{
-			ModernWeapon rifle = Firearm("Rifle", Weapon.WeaponAnimationType.Rifle, ModernWeapon.AnimType.Rifle, BulletDatabase.Caliber._5_56x45mm, ModernWeapon.Caliber._556mm, 600f, 30, 35f, 300f, Unit.UnitEra.Modern);
+			ModernWeapon rifle = Firearm("Rifle", Weapon.WeaponAnimationType.Rifle, ModernWeapon.AnimType.Rifle, BulletDatabase.Caliber._5_56x45mm, ModernWeapon.Caliber._556mm, 600f, 30, 30f, 300f, Unit.UnitEra.Modern);
 			rifle.rotType = ModernWeapon.PositionType.RifleDefault;
 			rifle.supportedFireModes = new[] { ModernWeapon.Firemode.Auto, ModernWeapon.Firemode.Semi };
 			rifle.accuracy = 0.01f;
@@ -81,7 +81,7 @@ namespace AncientWarfare3.Host
 
 		static GameObject Pistol()
 		{
-			ModernWeapon pistol = Firearm("Pistol", Weapon.WeaponAnimationType.Pistol, ModernWeapon.AnimType.Pistol, BulletDatabase.Caliber._9x19mm, ModernWeapon.Caliber._9mm, 400f, 15, 25f, 250f, Unit.UnitEra.Modern);
+			ModernWeapon pistol = Firearm("Pistol", Weapon.WeaponAnimationType.Pistol, ModernWeapon.AnimType.Pistol, BulletDatabase.Caliber._9x19mm, ModernWeapon.Caliber._9mm, 400f, 15, 20f, 250f, Unit.UnitEra.Modern);
 			pistol.rotType = ModernWeapon.PositionType.PistolDefault;
 			pistol.allowShield = true;
 			pistol.accuracy = 0.02f;

@@ -4,8 +4,10 @@ using System.Linq;
 using System.Reflection;
 using System.Threading;
 using AncientWarfare3.AW3Aero;
+using AncientWarfare3.Host;
 using AncientWarfare3.ShipMovement;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 using Caliber = BulletDatabase.Caliber;
@@ -14,10 +16,150 @@ using ShipBehaviourType = CustomBattleData.CustomBattleObject.ShipBehaviour.Ship
 
 namespace AncientWarfare3.Tests
 {
-	// Weapons fitted from the attachment and bullet databases, the airdrop, vehicle colour schemes, the war plane's flight and
-	// ships at sea.
-	public class WeaponsAndVehiclesTests
+	// The shipped equipment in the arsenal viewer, a rifle's shot, weapons fitted from the attachment and bullet databases, the
+	// airdrop, vehicle colour schemes, the war plane's flight and ships at sea.
+	public class WeaponsAndVehiclesTests : System.IDisposable
 	{
+		string data;
+
+		// The start as the host runs it, up to the main menu: GameManager.Init has loaded the shipped data.
+		void StartGame()
+		{
+			EngineLoop.Reset();
+			// as in a new process: the asset references are loaded again (their databases name this start's prefabs)
+			typeof(GameManager).GetField("resourceReferences", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+			data = Directory.CreateTempSubdirectory("aw3-weapons").FullName;
+			Program.UseDataFolder(data);
+			Program.Register();
+			SceneManager.LoadScene(Program.FirstScene);
+			for (int i = 0; i < 300 && SceneManager.GetActiveScene().name != "MainMenu"; i++) EngineLoop.RunFrame();
+			Assert.True(GameManager.IsMainMenu);
+		}
+
+		public void Dispose()
+		{
+			if (data == null) return;
+			EngineLoop.Reset();
+			Directory.Delete(data, true);
+		}
+
+		// A scene past the main menu, loaded as its button loads it.
+		static void LoadScene(string name, System.Action build)
+		{
+			SceneManager.RegisterScene(name, build);
+			SceneManager.LoadScene(name);
+			EngineLoop.RunFrame();
+		}
+
+		static Text UiText(string name, Transform parent)
+		{
+			Text text = new GameObject(name, typeof(RectTransform)).AddComponent<Text>();
+			text.transform.SetParent(parent, false);
+			return text;
+		}
+
+		[Fact]
+		public void ArsenalViewerStepsThroughTheShippedEquipmentWithNameCountAndStats()
+		{
+			StartGame();
+			Arsenal arsenal = null;
+			// The arsenal scene: the main camera and the viewer with its panel, texts and buttons.
+			LoadScene("Arsenal", () =>
+			{
+				new GameObject("Main Camera").AddComponent<Camera>().tag = "MainCamera";
+				arsenal = new GameObject("Arsenal").AddComponent<Arsenal>();
+				arsenal.objectPanel = new GameObject("ObjectPanel", typeof(RectTransform)).transform;
+				arsenal.nameText = UiText("Name", arsenal.objectPanel);
+				arsenal.descriptionText = UiText("Description", arsenal.objectPanel);
+				arsenal.amountText = UiText("Amount", arsenal.objectPanel);
+				arsenal.previousButton = UiButton("Previous", arsenal.gameObject);
+				arsenal.nextButton = UiButton("Next", arsenal.gameObject);
+			});
+			EngineLoop.RunFrame();
+
+			// Weapons first, then support, shield, chest plate, helmet, the rest in the database's order.
+			string[] order = { "Sword", "Bow", "Rifle", "Pistol", "Medikit", "Ammokit", "Shield", "Chest Plate", "Helmet", "Grenade", "RPG",
+				"Arm Plate", "Shirt", "Trousers", "Shoes", "Face Paint", "Leg Plate", "Gloves", "Backpack" };
+			System.Func<string[]> stats = () => arsenal.objectPanel.GetComponentsInChildren<Text>().Skip(3).Select(t => t.text).ToArray();
+			for (int i = 0; i < order.Length; i++)
+			{
+				Assert.Equal(order[i], arsenal.nameText.text);
+				Assert.Equal((i + 1) + "/19", arsenal.amountText.text);
+				Assert.Equal(GameManager.equipmentDatabase.objects.Single(n => n.name == order[i]).prefab.name + "(Clone)", arsenal.currentObject.name);
+				if (order[i] == "Sword")
+					Assert.Equal(new[] { "Damage", "50", "Tags", "Sharp", "Allow Shield" }, stats());
+				else if (order[i] == "Rifle")
+					Assert.Equal(new[] { "Damage", "30", "Rpm", "600", "Rounds", "30", "Caliber", "5.56mm", "Firemodes", "Auto", "Semi" }, stats());
+				else if (order[i] == "Helmet")
+					Assert.Empty(stats());
+				arsenal.nextButton.onClick.Invoke();
+				EngineLoop.RunFrame();
+			}
+			Assert.Equal("Sword", arsenal.nameText.text);
+			arsenal.previousButton.onClick.Invoke();
+			Assert.Equal("Backpack", arsenal.nameText.text);
+		}
+
+		[Fact]
+		public void RifleHeldByAUnitFiresBulletsFromItsPoolWithTheRoundsDamageDropsShellsAndReloads()
+		{
+			StartGame();
+			GameObject unit = null;
+			// A soldier of the test range as its prefab holds it: its hand bone, animator, helpers and equipment (the rifle, id 3).
+			LoadScene("TestRange", () =>
+			{
+				unit = new GameObject("Soldier");
+				unit.AddComponent<Unit>().unitType = Unit.UnitType.Blue;
+				unit.AddComponent<Animator>();
+				unit.AddComponent<CharacterHelpComponent>();
+				unit.AddComponent<UnitEquipment>().data = new UnitEquipment.UnitEquipmentData { weaponId = 3 };
+				Transform armature = new GameObject("Armature").transform;
+				armature.SetParent(unit.transform, false);
+				Transform leftHand = new GameObject("LeftHand_end").transform;
+				leftHand.SetParent(armature, false);
+				new GameObject("RightHand_end").transform.SetParent(armature, false);
+				unit.AddComponent<AnimationHelper>().leftHand_end = leftHand;
+				UnitArmorizer.ArmorizeUnit(unit);
+			});
+			EngineLoop.RunFrame();
+			ModernWeapon rifle = unit.GetComponent<CharacterHelpComponent>().currentModernWeapon;
+			Assert.Equal("Rifle(Clone)", rifle.name);
+			Assert.Equal(30, rifle.MagazineContent);
+
+			unit.GetComponent<AnimationHelper>().Shoot(1, Vector3.forward);
+			// a copy the pool made at the start (kept across scenes), carrying the 5.56 mm round's damage, not the rifle's own 30
+			Projectile bullet = Assert.Single(Object.FindObjectsOfType<Projectile>());
+			Assert.Equal("DontDestroyOnLoad", bullet.gameObject.scene.name);
+			Assert.Equal(35f, bullet.damage);
+			Assert.Equal(GameManager.bulletDatabase.defaultBullets[0], bullet.bullet);
+			Assert.Equal(Unit.UnitType.Blue, bullet.ownerType);
+			Assert.True(bullet.GetComponent<Rigidbody>().velocity.z > 250f);
+			Shell shell = Assert.Single(Object.FindObjectsOfType<Shell>());
+			Assert.Equal(rifle.bulletShellSpawnPoint.position, shell.transform.position);
+			Assert.Equal(29, rifle.MagazineContent);
+
+			// The magazine runs dry at 600 rounds a minute (3 s); 4 s after its shot each bullet is back in its pool, 5 s after each shell.
+			for (int i = 0; i < 60 * 9; i++)
+			{
+				unit.GetComponent<AnimationHelper>().Shoot(1, Vector3.forward);
+				EngineLoop.RunFrame();
+			}
+			Assert.Equal(0, rifle.MagazineContent);
+			Assert.Empty(Object.FindObjectsOfType<Projectile>());
+			Assert.Empty(Object.FindObjectsOfType<Shell>());
+
+			// The reload animation's events: the magazine drops, the hand takes a new one and puts it in.
+			GameObject magazine = rifle.currentMagazine;
+			foreach (string animationEvent in new[] { "DropMagazine", "GrabMagazine", "InsertMagazine" })
+				unit.SendMessage(animationEvent);
+			Assert.Null(magazine.transform.parent);
+			Assert.NotNull(magazine.GetComponent<Rigidbody>());
+			Assert.Same(rifle.magazinePrefab.transform.parent, rifle.currentMagazine.transform.parent);
+			Assert.Equal(30, rifle.MagazineContent);
+			unit.GetComponent<AnimationHelper>().Shoot(1, Vector3.forward);
+			Assert.Equal(29, rifle.MagazineContent);
+			Assert.Equal("DontDestroyOnLoad", Assert.Single(Object.FindObjectsOfType<Projectile>()).gameObject.scene.name);
+		}
 		// A prefab asset, as the game's prefabs are: built once, outside the scene, no Awake or Update.
 		static GameObject Prefab(string path, System.Action<GameObject> build)
 		{
@@ -36,53 +178,23 @@ namespace AncientWarfare3.Tests
 			return new AttachmentDatabase.AD_Object { name = typeof(T).Name + id, id = id, prefab = prefab, era = era, scopeSize = size };
 		}
 
-		// The databases as GameManager's loading steps leave them.
-		static void Databases(AttachmentDatabase.AD_Object[] attachments, Bullet[] defaultBullets = null, Bullet[] bullets = null)
+		// A weapon of the shipped equipment as Armorizer hands it to a unit: its attachment ids set before its Start fits them.
+		static ModernWeapon Shipped(int id, ModernWeapon.AttachmentStartData attachments = null)
 		{
-			GameManager.attachmentDatabase = ScriptableObject.CreateInstance<AttachmentDatabase>();
-			GameManager.attachmentDatabase.attachments = attachments;
-			GameManager.bulletDatabase = ScriptableObject.CreateInstance<BulletDatabase>();
-			GameManager.bulletDatabase.defaultBullets = defaultBullets ?? new Bullet[0];
-			GameManager.bulletDatabase.bullets = bullets ?? new Bullet[0];
-		}
-
-		static ModernWeapon Rifle(Unit.UnitEra era, ScopeSize scope)
-		{
-			GameObject go = new GameObject("Rifle");
-			go.SetActive(false);
-			ModernWeapon weapon = go.AddComponent<ModernWeapon>();
-			weapon.ironSight = new GameObject("IronSight");
-			weapon.ironSight.transform.SetParent(go.transform);
-			weapon.era = era;
-			weapon.scopeSize = scope;
-			weapon.realCaliber = Caliber._7_62x51mm;
-			weapon.damage = 30f;
-			weapon.bulletAmount = 1;
-			weapon.allowBarrelCustomization = weapon.allowGripCustomization = weapon.allowBayonetCustomization = true;
-			weapon.recoilSettings.wvr = 2f;
-			go.SetActive(true);
+			ModernWeapon weapon = Object.Instantiate(GameManager.equipmentDatabase.GetPrefab(id)).GetComponent<ModernWeapon>();
+			weapon.attachmentStartData = attachments;
+			EngineLoop.RunFrame();
 			return weapon;
 		}
 
 		[Fact]
-		public void RifleFitsTheSightBarrelGripAndBayonetItsAttachmentIdsName()
+		public void RifleFitsTheSightBarrelModificationGripAndBayonetItsAttachmentIdsName()
 		{
-			EngineLoop.Reset();
-			Databases(new[]
-			{
-				Entry<WeaponSight>(1, Unit.UnitEra.All, ScopeSize.Small),
-				Entry<WeaponBarrel>(2, Unit.UnitEra.All, set: b => b.bulletSpeedMultiplier = 1.5f),
-				Entry<WeaponGrip>(3, Unit.UnitEra.Modern, set: g => g.verticalRecoilMultiplier = 0.5f),
-				Entry<WeaponBayonet>(4, Unit.UnitEra.Modern),
-			});
-			ModernWeapon rifle = Rifle(Unit.UnitEra.Modern, ScopeSize.Medium);
-			rifle.bulletForce = 100f;
-
+			StartGame();
 			// As Armorizer hands a unit's weapon its attachment ids (sight, barrel, modification, grip, bayonet, round).
-			rifle.attachmentStartData = new ModernWeapon.AttachmentStartData(1, 2, 0, 3, 4, 0);
-			rifle.AttachmentSetup();
+			ModernWeapon rifle = Shipped(3, new ModernWeapon.AttachmentStartData(1, 2, 3, 4, 5, 0));
 
-			Attachment[] fitted = { rifle.currentWeaponSight, rifle.currentWeaponBarrel, rifle.currentWeaponGrip, rifle.currentBayonet };
+			Attachment[] fitted = { rifle.currentWeaponSight, rifle.currentWeaponBarrel, rifle.currentWeaponModification, rifle.currentWeaponGrip, rifle.currentBayonet };
 			for (int i = 0; i < fitted.Length; i++)
 			{
 				Assert.NotNull(fitted[i]);
@@ -90,85 +202,60 @@ namespace AncientWarfare3.Tests
 				Assert.NotSame(GameManager.attachmentDatabase.attachments[i].prefab, fitted[i].gameObject);
 			}
 			Assert.False(rifle.ironSight.activeSelf);
-			Assert.Equal(150f, rifle.bulletForce);
-			Assert.Equal(1f, rifle.recoilSettings.wvr);
+			Assert.Equal(0.8f, rifle.recoilSettings.wvr);
+			// the suppressor: the shot is heard as far as a silenced shot
+			Assert.Equal(rifle.audioData.silencedShotSoundRange * 0.5f, rifle.ShotSoundRange);
 		}
 
 		[Fact]
 		public void RifleRefusesAttachmentsOfAnotherEraCalibreOrALargerScope()
 		{
-			EngineLoop.Reset();
-			Databases(new[]
+			StartGame();
+			GameManager.attachmentDatabase.attachments = GameManager.attachmentDatabase.attachments.Concat(new[]
 			{
-				Entry<WeaponSight>(1, Unit.UnitEra.All, ScopeSize.Large),
-				Entry<WeaponBarrel>(2, Unit.UnitEra.All, set: b => { b.restrictedCalibers = true; b.allowedCalibers = new[] { Caliber._5_56x45mm }; }),
-				Entry<WeaponGrip>(3, Unit.UnitEra.WWII),
-				Entry<WeaponSight>(5, Unit.UnitEra.WWII, ScopeSize.Small, s => s.allowedEras = new[] { Unit.UnitEra.WWII }),
-			});
-			ModernWeapon rifle = Rifle(Unit.UnitEra.Modern, ScopeSize.Small);
-			rifle.attachmentStartData = new ModernWeapon.AttachmentStartData(1, 2, 0, 3, 0, 0);
-			rifle.AttachmentSetup();
+				Entry<WeaponSight>(6, Unit.UnitEra.All, ScopeSize.Medium),
+				Entry<WeaponBarrel>(7, Unit.UnitEra.All, set: b => { b.restrictedCalibers = true; b.allowedCalibers = new[] { Caliber._7_62x51mm }; }),
+				Entry<WeaponGrip>(8, Unit.UnitEra.WWII),
+				Entry<WeaponSight>(9, Unit.UnitEra.WWII, ScopeSize.Small, s => s.allowedEras = new[] { Unit.UnitEra.WWII }),
+			}).ToArray();
+			ModernWeapon rifle = Shipped(3, new ModernWeapon.AttachmentStartData(6, 7, 0, 8, 0, 0));
 
 			Assert.Null(rifle.currentWeaponSight);
 			Assert.Null(rifle.currentWeaponBarrel);
 			Assert.Null(rifle.currentWeaponGrip);
 			Assert.True(rifle.ironSight.activeSelf);
-			Assert.Equal(1, rifle.transform.childCount);
-			Assert.False(rifle.AllowSight(GameManager.attachmentDatabase.GetAttachment(5)));
+			Assert.Empty(rifle.GetComponentsInChildren<Attachment>(true));
+			Assert.False(rifle.AllowSight(GameManager.attachmentDatabase.GetAttachment(9)));
 			Assert.Null(GameManager.attachmentDatabase.GetAttachment(99));
 		}
 
 		[Fact]
-		public void RifleTakesItsCalibresDefaultRoundOrTheSpecialRoundItIsLoadedWith()
+		public void PistolTakesItsCalibresDefaultRoundOrTheSpecialRoundItIsLoadedWith()
 		{
-			EngineLoop.Reset();
-			Databases(new AttachmentDatabase.AD_Object[0],
-				new[] { new Bullet(Caliber._5_56x45mm, 25f), new Bullet(Caliber._7_62x51mm, 40f, pen: 8f) },
-				new[] { new Bullet(Caliber._7_62x51mm, 55f, projectileAmount: 3) { id = 7, name = "Buckshot" } });
-			ModernWeapon rifle = Rifle(Unit.UnitEra.Modern, ScopeSize.None);
-			rifle.allowBarrelCustomization = rifle.allowGripCustomization = rifle.allowBayonetCustomization = false;
-			rifle.AttachmentSetup();
-			Assert.Equal(40f, rifle.damage);
+			StartGame();
+			ModernWeapon pistol = Shipped(4);
+			// the 9 mm round's damage, not the pistol's own 20
+			Assert.Equal(25f, pistol.damage);
 			// a special round of its calibre is a reason to show the attachment panel
-			Assert.True(rifle.AllowCustomization);
+			Assert.True(pistol.AllowCustomization);
 
-			rifle.attachmentStartData = new ModernWeapon.AttachmentStartData(0, 0, 0, 0, 0, 7);
-			rifle.AttachmentSetup();
-			Assert.Equal(55f, rifle.damage);
-			Assert.Equal(3, rifle.bulletAmount);
+			pistol.attachmentStartData = new ModernWeapon.AttachmentStartData(0, 0, 0, 0, 0, 1);
+			pistol.AttachmentSetup();
+			Assert.Equal(32f, pistol.damage);
 
 			// No default round for the calibre, or an id no round has: nothing replaces the weapon's own values.
 			Bullet none = GameManager.bulletDatabase.GetDefaultBulletStruct(Caliber._44Magnum);
 			Assert.Equal(Caliber._44Magnum, none.caliber);
 			Assert.Equal(0f, none.damage);
 			Assert.Equal(0f, GameManager.bulletDatabase.GetBulletStruct(99).damage);
-			rifle.realCaliber = Caliber._44Magnum;
-			Assert.False(rifle.AllowCustomization);
-		}
-
-		static EquipmentDatabase.ED_Object Equipment<T>(int id, Unit.UnitEra era, EquipmentDatabase.EquipmentType type, Weapon.WeaponAnimationType animation) where T : Weapon
-		{
-			GameObject prefab = Prefab("Equipment/" + id, go =>
-			{
-				go.AddComponent<Rigidbody>();
-				go.AddComponent<T>().type = animation;
-			});
-			return new EquipmentDatabase.ED_Object { name = "Weapon" + id, id = id, prefab = prefab, era = era, type = type };
+			pistol.realCaliber = Caliber._44Magnum;
+			Assert.False(pistol.AllowCustomization);
 		}
 
 		[Fact]
 		public void AirdropPlaneFliesToItsDropPositionAndItsPackageHoldsOnlyWhatTheBattleAllows()
 		{
-			EngineLoop.Reset();
-			GameManager.equipmentDatabase = ScriptableObject.CreateInstance<EquipmentDatabase>();
-			GameManager.equipmentDatabase.objects = new[]
-			{
-				Equipment<ModernWeapon>(1, Unit.UnitEra.Modern, EquipmentDatabase.EquipmentType.Rpg, Weapon.WeaponAnimationType.Rifle),
-				Equipment<AncientWeapon>(2, Unit.UnitEra.WWII, EquipmentDatabase.EquipmentType.PrimaryWeapon, Weapon.WeaponAnimationType.OneHandMeleeWeapon),
-				Equipment<AncientWeapon>(3, Unit.UnitEra.All, EquipmentDatabase.EquipmentType.SecondaryWeapon, Weapon.WeaponAnimationType.OneHandMeleeWeapon),
-				Equipment<AncientWeapon>(4, Unit.UnitEra.Modern, EquipmentDatabase.EquipmentType.Support, Weapon.WeaponAnimationType.OneHandMeleeWeapon),
-			};
-			GameManager.equipmentDatabase.objects[3].hide = true;
+			StartGame();
 			GameObject package = Prefab("Prefabs/AirdropPackage", go =>
 			{
 				go.AddComponent<Rigidbody>();
@@ -179,12 +266,12 @@ namespace AncientWarfare3.Tests
 			Prefab("Prefabs/AC-130", go => go.AddComponent<AC130>().airdropPackagePrefab = package);
 			new GameObject("Player").AddComponent<CharacterMovementController>();
 
-			// As CustomBattleRuntime starts a battle with airdrops every 30 seconds: melee weapons of the modern era or of every era.
+			// As CustomBattleRuntime starts a battle with airdrops every 30 seconds: melee weapons of the medieval era or of every era.
 			CustomBattleRuntime.SimulateLoaded();
 			new GameObject("AirdropController").AddComponent<AirdropController>().Init(CustomBattleData.AirdropInterval._30s,
 				new CustomBattleData.AirdropSettings
 				{
-					allowedEras = new[] { new Tuple<Unit.UnitEra, bool>(Unit.UnitEra.Modern, true), new Tuple<Unit.UnitEra, bool>(Unit.UnitEra.WWII, false) },
+					allowedEras = new[] { new Tuple<Unit.UnitEra, bool>(Unit.UnitEra.Medieval, true), new Tuple<Unit.UnitEra, bool>(Unit.UnitEra.Modern, false) },
 					allowMeleeType = true,
 				});
 			EngineLoop.Run(60);
@@ -206,9 +293,11 @@ namespace AncientWarfare3.Tests
 			}
 			Assert.NotNull(dropped);
 			Assert.True(Vector3.Distance(drop - Vector3.up * 5f, dropped.transform.position) < 0.01f);
-			// Ranged, of a disallowed era, hidden: none of these is packed.
-			foreach (var type in new[] { EquipmentDatabase.EquipmentType.Rpg, EquipmentDatabase.EquipmentType.PrimaryWeapon, EquipmentDatabase.EquipmentType.Support })
+			// Of a disallowed era (rifle, pistol, RPG), ranged (bow), support not allowed: only the sword is packed.
+			foreach (var type in new[] { EquipmentDatabase.EquipmentType.Rpg, EquipmentDatabase.EquipmentType.SecondaryWeapon, EquipmentDatabase.EquipmentType.Support })
 				Assert.Null(dropped.equipment.GetItem(new[] { type }));
+			for (int i = 0; i < 10; i++)
+				Assert.Same(GameManager.equipmentDatabase.GetPrefab(1), dropped.equipment.GetItem(new[] { EquipmentDatabase.EquipmentType.PrimaryWeapon }));
 
 			// The plane leaves at its target; the player opens the package.
 			EngineLoop.Run(900);
@@ -218,7 +307,7 @@ namespace AncientWarfare3.Tests
 			Assert.Null(Object.FindObjectOfType<AirdropPackage>());
 			Weapon[] given = Object.FindObjectsOfType<Weapon>();
 			Assert.Single(given);
-			Assert.Equal("3(Clone)", given[0].name);
+			Assert.Equal("Sword(Clone)", given[0].name);
 		}
 
 		static Button UiButton(string name, GameObject parent)
