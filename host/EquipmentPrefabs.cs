@@ -68,6 +68,7 @@ namespace AncientWarfare3.Host
 		static GameObject Rifle()
 		{
 			ModernWeapon rifle = Firearm("Rifle", Weapon.WeaponAnimationType.Rifle, ModernWeapon.AnimType.Rifle, BulletDatabase.Caliber._5_56x45mm, ModernWeapon.Caliber._556mm, 600f, 30, 30f, 300f, Unit.UnitEra.Modern);
+			Magazine(rifle);
 			rifle.rotType = ModernWeapon.PositionType.RifleDefault;
 			rifle.supportedFireModes = new[] { ModernWeapon.Firemode.Auto, ModernWeapon.Firemode.Semi };
 			rifle.accuracy = 0.01f;
@@ -82,6 +83,7 @@ namespace AncientWarfare3.Host
 		static GameObject Pistol()
 		{
 			ModernWeapon pistol = Firearm("Pistol", Weapon.WeaponAnimationType.Pistol, ModernWeapon.AnimType.Pistol, BulletDatabase.Caliber._9x19mm, ModernWeapon.Caliber._9mm, 400f, 15, 20f, 250f, Unit.UnitEra.Modern);
+			Magazine(pistol);
 			pistol.rotType = ModernWeapon.PositionType.PistolDefault;
 			pistol.allowShield = true;
 			pistol.accuracy = 0.02f;
@@ -93,12 +95,13 @@ namespace AncientWarfare3.Host
 		{
 			ModernWeapon rpg = Firearm("RPG", Weapon.WeaponAnimationType.RPG, ModernWeapon.AnimType.RPG, BulletDatabase.Caliber._RPG, ModernWeapon.Caliber._RPG, 60f, 1, 300f, 80f, Unit.UnitEra.Modern);
 			rpg.dontCreateShell = true;
-			rpg.magazinePrefab.AddComponent<CapsuleCollider>();
-			Rocket(rpg.magazinePrefab, 300f);
+			GameObject rocket = Magazine(rpg);
+			rocket.AddComponent<CapsuleCollider>();
+			Rocket(rocket, 300f);
 			return rpg.gameObject;
 		}
 
-		// A ModernWeapon with its muzzle, shell port and magazine, taking bullets and shells from the pools.
+		// A ModernWeapon with its muzzle and shell port, taking bullets and shells from the pools.
 		static ModernWeapon Firearm(string name, Weapon.WeaponAnimationType type, ModernWeapon.AnimType animType, BulletDatabase.Caliber caliber, ModernWeapon.Caliber caliberName,
 			float rpm, int magazine, float damage, float bulletForce, Unit.UnitEra era)
 		{
@@ -121,9 +124,15 @@ namespace AncientWarfare3.Host
 			weapon.audioData = Resources.Load<WeaponAudioData>(Sounds + "WeaponAudioData");
 			weapon.bulletSpawnPoint = Part("BulletSpawnPoint", go.transform, new Vector3(0f, 0.6f, 0f)).transform;
 			weapon.bulletShellSpawnPoint = Part("ShellSpawnPoint", go.transform, new Vector3(0.03f, 0.2f, 0f)).transform;
-			weapon.magazinePrefab = Part("Magazine", go.transform, new Vector3(0f, 0.1f, -0.05f));
-			Mesh(weapon.magazinePrefab);
 			return weapon;
+		}
+
+		// The magazine the weapon shows, drops and takes a copy of on reloading.
+		static GameObject Magazine(ModernWeapon weapon)
+		{
+			weapon.magazinePrefab = Part("Magazine", weapon.transform, new Vector3(0f, 0.1f, -0.05f));
+			Mesh(weapon.magazinePrefab);
+			return weapon.magazinePrefab;
 		}
 
 		static void Rocket(GameObject go, float damage)
@@ -237,7 +246,8 @@ namespace AncientWarfare3.Host
 			return go;
 		}
 
-		// A round the weapons fire: the projectile the pool hands out (or the bow spawns), flying with its rigidbody.
+		// A round the weapons fire: the projectile the pool hands out (or the bow spawns), flying with its rigidbody, and the
+		// sounds of its impacts.
 		static GameObject Projectile(string name)
 		{
 			GameObject go = new GameObject(name);
@@ -246,6 +256,9 @@ namespace AncientWarfare3.Host
 			go.layer = LayerMask.NameToLayer("Projectile_Collider");
 			global::Projectile projectile = go.AddComponent<global::Projectile>();
 			projectile.stickToHitObject = name == "Arrow";
+			AudioEffectCollection impact = new AudioEffectCollection { effects = new[] { Resources.Load<AudioClip>(Sounds + "BulletImpact") } };
+			projectile.bodyImpactEffects = projectile.defaultImpactEffects = projectile.metalImpactEffects = projectile.shieldImpactEffects = impact;
+			projectile.softArmorImpactEffects = projectile.stoneImpactEffects = projectile.woodImpactEffects = impact;
 			return go;
 		}
 
