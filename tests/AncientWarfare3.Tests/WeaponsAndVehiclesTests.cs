@@ -160,6 +160,7 @@ namespace AncientWarfare3.Tests
 			Assert.Equal(29, rifle.MagazineContent);
 			Assert.Equal("DontDestroyOnLoad", Assert.Single(Object.FindObjectsOfType<Projectile>()).gameObject.scene.name);
 		}
+
 		// A prefab asset, as the game's prefabs are: built once, outside the scene, no Awake or Update.
 		static GameObject Prefab(string path, System.Action<GameObject> build)
 		{
