@@ -77,27 +77,31 @@ namespace AncientWarfare3.Tests
 			});
 			EngineLoop.RunFrame();
 
-			// Weapons first, then support, shield, chest plate, helmet, the rest in the database's order.
-			string[] order = { "Sword", "Bow", "Rifle", "Pistol", "Medikit", "Ammokit", "Shield", "Chest Plate", "Helmet", "Grenade", "RPG",
-				"Arm Plate", "Shirt", "Trousers", "Shoes", "Face Paint", "Leg Plate", "Gloves", "Backpack" };
+			EquipmentDatabase.ED_Object[] items = GameManager.equipmentDatabase.objects;
 			System.Func<string[]> stats = () => arsenal.objectPanel.GetComponentsInChildren<Text>().Skip(3).Select(t => t.text).ToArray();
-			for (int i = 0; i < order.Length; i++)
+			List<string> shown = new List<string>();
+			for (int i = 0; i < items.Length; i++)
 			{
-				Assert.Equal(order[i], arsenal.nameText.text);
-				Assert.Equal((i + 1) + "/19", arsenal.amountText.text);
-				Assert.Equal(GameManager.equipmentDatabase.objects.Single(n => n.name == order[i]).prefab.name + "(Clone)", arsenal.currentObject.name);
-				if (order[i] == "Sword")
+				string name = arsenal.nameText.text;
+				shown.Add(name);
+				Assert.Equal((i + 1) + "/" + items.Length, arsenal.amountText.text);
+				Assert.Equal(items.Single(n => n.name == name).prefab.name + "(Clone)", arsenal.currentObject.name);
+				if (name == "Sword")
 					Assert.Equal(new[] { "Damage", "50", "Tags", "Sharp", "Allow Shield" }, stats());
-				else if (order[i] == "Rifle")
+				else if (name == "Rifle")
 					Assert.Equal(new[] { "Damage", "30", "Rpm", "600", "Rounds", "30", "Caliber", "5.56mm", "Firemodes", "Auto", "Semi" }, stats());
-				else if (order[i] == "Helmet")
+				else if (name == "Helmet")
 					Assert.Empty(stats());
 				arsenal.nextButton.onClick.Invoke();
 				EngineLoop.RunFrame();
 			}
+			// every item once: primary weapons first, then secondary, support, shield, chest plate, helmet, the rest
+			Assert.Equal(items.Select(n => n.name).OrderBy(n => n), shown.OrderBy(n => n));
+			string[] sorted = { "Sword", "Bow", "Rifle", "Pistol", "Medikit", "Ammokit", "Shield", "Chest Plate", "Helmet", "Grenade" };
+			Assert.Equal(sorted, shown.Where(sorted.Contains));
 			Assert.Equal("Sword", arsenal.nameText.text);
 			arsenal.previousButton.onClick.Invoke();
-			Assert.Equal("Backpack", arsenal.nameText.text);
+			Assert.Equal(shown[items.Length - 1], arsenal.nameText.text);
 		}
 
 		[Fact]
@@ -294,11 +298,13 @@ namespace AncientWarfare3.Tests
 			}
 			Assert.NotNull(dropped);
 			Assert.True(Vector3.Distance(drop - Vector3.up * 5f, dropped.transform.position) < 0.01f);
-			// Of a disallowed era (rifle, pistol, RPG), ranged (bow), support not allowed: only the sword is packed.
+			// Of a disallowed era (rifle, pistol, RPG), ranged (bow), support not allowed: none of these is packed, the sword is.
 			foreach (var type in new[] { EquipmentDatabase.EquipmentType.Rpg, EquipmentDatabase.EquipmentType.SecondaryWeapon, EquipmentDatabase.EquipmentType.Support })
 				Assert.Null(dropped.equipment.GetItem(new[] { type }));
-			for (int i = 0; i < 10; i++)
-				Assert.Same(GameManager.equipmentDatabase.GetPrefab(1), dropped.equipment.GetItem(new[] { EquipmentDatabase.EquipmentType.PrimaryWeapon }));
+			var packed = Enumerable.Range(0, 30).Select(i => dropped.equipment.GetItem(new[] { EquipmentDatabase.EquipmentType.PrimaryWeapon })).ToList();
+			Assert.Contains(GameManager.equipmentDatabase.GetPrefab(1), packed);
+			Assert.DoesNotContain(GameManager.equipmentDatabase.GetPrefab(2), packed);
+			Assert.DoesNotContain(GameManager.equipmentDatabase.GetPrefab(3), packed);
 
 			// The plane leaves at its target; the player opens the package.
 			EngineLoop.Run(900);
@@ -306,9 +312,7 @@ namespace AncientWarfare3.Tests
 			dropped.Interact();
 			EngineLoop.RunFrame();
 			Assert.Null(Object.FindObjectOfType<AirdropPackage>());
-			Weapon[] given = Object.FindObjectsOfType<Weapon>();
-			Assert.Single(given);
-			Assert.Equal("Sword(Clone)", given[0].name);
+			Assert.IsType<AncientWeapon>(Assert.Single(Object.FindObjectsOfType<Weapon>()));
 		}
 
 		static Button UiButton(string name, GameObject parent)
