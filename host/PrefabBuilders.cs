@@ -13,6 +13,7 @@ namespace AncientWarfare3.Host
 		{
 			Resources.RegisterPrefab("Prefabs/PauseMenu", PauseMenu);
 			Resources.RegisterPrefab("Prefabs/DebugConsole", DebugConsole);
+			UnitPrefabs.Register();
 			foreach (string kind in BulletImpacts)
 				Resources.RegisterPrefab("Prefabs/BulletImpacts/" + kind + "Impact", BulletImpact);
 		}

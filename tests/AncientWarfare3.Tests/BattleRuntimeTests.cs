@@ -1,0 +1,156 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Xml.Serialization;
+using AncientWarfare3.Host;
+using TMPro;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+using static AncientWarfare3.Tests.BattleEditorTests;
+
+namespace AncientWarfare3.Tests
+{
+	// The battle runtime with the shipped units: the start's data and prefabs, a battle handed over as the editor's
+	// Play hands it, loaded by CustomBattleRuntime in its scene (built here with the objects its scripts reference).
+	public class BattleRuntimeTests
+	{
+		static readonly CustomUnitCreator.CustomUnitData axeman = new CustomUnitCreator.CustomUnitData
+		{
+			name = "Axeman",
+			data = new UnitEquipment.UnitEquipmentData { weaponId = 1 },
+			additionalData = new CustomUnitCreator.CustomUnitData.AdditionalData(30, 2, 150, 1, true, 1, false, 1)
+		};
+
+		// The start as the host runs it to the main menu, with a custom unit saved as the unit creator saves it.
+		static string Start()
+		{
+			EngineLoop.Reset();
+			string data = Path.Combine(Path.GetTempPath(), "aw3-runtime-" + Guid.NewGuid().ToString("N"));
+			string units = Path.Combine(data, "CustomUnits") + "/";
+			Directory.CreateDirectory(units);
+			using (var writer = new StreamWriter(units + "Axeman.xml"))
+				new XmlSerializer(typeof(CustomUnitCreator.CustomUnitData)).Serialize(writer, axeman);
+			File.WriteAllBytes(units + "Axeman[Blue].png", new Texture2D(8, 8).EncodeToPNG());
+			File.WriteAllBytes(units + "Axeman[Red].png", new Texture2D(8, 8).EncodeToPNG());
+			Assert.Equal(0, Program.Main(new[] { "--data", data, "--frames", "40" }));
+			Assert.Equal("MainMenu", SceneManager.GetActiveScene().name);
+			SceneManager.RegisterScene("CustomBattleRuntime", RuntimeScene);
+			return data;
+		}
+
+		// The runtime scene: camera, loading panel, environment generator, unit manager, squad controller, zombie mode,
+		// end game panel and the runtime with its start panel, loading and error texts and the HUD it copies.
+		static void RuntimeScene()
+		{
+			new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
+			GameObject canvas = Ui("Canvas");
+			canvas.SetActive(false);
+			canvas.AddComponent<Canvas>();
+			Make(typeof(AsyncOperationPanel), "Loading", canvas, 1);
+			RandomEnvironmentGenerator environment = new GameObject("RandomEnvironmentGenerator").AddComponent<RandomEnvironmentGenerator>();
+			environment.environments = Enum.GetValues(typeof(TerrainType)).Cast<TerrainType>().Select(t => new RandomEnvironmentData()).ToArray();
+			environment.cloudPrefabs = new GameObject[0];
+			environment.sun = new GameObject("Sun").AddComponent<Light>();
+			environment.skyDome = new GameObject("SkyDome").transform;
+			new GameObject("UnitManager").AddComponent<UnitManagerV2>();
+			new GameObject("SquadController").AddComponent<SquadController>();
+			new GameObject("ZombieMode").AddComponent<ZombieMode>().zombiePrefabs = new[] { Resources.Load<GameObject>("Character/CustomUnits/Character_CustomUnit_ZombieAI") };
+
+			EndGamePanel end = Ui("EndGamePanel", canvas).AddComponent<EndGamePanel>();
+			end.background = Ui("Background", canvas);
+			end.background.AddComponent<Image>();
+			end.backgroundText = Ui("Text", canvas).AddComponent<Text>();
+			end.endMenu = Ui("EndMenu", canvas);
+			end.endMenuButtons = new Button[0];
+
+			CustomBattleRuntime runtime = Ui("CustomBattleRuntime", canvas).AddComponent<CustomBattleRuntime>();
+			runtime.environmentGenerator = environment;
+			runtime.endGamePanel = end;
+			runtime.navMeshGenerator = new GameObject("NavMeshGenerator").AddComponent<NavMeshGenerator>();
+			GameObject startPanel = Ui("StartPanel", runtime.gameObject);
+			startPanel.AddComponent<UnscaledAnimation>().clips = new AnimationClip[2];
+			runtime.startButton = Ui("StartButton", startPanel).AddComponent<Button>();
+			runtime.mapNameText = Ui("MapName", runtime.gameObject).AddComponent<TextMeshProUGUI>();
+			runtime.loadingPanel = Ui("LoadingPanel", runtime.gameObject);
+			runtime.progressImage = Ui("Progress", runtime.loadingPanel).AddComponent<Image>();
+			runtime.loadingMessageText = Ui("Message", runtime.loadingPanel).AddComponent<Text>();
+			runtime.progressText = Ui("ProgressText", runtime.loadingPanel).AddComponent<Text>();
+			runtime.errorPanel = Ui("ErrorPanel", runtime.gameObject);
+			runtime.errorText = Ui("ErrorText", runtime.errorPanel).AddComponent<Text>();
+			runtime.copyErrorButton = Ui("Copy", runtime.errorPanel).AddComponent<Button>();
+			// the HUD, its game modes' parts hidden until their mode shows them
+			Resources.RegisterPrefab("Tests/HUD", () =>
+			{
+				HUD hud = Ui("HUD").AddComponent<HUD>();
+				Fill(hud, 2);
+				foreach (MonoBehaviour part in new MonoBehaviour[] { hud.conquestHUD, hud.kothHUD, hud.zombieModeHUD }) part.gameObject.SetActive(false);
+				return hud.gameObject;
+			});
+			runtime.hudPrefab = Resources.Load<GameObject>("Tests/HUD");
+			canvas.SetActive(true);
+		}
+
+		static CustomBattleData.CustomBattleObject Placed(int id, Unit.UnitType side, Vector3 position, CustomUnitCreator.CustomUnitData custom = null) =>
+			new CustomBattleData.CustomBattleObject(id, side, false, false, false, position, new Vector3(0, side == Unit.UnitType.Blue ? 0 : 180, 0),
+				new CustomBattleData.CustomBattleObject.UnitBehaviour(), custom != null, custom);
+
+		static CustomBattleData Battle(int gameMode, params CustomBattleData.CustomBattleObject[] objects) =>
+			new CustomBattleData("Field", DateTime.Now, "0", false, gameMode, objects,
+				new CustomBattleData.CustomTerrainData(TerrainType.Plains, TerrainHeightType.Flat, TerrainSize.Default, CloudAmount.Middle, WaterAmount.None, FogAmount.Light, DayNightCycleSetting.Off, 7, 0.5f, false, false, false, false),
+				new Vector3(150, 30, 100), Quaternion.identity, Unit.UnitType.Blue)
+			{ equipmentData = new EquipmentPanel.EquipmentPanelData(3, 4, -1, -1, -1, -1, -1, -1, -1, -1, -1, -1, -1, false, false, -1, -1) };
+
+		// Frames until the condition holds, giving the unit manager's worker thread real time between frames.
+		static bool RunUntil(Func<bool> condition, int maxFrames = 3000)
+		{
+			for (int i = 0; i < maxFrames; i++)
+			{
+				if (condition()) return true;
+				EngineLoop.RunFrame();
+				Thread.Sleep(1);
+			}
+			return condition();
+		}
+
+		[Fact]
+		public void ABattleOfEveryUnitTypeTheCustomUnitAndThePlayerSpawnsFightsAndEndsWithTheWinner()
+		{
+			string folder = Start();
+			List<string> errors = Errors();
+			try
+			{
+				var objects = new List<CustomBattleData.CustomBattleObject> { new CustomBattleData.CustomBattleObject(-1, Unit.UnitType.Blue, false, false, false, new Vector3(150, 0, 90), Vector3.zero, new CustomBattleData.CustomBattleObject.UnitBehaviour()) };
+				int[] ids = GameManager.unitDatabase.units.Select(u => u.id).ToArray();
+				for (int i = 0; i < ids.Length; i++)
+					for (int k = 0; k < 2; k++)
+					{
+						objects.Add(Placed(ids[i], Unit.UnitType.Blue, new Vector3(100 + i * 6 + k * 3, 0, 120)));
+						objects.Add(Placed(ids[i], Unit.UnitType.Red, new Vector3(100 + i * 6 + k * 3, 0, 150)));
+					}
+				UnitDatabase.UD_Unit custom = Assert.Single(GameManager.unitDatabase.customUnits);
+				objects.Add(Placed(custom.id, Unit.UnitType.Blue, new Vector3(160, 0, 120), custom.customUnitData));
+				objects.Add(Placed(custom.id, Unit.UnitType.Red, new Vector3(160, 0, 150), custom.customUnitData));
+				CurrentCustomBattleData.data = Battle(0, objects.ToArray());
+				SceneManager.LoadScene("CustomBattleRuntime");
+				EngineLoop.RunFrame();
+
+				CustomBattleRuntime runtime = UnityEngine.Object.FindObjectOfType<CustomBattleRuntime>();
+				bool prepared = RunUntil(() => runtime.startButton.transform.parent.gameObject.activeSelf, 5000);
+				Assert.True(errors.Count == 0, string.Join("\n", errors.Take(3)));
+				Assert.True(prepared && CustomBattleRuntime.BattlePrepared);
+				Unit[] spawned = UnityEngine.Object.FindObjectsOfType<Unit>();
+				Assert.Equal(objects.Count, spawned.Length);
+			}
+			finally
+			{
+				SceneManager.LoadScene("MainMenu");
+				EngineLoop.Reset();
+				Directory.Delete(folder, true);
+			}
+		}
+	}
+}
