@@ -67,7 +67,7 @@ namespace AncientWarfare3.Host
 		// target and its targeting entry for the unit manager, which counts it on its side.
 		static GameObject Player()
 		{
-			GameObject go = Character("CharacterPrefab");
+			GameObject go = Character("CharacterPrefab", true);
 			go.GetComponent<Unit>().isPlayer = true;
 			go.GetComponent<CharacterHelpComponent>().isPlayer = true;
 			go.AddComponent<CharacterController>();
@@ -87,8 +87,9 @@ namespace AncientWarfare3.Host
 
 		// The character body: the unit with its movement collider, animator, health, helpers and equipment; the armature
 		// (Middle with the head and both arms down to the hands' ends, the legs) and the chest and head as body parts;
-		// one combined renderer for the body.
-		internal static GameObject Character(string name)
+		// one combined renderer for the body. The computer's units carry the equipment the armorizer gives them; the
+		// player's comes from its equipment panel.
+		internal static GameObject Character(string name, bool player = false)
 		{
 			GameObject go = new GameObject(name);
 			go.AddComponent<Unit>();
@@ -127,7 +128,8 @@ namespace AncientWarfare3.Host
 			bones.rightArm = rightArm;
 			bones.leftLeg = leftLeg;
 			bones.rightLeg = rightLeg;
-			go.AddComponent<UnitEquipment>().data = new UnitEquipment.UnitEquipmentData();
+			if (!player)
+				go.AddComponent<UnitEquipment>().data = new UnitEquipment.UnitEquipmentData();
 			return go;
 		}
 
@@ -156,7 +158,9 @@ namespace AncientWarfare3.Host
 			GameObject go = new GameObject("ThrowingAxe");
 			go.AddComponent<Rigidbody>();
 			go.AddComponent<BoxCollider>();
-			go.AddComponent<Projectile>().damage = 40;
+			Projectile axe = go.AddComponent<Projectile>();
+			axe.damage = 40;
+			axe.bodyImpactEffects = axe.defaultImpactEffects = axe.metalImpactEffects = axe.shieldImpactEffects = axe.softArmorImpactEffects = new AudioEffectCollection { effects = new AudioClip[1] };
 			return go;
 		}
 	}

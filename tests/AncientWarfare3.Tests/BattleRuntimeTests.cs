@@ -39,6 +39,9 @@ namespace AncientWarfare3.Tests
 			Assert.Equal(0, Program.Main(new[] { "--data", data, "--frames", "40" }));
 			Assert.Equal("MainMenu", SceneManager.GetActiveScene().name);
 			SceneManager.RegisterScene("CustomBattleRuntime", RuntimeScene);
+			// a battle of the editor's, no campaign level
+			CurrentCustomBattleData.currentCampaign = null;
+			CurrentCustomBattleData.currentCampaignSave = null;
 			return data;
 		}
 
@@ -60,7 +63,9 @@ namespace AncientWarfare3.Tests
 			new GameObject("SquadController").AddComponent<SquadController>();
 			new GameObject("ZombieMode").AddComponent<ZombieMode>().zombiePrefabs = new[] { Resources.Load<GameObject>("Character/CustomUnits/Character_CustomUnit_ZombieAI") };
 
-			EndGamePanel end = Ui("EndGamePanel", canvas).AddComponent<EndGamePanel>();
+			GameObject endCanvas = Ui("EndGamePanel", canvas);
+			endCanvas.AddComponent<Canvas>();
+			EndGamePanel end = endCanvas.AddComponent<EndGamePanel>();
 			end.background = Ui("Background", canvas);
 			end.background.AddComponent<Image>();
 			end.backgroundText = Ui("Text", canvas).AddComponent<Text>();
@@ -102,7 +107,8 @@ namespace AncientWarfare3.Tests
 			new CustomBattleData("Field", DateTime.Now, "0", false, gameMode, objects,
 				new CustomBattleData.CustomTerrainData(TerrainType.Plains, TerrainHeightType.Flat, TerrainSize.Default, CloudAmount.Middle, WaterAmount.None, FogAmount.Light, DayNightCycleSetting.Off, 7, 0.5f, false, false, false, false),
 				new Vector3(150, 30, 100), Quaternion.identity, Unit.UnitType.Blue)
-			{ equipmentData = new EquipmentPanel.EquipmentPanelData(3, 4, -1, -1, -1, -1, -1, -1, -1, -1, -1, -1, -1, false, false, -1, -1) };
+			{ equipmentData = new EquipmentPanel.EquipmentPanelData(3, 4, -1, -1, -1, -1, -1, -1, -1, -1, -1, -1, -1, false, false, -1, -1,
+				new global::Tuple<int, int, int, int, int, int>(), new global::Tuple<int, int, int, int, int, int>()) };
 
 		// Frames until the condition holds, giving the unit manager's worker thread real time between frames.
 		static bool RunUntil(Func<bool> condition, int maxFrames = 3000)
@@ -114,6 +120,18 @@ namespace AncientWarfare3.Tests
 				Thread.Sleep(1);
 			}
 			return condition();
+		}
+
+		// A thrown axe hitting the unit's body part, as the physics engine hands the projectile its collision.
+		static void Throw(GameObject unit, string bodyPart)
+		{
+			Collider other = UnitArmorizer.GetBone(unit, bodyPart).GetComponent<Collider>();
+			object contact = new ContactPoint();
+			contact.GetType().GetProperty("otherCollider").SetValue(contact, other);
+			Collision collision = (Collision)Activator.CreateInstance(typeof(Collision), true);
+			collision.GetType().GetProperty("collider").SetValue(collision, other);
+			collision.GetType().GetProperty("contacts").SetValue(collision, new[] { (ContactPoint)contact });
+			UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Equipment/ThrowingAxe")).SendMessage("OnCollisionEnter", collision);
 		}
 
 		[Fact]
@@ -142,8 +160,44 @@ namespace AncientWarfare3.Tests
 				bool prepared = RunUntil(() => runtime.startButton.transform.parent.gameObject.activeSelf, 5000);
 				Assert.True(errors.Count == 0, string.Join("\n", errors.Take(3)));
 				Assert.True(prepared && CustomBattleRuntime.BattlePrepared);
+				EngineLoop.Run(2);
+				Assert.False(runtime.errorPanel.activeSelf, runtime.errorText.text);
+				// Every one at its place, of its side, with its weapon (and the swordsman's shield) in hand
 				Unit[] spawned = UnityEngine.Object.FindObjectsOfType<Unit>();
 				Assert.Equal(objects.Count, spawned.Length);
+				foreach (CustomBattleData.CustomBattleObject placed in objects)
+				{
+					Unit unit = Assert.Single(spawned, u => u.transform.position == (Vector3)placed.pos);
+					Assert.Equal(placed.type, unit.unitType);
+					int weaponId = placed.id == -1 ? 3 : placed.isCustomUnit ? 1 : GameManager.unitDatabase.GetUnit(placed.id).equipmentData.weaponId;
+					string weapon = GameManager.equipmentDatabase.GetEquipment(weaponId)?.prefab.name;
+					string[] held = UnitArmorizer.GetBone(unit.gameObject, "RightHand_end").Cast<Transform>().Select(t => t.name).ToArray();
+					Assert.True(weapon == null || held.Contains(weapon + "(Clone)"), unit.name + " holds no " + weapon);
+				}
+				Assert.NotNull(UnitArmorizer.GetBone(spawned.First(u => u.name.StartsWith("Swordsman")).gameObject, "LeftHand_end").GetComponentInChildren<Shield>());
+				Unit player = Assert.Single(spawned, u => u.isPlayer);
+				Assert.Equal(300f, player.GetComponent<HealthComponent>().Health);
+
+				// Started: each AI takes a target of the other side, the healers (wounded, side by side) a wounded one of their
+				// own; they close in or fire
+				runtime.startButton.onClick.Invoke();
+				AI[] ais = UnityEngine.Object.FindObjectsOfType<AI>();
+				Assert.Equal(objects.Count - 1, ais.Length);
+				var start = ais.ToDictionary(ai => ai, ai => ai.transform.position);
+				Assert.True(RunUntil(() => ais.All(ai => ai is Healer_AI || ai.Target != null && ai.Target.unitType != ai.Unit.unitType)));
+				Assert.True(RunUntil(() => ais.All(ai => ai is Healer_AI || Vector3.Distance(start[ai], ai.transform.position) > 1f
+					|| ai.GetComponent<CharacterHelpComponent>().currentModernWeapon?.MagazineContent < ai.GetComponent<CharacterHelpComponent>().currentModernWeapon?.magazineCapacity)));
+				foreach (Healer_AI healer in ais.OfType<Healer_AI>())
+					Throw(healer.gameObject, "Middle");
+				var healing = new HashSet<AI>();
+				Assert.True(RunUntil(() => ais.All(ai => !(ai is Healer_AI) || healing.Contains(ai) || ai.Target != null && ai.Target.unitType == ai.Unit.unitType && healing.Add(ai))));
+
+				// Red falls to thrown axes, hits on the head as the physics engine delivers them: Blue wins
+				while (UnityEngine.Object.FindObjectsOfType<Unit>().FirstOrDefault(u => u.unitType == Unit.UnitType.Red && u.GetComponent<HealthComponent>().Health > 0) is Unit red)
+					Throw(red.gameObject, "Head_end");
+				Assert.True(RunUntil(() => EndGamePanel.Instance.Ended));
+				Assert.Equal("Blue Victory!", runtime.endGamePanel.backgroundText.text);
+				Assert.True(errors.Count == 0, string.Join("\n", errors.Take(3)));
 			}
 			finally
 			{
