@@ -29,6 +29,7 @@ namespace AncientWarfare3.Host
 			Custom("ZombieAI_Feral", Zombie);
 			Resources.RegisterPrefab("Character/CustomUnits/Character_CustomUnit_ForIconGeneration", () => Character("Character_CustomUnit_ForIconGeneration"));
 			Resources.RegisterPrefab("Character/CharacterPrefab", Player);
+			Resources.RegisterPrefab("Character/Zombie", () => { GameObject go = Character("Zombie"); Zombie(go); return go; });
 
 			Resources.RegisterPrefab("Equipment/FlagBearerFlag", Banner);
 			Resources.RegisterPrefab("Equipment/ThrowingAxe", ThrowingAxe);
@@ -43,13 +44,16 @@ namespace AncientWarfare3.Host
 				GameObject go = Character("Character_CustomUnit_" + kind);
 				go.AddComponent<CustomUnit>();
 				ai(go);
-				go.GetComponent<AI>().priorityQueue = Resources.Load<PriorityQueue>("CustomAssets/PriorityQueues/" + (go.GetComponent<Zombie_AI>() != null ? "DefaultZombie" : "Infantry") + "_PriorityQueue");
+				AI unit = go.GetComponent<AI>();
+				if (unit.priorityQueue == null)
+					unit.priorityQueue = Resources.Load<PriorityQueue>("CustomAssets/PriorityQueues/Infantry_PriorityQueue");
 				return go;
 			});
 
 		static void Skeleton(GameObject go) => JsonUtility.FromJsonOverwrite("{\"isSkeleton\":true}", go.GetComponent<Unit>());
 
-		// A zombie: of no faction, biting with its mouth when it holds no weapon.
+		// A zombie: of no faction, biting with its mouth when it holds no weapon. Character/Zombie is the one the zombie
+		// survival scene's ZombieMode spawns.
 		static void Zombie(GameObject go)
 		{
 			go.GetComponent<Unit>().unitType = Unit.UnitType.None;
@@ -61,6 +65,7 @@ namespace AncientWarfare3.Host
 			ai.biteWeapon = mouth.AddComponent<ZombieBiteWeapon>();
 			ai.biteWeapon.damage = 25;
 			ai.attackDistance = 2;
+			ai.priorityQueue = Resources.Load<PriorityQueue>("CustomAssets/PriorityQueues/DefaultZombie_PriorityQueue");
 		}
 
 		// The player: the character with the movement controller, the rest places of its carried weapons, the camera's

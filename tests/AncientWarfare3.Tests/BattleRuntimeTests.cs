@@ -61,7 +61,7 @@ namespace AncientWarfare3.Tests
 			environment.skyDome = new GameObject("SkyDome").transform;
 			new GameObject("UnitManager").AddComponent<UnitManagerV2>();
 			new GameObject("SquadController").AddComponent<SquadController>();
-			new GameObject("ZombieMode").AddComponent<ZombieMode>().zombiePrefabs = new[] { Resources.Load<GameObject>("Character/CustomUnits/Character_CustomUnit_ZombieAI") };
+			new GameObject("ZombieMode").AddComponent<ZombieMode>().zombiePrefabs = new[] { Resources.Load<GameObject>("Character/Zombie") };
 
 			GameObject endCanvas = Ui("EndGamePanel", canvas);
 			endCanvas.AddComponent<Canvas>();
@@ -110,6 +110,22 @@ namespace AncientWarfare3.Tests
 			{ equipmentData = new EquipmentPanel.EquipmentPanelData(3, 4, -1, -1, -1, -1, -1, -1, -1, -1, -1, -1, -1, false, false, -1, -1,
 				new global::Tuple<int, int, int, int, int, int>(), new global::Tuple<int, int, int, int, int, int>()) };
 
+		// The editor's Play: the battle in CurrentCustomBattleData, the runtime scene loaded; frames until the runtime
+		// shows its start button, without errors.
+		static CustomBattleRuntime Load(CustomBattleData battle, List<string> errors)
+		{
+			CurrentCustomBattleData.data = battle;
+			SceneManager.LoadScene("CustomBattleRuntime");
+			EngineLoop.RunFrame();
+			CustomBattleRuntime runtime = UnityEngine.Object.FindObjectOfType<CustomBattleRuntime>();
+			bool prepared = RunUntil(() => runtime.startButton.transform.parent.gameObject.activeSelf, 5000);
+			Assert.True(errors.Count == 0, string.Join("\n", errors.Take(3)));
+			Assert.True(prepared && CustomBattleRuntime.BattlePrepared);
+			EngineLoop.Run(2);
+			Assert.False(runtime.errorPanel.activeSelf, runtime.errorText.text);
+			return runtime;
+		}
+
 		// Frames until the condition holds, giving the unit manager's worker thread real time between frames.
 		static bool RunUntil(Func<bool> condition, int maxFrames = 3000)
 		{
@@ -134,6 +150,13 @@ namespace AncientWarfare3.Tests
 			UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Equipment/ThrowingAxe")).SendMessage("OnCollisionEnter", collision);
 		}
 
+		static void Stop(string folder)
+		{
+			SceneManager.LoadScene("MainMenu");
+			EngineLoop.Reset();
+			Directory.Delete(folder, true);
+		}
+
 		[Fact]
 		public void ABattleOfEveryUnitTypeTheCustomUnitAndThePlayerSpawnsFightsAndEndsWithTheWinner()
 		{
@@ -141,7 +164,7 @@ namespace AncientWarfare3.Tests
 			List<string> errors = Errors();
 			try
 			{
-				var objects = new List<CustomBattleData.CustomBattleObject> { new CustomBattleData.CustomBattleObject(-1, Unit.UnitType.Blue, false, false, false, new Vector3(150, 0, 90), Vector3.zero, new CustomBattleData.CustomBattleObject.UnitBehaviour()) };
+				var objects = new List<CustomBattleData.CustomBattleObject> { Placed(-1, Unit.UnitType.Blue, new Vector3(150, 0, 90)) };
 				int[] ids = GameManager.unitDatabase.units.Select(u => u.id).ToArray();
 				for (int i = 0; i < ids.Length; i++)
 					for (int k = 0; k < 2; k++)
@@ -152,16 +175,8 @@ namespace AncientWarfare3.Tests
 				UnitDatabase.UD_Unit custom = Assert.Single(GameManager.unitDatabase.customUnits);
 				objects.Add(Placed(custom.id, Unit.UnitType.Blue, new Vector3(160, 0, 120), custom.customUnitData));
 				objects.Add(Placed(custom.id, Unit.UnitType.Red, new Vector3(160, 0, 150), custom.customUnitData));
-				CurrentCustomBattleData.data = Battle(0, objects.ToArray());
-				SceneManager.LoadScene("CustomBattleRuntime");
-				EngineLoop.RunFrame();
+				CustomBattleRuntime runtime = Load(Battle(0, objects.ToArray()), errors);
 
-				CustomBattleRuntime runtime = UnityEngine.Object.FindObjectOfType<CustomBattleRuntime>();
-				bool prepared = RunUntil(() => runtime.startButton.transform.parent.gameObject.activeSelf, 5000);
-				Assert.True(errors.Count == 0, string.Join("\n", errors.Take(3)));
-				Assert.True(prepared && CustomBattleRuntime.BattlePrepared);
-				EngineLoop.Run(2);
-				Assert.False(runtime.errorPanel.activeSelf, runtime.errorText.text);
 				// Every one at its place, of its side, with its weapon (and the swordsman's shield) in hand
 				Unit[] spawned = UnityEngine.Object.FindObjectsOfType<Unit>();
 				Assert.Equal(objects.Count, spawned.Length);
@@ -201,9 +216,29 @@ namespace AncientWarfare3.Tests
 			}
 			finally
 			{
-				SceneManager.LoadScene("MainMenu");
-				EngineLoop.Reset();
-				Directory.Delete(folder, true);
+				Stop(folder);
+			}
+		}
+
+		// Zombie survival ends with "Game Over!" once neither blue nor red units are left: the player counts as blue.
+		[Fact]
+		public void InZombieSurvivalThePlayerCountsAsABlueUnit()
+		{
+			string folder = Start();
+			List<string> errors = Errors();
+			try
+			{
+				CustomBattleRuntime runtime = Load(Battle(4, Placed(-1, Unit.UnitType.Blue, new Vector3(150, 0, 150))), errors);
+				runtime.startButton.onClick.Invoke();
+				Assert.True(RunUntil(() => UnitManagerV2.Instance.NoneAmount >= 10));
+				EngineLoop.Run(30);
+				Assert.Equal((1, 0), (UnitManagerV2.Instance.BlueAmount, UnitManagerV2.Instance.RedAmount));
+				Assert.False(runtime.endGamePanel.Ended, runtime.endGamePanel.backgroundText.text);
+				Assert.True(errors.Count == 0, string.Join("\n", errors.Take(3)));
+			}
+			finally
+			{
+				Stop(folder);
 			}
 		}
 	}
