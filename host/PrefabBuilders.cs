@@ -15,6 +15,7 @@ namespace AncientWarfare3.Host
 			Resources.RegisterPrefab("Prefabs/DebugConsole", DebugConsole);
 			foreach (string kind in BulletImpacts)
 				Resources.RegisterPrefab("Prefabs/BulletImpacts/" + kind + "Impact", BulletImpact);
+			ObjectPrefabs.Register();
 		}
 
 		// The pause menu: its panel (closed), the button it copies for each entry, and where the copies go.

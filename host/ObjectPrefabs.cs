@@ -1,0 +1,239 @@
+using TMPro;
+using UnityEngine;
+
+namespace AncientWarfare3.Host
+{
+	// The battle objects' prefabs: the object database's buildings, fortifications, siege weapon, props and other objects,
+	// the environment database's tree, rock and bush, the game-mode objects the editor and the runtime load by path and the
+	// effects ResourceReferences names. Each is made of the game's components with the fields their scripts read.
+	public static class ObjectPrefabs
+	{
+		public static void Register()
+		{
+			Resources.RegisterPrefab("Prefabs/Flag", Flag);
+			Resources.RegisterPrefab("Prefabs/HomeFlag_Blue", () => Marker("HomeFlag_Blue"));
+			Resources.RegisterPrefab("Prefabs/HomeFlag_Red", () => Marker("HomeFlag_Red"));
+			Resources.RegisterPrefab("Prefabs/TargetMarker", () => Marker("TargetMarker"));
+			Resources.RegisterPrefab("Prefabs/EvacZone", () => Marker("EvacZone"));
+			Resources.RegisterPrefab("Prefabs/SpawnArea_Blue", () => Marker("SpawnArea_Blue"));
+			Resources.RegisterPrefab("Prefabs/SpawnArea_Red", () => Marker("SpawnArea_Red"));
+			Resources.RegisterPrefab("Prefabs/HostageUnit", HostageUnit);
+			Resources.RegisterPrefab("Prefabs/PlaneTargetTutorialMarker", PlaneTargetTutorialMarker);
+			Resources.RegisterPrefab("Prefabs/ParticleSystems/UnitFire", () => Particles("UnitFire"));
+			Resources.RegisterPrefab("Prefabs/ParticleSystems/Blood", () => Particles("Blood"));
+			Resources.RegisterPrefab("Prefabs/ParticleSystems/MaterialMeltingGunEffect", () => Particles("MaterialMeltingGunEffect"));
+
+			Resources.RegisterPrefab("Objects/Barracks", Barracks);
+			Resources.RegisterPrefab("Objects/Watchtower", () => Tower("Watchtower").gameObject);
+			Resources.RegisterPrefab("Objects/CastleGate", CastleGate);
+			Resources.RegisterPrefab("Objects/Catapult", Catapult);
+			Resources.RegisterPrefab("Objects/CatapultProjectile", CatapultProjectile);
+			Resources.RegisterPrefab("Objects/Sign", Sign);
+			Resources.RegisterPrefab("Objects/Tent", Tent);
+			Resources.RegisterPrefab("Objects/UnitSpawner", UnitSpawner);
+			Resources.RegisterPrefab("Objects/ShieldField", ShieldField);
+			Resources.RegisterPrefab("Objects/ShieldFieldDome", ShieldFieldDome);
+			foreach (var type in new[] { EnvironmentDatabase.ED_Object.EnvironmentObjectType.Tree, EnvironmentDatabase.ED_Object.EnvironmentObjectType.Rock, EnvironmentDatabase.ED_Object.EnvironmentObjectType.Bush })
+				Resources.RegisterPrefab("Environment/" + type, () => Environment(type));
+			VehiclePrefabs.Register();
+		}
+
+		// An object with a mesh: its renderer and filter on the root.
+		internal static GameObject Mesh(string name)
+		{
+			GameObject go = new GameObject(name);
+			go.AddComponent<MeshFilter>().sharedMesh = new Mesh();
+			go.AddComponent<MeshRenderer>();
+			return go;
+		}
+
+		internal static Transform Child(string name, Transform parent, Vector3 local)
+		{
+			Transform child = new GameObject(name).transform;
+			child.SetParent(parent, false);
+			child.localPosition = local;
+			return child;
+		}
+
+		static GameObject Marker(string name)
+		{
+			return Mesh(name);
+		}
+
+		static GameObject Particles(string name)
+		{
+			GameObject go = new GameObject(name);
+			go.AddComponent<ParticleSystem>();
+			return go;
+		}
+
+		// The capture flag: its cloth's renderer takes the owner's material.
+		static GameObject Flag()
+		{
+			GameObject go = new GameObject("Flag");
+			Flag flag = go.AddComponent<Flag>();
+			flag.flagRenderer = Child("Cloth", go.transform, new Vector3(0, 4, 0)).gameObject.AddComponent<MeshRenderer>();
+			flag.blueMaterial = Resources.Load<Material>("Materials/Flag_Blue");
+			flag.redMaterial = Resources.Load<Material>("Materials/Flag_Red");
+			flag.noneMaterial = Resources.Load<Material>("Materials/Flag_None");
+			flag.SetMaterial(flag.owner);
+			return go;
+		}
+
+		// The hostage: a passive unit with the equipment its type dresses it in.
+		static GameObject HostageUnit()
+		{
+			GameObject go = new GameObject("HostageUnit");
+			go.AddComponent<Unit>().unitType = Unit.UnitType.Blue;
+			go.AddComponent<Animator>();
+			go.AddComponent<CapsuleCollider>();
+			go.AddComponent<HealthComponent>();
+			go.AddComponent<UnitEquipment>();
+			go.AddComponent<Hostage>();
+			return go;
+		}
+
+		static GameObject PlaneTargetTutorialMarker()
+		{
+			GameObject go = Mesh("PlaneTargetTutorialMarker");
+			go.AddComponent<SphereCollider>().isTrigger = true;
+			go.AddComponent<PlaneTargetTutorialMarker>();
+			return go;
+		}
+
+		// A building of the generic building system (fences, walls, fields): the nodes neighbours snap to.
+		static GameObject Barracks()
+		{
+			GameObject go = Mesh("Barracks");
+			go.AddComponent<BoxCollider>();
+			GenericBuildingSystemObject building = go.AddComponent<GenericBuildingSystemObject>();
+			building.type = GenericBuildingSystem.ObjectType.StoneWall;
+			building.placementNodes = new[]
+			{
+				new GenericBuildingSystemObject.PlacementNode { node = Child("NodeLeft", go.transform, new Vector3(-3, 0, 0)) },
+				new GenericBuildingSystemObject.PlacementNode { node = Child("NodeRight", go.transform, new Vector3(3, 0, 0)) },
+			};
+			return go;
+		}
+
+		// A tower: one part, the platform units stand on and the point enemies attack.
+		static Tower Tower(string name)
+		{
+			GameObject go = new GameObject(name);
+			go.AddComponent<HealthComponent>();
+			Tower tower = go.AddComponent<Tower>();
+			GameObject part = Mesh("Part");
+			part.transform.SetParent(go.transform, false);
+			tower.parts = new[] { part };
+			BoxCollider platform = Child("Platform", go.transform, new Vector3(0, 8, 0)).gameObject.AddComponent<BoxCollider>();
+			platform.size = new Vector3(4, 0.2f, 4);
+			tower.placementColliders = new Collider[] { platform };
+			tower.placementCollidersHeight = new[] { 8f };
+			tower.attackPoints = new[] { Child("AttackPoint", go.transform, new Vector3(0, 1, 0)) };
+			return tower;
+		}
+
+		// A castle gate: the wall (a tower) holding the gate (a tower of its own, released at the battle's start).
+		static GameObject CastleGate()
+		{
+			Tower wall = Tower("CastleGate");
+			Tower gate = Tower("Gate");
+			gate.transform.SetParent(wall.transform, false);
+			wall.gameObject.AddComponent<CastleGate>().gate = gate;
+			return wall.gameObject;
+		}
+
+		// A catapult: the arm that throws and the stone it reloads.
+		static GameObject Catapult()
+		{
+			GameObject go = Mesh("Catapult");
+			go.AddComponent<BoxCollider>();
+			go.AddComponent<HealthComponent>();
+			Catapult catapult = go.AddComponent<Catapult>();
+			catapult.unitSpawnPos = Child("ControlUnit", go.transform, new Vector3(0, 0, -2));
+			catapult.unitRotationTransform = go.transform;
+			catapult.mechanics = Child("Arm", go.transform, new Vector3(0, 1, 0));
+			catapult.mechanics.gameObject.AddComponent<Animation>();
+			catapult.projectileSpawnPoint = Child("Bucket", catapult.mechanics, new Vector3(0, 1, -2));
+			catapult.projectile = Resources.Load<GameObject>("Objects/CatapultProjectile");
+			catapult.mainCollider = go.GetComponent<BoxCollider>();
+			return go;
+		}
+
+		static GameObject CatapultProjectile()
+		{
+			GameObject go = Mesh("CatapultProjectile");
+			go.AddComponent<Rigidbody>();
+			go.AddComponent<SphereCollider>();
+			go.AddComponent<CatapultProjectile>();
+			return go;
+		}
+
+		// A sign whose text the editor sets.
+		static GameObject Sign()
+		{
+			GameObject go = Mesh("Sign");
+			go.AddComponent<TextSign>().text = Child("Text", go.transform, new Vector3(0, 1.5f, 0.1f)).gameObject.AddComponent<TextMeshPro>();
+			return go;
+		}
+
+		// A tent whose cloth takes the colour picked in the editor.
+		static GameObject Tent()
+		{
+			GameObject go = Mesh("Tent");
+			Renderer renderer = go.GetComponent<MeshRenderer>();
+			renderer.sharedMaterials = new Material[] { null };
+			ColorAdjustableObject colors = go.AddComponent<ColorAdjustableObject>();
+			string[] names = { "White", "Red", "Blue", "Green" };
+			colors.colors = new ColorAdjustableObject.ColorEntry[names.Length];
+			for (int i = 0; i < names.Length; i++)
+				colors.colors[i] = new ColorAdjustableObject.ColorEntry
+				{
+					displayName = names[i],
+					material = Resources.Load<Material>("Materials/Tent_" + names[i]),
+					renderer = new[] { new ColorAdjustableObject.ColorEntry.RendererSettings { renderer = renderer, materialIndex = 0 } },
+				};
+			colors.AdjustColor(0);
+			return go;
+		}
+
+		// A building that sends the units of its queue into the battle.
+		static GameObject UnitSpawner()
+		{
+			GameObject go = Mesh("UnitSpawner");
+			go.AddComponent<BoxCollider>();
+			go.AddComponent<HealthComponent>();
+			go.AddComponent<UnitSpawner>();
+			return go;
+		}
+
+		// A shield generator: it raises its dome where it stands.
+		static GameObject ShieldField()
+		{
+			GameObject go = Mesh("ShieldField");
+			ShieldField_Grenade field = go.AddComponent<ShieldField_Grenade>();
+			field.shieldPrefab = Resources.Load<GameObject>("Objects/ShieldFieldDome");
+			field.isShieldField = true;
+			field.health = 500f;
+			return go;
+		}
+
+		static GameObject ShieldFieldDome()
+		{
+			GameObject go = Mesh("ShieldFieldDome");
+			go.transform.localScale = Vector3.one * 100f;
+			go.AddComponent<SphereCollider>();
+			go.AddComponent<FXV.FXVShield>();
+			return go;
+		}
+
+		// A tree, rock or bush of the environment database.
+		static GameObject Environment(EnvironmentDatabase.ED_Object.EnvironmentObjectType type)
+		{
+			GameObject go = Mesh(type.ToString());
+			go.AddComponent<CapsuleCollider>();
+			go.AddComponent<EnvironmentObject>().type = type;
+			return go;
+		}
+	}
+}

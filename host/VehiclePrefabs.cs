@@ -1,0 +1,204 @@
+using AncientWarfare3.AW3Aero;
+using AncientWarfare3.ShipMovement;
+using UnityEngine;
+
+namespace AncientWarfare3.Host
+{
+	// The object database's vehicles, aircraft and ship, and the aircraft the airdrop and the air strike load by path,
+	// made of the game's components with the fields their scripts read.
+	public static class VehiclePrefabs
+	{
+		public static void Register()
+		{
+			Resources.RegisterPrefab("Objects/Jeep", () => GroundVehicle("Jeep").gameObject);
+			Resources.RegisterPrefab("Objects/Truck", Truck);
+			Resources.RegisterPrefab("Objects/Helicopter", Helicopter);
+			Resources.RegisterPrefab("Objects/Fighter", Fighter);
+			Resources.RegisterPrefab("Objects/TransportPlane", TransportPlane);
+			Resources.RegisterPrefab("Objects/Galleon", Galleon);
+			Resources.RegisterPrefab("Objects/ShipGunner", ShipGunner);
+			Resources.RegisterPrefab("Objects/CannonBall", () => { GameObject go = ObjectPrefabs.Mesh("CannonBall"); go.AddComponent<Rigidbody>(); return go; });
+			Resources.RegisterPrefab("Prefabs/AC-130", AC130);
+			Resources.RegisterPrefab("Prefabs/Jet", Jet);
+			Resources.RegisterPrefab("Prefabs/AirdropPackage", AirdropPackage);
+			Resources.RegisterPrefab("Prefabs/Parachute", Parachute);
+		}
+
+		static Transform Child(string name, Transform parent, Vector3 local) => ObjectPrefabs.Child(name, parent, local);
+
+		// A wheeled vehicle with no crew: its one axis of wheels, engine sound, and the body whose colour scheme the editor sets.
+		static Vehicle GroundVehicle(string name)
+		{
+			GameObject go = ObjectPrefabs.Mesh(name);
+			go.AddComponent<Unit>().unitType = Unit.UnitType.Blue;
+			go.AddComponent<Rigidbody>();
+			go.AddComponent<BoxCollider>();
+			go.AddComponent<HealthComponent>();
+			go.AddComponent<AudioSource>();
+			VehicleController controller = go.AddComponent<VehicleController>();
+			controller.axis = new[] { new VehicleController.Axis { isRotationAxis = true, isEngineAxis = true, leftWheel = Wheel("WheelLeft", go.transform, -1), rightWheel = Wheel("WheelRight", go.transform, 1) } };
+			go.AddComponent<ColorChangeableVehicle>().renderers = new Renderer[] { go.GetComponent<MeshRenderer>() };
+			return go.AddComponent<Vehicle>();
+		}
+
+		static VehicleController.WheelData Wheel(string name, Transform parent, float side)
+		{
+			Transform wheel = Child(name, parent, new Vector3(side, 0.4f, 1.5f));
+			return new VehicleController.WheelData { collider = wheel.gameObject.AddComponent<WheelCollider>(), transform = wheel };
+		}
+
+		// The transport: a ground vehicle with seats for its crew and the points at the back where they get off.
+		static GameObject Truck()
+		{
+			Vehicle truck = GroundVehicle("Truck");
+			TransportVehicleComponent transport = truck.gameObject.AddComponent<TransportVehicleComponent>();
+			transport.unitPlacementPoints = new[] { Child("Seat1", truck.transform, new Vector3(-0.5f, 1, -1)), Child("Seat2", truck.transform, new Vector3(0.5f, 1, -1)) };
+			transport.extractionPoints = new[] { Child("Exit", truck.transform, new Vector3(0, 0, -4)) };
+			return truck.gameObject;
+		}
+
+		// An aircraft's body: unit, health and rigidbody.
+		static GameObject Aircraft(string name, Vector3 position)
+		{
+			GameObject go = ObjectPrefabs.Mesh(name);
+			go.transform.position = position;
+			go.AddComponent<Unit>().unitType = Unit.UnitType.Blue;
+			go.AddComponent<Rigidbody>();
+			go.AddComponent<BoxCollider>();
+			go.AddComponent<HealthComponent>();
+			return go;
+		}
+
+		// A helicopter flying the waypoints the editor gives it; its rotor turns.
+		static GameObject Helicopter()
+		{
+			GameObject go = Aircraft("Helicopter", Vector3.zero);
+			go.AddComponent<HelicopterController>();
+			Helicopter helicopter = go.AddComponent<Helicopter>();
+			helicopter.rotorData = new[] { new Helicopter.RotorData { t = Child("Rotor", go.transform, new Vector3(0, 2, 0)), axis = Vector3.up, speed = 720f } };
+			return go;
+		}
+
+		// A war plane: its propeller, controller and AI control that fly it towards its target.
+		static GameObject Fighter()
+		{
+			GameObject go = Aircraft("Fighter", new Vector3(0, 35, 0));
+			go.AddComponent<WarPlaneController>();
+			go.AddComponent<WarPlaneAIControl>();
+			WarPlane plane = go.AddComponent<WarPlane>();
+			plane.requiredUnitIndex = -1;
+			plane.rotors = new[] { Child("Propeller", go.transform, new Vector3(0, 0, 3)).gameObject.AddComponent<PlaneRotor>() };
+			return go;
+		}
+
+		// The drop plane: flies to its drop position, opens its hatch and drops its passengers with parachutes.
+		static GameObject TransportPlane()
+		{
+			GameObject go = Aircraft("TransportPlane", new Vector3(0, 80, 0));
+			go.AddComponent<DropPlaneController>();
+			DropPlane plane = go.AddComponent<DropPlane>();
+			plane.setControllerTargetInUpdate = false;
+			plane.localUnitSpawnPoints = new[] { new Vector3(-1, 0, 0), new Vector3(1, 0, 0), new Vector3(-1, 0, 2), new Vector3(1, 0, 2) };
+			plane.localUnitSpawnRotations = new Vector3[4];
+			plane.hatch = Child("Hatch", go.transform, new Vector3(0, -1, -6));
+			plane.targetHatchRotation = new Vector3(60, 0, 0);
+			plane.hatchSpeed = 1f;
+			plane.hatchWidth = 2f;
+			plane.parachutePrefab = Resources.Load<GameObject>("Prefabs/Parachute");
+			return go;
+		}
+
+		// The ship: tagged "Ship", its deck's movement grid (3 x 7 nodes 2 m apart), the points its crew jumps off at and
+		// a cannon on each side with its gunner and ball.
+		static GameObject Galleon()
+		{
+			GameObject go = ObjectPrefabs.Mesh("Galleon");
+			go.tag = "Ship";
+			go.AddComponent<Unit>().unitType = Unit.UnitType.Blue;
+			MovementGrid deck = go.AddComponent<MovementGrid>();
+			deck.gridData = ScriptableObject.CreateInstance<MovementGridData>();
+			Node[] nodes = new Node[21];
+			for (int i = 0; i < nodes.Length; i++)
+			{
+				System.Collections.Generic.List<int> links = new System.Collections.Generic.List<int>();
+				foreach (int n in new[] { i - 3, i + 3, i % 3 > 0 ? i - 1 : -1, i % 3 < 2 ? i + 1 : -1 })
+					if (n >= 0 && n < nodes.Length) links.Add(n);
+				nodes[i] = new Node(i % 3 * 2f - 2f, 1f, i / 3 * 2f - 6f, true, links.ToArray());
+			}
+			deck.gridData.Nodes = nodes;
+			Ship ship = go.AddComponent<Ship>();
+			ship.jumpOffPoints = new ShipJumpOffPoint[2];
+			ship.cannons = new ShipCannon[2];
+			for (int i = 0; i < 2; i++)
+			{
+				Vector3 side = i == 0 ? Vector3.left : Vector3.right;
+				ShipJumpOffPoint point = Child("JumpOff", go.transform, side * 2f + Vector3.up).gameObject.AddComponent<ShipJumpOffPoint>();
+				point.selfTransform = point.transform;
+				point.transform.localRotation = Quaternion.LookRotation(side);
+				ship.jumpOffPoints[i] = point;
+
+				Transform at = Child((i == 0 ? "Left" : "Right") + "Cannon", go.transform, side * 2f + Vector3.up);
+				at.localRotation = Quaternion.LookRotation(side);
+				ShipCannon cannon = ship.cannons[i] = at.gameObject.AddComponent<ShipCannon>();
+				cannon.direction = i == 0 ? Ship.CannonDirection.Left : Ship.CannonDirection.Right;
+				cannon.bulletSpawnPoint = Child("Muzzle", at, Vector3.forward);
+				cannon.controlUnitSpawnPoint = Child("Gunner", at, -Vector3.forward);
+				cannon.controlUnitPrefab = Resources.Load<GameObject>("Objects/ShipGunner");
+				cannon.projectilePrefab = Resources.Load<GameObject>("Objects/CannonBall");
+				cannon.shotParticleSystem = at.gameObject.AddComponent<ParticleSystem>();
+				cannon.smokeParticleSystem = Child("Smoke", at, Vector3.zero).gameObject.AddComponent<ParticleSystem>();
+			}
+			return go;
+		}
+
+		// The gunner who stands at a ship's cannon.
+		static GameObject ShipGunner()
+		{
+			GameObject go = new GameObject("ShipGunner");
+			go.AddComponent<Unit>();
+			go.AddComponent<Rigidbody>();
+			go.AddComponent<ShipControlUnit>();
+			go.AddComponent<CharacterBodyParts>();
+			go.AddComponent<HealthComponent>();
+			return go;
+		}
+
+		// The airdrop's aircraft and the supply package it drops.
+		static GameObject AC130()
+		{
+			GameObject go = ObjectPrefabs.Mesh("AC-130");
+			go.AddComponent<AC130>().airdropPackagePrefab = Resources.Load<GameObject>("Prefabs/AirdropPackage");
+			return go;
+		}
+
+		// The air strike's jet: it flies over the target and drops its bombs (grenades) there.
+		static GameObject Jet()
+		{
+			GameObject go = ObjectPrefabs.Mesh("Jet");
+			Jet jet = go.AddComponent<Jet>();
+			jet.bombPrefab = Resources.Load<GameObject>("Equipment/Grenade");
+			jet.bombAmountRange = new Vector2(3, 6);
+			jet.speed = 120f;
+			jet.bombSpawnPoint = Child("BombBay", go.transform, new Vector3(0, -1, 0));
+			return go;
+		}
+
+		static GameObject AirdropPackage()
+		{
+			GameObject go = ObjectPrefabs.Mesh("AirdropPackage");
+			go.AddComponent<Rigidbody>();
+			go.AddComponent<BoxCollider>();
+			go.AddComponent<AirdropPackage>().parachute = Child("Parachute", go.transform, new Vector3(0, 3, 0)).gameObject;
+			go.GetComponent<AirdropPackage>().parachute.AddComponent<MeshRenderer>();
+			return go;
+		}
+
+		// The parachute a dropped unit or package glides down on (ResourceReferences.parachutePrefab, the drop plane's).
+		static GameObject Parachute()
+		{
+			GameObject go = ObjectPrefabs.Mesh("Parachute");
+			go.AddComponent<Parachute>();
+			return go;
+		}
+	}
+}
