@@ -88,6 +88,7 @@ namespace AncientWarfare3.Host
 			go.AddComponent<Animator>();
 			go.AddComponent<CapsuleCollider>();
 			go.AddComponent<HealthComponent>();
+			go.AddComponent<CharacterHelpComponent>();
 			go.AddComponent<UnitEquipment>();
 			go.AddComponent<Hostage>();
 			return go;

@@ -107,6 +107,12 @@ namespace AncientWarfare3.Tests
 			//the shared asset references (CustomAssets/ResourceReferences is not among the data files)
 			typeof(GameManager).GetField("resourceReferences", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, ScriptableObject.CreateInstance<ResourceReferences>());
 
+			return EditorScene();
+		}
+
+		// The editor's scene: its canvas with every panel it holds, the loading panel and a camera.
+		internal static CustomBattleEditor EditorScene()
+		{
 			new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
 			new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
 			GameObject canvas = Ui("Canvas", null);
