@@ -109,7 +109,7 @@ namespace AncientWarfare3.Host
 		}
 
 		// The ship: tagged "Ship", its deck's movement grid (3 x 7 nodes 2 m apart), the points its crew jumps off at and
-		// a cannon on each side with its gunner and ball.
+		// a cannon facing each way (front, left, right, back) with its gunner and ball.
 		static GameObject Galleon()
 		{
 			GameObject go = ObjectPrefabs.Mesh("Galleon");
@@ -128,7 +128,6 @@ namespace AncientWarfare3.Host
 			deck.gridData.Nodes = nodes;
 			Ship ship = go.AddComponent<Ship>();
 			ship.jumpOffPoints = new ShipJumpOffPoint[2];
-			ship.cannons = new ShipCannon[2];
 			for (int i = 0; i < 2; i++)
 			{
 				Vector3 side = i == 0 ? Vector3.left : Vector3.right;
@@ -136,11 +135,16 @@ namespace AncientWarfare3.Host
 				point.selfTransform = point.transform;
 				point.transform.localRotation = Quaternion.LookRotation(side);
 				ship.jumpOffPoints[i] = point;
-
-				Transform at = Child((i == 0 ? "Left" : "Right") + "Cannon", go.transform, side * 2f + Vector3.up);
-				at.localRotation = Quaternion.LookRotation(side);
+			}
+			Ship.CannonDirection[] directions = { Ship.CannonDirection.Front, Ship.CannonDirection.Left, Ship.CannonDirection.Right, Ship.CannonDirection.Back };
+			Vector3[] aims = { Vector3.forward, Vector3.left, Vector3.right, -Vector3.forward };
+			ship.cannons = new ShipCannon[directions.Length];
+			for (int i = 0; i < directions.Length; i++)
+			{
+				Transform at = Child(directions[i] + "Cannon", go.transform, aims[i] * 2f + Vector3.up);
+				at.localRotation = Quaternion.LookRotation(aims[i]);
 				ShipCannon cannon = ship.cannons[i] = at.gameObject.AddComponent<ShipCannon>();
-				cannon.direction = i == 0 ? Ship.CannonDirection.Left : Ship.CannonDirection.Right;
+				cannon.direction = directions[i];
 				cannon.bulletSpawnPoint = Child("Muzzle", at, Vector3.forward);
 				cannon.controlUnitSpawnPoint = Child("Gunner", at, -Vector3.forward);
 				cannon.controlUnitPrefab = Resources.Load<GameObject>("Objects/ShipGunner");

@@ -83,7 +83,7 @@ namespace AncientWarfare3.Tests
 			return Resources.Load<GameObject>(path);
 		}
 
-		// The editor's scene: its canvas with every panel it holds, the loading panel, a camera and the databases of one unit and one object.
+		// The editor's scene with the shipped object databases and a unit database of one unit.
 		static CustomBattleEditor Editor(out string folder)
 		{
 			EngineLoop.Reset();
@@ -100,12 +100,10 @@ namespace AncientWarfare3.Tests
 			GameManager.unitDatabase = ScriptableObject.CreateInstance<UnitDatabase>();
 			GameManager.unitDatabase.units = new[] { new UnitDatabase.UD_Unit { name = "Soldier", id = 1, dataAsset = soldier } };
 			GameManager.unitDatabase.customUnits = new UnitDatabase.UD_Unit[0];
-			GameManager.objectDatabase = ScriptableObject.CreateInstance<ObjectDatabase>();
-			GameManager.objectDatabase.objects = new[] { new ObjectDatabase.OD_Object { name = "Crate", id = 1, prefab = Prefab("Tests/EditorCrate", () => new GameObject("Crate")) } };
+			AncientWarfare3.Host.Program.Register();
+			GameManager.objectDatabase = Resources.Load<ObjectDatabase>("CustomAssets/ObjectDatabase");
 			GameManager.equipmentDatabase = ScriptableObject.CreateInstance<EquipmentDatabase>();
-			GameManager.environmentDatabase = ScriptableObject.CreateInstance<EnvironmentDatabase>();
-			//the shared asset references (CustomAssets/ResourceReferences is not among the data files)
-			typeof(GameManager).GetField("resourceReferences", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, ScriptableObject.CreateInstance<ResourceReferences>());
+			GameManager.environmentDatabase = Resources.Load<EnvironmentDatabase>("CustomAssets/EnvironmentDatabase");
 
 			return EditorScene();
 		}

@@ -34,7 +34,7 @@ namespace AncientWarfare3.Tests
 			generator.sun = new GameObject("Sun").AddComponent<Light>();
 			generator.skyDome = new GameObject("SkyDome").transform;
 			GameObject startPanel = BattleEditorTests.Ui("StartPanel", canvas);
-			startPanel.AddComponent<UnscaledAnimation>();
+			startPanel.AddComponent<UnscaledAnimation>().clips = new AnimationClip[2]; //opening and closing
 			CustomBattleRuntime runtime = BattleEditorTests.Ui("Runtime", canvas).AddComponent<CustomBattleRuntime>();
 			runtime.environmentGenerator = generator;
 			runtime.startButton = BattleEditorTests.Ui("Start", startPanel).AddComponent<Button>();
@@ -64,6 +64,8 @@ namespace AncientWarfare3.Tests
 			return go.GetComponent<CustomBattleEditorUnit>();
 		}
 
+		static Vector3 Flat(Vector3 v) => new Vector3(v.x, 0, v.z);
+
 		static void NoErrors(IEnumerable<string> errors) => Assert.True(!errors.Any(), string.Join("\n", errors.Take(2)));
 
 		[Fact]
@@ -90,16 +92,28 @@ namespace AncientWarfare3.Tests
 				var placed = objects.ToDictionary(n => n.name, n => Place(new CustomBattleEditor.PreviewData(null, n.id, Unit.UnitType.None, true), new Vector3(40 + n.id * 20, 0, 100)));
 				foreach (EnvironmentDatabase.ED_Object e in GameManager.environmentDatabase.objects)
 					Place(new CustomBattleEditor.PreviewData(null, e.id, Unit.UnitType.None, false, false, false, true), new Vector3(40 + e.id * 20, 0, 150));
+				//the air vehicles at the height the editor puts them (their controller's default height), the ship at sea
+				placed["Fighter"].transform.position = new Vector3(200, 35, 20);
+				placed["Transport Plane"].transform.position = new Vector3(240, 80, 20);
+				placed["Helicopter"].transform.position = new Vector3(180, 30, 100);
+				placed["Galleon"].transform.position = new Vector3(150, 0, 270);
 				placed["Jeep"].vehicleColorSettings = new CBO.VehicleColorSettings { materialIndex = 2 };
 				placed["Sign"].signSettings = new CBO.SignSettings { textData = "Welcome" };
 				placed["Tent"].objectColorSettings = new CBO.ObjectColorSettings(1);
+				placed["Helicopter"].helicopterData = new CBO.HelicopterData { movementType = 1, wayPoints = new SerializableVector3[] { new Vector3(180, 0, 200), new Vector3(100, 0, 200) } };
+				//red units from the spawner: two soldiers, one every second
+				placed["Unit Spawner"].GetComponent<UnitSpawner>().SetQueue(new UnitSpawner.SpawningQueue(Unit.UnitType.Red, new List<UnitSpawner.SpawningQueue.SpawningQueueEntry> { new UnitSpawner.SpawningQueue.SpawningQueueEntry(1, 1f, null) }, 2));
 				placed["Fighter"].warPlaneData = new CBO.WarPlaneData();
-				placed["Transport Plane"].dropPlaneData = new CBO.DropPlaneData { dropPosition = new Vector3(200, 0, 200) };
+				placed["Transport Plane"].dropPlaneData = new CBO.DropPlaneData { dropPosition = new Vector3(240, 0, 200) };
 				placed["Truck"].transportVehicleData = new CBO.TransportVehicleData { dropPosition = new Vector3(300, 0, 300) };
 				// the game-mode objects
 				var special = new[] { editor.placeFlagButton, editor.placeBlueSpawnButton, editor.placeRedSpawnButton, editor.placeTargetButton, editor.placeHostageButton, editor.placeEvacZoneButton }
 					.Select((b, i) => PlaceSpecial(editor, b, new Vector3(60 + i * 20, 0, 60))).ToArray();
+				special[4].transform.position = new Vector3(65, 0, 60); //the hostage (blue) by the flag
 				editor.gameModeSelection.Index = 2;
+				editor.unitSettingsPanel.ticketSelection.SetIndexFromInt(50);
+				editor.waterAmountEnumSelection.SetDisplayValue(WaterAmount.Beach.ToString(), false);
+				placed["Galleon"].shipBehaviour = new CBO.ShipBehaviour { type = CBO.ShipBehaviour.ShipBehaviourType.Landing };
 				editor.airdropEnumSelection.SetDisplayValue(CustomBattleData.AirdropInterval._30s.ToString(), false);
 				EngineLoop.Run(2);
 
@@ -131,6 +145,36 @@ namespace AncientWarfare3.Tests
 				for (int i = 0; i < 600 && !CustomBattleRuntime.BattlePrepared; i++) EngineLoop.RunFrame();
 				NoErrors(errors);
 				Assert.True(CustomBattleRuntime.BattlePrepared);
+				EngineLoop.Run(2);
+				CustomBattleRuntime runtime = UnityEngine.Object.FindObjectOfType<CustomBattleRuntime>();
+				Assert.True(!runtime.errorPanel.activeSelf, runtime.errorText.text);
+
+				// Start: the battle runs
+				runtime.startButton.onClick.Invoke();
+				T Find<T>(string name) where T : Component => UnityEngine.Object.FindObjectsOfType<T>().First(n => n.name.StartsWith(name));
+				Assert.Equal("GroundVehicle_Snow", Find<ColorChangeableVehicle>("Jeep").renderers[0].sharedMaterial.name);
+				Flag flag = UnityEngine.Object.FindObjectOfType<Flag>();
+				WarPlane fighter = UnityEngine.Object.FindObjectOfType<WarPlane>();
+				Vector3 fighterTarget = fighter.transform.position + fighter.transform.forward * 500f; //where EnableForRuntime sends it
+				DropPlane dropPlane = UnityEngine.Object.FindObjectOfType<DropPlane>();
+				float fighterClosest = float.MaxValue, dropPlaneClosest = float.MaxValue;
+				AC130 ac130 = null;
+				AirdropPackage package = null;
+				for (int i = 0; i < 60 * 25 && package == null; i++)
+				{
+					EngineLoop.RunFrame();
+					fighterClosest = Mathf.Min(fighterClosest, Vector3.Distance(fighter.transform.position, fighterTarget));
+					if (dropPlane != null) dropPlaneClosest = Mathf.Min(dropPlaneClosest, Vector3.Distance(Flat(dropPlane.transform.position), new Vector3(240, 0, 200)));
+					ac130 = ac130 ?? UnityEngine.Object.FindObjectOfType<AC130>();
+					package = UnityEngine.Object.FindObjectOfType<AirdropPackage>();
+				}
+				Assert.True(fighterClosest < 15f, "fighter " + fighterClosest);
+				Assert.True(dropPlaneClosest < 15f, "drop plane " + dropPlaneClosest);
+				Assert.NotNull(package);
+				Assert.True(Vector3.Distance(ac130.dropPosition - Vector3.up * 5f, package.transform.position) < 0.01f);
+				//the blue hostage by the flag has taken it
+				Assert.Equal(Unit.UnitType.Blue, flag.owner);
+				NoErrors(errors);
 			}
 			finally
 			{

@@ -169,14 +169,7 @@ namespace AncientWarfare3.Tests
 				Equipment<AncientWeapon>(4, Unit.UnitEra.Modern, EquipmentDatabase.EquipmentType.Support, Weapon.WeaponAnimationType.OneHandMeleeWeapon),
 			};
 			GameManager.equipmentDatabase.objects[3].hide = true;
-			GameObject package = Prefab("Prefabs/AirdropPackage", go =>
-			{
-				go.AddComponent<Rigidbody>();
-				go.AddComponent<BoxCollider>();
-				go.AddComponent<AirdropPackage>().parachute = new GameObject("Parachute");
-				go.GetComponent<AirdropPackage>().parachute.transform.SetParent(go.transform);
-			});
-			Prefab("Prefabs/AC-130", go => go.AddComponent<AC130>().airdropPackagePrefab = package);
+			AncientWarfare3.Host.Program.Register(); //the shipped AC-130 and its package
 			new GameObject("Player").AddComponent<CharacterMovementController>();
 
 			// As CustomBattleRuntime starts a battle with airdrops every 30 seconds: melee weapons of the modern era or of every era.
@@ -265,73 +258,47 @@ namespace AncientWarfare3.Tests
 		public void VehicleColorPanelRepaintsTheSelectedVehiclesAndMergesDifferingSchemes()
 		{
 			EngineLoop.Reset();
-			string root = Resources.Root;
-			Resources.Root = Directory.CreateTempSubdirectory("aw3-resources").FullName;
-			try
+			List<GameObject> selected = new List<GameObject>();
+			for (int i = 0; i < 4; i++)
 			{
-				string[] themes = { "Default", "Desert", "Snow", "Forest" };
-				Directory.CreateDirectory(Path.Combine(Resources.Root, "Materials"));
-				Directory.CreateDirectory(Path.Combine(Resources.Root, "CustomAssets"));
-				foreach (string theme in themes) File.WriteAllText(Path.Combine(Resources.Root, "Materials", theme + ".mat"), "");
-				File.WriteAllText(Path.Combine(Resources.Root, "CustomAssets", "ResourceReferences.json"),
-					"{" + string.Join(",", themes.Select(n => "\"groundVehicle_MainMaterial_" + n + "\":\"Materials/" + n + "\"")) + "}");
-
-				List<GameObject> selected = new List<GameObject>();
-				for (int i = 0; i < 4; i++)
-				{
-					GameObject vehicle = new GameObject("Vehicle" + i);
-					vehicle.AddComponent<CustomBattleEditorUnit>();
-					if (i < 3) vehicle.AddComponent<ColorChangeableVehicle>().renderers = new Renderer[] { vehicle.AddComponent<MeshRenderer>() };
-					selected.Add(vehicle);
-				}
-				VehicleColorPanel panel = ColorPanel(out Button right, out Button merge, out GameObject errorPanel);
-				EngineLoop.RunFrame();
-
-				panel.InternalActivate(selected);
-				Assert.False(errorPanel.activeSelf);
-				right.onClick.Invoke();
-				for (int i = 0; i < 3; i++)
-				{
-					Assert.Equal(1, selected[i].GetComponent<CustomBattleEditorUnit>().vehicleColorSettings.materialIndex);
-					Assert.Equal("Desert", selected[i].GetComponent<MeshRenderer>().sharedMaterial.name);
-				}
-
-				// One vehicle loaded with another scheme, as CustomBattleEditor applies it: the panel offers to merge to the most used one.
-				selected[0].GetComponent<CustomBattleEditorUnit>().vehicleColorSettings.materialIndex = 2;
-				selected[0].GetComponent<ColorChangeableVehicle>().SetMaterial(VehicleColorPanel.GetMaterial(2));
-				Assert.Equal("Snow", selected[0].GetComponent<MeshRenderer>().sharedMaterial.name);
-				panel.InternalActivate(selected);
-				Assert.True(errorPanel.activeSelf);
-				merge.onClick.Invoke();
-				Assert.False(errorPanel.activeSelf);
-				Assert.Equal(1, selected[0].GetComponent<CustomBattleEditorUnit>().vehicleColorSettings.materialIndex);
-				Assert.Equal("Desert", selected[0].GetComponent<MeshRenderer>().sharedMaterial.name);
-				Assert.Equal("Desert", panel.colorSelection.DisplayData[panel.colorSelection.Index]);
+				GameObject vehicle = new GameObject("Vehicle" + i);
+				vehicle.AddComponent<CustomBattleEditorUnit>();
+				if (i < 3) vehicle.AddComponent<ColorChangeableVehicle>().renderers = new Renderer[] { vehicle.AddComponent<MeshRenderer>() };
+				selected.Add(vehicle);
 			}
-			finally
+			VehicleColorPanel panel = ColorPanel(out Button right, out Button merge, out GameObject errorPanel);
+			EngineLoop.RunFrame();
+
+			panel.InternalActivate(selected);
+			Assert.False(errorPanel.activeSelf);
+			right.onClick.Invoke();
+			for (int i = 0; i < 3; i++)
 			{
-				Directory.Delete(Resources.Root, true);
-				Resources.Root = root;
+				Assert.Equal(1, selected[i].GetComponent<CustomBattleEditorUnit>().vehicleColorSettings.materialIndex);
+				Assert.Equal("GroundVehicle_Desert", selected[i].GetComponent<MeshRenderer>().sharedMaterial.name);
 			}
+
+			// One vehicle loaded with another scheme, as CustomBattleEditor applies it: the panel offers to merge to the most used one.
+			selected[0].GetComponent<CustomBattleEditorUnit>().vehicleColorSettings.materialIndex = 2;
+			selected[0].GetComponent<ColorChangeableVehicle>().SetMaterial(VehicleColorPanel.GetMaterial(2));
+			Assert.Equal("GroundVehicle_Snow", selected[0].GetComponent<MeshRenderer>().sharedMaterial.name);
+			panel.InternalActivate(selected);
+			Assert.True(errorPanel.activeSelf);
+			merge.onClick.Invoke();
+			Assert.False(errorPanel.activeSelf);
+			Assert.Equal(1, selected[0].GetComponent<CustomBattleEditorUnit>().vehicleColorSettings.materialIndex);
+			Assert.Equal("GroundVehicle_Desert", selected[0].GetComponent<MeshRenderer>().sharedMaterial.name);
+			Assert.Equal("Desert", panel.colorSelection.DisplayData[panel.colorSelection.Index]);
 		}
 
 		[Fact]
 		public void WarPlaneStartedForTheBattleTurnsAroundAndFliesOverItsTarget()
 		{
 			EngineLoop.Reset();
-			GameObject go = new GameObject("WarPlane");
-			go.SetActive(false);
-			go.transform.position = new Vector3(0f, 35f, 0f);
-			go.AddComponent<Rigidbody>();
-			go.AddComponent<HealthComponent>();
-			go.AddComponent<WarPlaneController>();
-			go.AddComponent<WarPlaneAIControl>();
-			WarPlane plane = go.AddComponent<WarPlane>();
-			plane.requiredUnitIndex = -1;
-			GameObject propeller = new GameObject("Propeller");
-			propeller.transform.SetParent(go.transform, false);
-			plane.rotors = new[] { propeller.AddComponent<PlaneRotor>() };
-			go.SetActive(true);
+			AncientWarfare3.Host.Program.Register();
+			GameObject go = Object.Instantiate(Resources.Load<GameObject>("Objects/Fighter"));
+			WarPlane plane = go.GetComponent<WarPlane>();
+			GameObject propeller = plane.rotors[0].gameObject;
 			EngineLoop.RunFrame();
 			Assert.False(plane.rotors[0].enabled);
 
@@ -374,56 +341,16 @@ namespace AncientWarfare3.Tests
 			return part;
 		}
 
-		// A ship as its prefab holds it: tagged "Ship", its unit, the deck's MovementGrid, the cannons along its sides with
-		// their gunner and ball prefabs; placed by CustomBattleRuntime in loading mode with the editor's behaviour.
-		static Ship Warship(Unit.UnitType side, Vector3 position, ShipBehaviourType behaviour, params Ship.CannonDirection[] cannons)
+		// The shipped ship placed by CustomBattleRuntime in loading mode with the editor's behaviour.
+		static Ship Warship(Unit.UnitType side, Vector3 position, ShipBehaviourType behaviour)
 		{
-			GameObject gunner = Prefab("Prefabs/ShipGunner", go =>
-			{
-				go.AddComponent<Unit>();
-				go.AddComponent<Rigidbody>();
-				go.AddComponent<ShipControlUnit>();
-				go.AddComponent<CharacterBodyParts>();
-				go.AddComponent<HealthComponent>();
-			});
-			GameObject ball = Prefab("Prefabs/Ball" + side, go => go.AddComponent<Rigidbody>());
-
-			GameObject ship = new GameObject(side + "Ship");
-			ship.SetActive(false);
-			ship.tag = "Ship";
+			AncientWarfare3.Host.Program.Register();
+			GameObject ship = Object.Instantiate(Resources.Load<GameObject>("Objects/Galleon"));
+			ship.GetComponent<Unit>().unitType = side;
 			ship.transform.position = position;
-			ship.AddComponent<Unit>().unitType = side;
-			MovementGrid deck = ship.AddComponent<MovementGrid>();
-			deck.gridData = ScriptableObject.CreateInstance<MovementGridData>();
-			// 3 x 7 deck nodes 2 m apart, each linked to the next across and along
-			deck.gridData.Nodes = Enumerable.Range(0, 21).Select(i => new Node(i % 3 * 2f - 2f, 1f, i / 3 * 2f - 6f, true,
-				new[] { i - 3, i + 3, i % 3 > 0 ? i - 1 : -1, i % 3 < 2 ? i + 1 : -1 }.Where(n => n >= 0 && n < 21).ToArray())).ToArray();
-			Ship s = ship.AddComponent<Ship>();
-			s.jumpOffPoints = new[] { Vector3.left, Vector3.right }.Select(side =>
-			{
-				ShipJumpOffPoint point = Part("JumpOff", ship.transform, side * 2f + Vector3.up).gameObject.AddComponent<ShipJumpOffPoint>();
-				point.selfTransform = point.transform;
-				point.transform.localRotation = Quaternion.LookRotation(side);
-				return point;
-			}).ToArray();
-			s.cannons = new ShipCannon[cannons.Length];
-			for (int i = 0; i < cannons.Length; i++)
-			{
-				Vector3 aim = cannons[i] == Ship.CannonDirection.Left ? Vector3.left : cannons[i] == Ship.CannonDirection.Right ? Vector3.right : cannons[i] == Ship.CannonDirection.Front ? Vector3.forward : -Vector3.forward;
-				Transform at = Part(cannons[i] + "Cannon" + i, ship.transform, aim * 2f + Vector3.up + Vector3.forward * (i % 2 * 4f - 2f));
-				at.localRotation = Quaternion.LookRotation(aim);
-				ShipCannon cannon = s.cannons[i] = at.gameObject.AddComponent<ShipCannon>();
-				cannon.direction = cannons[i];
-				cannon.bulletSpawnPoint = Part("Muzzle", at, Vector3.forward);
-				cannon.controlUnitSpawnPoint = Part("Gunner", at, -Vector3.forward);
-				cannon.controlUnitPrefab = gunner;
-				cannon.projectilePrefab = ball;
-				cannon.shotParticleSystem = at.gameObject.AddComponent<ParticleSystem>();
-				cannon.smokeParticleSystem = Part("Smoke", at, Vector3.zero).gameObject.AddComponent<ParticleSystem>();
-			}
+			Ship s = ship.GetComponent<Ship>();
 			s.isLoadingMode = true;
 			s.behaviourType = behaviour;
-			ship.SetActive(true);
 			return s;
 		}
 
@@ -450,6 +377,7 @@ namespace AncientWarfare3.Tests
 			{
 				// Open water, a reef across the straight course (x 48..72 m, z 51..57 m) in its shoal, the coast from z 108 m.
 				Sea(40, (x, z) => z >= 36 ? 1f : x >= 16 && x <= 24 && z >= 17 && z <= 19 ? -2f : x >= 15 && x <= 25 && z >= 16 && z <= 20 ? -6f : -12f);
+				new GameObject("UnitManager").AddComponent<UnitManagerV2>(); //the ship's gunners join it
 				Ship ship = Warship(Unit.UnitType.Blue, new Vector3(60f, 0f, 15f), ShipBehaviourType.Landing);
 				EngineLoop.RunFrame();
 				MovementAgent sailor = new GameObject("Sailor").AddComponent<MovementAgent>();
@@ -493,27 +421,28 @@ namespace AncientWarfare3.Tests
 			{
 				Sea(40, (x, z) => -12f);
 				new GameObject("UnitManager").AddComponent<UnitManagerV2>();
-				var sides = new[] { Ship.CannonDirection.Left, Ship.CannonDirection.Left, Ship.CannonDirection.Right, Ship.CannonDirection.Right, Ship.CannonDirection.Front, Ship.CannonDirection.Back };
 				// Sailing side by side 35 m apart: the red ship is on the blue one's left, the blue on the red one's right.
-				Ship blue = Warship(Unit.UnitType.Blue, new Vector3(80f, 0f, 20f), ShipBehaviourType.Attack, sides);
-				Ship red = Warship(Unit.UnitType.Red, new Vector3(45f, 0f, 20f), ShipBehaviourType.Attack, sides);
+				Ship blue = Warship(Unit.UnitType.Blue, new Vector3(80f, 0f, 20f), ShipBehaviourType.Attack);
+				Ship red = Warship(Unit.UnitType.Red, new Vector3(45f, 0f, 20f), ShipBehaviourType.Attack);
 				blue.experience = red.experience = 1f;
 				EngineLoop.RunFrame();
 				SetSail();
 
-				System.Func<Unit.UnitType, Rigidbody[]> balls = side => Object.FindObjectsOfType<Rigidbody>().Where(n => n.name == "Ball" + side + "(Clone)").ToArray();
+				// the balls each ship fired (they stay at the muzzle: physics is plain)
+				System.Func<Unit.UnitType, Rigidbody[]> balls = side => Object.FindObjectsOfType<Rigidbody>().Where(n => n.name == "CannonBall(Clone)"
+					&& Vector3.Distance(n.transform.position, blue.transform.position) < Vector3.Distance(n.transform.position, red.transform.position) == (side == Unit.UnitType.Blue)).ToArray();
 				EngineLoop.Run(60);
-				Assert.Equal(2, balls(Unit.UnitType.Blue).Length);
-				Assert.Equal(2, balls(Unit.UnitType.Red).Length);
+				Assert.Single(balls(Unit.UnitType.Blue));
+				Assert.Single(balls(Unit.UnitType.Red));
 				Assert.All(balls(Unit.UnitType.Blue), b => Assert.True(b.velocity.x < -90f && b.transform.position.x < blue.transform.position.x));
 				Assert.All(balls(Unit.UnitType.Red), b => Assert.True(b.velocity.x > 90f && b.transform.position.x > red.transform.position.x));
 
 				// reloading takes 8 s for a crew of full experience
 				EngineLoop.Run(60 * 6);
-				Assert.Equal(2, balls(Unit.UnitType.Blue).Length);
+				Assert.Single(balls(Unit.UnitType.Blue));
 				EngineLoop.Run(60 * 2);
-				Assert.Equal(4, balls(Unit.UnitType.Blue).Length);
-				Assert.Equal(4, balls(Unit.UnitType.Red).Length);
+				Assert.Equal(2, balls(Unit.UnitType.Blue).Length);
+				Assert.Equal(2, balls(Unit.UnitType.Red).Length);
 			}
 			finally
 			{
@@ -528,6 +457,7 @@ namespace AncientWarfare3.Tests
 			try
 			{
 				Sea(40, (x, z) => -12f);
+				new GameObject("UnitManager").AddComponent<UnitManagerV2>(); //the ships' gunners join it
 				Ship blue = Warship(Unit.UnitType.Blue, new Vector3(80f, 0f, 20f), ShipBehaviourType.Attack);
 				Ship red = Warship(Unit.UnitType.Red, new Vector3(47f, 0f, 20f), ShipBehaviourType.Attack);
 				red.boardingType = CustomBattleData.CustomBattleObject.ShipBehaviour.BoardingBehaviourType.Off;
