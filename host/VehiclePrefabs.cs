@@ -69,12 +69,24 @@ namespace AncientWarfare3.Host
 			return go;
 		}
 
-		// A helicopter flying the waypoints the editor gives it; its rotor turns.
+		// The pilot's seat of a helicopter or drop plane: the crew place its updates need, a rifleman's template.
+		static void Pilot(AirVehicle vehicle)
+		{
+			vehicle.places = new[] { new AirVehicle.UnitPlace { position = Child("PilotSeat", vehicle.transform, new Vector3(0, 0.5f, 2)), unitPrefab = Resources.Load<GameObject>("Character/UnitTemplates/ut_Modern") } };
+			vehicle.requiredIndex = 0;
+		}
+
+		// A helicopter with its pilot, flying at its target or the waypoints the editor gives it; its rotor turns.
 		static GameObject Helicopter()
 		{
 			GameObject go = Aircraft("Helicopter", Vector3.zero);
-			go.AddComponent<HelicopterController>();
+			HelicopterController controller = go.AddComponent<HelicopterController>();
+			controller.minMovementSpeed = 5f;
+			controller.maxMovementSpeed = 15f;
+			controller.minFlatAttackDistance = 30f;
+			controller.maxFlatAttackDistance = 80f;
 			Helicopter helicopter = go.AddComponent<Helicopter>();
+			Pilot(helicopter);
 			helicopter.rotorData = new[] { new Helicopter.RotorData { t = Child("Rotor", go.transform, new Vector3(0, 2, 0)), axis = Vector3.up, speed = 720f } };
 			return go;
 		}
@@ -91,12 +103,13 @@ namespace AncientWarfare3.Host
 			return go;
 		}
 
-		// The drop plane: flies to its drop position, opens its hatch and drops its passengers with parachutes.
+		// The drop plane with its pilot: flies to its drop position, opens its hatch and drops its passengers with parachutes.
 		static GameObject TransportPlane()
 		{
 			GameObject go = Aircraft("TransportPlane", new Vector3(0, 80, 0));
 			go.AddComponent<DropPlaneController>();
 			DropPlane plane = go.AddComponent<DropPlane>();
+			Pilot(plane);
 			plane.setControllerTargetInUpdate = false;
 			plane.localUnitSpawnPoints = new[] { new Vector3(-1, 0, 0), new Vector3(1, 0, 0), new Vector3(-1, 0, 2), new Vector3(1, 0, 2) };
 			plane.localUnitSpawnRotations = new Vector3[4];

@@ -108,10 +108,11 @@ namespace AncientWarfare3.Tests
 			return EditorScene();
 		}
 
-		// The editor's scene: its canvas with every panel it holds, the loading panel and a camera.
+		// The editor's scene: its canvas with every panel it holds, the loading panel, a camera and the sun.
 		internal static CustomBattleEditor EditorScene()
 		{
 			new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
+			new GameObject("Sun").AddComponent<Light>().type = LightType.Directional;
 			new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
 			GameObject canvas = Ui("Canvas", null);
 			canvas.SetActive(false);

@@ -89,9 +89,9 @@ namespace AncientWarfare3.Tests
 				// one of each object (a row of them 20 m apart) and environment object
 				ObjectDatabase.OD_Object[] objects = GameManager.objectDatabase.objects;
 				Assert.Equal(Enum.GetValues(typeof(ObjectDatabase.OD_Object.ObjectFilterCategory)).Length - 1, objects.Select(n => n.category).Distinct().Count());
-				var placed = objects.ToDictionary(n => n.name, n => Place(new CustomBattleEditor.PreviewData(null, n.id, Unit.UnitType.None, true), new Vector3(40 + n.id * 20, 0, 100)));
+				var placed = objects.ToDictionary(n => n.name, n => Place(new CustomBattleEditor.PreviewData(null, n.id, Unit.UnitType.None, true), new Vector3(20 + n.id * 18, 0, 100)));
 				foreach (EnvironmentDatabase.ED_Object e in GameManager.environmentDatabase.objects)
-					Place(new CustomBattleEditor.PreviewData(null, e.id, Unit.UnitType.None, false, false, false, true), new Vector3(40 + e.id * 20, 0, 150));
+					Place(new CustomBattleEditor.PreviewData(null, e.id, Unit.UnitType.None, false, false, false, true), new Vector3(20 + e.id * 18, 0, 150));
 				//the air vehicles at the height the editor puts them (their controller's default height), the ship at sea
 				placed["Fighter"].transform.position = new Vector3(200, 35, 20);
 				placed["Transport Plane"].transform.position = new Vector3(240, 80, 20);
@@ -104,8 +104,8 @@ namespace AncientWarfare3.Tests
 				//red units from the spawner: two soldiers, one every second
 				placed["Unit Spawner"].GetComponent<UnitSpawner>().SetQueue(new UnitSpawner.SpawningQueue(Unit.UnitType.Red, new List<UnitSpawner.SpawningQueue.SpawningQueueEntry> { new UnitSpawner.SpawningQueue.SpawningQueueEntry(1, 1f, null) }, 2));
 				placed["Fighter"].warPlaneData = new CBO.WarPlaneData();
-				placed["Transport Plane"].dropPlaneData = new CBO.DropPlaneData { dropPosition = new Vector3(240, 0, 200) };
-				placed["Truck"].transportVehicleData = new CBO.TransportVehicleData { dropPosition = new Vector3(300, 0, 300) };
+				placed["Transport Plane"].dropPlaneData = new CBO.DropPlaneData { dropPosition = new Vector3(240, 0, 200), dropPlaneUnitData = new List<CBO.DropPlaneData.DropPlaneUnitData> { new CBO.DropPlaneData.DropPlaneUnitData(2, 2, null) } };
+				placed["Truck"].transportVehicleData = new CBO.TransportVehicleData { dropPosition = new Vector3(160, 0, 200), unitPlaceData = new List<CBO.TransportVehicleData.TransportVehicleUnitData> { new CBO.TransportVehicleData.TransportVehicleUnitData(2, 2, null) } };
 				// the game-mode objects
 				var special = new[] { editor.placeFlagButton, editor.placeBlueSpawnButton, editor.placeRedSpawnButton, editor.placeTargetButton, editor.placeHostageButton, editor.placeEvacZoneButton }
 					.Select((b, i) => PlaceSpecial(editor, b, new Vector3(60 + i * 20, 0, 60))).ToArray();
@@ -142,28 +142,41 @@ namespace AncientWarfare3.Tests
 				errors.Clear();
 				editor.playButton.onClick.Invoke();
 				EngineLoop.RunFrame();
-				for (int i = 0; i < 600 && !CustomBattleRuntime.BattlePrepared; i++) EngineLoop.RunFrame();
+				CustomBattleRuntime runtime = UnityEngine.Object.FindObjectOfType<CustomBattleRuntime>();
+				GameObject startPanel = runtime.startButton.transform.parent.gameObject; //shown once the battle is prepared
+				for (int i = 0; i < 600 && !startPanel.activeSelf; i++) EngineLoop.RunFrame();
+				EngineLoop.Run(2);
 				NoErrors(errors);
 				Assert.True(CustomBattleRuntime.BattlePrepared);
-				EngineLoop.Run(2);
-				CustomBattleRuntime runtime = UnityEngine.Object.FindObjectOfType<CustomBattleRuntime>();
 				Assert.True(!runtime.errorPanel.activeSelf, runtime.errorText.text);
 
 				// Start: the battle runs
 				runtime.startButton.onClick.Invoke();
 				T Find<T>(string name) where T : Component => UnityEngine.Object.FindObjectsOfType<T>().First(n => n.name.StartsWith(name));
 				Assert.Equal("GroundVehicle_Snow", Find<ColorChangeableVehicle>("Jeep").renderers[0].sharedMaterial.name);
+				Assert.Equal("Welcome", Find<TextSign>("Sign").text.text);
+				Assert.Equal("Tent_Red", Find<ColorAdjustableObject>("Tent").GetComponent<MeshRenderer>().sharedMaterial.name);
+				Assert.Null(Find<Tower>("Gate").transform.parent); //the gate stands on its own
+				Assert.NotNull(Find<FXV.FXVShield>("ShieldFieldDome"));
+				Ship ship = UnityEngine.Object.FindObjectOfType<Ship>();
+				Assert.True(ship.HasCoastTarget);
+				Vehicle truck = Find<Vehicle>("Truck");
+				Assert.Equal(new[] { "Seat1", "Seat2" }, truck.GetComponentsInChildren<AI>().Where(n => n != truck).Select(n => n.transform.parent.name));
+				Helicopter helicopter = UnityEngine.Object.FindObjectOfType<Helicopter>();
 				Flag flag = UnityEngine.Object.FindObjectOfType<Flag>();
 				WarPlane fighter = UnityEngine.Object.FindObjectOfType<WarPlane>();
 				Vector3 fighterTarget = fighter.transform.position + fighter.transform.forward * 500f; //where EnableForRuntime sends it
 				DropPlane dropPlane = UnityEngine.Object.FindObjectOfType<DropPlane>();
-				float fighterClosest = float.MaxValue, dropPlaneClosest = float.MaxValue;
+				float fighterClosest = float.MaxValue, dropPlaneClosest = float.MaxValue, helicopterClosest = float.MaxValue;
+				Vector3? truckPathEnd = null;
 				AC130 ac130 = null;
 				AirdropPackage package = null;
 				for (int i = 0; i < 60 * 25 && package == null; i++)
 				{
 					EngineLoop.RunFrame();
 					fighterClosest = Mathf.Min(fighterClosest, Vector3.Distance(fighter.transform.position, fighterTarget));
+					if (truck.CurrentPath != null && truck.CurrentPath.Count > 0) truckPathEnd = truck.CurrentPath.Last();
+					helicopterClosest = Mathf.Min(helicopterClosest, Vector3.Distance(Flat(helicopter.transform.position), new Vector3(180, 0, 200)));
 					if (dropPlane != null) dropPlaneClosest = Mathf.Min(dropPlaneClosest, Vector3.Distance(Flat(dropPlane.transform.position), new Vector3(240, 0, 200)));
 					ac130 = ac130 ?? UnityEngine.Object.FindObjectOfType<AC130>();
 					package = UnityEngine.Object.FindObjectOfType<AirdropPackage>();
@@ -172,6 +185,11 @@ namespace AncientWarfare3.Tests
 				Assert.True(dropPlaneClosest < 15f, "drop plane " + dropPlaneClosest);
 				Assert.NotNull(package);
 				Assert.True(Vector3.Distance(ac130.dropPosition - Vector3.up * 5f, package.transform.position) < 0.01f);
+				Assert.True(helicopterClosest < 25f, "helicopter " + helicopterClosest); //within the 25 m it takes a waypoint as reached
+				//the transport found its path to its drop position (driving it takes the wheels' physics, which the stand-in leaves out)
+				Assert.True(truckPathEnd.HasValue && Vector3.Distance(Flat(truckPathEnd.Value), new Vector3(160, 0, 200)) < 5f, "truck path " + truckPathEnd);
+				Assert.Equal(2, UnityEngine.Object.FindObjectsOfType<Parachute>().Count(n => n.transform.parent != null && n.transform.parent.name == "Rifleman"));
+				Assert.Equal(2, UnityEngine.Object.FindObjectsOfType<Unit>().Count(n => n.name.StartsWith("Swordsman") && n.unitType == Unit.UnitType.Red && n.gameObject.activeInHierarchy));
 				//the blue hostage by the flag has taken it
 				Assert.Equal(Unit.UnitType.Blue, flag.owner);
 				NoErrors(errors);

@@ -100,7 +100,7 @@ public class LandMovementAgent : MonoBehaviour
         }
     }
 
-    public List<Vector3> PathCorners => new List<Vector3>();
+    public List<Vector3> PathCorners => HasPath ? Enumerable.Range(0, currentPath.Count).Select(i => currentPath[i]).ToList() : new List<Vector3>();
 
     public List<Vector3> RemainingPathCorners
     {
