@@ -109,7 +109,7 @@ namespace AncientWarfare3.Tests
 				// the game-mode objects
 				var special = new[] { editor.placeFlagButton, editor.placeBlueSpawnButton, editor.placeRedSpawnButton, editor.placeTargetButton, editor.placeHostageButton, editor.placeEvacZoneButton }
 					.Select((b, i) => PlaceSpecial(editor, b, new Vector3(60 + i * 20, 0, 60))).ToArray();
-				special[4].transform.position = new Vector3(65, 0, 60); //the hostage (blue) by the flag
+				placed["Unit Spawner"].transform.position = new Vector3(60, 0, 70); //by the flag
 				editor.gameModeSelection.Index = 2;
 				editor.unitSettingsPanel.ticketSelection.SetIndexFromInt(50);
 				editor.waterAmountEnumSelection.SetDisplayValue(WaterAmount.Beach.ToString(), false);
@@ -190,8 +190,8 @@ namespace AncientWarfare3.Tests
 				Assert.True(truckPathEnd.HasValue && Vector3.Distance(Flat(truckPathEnd.Value), new Vector3(160, 0, 200)) < 5f, "truck path " + truckPathEnd);
 				Assert.Equal(2, UnityEngine.Object.FindObjectsOfType<Parachute>().Count(n => n.transform.parent != null && n.transform.parent.name == "Rifleman"));
 				Assert.Equal(2, UnityEngine.Object.FindObjectsOfType<Unit>().Count(n => n.name.StartsWith("Swordsman") && n.unitType == Unit.UnitType.Red && n.gameObject.activeInHierarchy));
-				//the blue hostage by the flag has taken it
-				Assert.Equal(Unit.UnitType.Blue, flag.owner);
+				//the spawned soldiers have taken the flag
+				Assert.Equal(Unit.UnitType.Red, flag.owner);
 				NoErrors(errors);
 			}
 			finally

@@ -109,7 +109,7 @@ namespace AncientWarfare3.Tests
 		{
 			EngineLoop.Reset();
 			GameManager.SimulateCustomBattleRuntime();
-			Resources.RegisterPrefab("Prefabs/Flag", () => { GameObject go = new GameObject("Flag"); go.AddComponent<Flag>(); return go; });
+			AncientWarfare3.Host.Program.Register(); //the shipped flag
 			Resources.RegisterPrefab("Character/Soldier", () => { GameObject go = new GameObject("Soldier"); go.AddComponent<Unit>(); go.AddComponent<HealthComponent>(); return go; });
 			UnitAsset asset = ScriptableObject.CreateInstance<UnitAsset>();
 			asset.data.type = UnitAsset.UnitType.Custom;
