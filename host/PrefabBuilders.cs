@@ -32,23 +32,34 @@ namespace AncientWarfare3.Host
 			return root;
 		}
 
-		// The debug console: its console window (open in the prefab, Awake closes it), input with its suggestion list,
-		// the output overlay and the fps text.
+		// The debug console (opened with F1): its console window (open in the prefab, Awake closes it), input with its
+		// suggestion list (a viewport as large as the list; the row it copies, 40 high, kept in a closed holder), the
+		// output overlay and the fps text.
 		static GameObject DebugConsole()
 		{
 			GameObject root = Ui("DebugConsole", null);
 			root.AddComponent<Canvas>();
 			DebugConsole console = root.AddComponent<DebugConsole>();
+			console.activationKey = KeyCode.F1;
 			console.interactionBlocker = Ui("InteractionBlocker", root.transform).AddComponent<Image>();
 			console.background = Ui("Background", root.transform).AddComponent<Image>();
 			console.closeButton = Ui("CloseButton", console.background.transform).AddComponent<Button>();
 			console.consoleRect = Scroll("Console", console.background.transform, out console.consoleText);
 			console.consoleInputField = Ui("Input", console.background.transform).AddComponent<InputField>();
 			console.consoleInputField.gameObject.AddComponent<ConsoleInputField>();
-			Scroll("Suggestions", console.background.transform, out Text itemText);
-			ConsoleSuggestionItem item = itemText.gameObject.AddComponent<ConsoleSuggestionItem>();
-			item.text = itemText;
-			console.consoleSuggestionList = itemText.transform.parent.parent.gameObject.AddComponent<UI_ListView>();
+			ScrollRect suggestions = Ui("Suggestions", console.background.transform).AddComponent<ScrollRect>();
+			suggestions.viewport = Ui("Viewport", suggestions.transform).GetComponent<RectTransform>();
+			suggestions.viewport.anchorMin = Vector2.zero;
+			suggestions.viewport.anchorMax = Vector2.one;
+			suggestions.viewport.sizeDelta = Vector2.zero;
+			suggestions.content = Ui("Content", suggestions.viewport).GetComponent<RectTransform>();
+			GameObject templates = Ui("Templates", root.transform);
+			templates.SetActive(false);
+			ConsoleSuggestionItem item = Ui("SuggestionItem", templates.transform).AddComponent<ConsoleSuggestionItem>();
+			item.gameObject.AddComponent<Image>();
+			item.GetComponent<RectTransform>().sizeDelta = new Vector2(600, 40);
+			item.text = Ui("Text", item.transform).AddComponent<Text>();
+			console.consoleSuggestionList = suggestions.gameObject.AddComponent<UI_ListView>();
 			console.consoleSuggestionList.itemPrefab = item;
 			console.outputOverlay = Ui("Output", root.transform).AddComponent<CanvasGroup>();
 			console.outputScrollRect = Scroll("OutputScroll", console.outputOverlay.transform, out console.outputText);
