@@ -13,6 +13,7 @@ namespace AncientWarfare3.Host
 		{
 			Resources.RegisterPrefab("Prefabs/PauseMenu", PauseMenu);
 			Resources.RegisterPrefab("Prefabs/DebugConsole", DebugConsole);
+			ScreenPrefabs.Register();
 			foreach (string kind in BulletImpacts)
 				Resources.RegisterPrefab("Prefabs/BulletImpacts/" + kind + "Impact", BulletImpact);
 		}
@@ -84,7 +85,7 @@ namespace AncientWarfare3.Host
 		}
 
 		// A scroll view: the ScrollRect with its content holding a text.
-		static ScrollRect Scroll(string name, Transform parent, out Text text)
+		internal static ScrollRect Scroll(string name, Transform parent, out Text text)
 		{
 			ScrollRect scroll = Ui(name, parent).AddComponent<ScrollRect>();
 			scroll.content = Ui("Content", scroll.transform).GetComponent<RectTransform>();
@@ -92,7 +93,7 @@ namespace AncientWarfare3.Host
 			return scroll;
 		}
 
-		static GameObject Ui(string name, Transform parent)
+		internal static GameObject Ui(string name, Transform parent)
 		{
 			GameObject go = new GameObject(name, typeof(RectTransform));
 			if (parent != null) go.transform.SetParent(parent, false);
