@@ -24,6 +24,75 @@ namespace AncientWarfare3.Tests
 			return data;
 		}
 
+		static GameObject Ui(string name, GameObject parent) => BattleEditorTests.Ui(name, parent);
+
+		static T Add<T>(string name, GameObject parent) where T : Component => Ui(name, parent).AddComponent<T>();
+
+		// A selection as the scenes hold it: its text, and left and right buttons each with its image.
+		static T Selection<T>(string name, GameObject parent) where T : UI_Selection
+		{
+			T selection = Add<T>(name, parent);
+			selection.displayText = Add<Text>("Text", selection.gameObject);
+			foreach (string side in new[] { "Left", "Right" })
+			{
+				Button button = Add<Button>(side, selection.gameObject);
+				Add<Image>("Image", button.gameObject);
+				if (side == "Left") selection.leftButton = button; else selection.rightButton = button;
+			}
+			return selection;
+		}
+
+		[Fact]
+		public void TheZombieSurvivalPanelShowsItsBuiltInMapAndStartsABattleOnIt()
+		{
+			Start();
+			bool runtimeLoaded = false;
+			SceneManager.RegisterScene("CustomBattleRuntime", () => runtimeLoaded = true);
+			// The main menu's zombie survival panel with its map list, markers, tags and the closed equipment panel
+			GameObject canvas = Ui("Canvas", null);
+			canvas.SetActive(false);
+			canvas.AddComponent<Canvas>();
+			ZombieModePreparePanel panel = Add<ZombieModePreparePanel>("ZombieModePreparePanel", canvas);
+			GameObject map = Ui("Map", panel.gameObject);
+			panel.mapSourceImage = map.AddComponent<Image>();
+			panel.playerSpawnPrefab = Ui("PlayerSpawn", map);
+			panel.zombieSpawnPrefab = Ui("ZombieSpawn", map);
+			panel.tagContainer = Ui("Tags", panel.gameObject).GetComponent<RectTransform>();
+			panel.tagPrefab = Ui("Tag", panel.tagContainer.gameObject);
+			Add<Text>("Text", panel.tagPrefab);
+			foreach (GameObject template in new[] { panel.playerSpawnPrefab, panel.zombieSpawnPrefab, panel.tagPrefab })
+				template.SetActive(false);
+			panel.mapSelection = Selection<UI_Selection>("MapSelection", panel.gameObject);
+			panel.timeLimitSelection = Selection<UI_RangedIntSelection>("TimeLimit", panel.gameObject);
+			panel.timeLimitToggle = Add<Toggle>("TimeLimitToggle", panel.gameObject);
+			panel.hungerThirstToggle = Add<Toggle>("HungerThirst", panel.gameObject);
+			panel.equipmentButton = Add<Button>("Equipment", panel.gameObject);
+			panel.playButton = Add<Button>("Play", panel.gameObject);
+			panel.equipmentPanel = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/EquipmentPanel"), canvas.transform).GetComponent<EquipmentPanel>();
+			panel.equipmentPanel.gameObject.SetActive(false);
+			panel.zombieSurvivalMaps = new[] { Resources.Load<InGameMap>("Maps/ZombieSurvival/Farm") };
+			List<string> errors = BattleEditorTests.Errors();
+			canvas.SetActive(true);
+			EngineLoop.RunFrame();
+
+			Assert.Empty(errors);
+			Assert.Equal("Farm", panel.mapSelection.displayText.text);
+			Assert.Equal(2, map.GetComponentsInChildren<RectTransform>().Count(n => n.name == "ZombieSpawn(Clone)"));
+			Assert.Single(map.GetComponentsInChildren<RectTransform>().Where(n => n.name == "PlayerSpawn(Clone)"));
+			Assert.Equal(new[] { "Author: Ancient Warfare 3", "Size: Default", "Era: All" },
+				panel.tagContainer.GetComponentsInChildren<Text>().Where(n => n.transform.parent.name == "Tag(Clone)").Select(n => n.text));
+
+			panel.hungerThirstToggle.isOn = true;
+			panel.playButton.onClick.Invoke();
+			EngineLoop.RunFrame();
+			Assert.True(runtimeLoaded);
+			CustomBattleData battle = CurrentCustomBattleData.data;
+			Assert.Equal(("Farm", 4, true, true, true), (battle.name, battle.gameModeIndex, battle.fromMainMenu, battle.gameOverOnPlayerDeath, battle.zombieSurvivalHungerThirst));
+			Assert.Equal(new[] { -8, -8, -1 }, battle.objects.Where(n => n.id < 0).Select(n => n.id).OrderBy(n => n));
+			Assert.Equal(-1, battle.equipmentData.primaryWeaponId);
+			EngineLoop.Reset();
+		}
+
 		[Fact]
 		public void AConsoleCommandTypedWithItsSuggestionClickedRunsAndPrintsItsOutput()
 		{
