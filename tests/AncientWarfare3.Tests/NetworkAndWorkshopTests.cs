@@ -1,4 +1,5 @@
 using System;
+using AncientWarfare3.Host;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -60,26 +61,6 @@ namespace AncientWarfare3.Tests
 			public override void ReceiveMessage(ref NetworkMessage message) => received.Add(message);
 		}
 
-		// The stats panel prefab MP opens when a game starts: a canvas group, its player list and its stats text.
-		static GameObject StatsPanelPrefab()
-		{
-			GameObject root = Ui("MultiplayerStatsPanel");
-			root.AddComponent<CanvasGroup>();
-			GameObject item = Ui("PlayerItem", root);
-			item.GetComponent<RectTransform>().sizeDelta = new Vector2(200, 30);
-			MultiplayerStatsPlayerItem playerItem = item.AddComponent<MultiplayerStatsPlayerItem>();
-			GameObject list = Ui("PlayerList", root);
-			ScrollRect scrollRect = list.AddComponent<ScrollRect>();
-			scrollRect.viewport = Ui("Viewport", list).GetComponent<RectTransform>();
-			scrollRect.content = Ui("Content", scrollRect.viewport.gameObject).GetComponent<RectTransform>();
-			UI_ListView listView = list.AddComponent<UI_ListView>();
-			listView.itemPrefab = playerItem;
-			MultiplayerStatsPanel panel = root.AddComponent<MultiplayerStatsPanel>();
-			panel.playerList = listView;
-			panel.connectionStatsText = Ui("Stats", root).AddComponent<Text>();
-			return root;
-		}
-
 		const ulong Host = 76561198000000101UL, Client = 76561198000000102UL;
 
 		static readonly ulong[] Members = { Host, Client };
@@ -114,7 +95,7 @@ namespace AncientWarfare3.Tests
 		public void HostStartsTheGameOnceEveryMemberIsConnected()
 		{
 			EngineLoop.Reset();
-			Resources.RegisterPrefab("Prefabs/MultiplayerStatsPanel", StatsPanelPrefab);
+			Program.Register();
 			bool editorLoaded = false;
 			SceneManager.RegisterScene("CustomBattleEditor", () => editorLoaded = true);
 			OpenSession();
@@ -151,7 +132,7 @@ namespace AncientWarfare3.Tests
 		public void CameraMovesAreRelayedToTheOtherMembersOnly()
 		{
 			EngineLoop.Reset();
-			Resources.RegisterPrefab("Prefabs/MultiplayerStatsPanel", StatsPanelPrefab);
+			Program.Register();
 			OpenSession();
 			P2PConnection host = Join(Host);
 			P2PConnection client = Join(Client);
