@@ -43,6 +43,52 @@ namespace AncientWarfare3.Tests
 		}
 
 		[Fact]
+		public void TheEditorTutorialStartsFromItsButtonAndItsFirstStepsRun()
+		{
+			Start();
+			SceneManager.LoadScene(Program.FirstScene);
+			for (int i = 0; i < 300 && MainMenu.Instance == null; i++) EngineLoop.RunFrame();
+			CurrentCustomBattleData.EDITOR_LOAD_AT_START = false;
+			// The editor scene with the tutorial's data object and the two buttons it names
+			CustomBattleEditor editor = null;
+			Button placementButton = null, closeEnvironmentButton = null;
+			SceneManager.RegisterScene("CustomBattleEditor", () =>
+			{
+				editor = BattleEditorTests.EditorScene();
+				placementButton = Add<Button>("Placement", editor.gameObject);
+				closeEnvironmentButton = Add<Button>("Close", editor.environmentSettingsPanel);
+				CustomBattleEditorTutorialSystemData data = new GameObject("TutorialData").AddComponent<CustomBattleEditorTutorialSystemData>();
+				data.placementPanelButton = placementButton;
+				data.closeEnvironmentSettingsButton = closeEnvironmentButton;
+			});
+			List<string> errors = BattleEditorTests.Errors();
+			// The main menu's button of the editor chapter
+			Button button = new GameObject("TutorialButton").AddComponent<Button>();
+			button.gameObject.AddComponent<TutorialButton>().chapter = 0;
+			button.onClick.Invoke();
+			EngineLoop.Run(3);
+
+			TutorialSystem tutorial = TutorialSystem.Instance;
+			Assert.Equal("CustomBattleEditor", SceneManager.GetActiveScene().name);
+			Assert.True(tutorial.messagePanel.activeSelf);
+			Assert.StartsWith("You can move the camera", tutorial.messagePanelText.text);
+			Assert.True(tutorial.LockScreen);
+			Assert.True(tutorial.continueButton.gameObject.activeSelf);
+
+			tutorial.continueButton.onClick.Invoke();
+			EngineLoop.Run(2);
+			Assert.Equal("Click the marked button to edit the environment settings.", tutorial.messagePanelText.text);
+			Assert.False(tutorial.LockScreen);
+			Assert.True(tutorial.rectangularMarker.gameObject.activeSelf);
+			Assert.Equal(editor.environmentSettingsButton.transform.position, tutorial.rectangularMarker.position);
+			Assert.True(editor.environmentSettingsButton.interactable);
+			Assert.False(editor.playButton.interactable);
+			Assert.False(placementButton.interactable);
+			Assert.DoesNotContain(errors, n => n.Contains("Tutorial"));
+			EngineLoop.Reset();
+		}
+
+		[Fact]
 		public void TheZombieSurvivalPanelShowsItsBuiltInMapAndStartsABattleOnIt()
 		{
 			Start();
@@ -78,7 +124,7 @@ namespace AncientWarfare3.Tests
 			Assert.Empty(errors);
 			Assert.Equal("Farm", panel.mapSelection.displayText.text);
 			Assert.Equal(2, map.GetComponentsInChildren<RectTransform>().Count(n => n.name == "ZombieSpawn(Clone)"));
-			Assert.Single(map.GetComponentsInChildren<RectTransform>().Where(n => n.name == "PlayerSpawn(Clone)"));
+			Assert.Single(map.GetComponentsInChildren<RectTransform>(), n => n.name == "PlayerSpawn(Clone)");
 			Assert.Equal(new[] { "Author: Ancient Warfare 3", "Size: Default", "Era: All" },
 				panel.tagContainer.GetComponentsInChildren<Text>().Where(n => n.transform.parent.name == "Tag(Clone)").Select(n => n.text));
 
