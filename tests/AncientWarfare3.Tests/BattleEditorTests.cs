@@ -106,14 +106,7 @@ namespace AncientWarfare3.Tests
 			GameManager.environmentDatabase = ScriptableObject.CreateInstance<EnvironmentDatabase>();
 			//the shared asset references (CustomAssets/ResourceReferences is not among the data files)
 			typeof(GameManager).GetField("resourceReferences", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, ScriptableObject.CreateInstance<ResourceReferences>());
-			CustomBattleEditor editor = EditorScene();
-			EngineLoop.RunFrame();
-			return editor;
-		}
 
-		// The editor scene's objects: a camera, the event system, the canvas with the editor and every panel it holds (closed) and the loading panel.
-		internal static CustomBattleEditor EditorScene()
-		{
 			new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
 			new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
 			GameObject canvas = Ui("Canvas", null);
@@ -135,6 +128,7 @@ namespace AncientWarfare3.Tests
 				if (f.GetValue(editor) is MonoBehaviour panel && (f.FieldType.Name.EndsWith("Panel") || panel is UI_FileBrowser))
 					panel.gameObject.SetActive(false);
 			canvas.SetActive(true);
+			EngineLoop.RunFrame();
 			return editor;
 		}
 
