@@ -18,6 +18,7 @@ namespace AncientWarfare3.Host
 			foreach (string kind in BulletImpacts)
 				Resources.RegisterPrefab("Prefabs/BulletImpacts/" + kind + "Impact", BulletImpact);
 			EquipmentPrefabs.Register();
+			ObjectPrefabs.Register();
 		}
 
 		// The pause menu: its panel (closed), the button it copies for each entry, and where the copies go.
