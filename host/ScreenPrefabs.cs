@@ -99,6 +99,8 @@ namespace AncientWarfare3.Host
 			KingOfTHeHillHUD koth = Add<KingOfTHeHillHUD>("KingOfTheHillHUD", root.transform);
 			(koth.blueProgress, koth.redProgress, koth.blueText, koth.redText) = Sides(koth.transform);
 			hud.kothHUD = koth;
+			// closed: its Update reads the King of the Hill module unchecked, and would run in the frame HUD.Start removes it
+			koth.gameObject.SetActive(false);
 			ZombieModeHUD zombies = Add<ZombieModeHUD>("ZombieModeHUD", root.transform);
 			zombies.airdropImage = Add<Image>("Airdrop", zombies.transform);
 			zombies.timeLeftProgress = Add<Image>("TimeLeft", zombies.transform);
