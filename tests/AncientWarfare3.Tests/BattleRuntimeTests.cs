@@ -44,7 +44,7 @@ namespace AncientWarfare3.Tests
 
 		// The runtime scene: camera, loading panel, environment generator, unit manager, squad controller, zombie mode,
 		// end game panel and the runtime with its start panel, loading and error texts and the HUD it copies.
-		static void RuntimeScene()
+		internal static void RuntimeScene()
 		{
 			new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
 			GameObject canvas = Ui("Canvas");

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using AncientWarfare3.Host;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -43,48 +44,43 @@ namespace AncientWarfare3.Tests
 		}
 
 		[Fact]
-		public void TheEditorTutorialStartsFromItsButtonAndItsFirstStepsRun()
+		public void TheFirstBattleTutorialStartsFromItsButtonOnItsShippedBattleAndItsFirstStepsRun()
 		{
-			Start();
-			SceneManager.LoadScene(Program.FirstScene);
-			for (int i = 0; i < 300 && MainMenu.Instance == null; i++) EngineLoop.RunFrame();
-			CurrentCustomBattleData.EDITOR_LOAD_AT_START = false;
-			// The editor scene with the tutorial's data object and the two buttons it names
-			CustomBattleEditor editor = null;
-			Button placementButton = null, closeEnvironmentButton = null;
-			SceneManager.RegisterScene("CustomBattleEditor", () =>
+			string data = Start();
+			Assert.Equal(0, Program.Main(new[] { "--data", data, "--frames", "40" }));
+			// The battle runtime's scene, its HUD the shipped one
+			SceneManager.RegisterScene("CustomBattleRuntime", () =>
 			{
-				editor = BattleEditorTests.EditorScene();
-				placementButton = Add<Button>("Placement", editor.gameObject);
-				closeEnvironmentButton = Add<Button>("Close", editor.environmentSettingsPanel);
-				CustomBattleEditorTutorialSystemData data = new GameObject("TutorialData").AddComponent<CustomBattleEditorTutorialSystemData>();
-				data.placementPanelButton = placementButton;
-				data.closeEnvironmentSettingsButton = closeEnvironmentButton;
+				BattleRuntimeTests.RuntimeScene();
+				UnityEngine.Object.FindObjectOfType<CustomBattleRuntime>().hudPrefab = Resources.Load<GameObject>("Prefabs/HUD");
 			});
 			List<string> errors = BattleEditorTests.Errors();
-			// The main menu's button of the editor chapter
+			// The main menu's button of the first battle chapter
 			Button button = new GameObject("TutorialButton").AddComponent<Button>();
-			button.gameObject.AddComponent<TutorialButton>().chapter = 0;
+			button.gameObject.AddComponent<TutorialButton>().chapter = 1;
 			button.onClick.Invoke();
+			EngineLoop.RunFrame();
+			CustomBattleRuntime runtime = UnityEngine.Object.FindObjectOfType<CustomBattleRuntime>();
+			for (int i = 0; i < 3000 && !runtime.startButton.transform.parent.gameObject.activeSelf; i++)
+			{
+				EngineLoop.RunFrame();
+				Thread.Sleep(1);
+			}
+			runtime.startButton.onClick.Invoke();
 			EngineLoop.Run(3);
 
 			TutorialSystem tutorial = TutorialSystem.Instance;
-			Assert.Equal("CustomBattleEditor", SceneManager.GetActiveScene().name);
-			Assert.True(tutorial.messagePanel.activeSelf);
-			Assert.StartsWith("You can move the camera", tutorial.messagePanelText.text);
-			Assert.True(tutorial.LockScreen);
+			Assert.Equal("Tutorial 1", CurrentCustomBattleData.data.name);
+			Assert.Equal("This level will teach you the basic character controls.", tutorial.messagePanelText.text);
 			Assert.True(tutorial.continueButton.gameObject.activeSelf);
-
+			Assert.Equal("300", HUD.Instance.healthItem.valueText.text);
 			tutorial.continueButton.onClick.Invoke();
 			EngineLoop.Run(2);
-			Assert.Equal("Click the marked button to edit the environment settings.", tutorial.messagePanelText.text);
-			Assert.False(tutorial.LockScreen);
-			Assert.True(tutorial.rectangularMarker.gameObject.activeSelf);
-			Assert.Equal(editor.environmentSettingsButton.transform.position, tutorial.rectangularMarker.position);
-			Assert.True(editor.environmentSettingsButton.interactable);
-			Assert.False(editor.playButton.interactable);
-			Assert.False(placementButton.interactable);
-			Assert.DoesNotContain(errors, n => n.Contains("Tutorial"));
+			Assert.Equal("You can change the view by pressing \"C\". Change the view twice to continue.", tutorial.messagePanelText.text);
+			Assert.True(tutorial.LockMovement);
+			Assert.False(tutorial.continueButton.gameObject.activeSelf);
+			Assert.True(errors.Count == 0, string.Join("\n", errors.Take(3)));
+			SceneManager.LoadScene("MainMenu");
 			EngineLoop.Reset();
 		}
 
