@@ -1,0 +1,167 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using AncientWarfare3.Host;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+
+namespace AncientWarfare3.Tests
+{
+	// Screens the game loads by path (the host's prefabs, the shipped tutorial battles and built-in maps), opened as the game opens them.
+	public class ScreensTests
+	{
+		static string Start()
+		{
+			EngineLoop.Reset();
+			string data = Path.Combine(Path.GetTempPath(), "aw3-screens-" + Guid.NewGuid().ToString("N"));
+			Program.UseDataFolder(data);
+			Program.Register();
+			new GameObject("EventSystem").AddComponent<EventSystem>().gameObject.AddComponent<StandaloneInputModule>();
+			return data;
+		}
+
+		static GameObject Ui(string name, GameObject parent) => BattleEditorTests.Ui(name, parent);
+
+		static T Add<T>(string name, GameObject parent) where T : Component => Ui(name, parent).AddComponent<T>();
+
+		// A selection as the scenes hold it: its text, and left and right buttons each with its image.
+		static T Selection<T>(string name, GameObject parent) where T : UI_Selection
+		{
+			T selection = Add<T>(name, parent);
+			selection.displayText = Add<Text>("Text", selection.gameObject);
+			foreach (string side in new[] { "Left", "Right" })
+			{
+				Button button = Add<Button>(side, selection.gameObject);
+				Add<Image>("Image", button.gameObject);
+				if (side == "Left") selection.leftButton = button; else selection.rightButton = button;
+			}
+			return selection;
+		}
+
+		[Fact]
+		public void TheFirstBattleTutorialStartsFromItsButtonOnItsShippedBattleAndItsFirstStepsRun()
+		{
+			string data = Start();
+			Assert.Equal(0, Program.Main(new[] { "--data", data, "--frames", "40" }));
+			// The battle runtime's scene, its HUD the shipped one
+			SceneManager.RegisterScene("CustomBattleRuntime", () =>
+			{
+				BattleRuntimeTests.RuntimeScene();
+				UnityEngine.Object.FindObjectOfType<CustomBattleRuntime>().hudPrefab = Resources.Load<GameObject>("Prefabs/HUD");
+			});
+			List<string> errors = BattleEditorTests.Errors();
+			// The main menu's button of the first battle chapter
+			Button button = new GameObject("TutorialButton").AddComponent<Button>();
+			button.gameObject.AddComponent<TutorialButton>().chapter = 1;
+			button.onClick.Invoke();
+			EngineLoop.RunFrame();
+			CustomBattleRuntime runtime = UnityEngine.Object.FindObjectOfType<CustomBattleRuntime>();
+			for (int i = 0; i < 3000 && !runtime.startButton.transform.parent.gameObject.activeSelf; i++)
+			{
+				EngineLoop.RunFrame();
+				Thread.Sleep(1);
+			}
+			runtime.startButton.onClick.Invoke();
+			EngineLoop.Run(3);
+
+			TutorialSystem tutorial = TutorialSystem.Instance;
+			Assert.Equal("Tutorial 1", CurrentCustomBattleData.data.name);
+			Assert.Equal("This level will teach you the basic character controls.", tutorial.messagePanelText.text);
+			Assert.True(tutorial.continueButton.gameObject.activeSelf);
+			Assert.Equal("300", HUD.Instance.healthItem.valueText.text);
+			tutorial.continueButton.onClick.Invoke();
+			EngineLoop.Run(2);
+			Assert.Equal("You can change the view by pressing \"C\". Change the view twice to continue.", tutorial.messagePanelText.text);
+			Assert.True(tutorial.LockMovement);
+			Assert.False(tutorial.continueButton.gameObject.activeSelf);
+			Assert.True(errors.Count == 0, string.Join("\n", errors.Take(3)));
+			SceneManager.LoadScene("MainMenu");
+			EngineLoop.Reset();
+		}
+
+		[Fact]
+		public void TheZombieSurvivalPanelShowsItsBuiltInMapAndStartsABattleOnIt()
+		{
+			Start();
+			bool runtimeLoaded = false;
+			SceneManager.RegisterScene("CustomBattleRuntime", () => runtimeLoaded = true);
+			// The main menu's zombie survival panel with its map list, markers, tags and the closed equipment panel
+			GameObject canvas = Ui("Canvas", null);
+			canvas.SetActive(false);
+			canvas.AddComponent<Canvas>();
+			ZombieModePreparePanel panel = Add<ZombieModePreparePanel>("ZombieModePreparePanel", canvas);
+			GameObject map = Ui("Map", panel.gameObject);
+			panel.mapSourceImage = map.AddComponent<Image>();
+			panel.playerSpawnPrefab = Ui("PlayerSpawn", map);
+			panel.zombieSpawnPrefab = Ui("ZombieSpawn", map);
+			panel.tagContainer = Ui("Tags", panel.gameObject).GetComponent<RectTransform>();
+			panel.tagPrefab = Ui("Tag", panel.tagContainer.gameObject);
+			Add<Text>("Text", panel.tagPrefab);
+			foreach (GameObject template in new[] { panel.playerSpawnPrefab, panel.zombieSpawnPrefab, panel.tagPrefab })
+				template.SetActive(false);
+			panel.mapSelection = Selection<UI_Selection>("MapSelection", panel.gameObject);
+			panel.timeLimitSelection = Selection<UI_RangedIntSelection>("TimeLimit", panel.gameObject);
+			panel.timeLimitToggle = Add<Toggle>("TimeLimitToggle", panel.gameObject);
+			panel.hungerThirstToggle = Add<Toggle>("HungerThirst", panel.gameObject);
+			panel.equipmentButton = Add<Button>("Equipment", panel.gameObject);
+			panel.playButton = Add<Button>("Play", panel.gameObject);
+			panel.equipmentPanel = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/EquipmentPanel"), canvas.transform).GetComponent<EquipmentPanel>();
+			panel.equipmentPanel.gameObject.SetActive(false);
+			panel.zombieSurvivalMaps = new[] { Resources.Load<InGameMap>("Maps/ZombieSurvival/Farm") };
+			List<string> errors = BattleEditorTests.Errors();
+			canvas.SetActive(true);
+			EngineLoop.RunFrame();
+
+			Assert.Empty(errors);
+			Assert.Equal("Farm", panel.mapSelection.displayText.text);
+			Assert.Equal(2, map.GetComponentsInChildren<RectTransform>().Count(n => n.name == "ZombieSpawn(Clone)"));
+			Assert.Single(map.GetComponentsInChildren<RectTransform>(), n => n.name == "PlayerSpawn(Clone)");
+			Assert.Equal(new[] { "Author: Ancient Warfare 3", "Size: Default", "Era: All" },
+				panel.tagContainer.GetComponentsInChildren<Text>().Where(n => n.transform.parent.name == "Tag(Clone)").Select(n => n.text));
+
+			panel.hungerThirstToggle.isOn = true;
+			panel.playButton.onClick.Invoke();
+			EngineLoop.RunFrame();
+			Assert.True(runtimeLoaded);
+			CustomBattleData battle = CurrentCustomBattleData.data;
+			Assert.Equal(("Farm", 4, true, true, true), (battle.name, battle.gameModeIndex, battle.fromMainMenu, battle.gameOverOnPlayerDeath, battle.zombieSurvivalHungerThirst));
+			Assert.Equal(new[] { -8, -8, -1 }, battle.objects.Where(n => n.id < 0).Select(n => n.id).OrderBy(n => n));
+			Assert.Equal(-1, battle.equipmentData.primaryWeaponId);
+			EngineLoop.Reset();
+		}
+
+		[Fact]
+		public void AConsoleCommandTypedWithItsSuggestionClickedRunsAndPrintsItsOutput()
+		{
+			Start();
+			// As GameManager.Init makes the console
+			DebugConsole console = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/DebugConsole")).GetComponent<DebugConsole>();
+			EngineLoop.RunFrame();
+			Assert.False(console.IsOpen);
+			Input.PressKey(console.activationKey);
+			EngineLoop.RunFrame();
+			Assert.True(console.IsOpen);
+
+			InputField input = console.consoleInputField;
+			input.Select();
+			input.GetComponent<ConsoleInputField>().OnPointerClick(null);
+			input.text = "info.sys";
+			EngineLoop.RunFrame();
+			ConsoleSuggestionItem suggestion = Assert.Single(console.consoleSuggestionList.GetComponentsInChildren<ConsoleSuggestionItem>());
+			Assert.StartsWith("info.systemspecs", suggestion.text.text);
+			suggestion.OnPointerClick(null);
+			Assert.Equal("info.systemspecs", input.text);
+
+			Input.PressKey(KeyCode.Return);
+			EngineLoop.RunFrame();
+			Assert.Contains("System specs:", console.consoleText.text);
+			Assert.Equal("", input.text);
+			EngineLoop.Reset();
+		}
+	}
+}
