@@ -39,9 +39,10 @@ namespace AncientWarfare3.Tests
 			Assert.Equal(0, Program.Main(new[] { "--data", data, "--frames", "40" }));
 			Assert.Equal("MainMenu", SceneManager.GetActiveScene().name);
 			SceneManager.RegisterScene("CustomBattleRuntime", RuntimeScene);
-			// a battle of the editor's, no campaign level
+			// a battle of the editor's, no campaign level or tutorial
 			CurrentCustomBattleData.currentCampaign = null;
 			CurrentCustomBattleData.currentCampaignSave = null;
+			CurrentCustomBattleData.tutorialIndex = -1;
 			return data;
 		}
 
@@ -87,15 +88,7 @@ namespace AncientWarfare3.Tests
 			runtime.errorPanel = Ui("ErrorPanel", runtime.gameObject);
 			runtime.errorText = Ui("ErrorText", runtime.errorPanel).AddComponent<Text>();
 			runtime.copyErrorButton = Ui("Copy", runtime.errorPanel).AddComponent<Button>();
-			// the HUD, its game modes' parts hidden until their mode shows them
-			Resources.RegisterPrefab("Tests/HUD", () =>
-			{
-				HUD hud = Ui("HUD").AddComponent<HUD>();
-				Fill(hud, 2);
-				foreach (MonoBehaviour part in new MonoBehaviour[] { hud.conquestHUD, hud.kothHUD, hud.zombieModeHUD }) part.gameObject.SetActive(false);
-				return hud.gameObject;
-			});
-			runtime.hudPrefab = Resources.Load<GameObject>("Tests/HUD");
+			runtime.hudPrefab = Resources.Load<GameObject>("Prefabs/HUD");
 			canvas.SetActive(true);
 		}
 
