@@ -39,11 +39,10 @@ namespace AncientWarfare3.Tests
 			runtime.environmentGenerator = generator;
 			runtime.startButton = BattleEditorTests.Ui("Start", startPanel).AddComponent<Button>();
 			BattleEditorTests.Fill(runtime, 1);
-			EndGamePanel panel = runtime.endGamePanel;
-			panel.endMenuButtons = new Button[0];
 			canvas.SetActive(true);
 		}
 
+		// An item of the placement list put down: the database's instance made an editor unit, as the editor's preview makes it.
 		static CustomBattleEditorUnit Place(CustomBattleEditor.PreviewData item, Vector3 position)
 		{
 			GameObject go = CustomBattleEditor.GetPrefabInstance(item);
@@ -73,15 +72,15 @@ namespace AncientWarfare3.Tests
 		{
 			EngineLoop.Reset();
 			string data = Path.Combine(Path.GetTempPath(), "aw3-objects-" + Guid.NewGuid().ToString("N"));
+			//as a fresh start leaves them: no tutorial or campaign running
+			CurrentCustomBattleData.tutorialIndex = -1;
+			CurrentCustomBattleData.currentCampaign = null;
 			List<string> errors = BattleEditorTests.Errors();
 			try
 			{
 				Assert.Equal(0, Program.Main(new[] { "--data", data, "--frames", "40" }));
 				SceneManager.RegisterScene("CustomBattleEditor", () => BattleEditorTests.EditorScene());
 				SceneManager.RegisterScene("CustomBattleRuntime", RuntimeScene);
-				// the spectator's HUD (issue 25 ships it; until then a bare one)
-				if (Resources.Load<GameObject>("Prefabs/SpectateHUD") == null)
-					Resources.RegisterPrefab("Prefabs/SpectateHUD", () => new GameObject("SpectateHUD"));
 				SceneManager.LoadScene("CustomBattleEditor");
 				EngineLoop.Run(2);
 				CustomBattleEditor editor = CustomBattleEditor.Instance;
