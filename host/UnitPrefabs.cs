@@ -29,6 +29,7 @@ namespace AncientWarfare3.Host
 			Custom("ZombieAI_Feral", Zombie);
 			Resources.RegisterPrefab("Character/CustomUnits/Character_CustomUnit_ForIconGeneration", () => Character("Character_CustomUnit_ForIconGeneration"));
 			Resources.RegisterPrefab("Character/CharacterPrefab", Player);
+			Resources.RegisterPrefab("Character/Zombie", () => { GameObject go = Character("Zombie"); Zombie(go); return go; });
 
 			Resources.RegisterPrefab("Equipment/FlagBearerFlag", Banner);
 			Resources.RegisterPrefab("Equipment/ThrowingAxe", ThrowingAxe);
@@ -43,13 +44,16 @@ namespace AncientWarfare3.Host
 				GameObject go = Character("Character_CustomUnit_" + kind);
 				go.AddComponent<CustomUnit>();
 				ai(go);
-				go.GetComponent<AI>().priorityQueue = Resources.Load<PriorityQueue>("CustomAssets/PriorityQueues/" + (go.GetComponent<Zombie_AI>() != null ? "DefaultZombie" : "Infantry") + "_PriorityQueue");
+				AI unit = go.GetComponent<AI>();
+				if (unit.priorityQueue == null)
+					unit.priorityQueue = Resources.Load<PriorityQueue>("CustomAssets/PriorityQueues/Infantry_PriorityQueue");
 				return go;
 			});
 
 		static void Skeleton(GameObject go) => JsonUtility.FromJsonOverwrite("{\"isSkeleton\":true}", go.GetComponent<Unit>());
 
-		// A zombie: of no faction, biting with its mouth when it holds no weapon.
+		// A zombie: of no faction, biting with its mouth when it holds no weapon. Character/Zombie is the one the zombie
+		// survival scene's ZombieMode spawns.
 		static void Zombie(GameObject go)
 		{
 			go.GetComponent<Unit>().unitType = Unit.UnitType.None;
@@ -61,13 +65,14 @@ namespace AncientWarfare3.Host
 			ai.biteWeapon = mouth.AddComponent<ZombieBiteWeapon>();
 			ai.biteWeapon.damage = 25;
 			ai.attackDistance = 2;
+			ai.priorityQueue = Resources.Load<PriorityQueue>("CustomAssets/PriorityQueues/DefaultZombie_PriorityQueue");
 		}
 
 		// The player: the character with the movement controller, the rest places of its carried weapons, the camera's
 		// target and its targeting entry for the unit manager, which counts it on its side.
 		static GameObject Player()
 		{
-			GameObject go = Character("CharacterPrefab");
+			GameObject go = Character("CharacterPrefab", true);
 			go.GetComponent<Unit>().isPlayer = true;
 			go.GetComponent<CharacterHelpComponent>().isPlayer = true;
 			go.AddComponent<CharacterController>();
@@ -87,8 +92,9 @@ namespace AncientWarfare3.Host
 
 		// The character body: the unit with its movement collider, animator, health, helpers and equipment; the armature
 		// (Middle with the head and both arms down to the hands' ends, the legs) and the chest and head as body parts;
-		// one combined renderer for the body.
-		internal static GameObject Character(string name)
+		// one combined renderer for the body. The computer's units carry the equipment the armorizer gives them; the
+		// player's comes from its equipment panel.
+		internal static GameObject Character(string name, bool player = false)
 		{
 			GameObject go = new GameObject(name);
 			go.AddComponent<Unit>();
@@ -127,7 +133,8 @@ namespace AncientWarfare3.Host
 			bones.rightArm = rightArm;
 			bones.leftLeg = leftLeg;
 			bones.rightLeg = rightLeg;
-			go.AddComponent<UnitEquipment>().data = new UnitEquipment.UnitEquipmentData();
+			if (!player)
+				go.AddComponent<UnitEquipment>().data = new UnitEquipment.UnitEquipmentData();
 			return go;
 		}
 
@@ -156,7 +163,9 @@ namespace AncientWarfare3.Host
 			GameObject go = new GameObject("ThrowingAxe");
 			go.AddComponent<Rigidbody>();
 			go.AddComponent<BoxCollider>();
-			go.AddComponent<Projectile>().damage = 40;
+			Projectile axe = go.AddComponent<Projectile>();
+			axe.damage = 40;
+			axe.bodyImpactEffects = axe.defaultImpactEffects = axe.metalImpactEffects = axe.shieldImpactEffects = axe.softArmorImpactEffects = new AudioEffectCollection { effects = new AudioClip[1] };
 			return go;
 		}
 	}
