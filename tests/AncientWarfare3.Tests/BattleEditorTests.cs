@@ -83,7 +83,7 @@ namespace AncientWarfare3.Tests
 			return Resources.Load<GameObject>(path);
 		}
 
-		// The editor's scene with the shipped object databases and a unit database of one unit.
+		// The editor's scene with the shipped databases.
 		static CustomBattleEditor Editor(out string folder)
 		{
 			EngineLoop.Reset();
@@ -94,15 +94,10 @@ namespace AncientWarfare3.Tests
 			CurrentCustomBattleData.data = null;
 			CurrentCustomBattleData.EDITOR_LOAD_AT_START = false;
 
-			UnitAsset soldier = ScriptableObject.CreateInstance<UnitAsset>();
-			soldier.data.type = UnitAsset.UnitType.Custom;
-			soldier.data.customPrefab = Prefab("Tests/EditorSoldier", () => new GameObject("Soldier").AddComponent<Unit>().gameObject);
-			GameManager.unitDatabase = ScriptableObject.CreateInstance<UnitDatabase>();
-			GameManager.unitDatabase.units = new[] { new UnitDatabase.UD_Unit { name = "Soldier", id = 1, dataAsset = soldier } };
-			GameManager.unitDatabase.customUnits = new UnitDatabase.UD_Unit[0];
 			AncientWarfare3.Host.Program.Register();
+			GameManager.unitDatabase = Resources.Load<UnitDatabase>("CustomAssets/UnitDatabase");
 			GameManager.objectDatabase = Resources.Load<ObjectDatabase>("CustomAssets/ObjectDatabase");
-			GameManager.equipmentDatabase = ScriptableObject.CreateInstance<EquipmentDatabase>();
+			GameManager.equipmentDatabase = Resources.Load<EquipmentDatabase>("CustomAssets/EquipmentDatabase");
 			GameManager.environmentDatabase = Resources.Load<EnvironmentDatabase>("CustomAssets/EnvironmentDatabase");
 
 			return EditorScene();

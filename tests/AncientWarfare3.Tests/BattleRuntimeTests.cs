@@ -39,7 +39,9 @@ namespace AncientWarfare3.Tests
 			Assert.Equal(0, Program.Main(new[] { "--data", data, "--frames", "40" }));
 			Assert.Equal("MainMenu", SceneManager.GetActiveScene().name);
 			SceneManager.RegisterScene("CustomBattleRuntime", RuntimeScene);
-			// a battle of the editor's, no campaign level or tutorial
+			// as a fresh start leaves the game: no battle prepared, no campaign level or tutorial running
+			foreach (string flag in new[] { "battlePrepared", "battleStarted" })
+				typeof(CustomBattleRuntime).GetField(flag, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
 			CurrentCustomBattleData.currentCampaign = null;
 			CurrentCustomBattleData.currentCampaignSave = null;
 			CurrentCustomBattleData.tutorialIndex = -1;
@@ -228,6 +230,84 @@ namespace AncientWarfare3.Tests
 				Assert.Equal((1, 0), (UnitManagerV2.Instance.BlueAmount, UnitManagerV2.Instance.RedAmount));
 				Assert.False(runtime.endGamePanel.Ended, runtime.endGamePanel.backgroundText.text);
 				Assert.True(errors.Count == 0, string.Join("\n", errors.Take(3)));
+			}
+			finally
+			{
+				Stop(folder);
+			}
+		}
+
+		// The editor puts down each shipped unit and the custom unit as its preview makes them: the database's instance
+		// (the unit's template, or the custom unit's character) made an editor unit with its equipment.
+		[Fact]
+		public void TheEditorPlacesEachShippedUnit()
+		{
+			string folder = Start();
+			List<string> errors = Errors();
+			try
+			{
+				SceneManager.RegisterScene("CustomBattleEditor", () => EditorScene());
+				SceneManager.LoadScene("CustomBattleEditor");
+				EngineLoop.Run(2);
+				errors.Clear();
+				foreach (UnitDatabase.UD_Unit unit in GameManager.unitDatabase.units.Concat(GameManager.unitDatabase.customUnits))
+				{
+					var item = new CustomBattleEditor.PreviewData(null, unit.id, Unit.UnitType.Red, customUnitData: unit.customUnitData);
+					GameObject go = CustomBattleEditor.GetPrefabInstance(item, unit.customUnitData);
+					CustomBattleEditor.PreparePreviewUnit(go, item);
+					CustomBattleEditorUnit placed = go.GetComponent<CustomBattleEditorUnit>();
+					Assert.Equal((unit.id, Unit.UnitType.Red), (placed.id, placed.unitType));
+					string weapon = GameManager.equipmentDatabase.GetEquipment(unit.isCustomUnit ? unit.customUnitData.data.weaponId : unit.equipmentData.weaponId)?.prefab.name;
+					Assert.True(weapon == null || UnitArmorizer.GetBone(go, "RightHand_end").Find(weapon + "(Clone)") != null, unit.name + " holds no " + weapon);
+				}
+				EngineLoop.Run(2);
+				Assert.True(errors.Count == 0, string.Join("\n", errors.Take(3)));
+			}
+			finally
+			{
+				Stop(folder);
+			}
+		}
+
+		// The main menu's random battle panel greys out the eras without a unit to fight with; Play generates a battle
+		// of the eras left on and the runtime loads it.
+		[Fact]
+		public void TheRandomBattlePanelsPlayLoadsABattleOfTheAllowedEras()
+		{
+			string folder = Start();
+			List<string> errors = Errors();
+			try
+			{
+				GameObject canvas = Ui("Canvas");
+				canvas.SetActive(false);
+				canvas.AddComponent<Canvas>();
+				RandomBattlePanel panel = Ui("RandomBattlePanel", canvas).AddComponent<RandomBattlePanel>();
+				UI_ToggleButton Toggle(string name) => (UI_ToggleButton)Make(typeof(UI_ToggleButton), name, panel.gameObject, 1);
+				panel.gameModeToggles = new[] { "Deathmatch", "ReachPoint", "ZombieSurvival" }.Select((n, i) => new RandomBattlePanel.Tuple_Int_ToggleButton { item1 = i, item2 = Toggle(n) }).ToArray();
+				panel.unitEraToggles = new[] { Unit.UnitEra.Medieval, Unit.UnitEra.Modern, Unit.UnitEra.WWII }.Select(e => new RandomBattlePanel.Tuple_UnitEra_ToggleButton { item1 = e, item2 = Toggle(e.ToString()) }).ToArray();
+				foreach (var era in panel.unitEraToggles) Ui("Label", era.item2.gameObject).AddComponent<Text>();
+				panel.equipmentPanel = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/EquipmentPanel"), canvas.transform).GetComponent<EquipmentPanel>();
+				panel.equipmentPanel.gameObject.SetActive(false);
+				Fill(panel, 1);
+				panel.maxUnitAmountSelection.SetIndexFromInt(40);
+				panel.maxDifferentErasSelection.SetIndexFromInt(1);
+				canvas.SetActive(true);
+				EngineLoop.RunFrame();
+				Assert.Equal(new[] { true, true, false }, panel.unitEraToggles.Select(t => t.item2.interactable));
+
+				panel.gameModeToggles[0].item2.IsOn = true;
+				panel.unitEraToggles[0].item2.IsOn = true;
+				panel.playButton.onClick.Invoke();
+				CustomBattleData battle = CurrentCustomBattleData.data;
+				Assert.Equal(0, battle.gameModeIndex);
+				Assert.NotEmpty(battle.objects);
+				Assert.All(battle.objects.Where(o => !o.isObject), o => Assert.Equal(Unit.UnitEra.Medieval, GameManager.unitDatabase.GetUnit(o.id).area));
+				EngineLoop.RunFrame();
+				CustomBattleRuntime runtime = UnityEngine.Object.FindObjectOfType<CustomBattleRuntime>();
+				Assert.True(RunUntil(() => runtime.startButton.transform.parent.gameObject.activeSelf, 5000));
+				Assert.Equal(battle.objects.Count(o => !o.isObject), UnityEngine.Object.FindObjectsOfType<AI>().Length);
+				// (a unit the generator puts in the river finds no walkable ground: an error the game logs, not an exception)
+				Assert.True(!errors.Any(e => e.Contains("Exception")), string.Join("\n", errors.Take(3)));
 			}
 			finally
 			{
