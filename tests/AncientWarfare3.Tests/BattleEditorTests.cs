@@ -77,12 +77,6 @@ namespace AncientWarfare3.Tests
 			}
 		}
 
-		static GameObject Prefab(string path, Func<GameObject> build)
-		{
-			Resources.RegisterPrefab(path, build);
-			return Resources.Load<GameObject>(path);
-		}
-
 		// The editor's scene with the shipped databases.
 		static CustomBattleEditor Editor(out string folder)
 		{

@@ -109,13 +109,9 @@ namespace AncientWarfare3.Tests
 		{
 			EngineLoop.Reset();
 			GameManager.SimulateCustomBattleRuntime();
-			AncientWarfare3.Host.Program.Register(); //the shipped flag
-			Resources.RegisterPrefab("Character/Soldier", () => { GameObject go = new GameObject("Soldier"); go.AddComponent<Unit>(); go.AddComponent<HealthComponent>(); return go; });
-			UnitAsset asset = ScriptableObject.CreateInstance<UnitAsset>();
-			asset.data.type = UnitAsset.UnitType.Custom;
-			asset.data.customPrefab = Resources.Load<GameObject>("Character/Soldier");
-			GameManager.unitDatabase = ScriptableObject.CreateInstance<UnitDatabase>();
-			GameManager.unitDatabase.units = new[] { new UnitDatabase.UD_Unit { id = 1, name = "Unit", dataAsset = asset } };
+			AncientWarfare3.Host.Program.Register(); //the shipped flag and units
+			GameManager.unitDatabase = Resources.Load<UnitDatabase>("CustomAssets/UnitDatabase");
+			GameManager.equipmentDatabase = Resources.Load<EquipmentDatabase>("CustomAssets/EquipmentDatabase");
 			new GameObject("UnitManager").AddComponent<UnitManagerV2>();
 			// GameManager's Steam object, not signed in: EndGamePanel keeps the stats through it
 			GameObject steam = new GameObject("SteamManager");
