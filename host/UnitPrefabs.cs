@@ -31,6 +31,7 @@ namespace AncientWarfare3.Host
 			Resources.RegisterPrefab("Character/CharacterPrefab", Player);
 			Resources.RegisterPrefab("Character/Zombie", () => { GameObject go = Character("Zombie"); Zombie(go); return go; });
 
+			SiegeWeaponPrefabs.Register();
 			Resources.RegisterPrefab("Equipment/FlagBearerFlag", Banner);
 			Resources.RegisterPrefab("Equipment/ThrowingAxe", ThrowingAxe);
 		}
@@ -165,8 +166,12 @@ namespace AncientWarfare3.Host
 			go.AddComponent<BoxCollider>();
 			Projectile axe = go.AddComponent<Projectile>();
 			axe.damage = 40;
-			axe.bodyImpactEffects = axe.defaultImpactEffects = axe.metalImpactEffects = axe.shieldImpactEffects = axe.softArmorImpactEffects = new AudioEffectCollection { effects = new AudioClip[1] };
+			Impacts(axe);
 			return go;
 		}
+
+		// The sounds a projectile plays on what it hits (blank).
+		internal static void Impacts(Projectile projectile) =>
+			projectile.bodyImpactEffects = projectile.defaultImpactEffects = projectile.metalImpactEffects = projectile.shieldImpactEffects = projectile.softArmorImpactEffects = new AudioEffectCollection { effects = new AudioClip[1] };
 	}
 }

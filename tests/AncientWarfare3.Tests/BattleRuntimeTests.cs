@@ -237,6 +237,36 @@ namespace AncientWarfare3.Tests
 			}
 		}
 
+		// Units the game modes spawn with a siege weapon (EquipmentPanel.GetSiegeWeapon, each of the 17) or a mount
+		// control it in the running battle.
+		[Fact]
+		public void EachSiegeWeaponAndMountGoesIntoBattleWithItsUnit()
+		{
+			string folder = Start();
+			List<string> errors = Errors();
+			try
+			{
+				Load(Battle(0, Placed(1, Unit.UnitType.Blue, new Vector3(100, 0, 100)), Placed(1, Unit.UnitType.Red, new Vector3(100, 0, 200))), errors).startButton.onClick.Invoke();
+				for (int i = 1; i <= 19; i++)
+				{
+					GameObject unit = GameManager.unitDatabase.GetPrefabInstance(1, i % 2 == 0 ? Unit.UnitType.Blue : Unit.UnitType.Red);
+					unit.transform.position = new Vector3(50 + i * 10, 0, 150);
+					UnitEquipment.UnitEquipmentData equipment = unit.GetComponent<UnitEquipment>().data;
+					(equipment.siegeWeaponPrefab, equipment.useHorse, equipment.useElephant) = (i <= 17 ? i : 0, i == 18, i == 19);
+					UnitArmorizer.ArmorizeUnit(unit);
+					UnitManagerV2.Instance.AddUnit(unit.GetComponent<Unit>());
+					AI ai = unit.GetComponent<AI>();
+					Assert.True(i <= 17 ? ai.isSiegeControlUnit && unit.GetComponentInChildren<SiegeWeapon>() != null : ai.isRider, "siege weapon or mount " + i);
+				}
+				EngineLoop.Run(300);
+				Assert.True(errors.Count == 0, string.Join("\n", errors.Take(3)));
+			}
+			finally
+			{
+				Stop(folder);
+			}
+		}
+
 		// The editor puts down each shipped unit and the custom unit as its preview makes them: the database's instance
 		// (the unit's template, or the custom unit's character) made an editor unit with its equipment.
 		[Fact]
