@@ -191,6 +191,7 @@ namespace AncientWarfare3.Tests
 				// Started: each AI takes a target of the other side, the healers (wounded, side by side) a wounded one of their
 				// own; they close in or fire
 				runtime.startButton.onClick.Invoke();
+				Assert.True(CustomBattleRuntime.BattleStarted);
 				AI[] ais = UnityEngine.Object.FindObjectsOfType<AI>();
 				Assert.Equal(objects.Count - 1, ais.Length);
 				var start = ais.ToDictionary(ai => ai, ai => ai.transform.position);
