@@ -5,8 +5,9 @@ using UnityEngine;
 namespace AncientWarfare3.Host
 {
 	// The characters the game spawns: the unit templates (ResourceReferences' ut_* fields), the unit creator's characters,
-	// the player and the thrown axe and banner the Thrower and the flag bearer carry. Each is one character body (the
-	// game's unit components, the armature with the bones the armorizer and the AIs look up) with the AI of its kind.
+	// the player, the zombie survival's zombie and the banner, axe and ladder the flag bearer, Thrower and ladder carrier
+	// carry. Each is one character body (the game's unit components, the armature with the bones the armorizer and the
+	// AIs look up) with the AI of its kind.
 	public static class UnitPrefabs
 	{
 		public static void Register()
@@ -34,6 +35,7 @@ namespace AncientWarfare3.Host
 			SiegeWeaponPrefabs.Register();
 			Resources.RegisterPrefab("Equipment/FlagBearerFlag", Banner);
 			Resources.RegisterPrefab("Equipment/ThrowingAxe", ThrowingAxe);
+			Resources.RegisterPrefab("Equipment/Ladder", Ladder);
 		}
 
 		static void Template(string type, Action<GameObject> ai) =>
@@ -160,7 +162,7 @@ namespace AncientWarfare3.Host
 			return go;
 		}
 
-		// The Thrower's axe (equipment id 21): a projectile thrown from the right hand.
+		// The Thrower's axe (equipment id 21, hidden from the panels like the ladder): a projectile thrown from the right hand.
 		static GameObject ThrowingAxe()
 		{
 			GameObject go = new GameObject("ThrowingAxe");
@@ -169,6 +171,15 @@ namespace AncientWarfare3.Host
 			Projectile axe = go.AddComponent<Projectile>();
 			axe.damage = 40;
 			Impacts(axe);
+			return go;
+		}
+
+		// The ladder carrier's ladder (equipment id 22): the player climbs it where it touches.
+		static GameObject Ladder()
+		{
+			GameObject go = new GameObject("Ladder");
+			go.AddComponent<BoxCollider>().isTrigger = true;
+			go.AddComponent<Ladder>();
 			return go;
 		}
 
