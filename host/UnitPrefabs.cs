@@ -7,7 +7,8 @@ namespace AncientWarfare3.Host
 	// The characters the game spawns: the unit templates (ResourceReferences' ut_* fields), the unit creator's characters,
 	// the player, the zombie survival's zombie and the banner, axe and ladder the flag bearer, Thrower and ladder carrier
 	// carry. Each is one character body (the game's unit components, the armature with the bones the armorizer and the
-	// AIs look up) with the AI of its kind.
+	// AIs look up) with the AI of its kind. The banner, axe and ladder are the units' own: their equipment entries are
+	// hidden from the equipment panels, the editor and airdrops.
 	public static class UnitPrefabs
 	{
 		public static void Register()
@@ -162,7 +163,7 @@ namespace AncientWarfare3.Host
 			return go;
 		}
 
-		// The Thrower's axe (equipment id 21, hidden from the panels like the ladder): a projectile thrown from the right hand.
+		// The Thrower's axe (equipment id 21): a projectile thrown from the right hand.
 		static GameObject ThrowingAxe()
 		{
 			GameObject go = new GameObject("ThrowingAxe");
