@@ -1,0 +1,203 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using AncientWarfare3.Host;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+using CBO = CustomBattleData.CustomBattleObject;
+
+namespace AncientWarfare3.Tests
+{
+	// The shipped battle objects: each object, environment object and game-mode object placed in the editor, saved,
+	// loaded back, and the battle runtime loading that battle with them.
+	public class BattleObjectTests
+	{
+		// The runtime's scene: its canvas with the loading and error panels and the start button, the terrain generator,
+		// the end game panel, the unit manager, squad controller and zombie mode, and the camera.
+		static void RuntimeScene()
+		{
+			new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
+			new GameObject("UnitManager").AddComponent<UnitManagerV2>();
+			new GameObject("SquadController").AddComponent<SquadController>();
+			new GameObject("ZombieMode").AddComponent<ZombieMode>();
+			GameObject canvas = BattleEditorTests.Ui("Canvas");
+			canvas.SetActive(false);
+			canvas.AddComponent<Canvas>();
+			BattleEditorTests.Make(typeof(AsyncOperationPanel), "Loading", canvas, 1);
+			RandomEnvironmentGenerator generator = new GameObject("RandomEnvironmentGenerator").AddComponent<RandomEnvironmentGenerator>();
+			generator.environments = Enum.GetValues(typeof(TerrainType)).Cast<TerrainType>().Select(t => new RandomEnvironmentData()).ToArray();
+			generator.cloudPrefabs = new[] { new GameObject("Cloud") };
+			generator.sun = new GameObject("Sun").AddComponent<Light>();
+			generator.skyDome = new GameObject("SkyDome").transform;
+			GameObject startPanel = BattleEditorTests.Ui("StartPanel", canvas);
+			startPanel.AddComponent<UnscaledAnimation>().clips = new AnimationClip[2]; //opening and closing
+			CustomBattleRuntime runtime = BattleEditorTests.Ui("Runtime", canvas).AddComponent<CustomBattleRuntime>();
+			runtime.environmentGenerator = generator;
+			runtime.startButton = BattleEditorTests.Ui("Start", startPanel).AddComponent<Button>();
+			BattleEditorTests.Fill(runtime, 1);
+			canvas.SetActive(true);
+		}
+
+		// An item of the placement list put down: the database's instance made an editor unit, as the editor's preview makes it.
+		static CustomBattleEditorUnit Place(CustomBattleEditor.PreviewData item, Vector3 position)
+		{
+			GameObject go = CustomBattleEditor.GetPrefabInstance(item);
+			CustomBattleEditor.PreparePreviewUnit(go, item);
+			go.transform.position = position;
+			return go.GetComponent<CustomBattleEditorUnit>();
+		}
+
+		// A game-mode object's button, then the preview put down as a click does.
+		static CustomBattleEditorUnit PlaceSpecial(CustomBattleEditor editor, Button button, Vector3 position)
+		{
+			button.onClick.Invoke();
+			FieldInfo current = typeof(CustomBattleEditor).GetField("currentPreviewData", BindingFlags.Instance | BindingFlags.NonPublic);
+			CustomBattleEditor.PreviewData preview = (CustomBattleEditor.PreviewData)current.GetValue(editor);
+			GameObject go = preview.preview[0];
+			go.transform.position = position;
+			preview.preview = null;
+			return go.GetComponent<CustomBattleEditorUnit>();
+		}
+
+		static Vector3 Flat(Vector3 v) => new Vector3(v.x, 0, v.z);
+
+		static void NoErrors(IEnumerable<string> errors) => Assert.True(!errors.Any(), string.Join("\n", errors.Take(2)));
+
+		[Fact]
+		public void EachObjectPlacedInTheEditorIsSavedLoadedBackAndLoadedByTheBattleRuntime()
+		{
+			EngineLoop.Reset();
+			string data = Path.Combine(Path.GetTempPath(), "aw3-objects-" + Guid.NewGuid().ToString("N"));
+			//as a fresh start leaves them: no tutorial or campaign running
+			CurrentCustomBattleData.tutorialIndex = -1;
+			CurrentCustomBattleData.currentCampaign = null;
+			List<string> errors = BattleEditorTests.Errors();
+			try
+			{
+				Assert.Equal(0, Program.Main(new[] { "--data", data, "--frames", "40" }));
+				SceneManager.RegisterScene("CustomBattleEditor", () => BattleEditorTests.EditorScene());
+				SceneManager.RegisterScene("CustomBattleRuntime", RuntimeScene);
+				SceneManager.LoadScene("CustomBattleEditor");
+				EngineLoop.Run(2);
+				CustomBattleEditor editor = CustomBattleEditor.Instance;
+
+				// one of each object (a row of them 20 m apart) and environment object
+				ObjectDatabase.OD_Object[] objects = GameManager.objectDatabase.objects;
+				Assert.Equal(Enum.GetValues(typeof(ObjectDatabase.OD_Object.ObjectFilterCategory)).Length - 1, objects.Select(n => n.category).Distinct().Count());
+				var placed = objects.ToDictionary(n => n.name, n => Place(new CustomBattleEditor.PreviewData(null, n.id, Unit.UnitType.None, true), new Vector3(20 + n.id * 18, 0, 100)));
+				foreach (EnvironmentDatabase.ED_Object e in GameManager.environmentDatabase.objects)
+					Place(new CustomBattleEditor.PreviewData(null, e.id, Unit.UnitType.None, false, false, false, true), new Vector3(20 + e.id * 18, 0, 150));
+				//the air vehicles at the height the editor puts them (their controller's default height), the ship at sea
+				placed["Fighter"].transform.position = new Vector3(200, 35, 20);
+				placed["Transport Plane"].transform.position = new Vector3(240, 80, 20);
+				placed["Helicopter"].transform.position = new Vector3(180, 30, 100);
+				placed["Galleon"].transform.position = new Vector3(150, 0, 270);
+				placed["Jeep"].vehicleColorSettings = new CBO.VehicleColorSettings { materialIndex = 2 };
+				placed["Sign"].signSettings = new CBO.SignSettings { textData = "Welcome" };
+				placed["Tent"].objectColorSettings = new CBO.ObjectColorSettings(1);
+				placed["Helicopter"].helicopterData = new CBO.HelicopterData { movementType = 1, wayPoints = new SerializableVector3[] { new Vector3(180, 0, 200), new Vector3(100, 0, 200) } };
+				//red units from the spawner: two soldiers, one every second
+				placed["Unit Spawner"].GetComponent<UnitSpawner>().SetQueue(new UnitSpawner.SpawningQueue(Unit.UnitType.Red, new List<UnitSpawner.SpawningQueue.SpawningQueueEntry> { new UnitSpawner.SpawningQueue.SpawningQueueEntry(1, 1f, null) }, 2));
+				placed["Fighter"].warPlaneData = new CBO.WarPlaneData();
+				placed["Transport Plane"].dropPlaneData = new CBO.DropPlaneData { dropPosition = new Vector3(240, 0, 200), dropPlaneUnitData = new List<CBO.DropPlaneData.DropPlaneUnitData> { new CBO.DropPlaneData.DropPlaneUnitData(2, 2, null) } };
+				placed["Truck"].transportVehicleData = new CBO.TransportVehicleData { dropPosition = new Vector3(160, 0, 200), unitPlaceData = new List<CBO.TransportVehicleData.TransportVehicleUnitData> { new CBO.TransportVehicleData.TransportVehicleUnitData(2, 2, null) } };
+				// the game-mode objects
+				var special = new[] { editor.placeFlagButton, editor.placeBlueSpawnButton, editor.placeRedSpawnButton, editor.placeTargetButton, editor.placeHostageButton, editor.placeEvacZoneButton }
+					.Select((b, i) => PlaceSpecial(editor, b, new Vector3(60 + i * 20, 0, 60))).ToArray();
+				placed["Unit Spawner"].transform.position = new Vector3(60, 0, 70); //by the flag
+				editor.gameModeSelection.Index = 2;
+				editor.unitSettingsPanel.ticketSelection.SetIndexFromInt(50);
+				editor.waterAmountEnumSelection.SetDisplayValue(WaterAmount.Beach.ToString(), false);
+				placed["Galleon"].shipBehaviour = new CBO.ShipBehaviour { type = CBO.ShipBehaviour.ShipBehaviourType.Landing };
+				editor.airdropEnumSelection.SetDisplayValue(CustomBattleData.AirdropInterval._30s.ToString(), false);
+				EngineLoop.Run(2);
+
+				editor.saveButton.onClick.Invoke();
+				editor.fileBrowser.nameInputField.text = "Objects";
+				editor.fileBrowser.confirmButton.onClick.Invoke();
+				EngineLoop.Run(3);
+				foreach (CustomBattleEditorUnit unit in CustomBattleEditorUnit.Instances.ToArray()) UnityEngine.Object.Destroy(unit.gameObject);
+				EngineLoop.RunFrame();
+				errors.Clear();
+				editor.loadButton.onClick.Invoke();
+				editor.fileBrowser.nameInputField.text = "Objects";
+				editor.fileBrowser.confirmButton.onClick.Invoke();
+				for (int i = 0; i < 20 && AsyncOperationPanel.Instance.IsActive; i++) EngineLoop.RunFrame();
+				EngineLoop.RunFrame();
+
+				NoErrors(errors.Where(n => !n.Contains("Panel.Update") && !n.Contains("FindButtons")));
+				CustomBattleEditorUnit[] loaded = CustomBattleEditorUnit.Instances.ToArray();
+				Assert.Equal(objects.Select(n => n.id), loaded.Where(n => n.isObject).Select(n => n.id).OrderBy(n => n));
+				Assert.Equal(new[] { 1, 2, 3 }, loaded.Where(n => n.isEnvironment).Select(n => n.id).OrderBy(n => n));
+				Assert.Equal(new[] { -7, -6, -5, -4, -3, -2 }, loaded.Where(n => n.id < 0).Select(n => n.id).OrderBy(n => n));
+				CustomBattleEditorUnit jeep = loaded.Single(n => n.isObject && n.id == 5);
+				Assert.Equal("GroundVehicle_Snow", jeep.GetComponent<MeshRenderer>().sharedMaterial.name);
+
+				// Play: the runtime loads the battle
+				errors.Clear();
+				editor.playButton.onClick.Invoke();
+				EngineLoop.RunFrame();
+				CustomBattleRuntime runtime = UnityEngine.Object.FindObjectOfType<CustomBattleRuntime>();
+				GameObject startPanel = runtime.startButton.transform.parent.gameObject; //shown once the battle is prepared
+				for (int i = 0; i < 600 && !startPanel.activeSelf; i++) EngineLoop.RunFrame();
+				EngineLoop.Run(2);
+				NoErrors(errors);
+				Assert.True(CustomBattleRuntime.BattlePrepared);
+				Assert.True(!runtime.errorPanel.activeSelf, runtime.errorText.text);
+
+				// Start: the battle runs
+				runtime.startButton.onClick.Invoke();
+				T Find<T>(string name) where T : Component => UnityEngine.Object.FindObjectsOfType<T>().First(n => n.name.StartsWith(name));
+				Assert.Equal("GroundVehicle_Snow", Find<ColorChangeableVehicle>("Jeep").renderers[0].sharedMaterial.name);
+				Assert.Equal("Welcome", Find<TextSign>("Sign").text.text);
+				Assert.Equal("Tent_Red", Find<ColorAdjustableObject>("Tent").GetComponent<MeshRenderer>().sharedMaterial.name);
+				Assert.Null(Find<Tower>("Gate").transform.parent); //the gate stands on its own
+				Assert.NotNull(Find<FXV.FXVShield>("ShieldFieldDome"));
+				Ship ship = UnityEngine.Object.FindObjectOfType<Ship>();
+				Assert.True(ship.HasCoastTarget);
+				Vehicle truck = Find<Vehicle>("Truck");
+				Assert.Equal(new[] { "Seat1", "Seat2" }, truck.GetComponentsInChildren<AI>().Where(n => n != truck).Select(n => n.transform.parent.name));
+				Helicopter helicopter = UnityEngine.Object.FindObjectOfType<Helicopter>();
+				Flag flag = UnityEngine.Object.FindObjectOfType<Flag>();
+				WarPlane fighter = UnityEngine.Object.FindObjectOfType<WarPlane>();
+				Vector3 fighterTarget = fighter.transform.position + fighter.transform.forward * 500f; //where EnableForRuntime sends it
+				DropPlane dropPlane = UnityEngine.Object.FindObjectOfType<DropPlane>();
+				float fighterClosest = float.MaxValue, dropPlaneClosest = float.MaxValue, helicopterClosest = float.MaxValue;
+				Vector3? truckPathEnd = null;
+				AC130 ac130 = null;
+				AirdropPackage package = null;
+				for (int i = 0; i < 60 * 25 && package == null; i++)
+				{
+					EngineLoop.RunFrame();
+					fighterClosest = Mathf.Min(fighterClosest, Vector3.Distance(fighter.transform.position, fighterTarget));
+					if (truck.CurrentPath != null && truck.CurrentPath.Count > 0) truckPathEnd = truck.CurrentPath.Last();
+					helicopterClosest = Mathf.Min(helicopterClosest, Vector3.Distance(Flat(helicopter.transform.position), new Vector3(180, 0, 200)));
+					if (dropPlane != null) dropPlaneClosest = Mathf.Min(dropPlaneClosest, Vector3.Distance(Flat(dropPlane.transform.position), new Vector3(240, 0, 200)));
+					ac130 = ac130 ?? UnityEngine.Object.FindObjectOfType<AC130>();
+					package = UnityEngine.Object.FindObjectOfType<AirdropPackage>();
+				}
+				Assert.True(fighterClosest < 15f, "fighter " + fighterClosest);
+				Assert.True(dropPlaneClosest < 15f, "drop plane " + dropPlaneClosest);
+				Assert.NotNull(package);
+				Assert.True(Vector3.Distance(ac130.dropPosition - Vector3.up * 5f, package.transform.position) < 0.01f);
+				Assert.True(helicopterClosest < 25f, "helicopter " + helicopterClosest); //within the 25 m it takes a waypoint as reached
+				//the transport found its path to its drop position (driving it takes the wheels' physics, which the stand-in leaves out)
+				Assert.True(truckPathEnd.HasValue && Vector3.Distance(Flat(truckPathEnd.Value), new Vector3(160, 0, 200)) < 5f, "truck path " + truckPathEnd);
+				Assert.Equal(2, UnityEngine.Object.FindObjectsOfType<Parachute>().Count(n => n.transform.parent != null && n.transform.parent.name == "Rifleman"));
+				Assert.Equal(2, UnityEngine.Object.FindObjectsOfType<Unit>().Count(n => n.name.StartsWith("Swordsman") && n.unitType == Unit.UnitType.Red && n.gameObject.activeInHierarchy));
+				//the spawned soldiers have taken the flag
+				Assert.Equal(Unit.UnitType.Red, flag.owner);
+				NoErrors(errors);
+			}
+			finally
+			{
+				EngineLoop.Reset();
+				Directory.Delete(data, true);
+			}
+		}
+	}
+}
