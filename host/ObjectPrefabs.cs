@@ -11,20 +11,20 @@ namespace AncientWarfare3.Host
 		public static void Register()
 		{
 			Resources.RegisterPrefab("Prefabs/Flag", Flag);
-			Resources.RegisterPrefab("Prefabs/HomeFlag_Blue", () => Marker("HomeFlag_Blue"));
-			Resources.RegisterPrefab("Prefabs/HomeFlag_Red", () => Marker("HomeFlag_Red"));
-			Resources.RegisterPrefab("Prefabs/TargetMarker", () => Marker("TargetMarker"));
-			Resources.RegisterPrefab("Prefabs/EvacZone", () => Marker("EvacZone"));
-			Resources.RegisterPrefab("Prefabs/SpawnArea_Blue", () => Marker("SpawnArea_Blue"));
-			Resources.RegisterPrefab("Prefabs/SpawnArea_Red", () => Marker("SpawnArea_Red"));
+			Resources.RegisterPrefab("Prefabs/HomeFlag_Blue", () => Mesh("HomeFlag_Blue"));
+			Resources.RegisterPrefab("Prefabs/HomeFlag_Red", () => Mesh("HomeFlag_Red"));
+			Resources.RegisterPrefab("Prefabs/TargetMarker", () => Mesh("TargetMarker"));
+			Resources.RegisterPrefab("Prefabs/EvacZone", () => Mesh("EvacZone"));
+			Resources.RegisterPrefab("Prefabs/SpawnArea_Blue", () => Mesh("SpawnArea_Blue"));
+			Resources.RegisterPrefab("Prefabs/SpawnArea_Red", () => Mesh("SpawnArea_Red"));
 			Resources.RegisterPrefab("Prefabs/HostageUnit", HostageUnit);
 			Resources.RegisterPrefab("Prefabs/PlaneTargetTutorialMarker", PlaneTargetTutorialMarker);
 			Resources.RegisterPrefab("Prefabs/ParticleSystems/UnitFire", () => Particles("UnitFire"));
 			Resources.RegisterPrefab("Prefabs/ParticleSystems/Blood", () => Particles("Blood"));
 			Resources.RegisterPrefab("Prefabs/ParticleSystems/MaterialMeltingGunEffect", () => Particles("MaterialMeltingGunEffect"));
 
-			Resources.RegisterPrefab("Objects/Barracks", Barracks);
-			Resources.RegisterPrefab("Objects/Watchtower", () => Tower("Watchtower").gameObject);
+			Resources.RegisterPrefab("Objects/House", () => Tower("House").gameObject);
+			Resources.RegisterPrefab("Objects/StoneWall", StoneWall);
 			Resources.RegisterPrefab("Objects/CastleGate", CastleGate);
 			Resources.RegisterPrefab("Objects/Catapult", Catapult);
 			Resources.RegisterPrefab("Objects/CatapultProjectile", CatapultProjectile);
@@ -53,11 +53,6 @@ namespace AncientWarfare3.Host
 			child.SetParent(parent, false);
 			child.localPosition = local;
 			return child;
-		}
-
-		static GameObject Marker(string name)
-		{
-			return Mesh(name);
 		}
 
 		static GameObject Particles(string name)
@@ -102,10 +97,10 @@ namespace AncientWarfare3.Host
 			return go;
 		}
 
-		// A building of the generic building system (fences, walls, fields): the nodes neighbours snap to.
-		static GameObject Barracks()
+		// A wall of the generic building system (fences, walls, fields): the nodes its neighbours join at.
+		static GameObject StoneWall()
 		{
-			GameObject go = Mesh("Barracks");
+			GameObject go = Mesh("StoneWall");
 			go.AddComponent<BoxCollider>();
 			GenericBuildingSystemObject building = go.AddComponent<GenericBuildingSystemObject>();
 			building.type = GenericBuildingSystem.ObjectType.StoneWall;
@@ -117,7 +112,7 @@ namespace AncientWarfare3.Host
 			return go;
 		}
 
-		// A tower: one part, the platform units stand on and the point enemies attack.
+		// A tower (a house, a gate): one part, the platform units stand on and the point enemies attack.
 		static Tower Tower(string name)
 		{
 			GameObject go = new GameObject(name);

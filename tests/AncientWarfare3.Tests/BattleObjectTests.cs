@@ -85,7 +85,7 @@ namespace AncientWarfare3.Tests
 				EngineLoop.Run(2);
 				CustomBattleEditor editor = CustomBattleEditor.Instance;
 
-				// one of each object (a row of them 20 m apart) and environment object
+				// one object of each filter category and kind, and each environment object, in rows
 				ObjectDatabase.OD_Object[] objects = GameManager.objectDatabase.objects;
 				Assert.Equal(Enum.GetValues(typeof(ObjectDatabase.OD_Object.ObjectFilterCategory)).Length - 1, objects.Select(n => n.category).Distinct().Count());
 				var placed = objects.ToDictionary(n => n.name, n => Place(new CustomBattleEditor.PreviewData(null, n.id, Unit.UnitType.None, true), new Vector3(20 + n.id * 18, 0, 100)));
@@ -105,11 +105,12 @@ namespace AncientWarfare3.Tests
 				placed["Fighter"].warPlaneData = new CBO.WarPlaneData();
 				placed["Transport Plane"].dropPlaneData = new CBO.DropPlaneData { dropPosition = new Vector3(240, 0, 200), dropPlaneUnitData = new List<CBO.DropPlaneData.DropPlaneUnitData> { new CBO.DropPlaneData.DropPlaneUnitData(2, 2, null) } };
 				placed["Truck"].transportVehicleData = new CBO.TransportVehicleData { dropPosition = new Vector3(160, 0, 200), unitPlaceData = new List<CBO.TransportVehicleData.TransportVehicleUnitData> { new CBO.TransportVehicleData.TransportVehicleUnitData(2, 2, null) } };
-				// the game-mode objects
+				// Conquest: without home flags the editor shows each side's spawn area; then the game-mode objects
+				editor.gameModeSelection.Index = 2;
+				Assert.Equal(new[] { "SpawnArea_Blue(Clone)", "SpawnArea_Red(Clone)" }, UnityEngine.Object.FindObjectsOfType<Transform>().Where(n => n.name.StartsWith("SpawnArea")).Select(n => n.name).OrderBy(n => n));
 				var special = new[] { editor.placeFlagButton, editor.placeBlueSpawnButton, editor.placeRedSpawnButton, editor.placeTargetButton, editor.placeHostageButton, editor.placeEvacZoneButton }
 					.Select((b, i) => PlaceSpecial(editor, b, new Vector3(60 + i * 20, 0, 60))).ToArray();
 				placed["Unit Spawner"].transform.position = new Vector3(60, 0, 70); //by the flag
-				editor.gameModeSelection.Index = 2;
 				editor.unitSettingsPanel.ticketSelection.SetIndexFromInt(50);
 				editor.waterAmountEnumSelection.SetDisplayValue(WaterAmount.Beach.ToString(), false);
 				placed["Galleon"].shipBehaviour = new CBO.ShipBehaviour { type = CBO.ShipBehaviour.ShipBehaviourType.Landing };
@@ -129,7 +130,7 @@ namespace AncientWarfare3.Tests
 				for (int i = 0; i < 20 && AsyncOperationPanel.Instance.IsActive; i++) EngineLoop.RunFrame();
 				EngineLoop.RunFrame();
 
-				NoErrors(errors.Where(n => !n.Contains("Panel.Update") && !n.Contains("FindButtons")));
+				NoErrors(errors);
 				CustomBattleEditorUnit[] loaded = CustomBattleEditorUnit.Instances.ToArray();
 				Assert.Equal(objects.Select(n => n.id), loaded.Where(n => n.isObject).Select(n => n.id).OrderBy(n => n));
 				Assert.Equal(new[] { 1, 2, 3 }, loaded.Where(n => n.isEnvironment).Select(n => n.id).OrderBy(n => n));
