@@ -123,11 +123,16 @@ namespace AncientWarfare3.Tests
 			Fill(editor, 3);
 			editor.fileBrowser.stackPanel.itemPrefab = (UI_FileBrowserItem)Make(typeof(UI_FileBrowserItem), "FileItem", canvas, 1);
 			Make(typeof(UI_ListView), "List", editor.unitSettingsPanel.gameObject, 1);
-			editor.placementListView.itemPrefab = (PlacementItem)Make(typeof(PlacementItem), "PlacementItem", canvas, 1);
+			PlacementItem item = (PlacementItem)Make(typeof(PlacementItem), "PlacementItem", canvas, 1);
+			item.nameScrollRect.content = Ui("Content", item.nameScrollRect.gameObject).GetComponent<RectTransform>();
+			item.variantsButton.image = item.variantsButton.gameObject.AddComponent<Image>();
+			editor.placementListView.itemPrefab = item;
 			foreach (FieldInfo f in typeof(EquipmentPanel).GetFields())
 				if (f.GetValue(editor.equipmentPanel) is UI_ListView list)
 					list.itemPrefab = (EquipmentPanelItem)Make(typeof(EquipmentPanelItem), "EquipmentItem", canvas, 1);
 			editor.objectsToActivateOneFrame = new[] { editor.unitSettingsPanel.gameObject };
+			//the placement list's tabs, one for each kind of item
+			editor.placementTypeSwitch.buttons = Enum.GetNames(typeof(CustomBattleEditor.PlacementItemType)).Select(n => Ui(n, editor.placementTypeSwitch.gameObject).AddComponent<Image>().gameObject.AddComponent<Button>()).ToArray();
 			//the panels open when asked for, as in the scene
 			foreach (FieldInfo f in typeof(CustomBattleEditor).GetFields())
 				if (f.GetValue(editor) is MonoBehaviour panel && (f.FieldType.Name.EndsWith("Panel") || panel is UI_FileBrowser))

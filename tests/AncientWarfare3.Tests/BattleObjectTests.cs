@@ -42,19 +42,23 @@ namespace AncientWarfare3.Tests
 			canvas.SetActive(true);
 		}
 
-		// An item of the placement list put down: the database's instance made an editor unit, as the editor's preview makes it.
-		static CustomBattleEditorUnit Place(CustomBattleEditor.PreviewData item, Vector3 position)
+		// The item of that name clicked in the placement list's tab, then its preview put down as a click does.
+		static CustomBattleEditorUnit Place(CustomBattleEditor editor, CustomBattleEditor.PlacementItemType tab, string name, Vector3 position)
 		{
-			GameObject go = CustomBattleEditor.GetPrefabInstance(item);
-			CustomBattleEditor.PreparePreviewUnit(go, item);
-			go.transform.position = position;
-			return go.GetComponent<CustomBattleEditorUnit>();
+			editor.placementTypeSwitch.SelectedIndex = (int)tab;
+			editor.placementListView.ItemClicked(editor.placementListView.data.FindIndex(n => ((CustomBattleEditor.PlacementItemData)n).name == name));
+			return PutDown(editor, position);
 		}
 
-		// A game-mode object's button, then the preview put down as a click does.
-		static CustomBattleEditorUnit PlaceSpecial(CustomBattleEditor editor, Button button, Vector3 position)
+		// A game-mode object's button, then its preview put down.
+		static CustomBattleEditorUnit Place(CustomBattleEditor editor, Button button, Vector3 position)
 		{
 			button.onClick.Invoke();
+			return PutDown(editor, position);
+		}
+
+		static CustomBattleEditorUnit PutDown(CustomBattleEditor editor, Vector3 position)
+		{
 			FieldInfo current = typeof(CustomBattleEditor).GetField("currentPreviewData", BindingFlags.Instance | BindingFlags.NonPublic);
 			CustomBattleEditor.PreviewData preview = (CustomBattleEditor.PreviewData)current.GetValue(editor);
 			GameObject go = preview.preview[0];
@@ -85,12 +89,19 @@ namespace AncientWarfare3.Tests
 				EngineLoop.Run(2);
 				CustomBattleEditor editor = CustomBattleEditor.Instance;
 
-				// one object of each filter category and kind, and each environment object, in rows
+				// the object tab lists something in each filter category; one object of each kind and each environment object put down in rows
 				ObjectDatabase.OD_Object[] objects = GameManager.objectDatabase.objects;
-				Assert.Equal(Enum.GetValues(typeof(ObjectDatabase.OD_Object.ObjectFilterCategory)).Length - 1, objects.Select(n => n.category).Distinct().Count());
-				var placed = objects.ToDictionary(n => n.name, n => Place(new CustomBattleEditor.PreviewData(null, n.id, Unit.UnitType.None, true), new Vector3(20 + n.id * 18, 0, 100)));
+				editor.placementTypeSwitch.SelectedIndex = (int)CustomBattleEditor.PlacementItemType.Object;
+				foreach (ObjectDatabase.OD_Object.ObjectFilterCategory category in Enum.GetValues(typeof(ObjectDatabase.OD_Object.ObjectFilterCategory)))
+				{
+					editor.objectFilterSelection.SetDisplayValue(category.ToString(), true);
+					Assert.Equal(objects.Count(n => n.category == category || category == ObjectDatabase.OD_Object.ObjectFilterCategory.All), editor.placementListView.data.Count);
+					Assert.NotEmpty(editor.placementListView.data);
+				}
+				var placed = objects.ToDictionary(n => n.name, n => Place(editor, CustomBattleEditor.PlacementItemType.Object, n.name, new Vector3(20 + n.id * 18, 0, 100)));
+				editor.environmentFilterSelection.SetDisplayValue("All", true);
 				foreach (EnvironmentDatabase.ED_Object e in GameManager.environmentDatabase.objects)
-					Place(new CustomBattleEditor.PreviewData(null, e.id, Unit.UnitType.None, false, false, false, true), new Vector3(20 + e.id * 18, 0, 150));
+					Place(editor, CustomBattleEditor.PlacementItemType.Environment, e.name, new Vector3(20 + e.id * 18, 0, 150));
 				//the air vehicles at the height the editor puts them (their controller's default height), the ship at sea
 				placed["Fighter"].transform.position = new Vector3(200, 35, 20);
 				placed["Transport Plane"].transform.position = new Vector3(240, 80, 20);
@@ -109,7 +120,7 @@ namespace AncientWarfare3.Tests
 				editor.gameModeSelection.Index = 2;
 				Assert.Equal(new[] { "SpawnArea_Blue(Clone)", "SpawnArea_Red(Clone)" }, UnityEngine.Object.FindObjectsOfType<Transform>().Where(n => n.name.StartsWith("SpawnArea")).Select(n => n.name).OrderBy(n => n));
 				var special = new[] { editor.placeFlagButton, editor.placeBlueSpawnButton, editor.placeRedSpawnButton, editor.placeTargetButton, editor.placeHostageButton, editor.placeEvacZoneButton }
-					.Select((b, i) => PlaceSpecial(editor, b, new Vector3(60 + i * 20, 0, 60))).ToArray();
+					.Select((b, i) => Place(editor, b, new Vector3(60 + i * 20, 0, 60))).ToArray();
 				placed["Unit Spawner"].transform.position = new Vector3(60, 0, 70); //by the flag
 				editor.unitSettingsPanel.ticketSelection.SetIndexFromInt(50);
 				editor.waterAmountEnumSelection.SetDisplayValue(WaterAmount.Beach.ToString(), false);
