@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using AncientWarfare3.AW3Aero;
 using AncientWarfare3.ShipMovement;
 using UnityEngine;
@@ -91,7 +92,7 @@ namespace AncientWarfare3.Host
 			return go;
 		}
 
-		// A war plane: its propeller, controller and AI control that fly it towards its target.
+		// A war plane with no crew (no required pilot): its propeller, controller and AI control that fly it towards its target.
 		static GameObject Fighter()
 		{
 			GameObject go = Aircraft("Fighter", new Vector3(0, 35, 0));
@@ -133,7 +134,7 @@ namespace AncientWarfare3.Host
 			Node[] nodes = new Node[21];
 			for (int i = 0; i < nodes.Length; i++)
 			{
-				System.Collections.Generic.List<int> links = new System.Collections.Generic.List<int>();
+				List<int> links = new List<int>();
 				foreach (int n in new[] { i - 3, i + 3, i % 3 > 0 ? i - 1 : -1, i % 3 < 2 ? i + 1 : -1 })
 					if (n >= 0 && n < nodes.Length) links.Add(n);
 				nodes[i] = new Node(i % 3 * 2f - 2f, 1f, i / 3 * 2f - 6f, true, links.ToArray());
