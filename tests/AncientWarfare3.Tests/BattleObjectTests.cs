@@ -82,7 +82,8 @@ namespace AncientWarfare3.Tests
 			List<string> errors = BattleEditorTests.Errors();
 			try
 			{
-				Assert.Equal(0, Program.Main(new[] { "--data", data, "--frames", "40" }));
+				Assert.Equal(0, Program.Main(new[] { "--data", data, "--frames", "60" }));
+				Assert.True(GameManager.IsMainMenu);
 				SceneManager.RegisterScene("CustomBattleEditor", () => BattleEditorTests.EditorScene());
 				SceneManager.RegisterScene("CustomBattleRuntime", RuntimeScene);
 				SceneManager.LoadScene("CustomBattleEditor");
