@@ -42,19 +42,23 @@ namespace AncientWarfare3.Tests
 			canvas.SetActive(true);
 		}
 
-		// An item of the placement list put down: the database's instance made an editor unit, as the editor's preview makes it.
-		static CustomBattleEditorUnit Place(CustomBattleEditor.PreviewData item, Vector3 position)
+		// The item of that name clicked in the placement list's tab, then its preview put down as a click does.
+		static CustomBattleEditorUnit Place(CustomBattleEditor editor, CustomBattleEditor.PlacementItemType tab, string name, Vector3 position)
 		{
-			GameObject go = CustomBattleEditor.GetPrefabInstance(item);
-			CustomBattleEditor.PreparePreviewUnit(go, item);
-			go.transform.position = position;
-			return go.GetComponent<CustomBattleEditorUnit>();
+			editor.placementTypeSwitch.SelectedIndex = (int)tab;
+			editor.placementListView.ItemClicked(editor.placementListView.data.FindIndex(n => ((CustomBattleEditor.PlacementItemData)n).name == name));
+			return PutDown(editor, position);
 		}
 
-		// A game-mode object's button, then the preview put down as a click does.
-		static CustomBattleEditorUnit PlaceSpecial(CustomBattleEditor editor, Button button, Vector3 position)
+		// A game-mode object's button, then its preview put down.
+		static CustomBattleEditorUnit Place(CustomBattleEditor editor, Button button, Vector3 position)
 		{
 			button.onClick.Invoke();
+			return PutDown(editor, position);
+		}
+
+		static CustomBattleEditorUnit PutDown(CustomBattleEditor editor, Vector3 position)
+		{
 			FieldInfo current = typeof(CustomBattleEditor).GetField("currentPreviewData", BindingFlags.Instance | BindingFlags.NonPublic);
 			CustomBattleEditor.PreviewData preview = (CustomBattleEditor.PreviewData)current.GetValue(editor);
 			GameObject go = preview.preview[0];
@@ -78,19 +82,27 @@ namespace AncientWarfare3.Tests
 			List<string> errors = BattleEditorTests.Errors();
 			try
 			{
-				Assert.Equal(0, Program.Main(new[] { "--data", data, "--frames", "40" }));
+				Assert.Equal(0, Program.Main(new[] { "--data", data, "--frames", "60" }));
+				Assert.True(GameManager.IsMainMenu);
 				SceneManager.RegisterScene("CustomBattleEditor", () => BattleEditorTests.EditorScene());
 				SceneManager.RegisterScene("CustomBattleRuntime", RuntimeScene);
 				SceneManager.LoadScene("CustomBattleEditor");
 				EngineLoop.Run(2);
 				CustomBattleEditor editor = CustomBattleEditor.Instance;
 
-				// one of each object (a row of them 20 m apart) and environment object
+				// the object tab lists something in each filter category; one object of each kind and each environment object put down in rows
 				ObjectDatabase.OD_Object[] objects = GameManager.objectDatabase.objects;
-				Assert.Equal(Enum.GetValues(typeof(ObjectDatabase.OD_Object.ObjectFilterCategory)).Length - 1, objects.Select(n => n.category).Distinct().Count());
-				var placed = objects.ToDictionary(n => n.name, n => Place(new CustomBattleEditor.PreviewData(null, n.id, Unit.UnitType.None, true), new Vector3(20 + n.id * 18, 0, 100)));
+				editor.placementTypeSwitch.SelectedIndex = (int)CustomBattleEditor.PlacementItemType.Object;
+				foreach (ObjectDatabase.OD_Object.ObjectFilterCategory category in Enum.GetValues(typeof(ObjectDatabase.OD_Object.ObjectFilterCategory)))
+				{
+					editor.objectFilterSelection.SetDisplayValue(category.ToString(), true);
+					Assert.Equal(objects.Count(n => n.category == category || category == ObjectDatabase.OD_Object.ObjectFilterCategory.All), editor.placementListView.data.Count);
+					Assert.NotEmpty(editor.placementListView.data);
+				}
+				var placed = objects.ToDictionary(n => n.name, n => Place(editor, CustomBattleEditor.PlacementItemType.Object, n.name, new Vector3(20 + n.id * 18, 0, 100)));
+				editor.environmentFilterSelection.SetDisplayValue("All", true);
 				foreach (EnvironmentDatabase.ED_Object e in GameManager.environmentDatabase.objects)
-					Place(new CustomBattleEditor.PreviewData(null, e.id, Unit.UnitType.None, false, false, false, true), new Vector3(20 + e.id * 18, 0, 150));
+					Place(editor, CustomBattleEditor.PlacementItemType.Environment, e.name, new Vector3(20 + e.id * 18, 0, 150));
 				//the air vehicles at the height the editor puts them (their controller's default height), the ship at sea
 				placed["Fighter"].transform.position = new Vector3(200, 35, 20);
 				placed["Transport Plane"].transform.position = new Vector3(240, 80, 20);
@@ -105,11 +117,12 @@ namespace AncientWarfare3.Tests
 				placed["Fighter"].warPlaneData = new CBO.WarPlaneData();
 				placed["Transport Plane"].dropPlaneData = new CBO.DropPlaneData { dropPosition = new Vector3(240, 0, 200), dropPlaneUnitData = new List<CBO.DropPlaneData.DropPlaneUnitData> { new CBO.DropPlaneData.DropPlaneUnitData(2, 2, null) } };
 				placed["Truck"].transportVehicleData = new CBO.TransportVehicleData { dropPosition = new Vector3(160, 0, 200), unitPlaceData = new List<CBO.TransportVehicleData.TransportVehicleUnitData> { new CBO.TransportVehicleData.TransportVehicleUnitData(2, 2, null) } };
-				// the game-mode objects
-				var special = new[] { editor.placeFlagButton, editor.placeBlueSpawnButton, editor.placeRedSpawnButton, editor.placeTargetButton, editor.placeHostageButton, editor.placeEvacZoneButton }
-					.Select((b, i) => PlaceSpecial(editor, b, new Vector3(60 + i * 20, 0, 60))).ToArray();
-				placed["Unit Spawner"].transform.position = new Vector3(60, 0, 70); //by the flag
+				// Conquest: without home flags the editor shows each side's spawn area; then the game-mode objects
 				editor.gameModeSelection.Index = 2;
+				Assert.Equal(new[] { "SpawnArea_Blue(Clone)", "SpawnArea_Red(Clone)" }, UnityEngine.Object.FindObjectsOfType<Transform>().Where(n => n.name.StartsWith("SpawnArea")).Select(n => n.name).OrderBy(n => n));
+				var special = new[] { editor.placeFlagButton, editor.placeBlueSpawnButton, editor.placeRedSpawnButton, editor.placeTargetButton, editor.placeHostageButton, editor.placeEvacZoneButton }
+					.Select((b, i) => Place(editor, b, new Vector3(60 + i * 20, 0, 60))).ToArray();
+				placed["Unit Spawner"].transform.position = new Vector3(60, 0, 70); //by the flag
 				editor.unitSettingsPanel.ticketSelection.SetIndexFromInt(50);
 				editor.waterAmountEnumSelection.SetDisplayValue(WaterAmount.Beach.ToString(), false);
 				placed["Galleon"].shipBehaviour = new CBO.ShipBehaviour { type = CBO.ShipBehaviour.ShipBehaviourType.Landing };
@@ -129,7 +142,7 @@ namespace AncientWarfare3.Tests
 				for (int i = 0; i < 20 && AsyncOperationPanel.Instance.IsActive; i++) EngineLoop.RunFrame();
 				EngineLoop.RunFrame();
 
-				NoErrors(errors.Where(n => !n.Contains("Panel.Update") && !n.Contains("FindButtons")));
+				NoErrors(errors);
 				CustomBattleEditorUnit[] loaded = CustomBattleEditorUnit.Instances.ToArray();
 				Assert.Equal(objects.Select(n => n.id), loaded.Where(n => n.isObject).Select(n => n.id).OrderBy(n => n));
 				Assert.Equal(new[] { 1, 2, 3 }, loaded.Where(n => n.isEnvironment).Select(n => n.id).OrderBy(n => n));
