@@ -9,6 +9,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
+using AncientWarfare3.Host;
 using static AncientWarfare3.Tests.BattleEditorTests;
 
 namespace AncientWarfare3.Tests
@@ -59,17 +60,13 @@ namespace AncientWarfare3.Tests
 			return folder;
 		}
 
-		// The main menu's campaign panels: the campaigns list, the create panel with its level bar ("<", 10 levels, ">"),
-		// the prepare panel, and the panels they open, all closed but the campaigns list; Steam signed in.
+		// The main menu's campaign panels after the start (its data and prefabs, Steam signed in): the campaigns list, the
+		// create panel with its level bar ("<", 10 levels, ">"), the prepare panel, and the panels they open, all closed
+		// but the campaigns list.
 		static CampaignsPanel Menu(string folder)
 		{
 			EngineLoop.Reset();
-			Application.persistentDataPath = folder;
-			SteamClient.DataFolder = Path.Combine(folder, "steam");
-			GameObject steam = new GameObject("SteamManager");
-			steam.AddComponent<SteamManager>().Init();
-			steam.AddComponent<SteamAchievements>();
-			GameManager.equipmentDatabase = ScriptableObject.CreateInstance<EquipmentDatabase>();
+			Assert.Equal(0, Program.Main(new[] { "--data", folder, "--frames", "40" }));
 			CurrentCustomBattleData.currentCampaign = null;
 			CurrentCustomBattleData.currentCampaignSave = null;
 
@@ -209,10 +206,12 @@ namespace AncientWarfare3.Tests
 			Assert.Empty(errors);
 		}
 
-		// The battle runtime's end of a checkpoint level (game mode 1) as CustomBattleRuntime sets it up: the player,
-		// the target marker, and the end game panel; the prepare panel it opens after a campaign level won is a prefab.
+		// The battle runtime's end of a checkpoint level (game mode 1) as CustomBattleRuntime sets it up: the camera, the
+		// player, the target marker, and the end game panel; the prepare panel it opens after a campaign level won is the
+		// shipped prefab, which loads the shipped arsenal inventory and equipment panel.
 		static (HealthComponent player, GameObject target) Checkpoint()
 		{
+			new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
 			GameObject target = new GameObject("TargetMarker");
 			target.transform.position = new Vector3(40, 0, 0);
 			GameObject soldier = new GameObject("Player");
@@ -233,7 +232,6 @@ namespace AncientWarfare3.Tests
 
 		static void RegisterRuntime(Action<HealthComponent, GameObject> loaded)
 		{
-			Resources.RegisterPrefab("Prefabs/CampaignPreparePanel", () => Prepare(null, null, null).gameObject);
 			SceneManager.RegisterScene("CustomBattleRuntime", () => { var (player, target) = Checkpoint(); loaded(player, target); });
 		}
 
