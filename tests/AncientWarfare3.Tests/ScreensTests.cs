@@ -12,17 +12,19 @@ using Xunit;
 
 namespace AncientWarfare3.Tests
 {
-	// Screens the game loads by path (the host's prefabs, the shipped tutorial battles and built-in maps), opened as the game opens them.
+	// Screens the game loads by path (the host's prefabs, the shipped tutorial battles and built-in maps), opened as the
+	// game opens them.
 	public class ScreensTests
 	{
-		static string Start()
+		static string Folder() => Path.Combine(Path.GetTempPath(), "aw3-screens-" + Guid.NewGuid().ToString("N"));
+
+		// The start's prefabs registered and a scene with its event system.
+		static void Start()
 		{
 			EngineLoop.Reset();
-			string data = Path.Combine(Path.GetTempPath(), "aw3-screens-" + Guid.NewGuid().ToString("N"));
-			Program.UseDataFolder(data);
+			Program.UseDataFolder(Folder());
 			Program.Register();
 			new GameObject("EventSystem").AddComponent<EventSystem>().gameObject.AddComponent<StandaloneInputModule>();
-			return data;
 		}
 
 		static GameObject Ui(string name, GameObject parent) => BattleEditorTests.Ui(name, parent);
@@ -46,7 +48,8 @@ namespace AncientWarfare3.Tests
 		[Fact]
 		public void TheFirstBattleTutorialStartsFromItsButtonOnItsShippedBattleAndItsFirstStepsRun()
 		{
-			string data = Start();
+			EngineLoop.Reset();
+			string data = Folder();
 			Assert.Equal(0, Program.Main(new[] { "--data", data, "--frames", "40" }));
 			// The battle runtime's scene, its HUD the shipped one
 			SceneManager.RegisterScene("CustomBattleRuntime", () =>
@@ -82,6 +85,7 @@ namespace AncientWarfare3.Tests
 			Assert.True(errors.Count == 0, string.Join("\n", errors.Take(3)));
 			SceneManager.LoadScene("MainMenu");
 			EngineLoop.Reset();
+			Directory.Delete(data, true);
 		}
 
 		[Fact]
