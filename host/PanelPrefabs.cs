@@ -44,7 +44,7 @@ namespace AncientWarfare3.Host
 			attachments.gameObject.SetActive(false);
 			panel.attachmentPanel = attachments;
 			panel.clothingColorPanel = Add<ClothingColorPanel>("ClothingColorPanel", root.transform);
-			panel.clothingColorPanel.listView = List("Colors", panel.clothingColorPanel.transform, Row<ClothingColorPanelItem>(templates, 200));
+			panel.clothingColorPanel.listView = List("Colors", panel.clothingColorPanel.transform, ColorRow(templates));
 			panel.clothingColorPanel.gameObject.SetActive(false);
 			panel.characterPreviewImage = Add<CharacterPreview>("CharacterPreview", root.transform);
 			return root;
@@ -62,6 +62,20 @@ namespace AncientWarfare3.Host
 			panel.characterPreviewImage = Add<CharacterPreview>("CharacterPreview", root.transform);
 			(panel.resetFilterButton, panel.filterPanel, panel.eraEnumSelection, panel.searchInputField, panel.weaponTypeFilter) = Filter(root.transform);
 			return root;
+		}
+
+		// A clothing colour row: its controls, the colour picker's image and hue slider (with the "Background" image the
+		// picker paints), and the bookmarked colours' list copying a colour item.
+		static ClothingColorPanelItem ColorRow(Transform templates)
+		{
+			ClothingColorPanelItem row = Row<ClothingColorPanelItem>(templates, 200);
+			row.colorPicker.gameObject.AddComponent<Image>();
+			row.colorPicker.textureSize = new Vector2Int(16, 16);
+			row.colorPicker.colorSlider = Add<Slider>("Hue", row.colorPicker.transform);
+			Add<Image>("Background", row.colorPicker.colorSlider.transform);
+			Viewport(row.stackPanel.GetComponent<ScrollRect>());
+			row.stackPanel.itemPrefab = Row<ColorItem>(templates, 30);
+			return row;
 		}
 
 		// A panel with a list for each of the screen's list fields, and the switch with a button for each panel.

@@ -210,7 +210,7 @@ namespace AncientWarfare3.Host
 		}
 
 		// A list's row: an Image of the given height with a child for each control the row's class names.
-		internal static T Row<T>(Transform templates, float height) where T : UI_ListViewItem
+		internal static T Row<T>(Transform templates, float height) where T : Component
 		{
 			T row = Add<T>(typeof(T).Name, templates);
 			row.gameObject.AddComponent<Image>();
@@ -229,14 +229,20 @@ namespace AncientWarfare3.Host
 		{
 			ScrollRect scroll = Add<ScrollRect>(name, parent);
 			scroll.GetComponent<RectTransform>().sizeDelta = new Vector2(300, 400);
+			Viewport(scroll);
+			UI_ListView list = scroll.gameObject.AddComponent<UI_ListView>();
+			list.itemPrefab = row;
+			return list;
+		}
+
+		// A scroll view's viewport, as large as the scroll view, with the content inside.
+		internal static void Viewport(ScrollRect scroll)
+		{
 			scroll.viewport = Ui("Viewport", scroll.transform).GetComponent<RectTransform>();
 			scroll.viewport.anchorMin = Vector2.zero;
 			scroll.viewport.anchorMax = Vector2.one;
 			scroll.viewport.sizeDelta = Vector2.zero;
 			scroll.content = Ui("Content", scroll.viewport).GetComponent<RectTransform>();
-			UI_ListView list = scroll.gameObject.AddComponent<UI_ListView>();
-			list.itemPrefab = row;
-			return list;
 		}
 
 		// A HUD value: its background, progress, removed and added progress images and its value text.
