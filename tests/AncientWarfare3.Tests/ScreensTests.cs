@@ -51,12 +51,8 @@ namespace AncientWarfare3.Tests
 			EngineLoop.Reset();
 			string data = Folder();
 			Assert.Equal(0, Program.Main(new[] { "--data", data, "--frames", "40" }));
-			// The battle runtime's scene, its HUD the shipped one
-			SceneManager.RegisterScene("CustomBattleRuntime", () =>
-			{
-				BattleRuntimeTests.RuntimeScene();
-				UnityEngine.Object.FindObjectOfType<CustomBattleRuntime>().hudPrefab = Resources.Load<GameObject>("Prefabs/HUD");
-			});
+			// The battle runtime's scene (its HUD the shipped one)
+			SceneManager.RegisterScene("CustomBattleRuntime", BattleRuntimeTests.RuntimeScene);
 			List<string> errors = BattleEditorTests.Errors();
 			// The main menu's button of the first battle chapter
 			Button button = new GameObject("TutorialButton").AddComponent<Button>();
