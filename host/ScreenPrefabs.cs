@@ -10,7 +10,7 @@ namespace AncientWarfare3.Host
 	// The screens the game loads by resource path: the tutorial overlay, the spectator and player HUDs, the campaign's
 	// prepare panel, the multiplayer stats panel, another player's camera and the tooltip. The campaign's equipment
 	// and arsenal inventory panels are in PanelPrefabs. Each is made of the game's components with the fields their
-	// scripts read; a list's row template is kept in a closed "Templates" holder, as its copies are made active.
+	// scripts read; a list's row template sits in a closed "Templates" holder: hidden itself, its copies come out open.
 	public static class ScreenPrefabs
 	{
 		public static void Register()
