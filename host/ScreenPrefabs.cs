@@ -10,7 +10,7 @@ namespace AncientWarfare3.Host
 	// The screens the game loads by resource path: the tutorial overlay, the spectator and player HUDs, the campaign's
 	// prepare panel, the multiplayer stats panel, another player's camera and the tooltip. The campaign's equipment
 	// and arsenal inventory panels are in PanelPrefabs. Each is made of the game's components with the fields their
-	// scripts read; a list's row template is kept in a closed "Templates" holder, as its copies are made active.
+	// scripts read; a list's row template sits in a closed "Templates" holder: hidden itself, its copies come out open.
 	public static class ScreenPrefabs
 	{
 		public static void Register()
@@ -210,7 +210,7 @@ namespace AncientWarfare3.Host
 		}
 
 		// A list's row: an Image of the given height with a child for each control the row's class names.
-		internal static T Row<T>(Transform templates, float height) where T : UI_ListViewItem
+		internal static T Row<T>(Transform templates, float height) where T : Component
 		{
 			T row = Add<T>(typeof(T).Name, templates);
 			row.gameObject.AddComponent<Image>();
@@ -229,14 +229,20 @@ namespace AncientWarfare3.Host
 		{
 			ScrollRect scroll = Add<ScrollRect>(name, parent);
 			scroll.GetComponent<RectTransform>().sizeDelta = new Vector2(300, 400);
+			Viewport(scroll);
+			UI_ListView list = scroll.gameObject.AddComponent<UI_ListView>();
+			list.itemPrefab = row;
+			return list;
+		}
+
+		// A scroll view's viewport, as large as the scroll view, with the content inside.
+		internal static void Viewport(ScrollRect scroll)
+		{
 			scroll.viewport = Ui("Viewport", scroll.transform).GetComponent<RectTransform>();
 			scroll.viewport.anchorMin = Vector2.zero;
 			scroll.viewport.anchorMax = Vector2.one;
 			scroll.viewport.sizeDelta = Vector2.zero;
 			scroll.content = Ui("Content", scroll.viewport).GetComponent<RectTransform>();
-			UI_ListView list = scroll.gameObject.AddComponent<UI_ListView>();
-			list.itemPrefab = row;
-			return list;
 		}
 
 		// A HUD value: its background, progress, removed and added progress images and its value text.
