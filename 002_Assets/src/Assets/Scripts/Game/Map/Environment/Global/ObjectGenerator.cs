@@ -119,65 +119,40 @@ public class ObjectGenerator {
             || fullObstacles != null && fullObstacles.Any(o => o != null && o.bounds.Contains(o.transform.worldToLocalMatrix.MultiplyPoint3x4(pos)));
     }
 
-    //Combines the objects' meshes into one object per material and 65000 vertices (at least one object), destroys the objects.
-    //For the navigation the combined objects are environment objects, which the land movement system avoids
+    //Hands the objects' meshes (their children's too) to DynamicMeshCombiner, one object per material and 60000 vertices (an empty one if
+    //there is nothing), destroys the objects. For the navigation the combined objects are environment objects, which the land movement system avoids
     protected void CombineObjects(ref List<GameObject> objects, GameObject parent, bool generateNavMesh, ref GameObject[] combinedObjects) {
-        List<CombineInstance> parts = new List<CombineInstance>();
-        List<Material> materials = new List<Material>();
+        List<GameObject> parts = new List<GameObject>();
         foreach (GameObject g in objects) {
             foreach (MeshFilter f in g.GetComponentsInChildren<MeshFilter>()) {
-                Renderer r = f.GetComponent<Renderer>();
-                if (f.sharedMesh == null || r == null) {
-                    continue;
-                }
-                Material[] mats = r.sharedMaterials;
-                for (int s = 0; s < f.sharedMesh.subMeshCount; s++) {
-                    parts.Add(new CombineInstance { mesh = f.sharedMesh, subMeshIndex = s, transform = f.transform.localToWorldMatrix });
-                    materials.Add(overrideMaterial != null ? overrideMaterial : mats.Length > 0 ? mats[Mathf.Min(s, mats.Length - 1)] : null);
+                if (f.sharedMesh != null && f.GetComponent<MeshRenderer>() != null) {
+                    if (overrideMaterial != null) {
+                        f.GetComponent<MeshRenderer>().sharedMaterial = overrideMaterial;
+                    }
+                    parts.Add(f.gameObject);
                 }
             }
+        }
+        combinedObjects = DynamicMeshCombiner.CombineObjectsComplex(parts.ToArray(), parent, true, false, false, false, false, false);
+        foreach (GameObject g in objects) {
             Object.Destroy(g);
         }
-
-        List<GameObject> result = new List<GameObject>();
-        List<CombineInstance> set = new List<CombineInstance>();
-        foreach (Material m in materials.Distinct()) {
-            int vertices = 0;
-            for (int i = 0; i < parts.Count; i++) {
-                if (materials[i] != m) {
-                    continue;
-                }
-                if (vertices + parts[i].mesh.vertexCount > 65000 && set.Count > 0) {
-                    result.Add(Combine(set, m, parent, generateNavMesh));
-                    vertices = 0;
-                }
-                set.Add(parts[i]);
-                vertices += parts[i].mesh.vertexCount;
+        if (combinedObjects.Length == 0) {
+            GameObject empty = new GameObject();
+            empty.AddComponent<MeshFilter>().sharedMesh = new Mesh();
+            empty.AddComponent<MeshRenderer>().sharedMaterial = overrideMaterial;
+            empty.transform.SetParent(parent == null ? null : parent.transform);
+            combinedObjects = new GameObject[] { empty };
+        }
+        foreach (GameObject g in combinedObjects) {
+            g.name = overrideName ?? "CombinedObject";
+            g.tag = tag;
+            if (generateNavMesh || editorSetup) {
+                g.layer = LayerMask.NameToLayer("EnvironmentObjects");
             }
-            result.Add(Combine(set, m, parent, generateNavMesh));
+            if (addCollider) {
+                g.AddComponent<MeshCollider>().sharedMesh = g.GetComponent<MeshFilter>().sharedMesh;
+            }
         }
-        if (result.Count == 0) {
-            result.Add(Combine(set, overrideMaterial, parent, generateNavMesh));
-        }
-        combinedObjects = result.ToArray();
-    }
-
-    private GameObject Combine(List<CombineInstance> set, Material material, GameObject parent, bool generateNavMesh) {
-        GameObject g = new GameObject(overrideName ?? "CombinedObject");
-        g.tag = tag;
-        if (generateNavMesh || editorSetup) {
-            g.layer = LayerMask.NameToLayer("EnvironmentObjects");
-        }
-        Mesh mesh = new Mesh();
-        mesh.name = g.name;
-        mesh.CombineMeshes(set.ToArray());
-        set.Clear();
-        g.AddComponent<MeshFilter>().sharedMesh = mesh;
-        g.AddComponent<MeshRenderer>().sharedMaterial = material;
-        if (addCollider) {
-            g.AddComponent<MeshCollider>().sharedMesh = mesh;
-        }
-        g.transform.SetParent(parent == null ? null : parent.transform);
-        return g;
     }
 }
