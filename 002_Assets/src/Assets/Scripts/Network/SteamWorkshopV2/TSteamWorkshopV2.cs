@@ -107,7 +107,19 @@ public class TSteamWorkshopV2<T> : IDisposable
             editor.WithTag(requiredTags[i]);
         }
 
-        return await editor.SubmitAsync();
+        PublishResult result = await editor.SubmitAsync();
+        if (result.Result == Result.OK)
+        {
+            // The record written before the id was known moves to the item's own id
+            Directory.Delete(wsPath + GetFolderName(wiData.id), true);
+            wiData.id = result.FileId;
+            WriteItemData(wiData, data);
+            if (wiData.icon != null)
+            {
+                wiData.SaveIcon(wsPath + GetFolderName(wiData.id) + "/");
+            }
+        }
+        return result;
     }
 
     public async Task<PublishResult> UpdateItem(TWorkshopItemData wiData, T data, bool updateIcon = true)
