@@ -12,9 +12,7 @@ public class RangedIntSelectionPlayerPrefs : MonoBehaviour {
         if(!PlayerPrefs.HasKey(playerPrefsValue))
         {
             PlayerPrefs.SetInt(playerPrefsValue, (int)typeof(Settings).GetField(settingsVariableName).GetValue(null));
-            return;
         }
-        else
         {
             selection.SetIndexFromInt(PlayerPrefs.GetInt(playerPrefsValue));
         }

@@ -15,7 +15,6 @@ public class IntSelectionPlayerPrefs : MonoBehaviour
 		if (!PlayerPrefs.HasKey(playerPrefsValue))
 		{
 			PlayerPrefs.SetInt(playerPrefsValue, selection.Index);
-			return;
 		}
 		selection.SetIndexWithoutEvent(PlayerPrefs.GetInt(playerPrefsValue));
 		selection.onValueChanged += delegate

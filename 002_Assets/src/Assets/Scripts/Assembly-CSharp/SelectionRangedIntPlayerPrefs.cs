@@ -9,9 +9,7 @@ public class SelectionRangedIntPlayerPrefs : MonoBehaviour
 		if (!PlayerPrefs.HasKey(this.playerPrefsValue))
 		{
 			PlayerPrefs.SetInt(this.playerPrefsValue, this.selection.Value);
-			return;
 		}
-		else
 		{
 			this.selection.SetIndexFromInt(PlayerPrefs.GetInt(this.playerPrefsValue));
 			this.selection.onValueChanged += delegate()
