@@ -278,5 +278,27 @@ namespace AncientWarfare3.Tests
 			Assert.Equal(Result.OK, (await prefabs.UpdateItem(wall, Wall(), false)).Result);
 			Assert.Single(await Find(prefabs, "broken", SteamWorkshopUserQueryType.Published, true));
 		}
+
+		[Fact]
+		public async Task OwnPublishedUnitsAreListedWithTheirIdsAndAnUpdateReplacesTheUnit()
+		{
+			PrefabWorkshop(out _);
+			var units = new TSteamWorkshopV2<CustomUnitCreator.CustomUnitData>("/CustomUnit_SteamWorkshop/", new[] { "Customunit" }, new[] { "Prefab", "Campaign" });
+			var published = new List<ulong>();
+			foreach (string name in new[] { "Axeman", "Archer" })
+			{
+				var item = new TWorkshopItemData(name, "A unit", TWorkshopItemData.WorkshopVisibility.Public, new Texture2D(8, 8));
+				published.Add((await units.CreateItem(item, new CustomUnitCreator.CustomUnitData { name = name })).FileId);
+			}
+
+			TWorkshopItemData[] own = units.GetOwnItems();
+			Assert.Equal(published.OrderBy(id => id), own.Select(o => o.id).OrderBy(id => id));
+			TWorkshopItemData axeman = own.Single(o => o.title == "Axeman");
+			Assert.True(File.Exists(axeman.iconPath));
+			axeman.description = "Now with a shield";
+			Assert.Equal(Result.OK, (await units.UpdateItem(axeman, new CustomUnitCreator.CustomUnitData { name = "Axeman", description = "Shield" }, false)).Result);
+			Assert.Equal("Now with a shield", (await Item.GetAsync(axeman.id)).Value.Description);
+			Assert.Equal(2, units.GetOwnItems().Length);
+		}
 	}
 }

@@ -111,13 +111,13 @@ public class TSteamWorkshopV2<T> : IDisposable
         if (result.Result == Result.OK)
         {
             // The record written before the id was known moves to the item's own id
-            Directory.Delete(wsPath + GetFolderName(wiData.id), true);
+            Directory.Move(wsPath + GetFolderName(wiData.id), wsPath + GetFolderName(result.FileId));
             wiData.id = result.FileId;
-            WriteItemData(wiData, data);
             if (wiData.icon != null)
             {
                 wiData.SaveIcon(wsPath + GetFolderName(wiData.id) + "/");
             }
+            WriteItemData(wiData, data);
         }
         return result;
     }
