@@ -15,6 +15,7 @@ namespace AncientWarfare3.Host
 			Resources.RegisterPrefab("Prefabs/DebugConsole", DebugConsole);
 			foreach (string kind in BulletImpacts)
 				Resources.RegisterPrefab("Prefabs/BulletImpacts/" + kind + "Impact", BulletImpact);
+			CameraPrefabs.Register();
 		}
 
 		// The pause menu: its panel (closed), the button it copies for each entry, and where the copies go.
@@ -81,7 +82,7 @@ namespace AncientWarfare3.Host
 			return scroll;
 		}
 
-		static GameObject Ui(string name, Transform parent)
+		internal static GameObject Ui(string name, Transform parent)
 		{
 			GameObject go = new GameObject(name, typeof(RectTransform));
 			if (parent != null) go.transform.SetParent(parent, false);

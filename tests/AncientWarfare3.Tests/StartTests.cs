@@ -54,9 +54,47 @@ namespace AncientWarfare3.Tests
 				Assert.Equal(150, custom.customUnitData.additionalData.health);
 				Assert.NotNull(custom.blueIcon);
 				Assert.NotNull(custom.redIcon);
+				Assert.NotNull(CustomTerrain.Instance);
 			}
 			finally
 			{
+				EngineLoop.Reset();
+				Directory.Delete(data, true);
+			}
+		}
+
+		[Fact]
+		public void SettingsChangedOnTheFirstStartAreInEffectAtTheNextStart()
+		{
+			EngineLoop.Reset();
+			string data = Path.Combine(Path.GetTempPath(), "aw3-start-" + Guid.NewGuid().ToString("N"));
+			try
+			{
+				// The first start: the player opens the settings, picks another crosshair colour and a shorter shadow distance
+				Assert.Equal(0, Program.Main(new[] { "--data", data, "--frames", "60" }));
+				GameObject panel = MainMenu.Instance.settingsPanel;
+				Assert.False(panel.activeSelf);
+				SettingsPanelManager.Instance.ShowPanel();
+				UI_Selection crosshairColor = Array.Find(panel.GetComponentsInChildren<IntSelectionPlayerPrefs>(), p => p.settingsVariableName == "crosshairColor").GetComponent<UI_Selection>();
+				crosshairColor.rightButton.onClick.Invoke();
+				SettingsPanel settings = panel.GetComponent<SettingsPanel>();
+				settings.categorySwitch.buttons[1].onClick.Invoke();
+				panel.GetComponentInChildren<GraphicsSettingsPanel>().shadowDistanceSelection.leftButton.onClick.Invoke();
+				settings.closeButton.onClick.Invoke();
+				Assert.False(panel.activeSelf);
+
+				// The next start, the game's settings as a new process has them, before the settings are opened
+				Settings.crosshairColor = 0;
+				QualitySettings.shadowDistance = 150f;
+				EngineLoop.Reset();
+				Assert.Equal(0, Program.Main(new[] { "--data", data, "--frames", "60" }));
+				Assert.False(MainMenu.Instance.settingsPanel.activeSelf);
+				Assert.Equal((int)Crosshair.CrosshairColor.Black, Settings.crosshairColor);
+				Assert.Equal(GraphicSettings.ShadowDistance.High.ToFloat(), QualitySettings.shadowDistance);
+			}
+			finally
+			{
+				Settings.crosshairColor = 0;
 				EngineLoop.Reset();
 				Directory.Delete(data, true);
 			}
