@@ -13,9 +13,11 @@ namespace AncientWarfare3.Host
 		{
 			Resources.RegisterPrefab("Prefabs/PauseMenu", PauseMenu);
 			Resources.RegisterPrefab("Prefabs/DebugConsole", DebugConsole);
+			UnitPrefabs.Register();
 			foreach (string kind in BulletImpacts)
 				Resources.RegisterPrefab("Prefabs/BulletImpacts/" + kind + "Impact", BulletImpact);
 			CameraPrefabs.Register();
+			EquipmentPrefabs.Register();
 		}
 
 		// The pause menu: its panel (closed), the button it copies for each entry, and where the copies go.
