@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Xml.Serialization;
 using AncientWarfare3.Host;
+using Steamworks;
+using Steamworks.Ugc;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -13,10 +15,11 @@ namespace AncientWarfare3.Tests
 	public class StartTests
 	{
 		[Fact]
-		public void TheStartReachesTheMainMenuWithTheSavedCustomUnitInTheUnitDatabase()
+		public void TheStartReachesTheMainMenuWithTheSavedCustomUnitAndTheSubscribedItemsInTheirDatabases()
 		{
 			EngineLoop.Reset();
 			string data = Path.Combine(Path.GetTempPath(), "aw3-start-" + Guid.NewGuid().ToString("N"));
+			Subscribe(data);
 			string units = Path.Combine(data, "CustomUnits") + "/";
 			Directory.CreateDirectory(units);
 
@@ -48,12 +51,16 @@ namespace AncientWarfare3.Tests
 				Assert.True(GameManager.IsMainMenu);
 				Assert.NotNull(MainMenu.Instance);
 				Assert.Equal(1, GameManager.unitDatabase.units[0].equipmentData.weaponId);
-				UnitDatabase.UD_Unit custom = Assert.Single(GameManager.unitDatabase.customUnits);
-				Assert.Equal("Axeman", custom.name);
+				Assert.Equal(new[] { "Axeman", "Archer", "Pikeman" }, Array.ConvertAll(GameManager.unitDatabase.customUnits, u => u.name));
+				Assert.All(GameManager.unitDatabase.customUnits, u => Assert.NotNull(u.redIcon));
+				UnitDatabase.UD_Unit custom = GameManager.unitDatabase.customUnits[0];
 				Assert.Equal(10000, custom.id);
 				Assert.Equal(150, custom.customUnitData.additionalData.health);
 				Assert.NotNull(custom.blueIcon);
 				Assert.NotNull(custom.redIcon);
+				CustomPrefabDatabase.CP_Object prefab = Assert.Single(GameManager.customPrefabDatabase.objects);
+				Assert.Equal("Stone wall", prefab.name);
+				Assert.NotNull(prefab.rectIcon);
 				Assert.NotNull(CustomTerrain.Instance);
 			}
 			finally
@@ -98,6 +105,25 @@ namespace AncientWarfare3.Tests
 				EngineLoop.Reset();
 				Directory.Delete(data, true);
 			}
+		}
+
+		// Two units and a prefab published by another player and subscribed to by the local one, as the workshop panels do.
+		static void Subscribe(string data)
+		{
+			Program.UseDataFolder(data);
+			new GameObject("SteamManager").AddComponent<SteamManager>().Init();
+			CustomUnitWorkshopLoader.requireUnitReload = CustomPrefabWorkshopLoader.requiredPrefabReload = true;
+			var published = new List<ulong>();
+			SteamClient.SetLocalUserForTest(76561198000000003UL, "Creator");
+			var units = new TSteamWorkshopV2<CustomUnitCreator.CustomUnitData>("/CustomUnit_SteamWorkshop/", new[] { "Customunit" }, new[] { "Prefab", "Campaign" });
+			foreach (string name in new[] { "Archer", "Pikeman" })
+				published.Add(units.CreateItem(new TWorkshopItemData(name, "A unit", TWorkshopItemData.WorkshopVisibility.Public), new CustomUnitCreator.CustomUnitData { name = name, data = new UnitEquipment.UnitEquipmentData() }).Result.FileId);
+			var prefabs = new TSteamWorkshopV2<CustomPrefabData>("/Prefab_Workshop/", new[] { "Prefab" }, new[] { "Customunit", "Campaign" });
+			published.Add(prefabs.CreateItem(new TWorkshopItemData("Stone wall", "A prefab", TWorkshopItemData.WorkshopVisibility.Public), new CustomPrefabData(new SerializableVector3(0, 0, 0), new CustomBattleData.CustomBattleObject[0]) { name = "Stone wall" }).Result.FileId);
+			SteamClient.SetLocalUserForTest(76561198000000001UL, "LocalPlayer");
+			foreach (ulong id in published)
+				Assert.True(Item.GetAsync(id).Result.Value.Subscribe().Result);
+			EngineLoop.Reset();
 		}
 	}
 }
