@@ -17,6 +17,7 @@ namespace AncientWarfare3.Host
 			UnitPrefabs.Register();
 			foreach (string kind in BulletImpacts)
 				Resources.RegisterPrefab("Prefabs/BulletImpacts/" + kind + "Impact", BulletImpact);
+			CameraPrefabs.Register();
 			EquipmentPrefabs.Register();
 			ObjectPrefabs.Register();
 		}
