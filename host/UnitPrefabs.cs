@@ -150,10 +150,10 @@ namespace AncientWarfare3.Host
 			return t;
 		}
 
-		// The flag bearer's banner (equipment id 20): heals the bearer's side around it.
+		// The flag bearer's banner (equipment id 20; a model the arsenal viewer frames): heals the bearer's side around it.
 		static GameObject Banner()
 		{
-			GameObject go = new GameObject("FlagBearerFlag");
+			GameObject go = new GameObject("FlagBearerFlag", typeof(MeshFilter), typeof(MeshRenderer));
 			go.AddComponent<Rigidbody>();
 			go.AddComponent<BoxCollider>();
 			FlagBearerFlag flag = go.AddComponent<FlagBearerFlag>();
@@ -166,7 +166,7 @@ namespace AncientWarfare3.Host
 		// The Thrower's axe (equipment id 21): a projectile thrown from the right hand.
 		static GameObject ThrowingAxe()
 		{
-			GameObject go = new GameObject("ThrowingAxe");
+			GameObject go = new GameObject("ThrowingAxe", typeof(MeshFilter), typeof(MeshRenderer));
 			go.AddComponent<Rigidbody>();
 			go.AddComponent<BoxCollider>();
 			Projectile axe = go.AddComponent<Projectile>();
@@ -178,7 +178,7 @@ namespace AncientWarfare3.Host
 		// The ladder carrier's ladder (equipment id 22): the player climbs it where it touches.
 		static GameObject Ladder()
 		{
-			GameObject go = new GameObject("Ladder");
+			GameObject go = new GameObject("Ladder", typeof(MeshFilter), typeof(MeshRenderer));
 			go.AddComponent<BoxCollider>().isTrigger = true;
 			go.AddComponent<Ladder>();
 			return go;
