@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using System.Xml.Serialization;
 using AncientWarfare3.Host;
 using TMPro;
@@ -11,6 +10,7 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 using static AncientWarfare3.Tests.BattleEditorTests;
+using static AncientWarfare3.Tests.UnitAITests;
 
 namespace AncientWarfare3.Tests
 {
@@ -66,14 +66,7 @@ namespace AncientWarfare3.Tests
 			new GameObject("SquadController").AddComponent<SquadController>();
 			new GameObject("ZombieMode").AddComponent<ZombieMode>().zombiePrefabs = new[] { Resources.Load<GameObject>("Character/Zombie") };
 
-			GameObject endCanvas = Ui("EndGamePanel", canvas);
-			endCanvas.AddComponent<Canvas>();
-			EndGamePanel end = endCanvas.AddComponent<EndGamePanel>();
-			end.background = Ui("Background", canvas);
-			end.background.AddComponent<Image>();
-			end.backgroundText = Ui("Text", canvas).AddComponent<Text>();
-			end.endMenu = Ui("EndMenu", canvas);
-			end.endMenuButtons = new Button[0];
+			EndGamePanel end = CampaignTests.EndPanel(Ui("EndGamePanel", canvas));
 
 			CustomBattleRuntime runtime = Ui("CustomBattleRuntime", canvas).AddComponent<CustomBattleRuntime>();
 			runtime.environmentGenerator = environment;
@@ -121,17 +114,6 @@ namespace AncientWarfare3.Tests
 			return runtime;
 		}
 
-		// Frames until the condition holds, giving the unit manager's worker thread real time between frames.
-		static bool RunUntil(Func<bool> condition, int maxFrames = 3000)
-		{
-			for (int i = 0; i < maxFrames; i++)
-			{
-				if (condition()) return true;
-				EngineLoop.RunFrame();
-				Thread.Sleep(1);
-			}
-			return condition();
-		}
 
 		// A thrown axe hitting the unit's body part, as the physics engine hands the projectile its collision.
 		static void Throw(GameObject unit, string bodyPart)

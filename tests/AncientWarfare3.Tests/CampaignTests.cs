@@ -206,6 +206,19 @@ namespace AncientWarfare3.Tests
 			Assert.Empty(errors);
 		}
 
+		// The end game panel as the scenes hold it: its background with its text and the end menu.
+		internal static EndGamePanel EndPanel(GameObject canvas)
+		{
+			canvas.AddComponent<Canvas>();
+			EndGamePanel panel = canvas.AddComponent<EndGamePanel>();
+			panel.background = Ui("Background", canvas);
+			panel.background.AddComponent<Image>();
+			panel.backgroundText = Ui("Text", canvas).AddComponent<Text>();
+			panel.endMenu = Ui("EndMenu", canvas);
+			panel.endMenuButtons = new Button[0];
+			return panel;
+		}
+
 		// The battle runtime's end of a checkpoint level (game mode 1) as CustomBattleRuntime sets it up: the camera, the
 		// player, the target marker, and the end game panel; the prepare panel it opens after a campaign level won is the
 		// shipped prefab, which loads the shipped arsenal inventory and equipment panel.
@@ -217,14 +230,7 @@ namespace AncientWarfare3.Tests
 			GameObject soldier = new GameObject("Player");
 			Unit player = soldier.AddComponent<Unit>();
 			player.unitType = Unit.UnitType.Blue;
-			GameObject canvas = Ui("EndGamePanel", null);
-			canvas.AddComponent<Canvas>();
-			EndGamePanel panel = canvas.AddComponent<EndGamePanel>();
-			panel.background = Ui("Background", canvas);
-			panel.background.AddComponent<Image>();
-			panel.backgroundText = Ui("Text", canvas).AddComponent<Text>();
-			panel.endMenu = Ui("EndMenu", canvas);
-			panel.endMenuButtons = new Button[0];
+			EndGamePanel panel = EndPanel(Ui("EndGamePanel", null));
 			panel.Init(player, true, 1, target, null, false, null, null, null, new global::Tuple<string, Sprite, Action, bool>[0]);
 			panel.StartWork();
 			return (soldier.AddComponent<HealthComponent>(), target);

@@ -70,7 +70,7 @@ namespace AncientWarfare3.Tests
 		}
 
 		// Frames until the condition holds, giving the manager's worker thread real time between frames.
-		static bool RunUntil(Func<bool> condition, int maxFrames = 3000)
+		internal static bool RunUntil(Func<bool> condition, int maxFrames = 3000)
 		{
 			for (int i = 0; i < maxFrames; i++)
 			{
