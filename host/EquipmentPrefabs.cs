@@ -288,12 +288,6 @@ namespace AncientWarfare3.Host
 			go.AddComponent<MeshRenderer>();
 		}
 
-		static GameObject Part(string name, Transform parent, Vector3 localPosition)
-		{
-			GameObject go = new GameObject(name);
-			go.transform.SetParent(parent, false);
-			go.transform.localPosition = localPosition;
-			return go;
-		}
+		static GameObject Part(string name, Transform parent, Vector3 localPosition) => ObjectPrefabs.Child(name, parent, localPosition).gameObject;
 	}
 }

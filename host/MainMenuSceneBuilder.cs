@@ -2,6 +2,7 @@ using System;
 using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
+using static AncientWarfare3.Host.ScreenPrefabs;
 
 namespace AncientWarfare3.Host
 {
@@ -82,7 +83,7 @@ namespace AncientWarfare3.Host
 			GraphicsSettingsPanel graphicsPanel = graphics.AddComponent<GraphicsSettingsPanel>();
 			foreach (FieldInfo f in typeof(GraphicsSettingsPanel).GetFields())
 				if (typeof(UI_Selection).IsAssignableFrom(f.FieldType))
-					f.SetValue(graphicsPanel, Selection(f.FieldType, f.Name, graphics.transform));
+					f.SetValue(graphicsPanel, ScreenPrefabs.Selection(f.FieldType, f.Name, graphics.transform));
 
 			SettingsPanelManager manager = canvas.gameObject.AddComponent<SettingsPanelManager>();
 			manager.settingsPanel = root;
@@ -111,30 +112,7 @@ namespace AncientWarfare3.Host
 		// A selection control: its text and its left and right buttons (each with its arrow image), the values it shows.
 		static T Selection<T>(string name, Transform parent, params string[] values) where T : UI_Selection
 		{
-			return (T)Selection(typeof(T), name, parent, values);
-		}
-
-		static UI_Selection Selection(Type type, string name, Transform parent, params string[] values)
-		{
-			GameObject go = PrefabBuilders.Ui(name, parent);
-			Text text = PrefabBuilders.Ui("Text", go.transform).AddComponent<Text>();
-			Button left = Button("Left", go.transform), right = Button("Right", go.transform);
-			PrefabBuilders.Ui("Arrow", left.transform).AddComponent<Image>();
-			PrefabBuilders.Ui("Arrow", right.transform).AddComponent<Image>();
-			UI_Selection selection = (UI_Selection)go.AddComponent(type);
-			selection.displayText = text;
-			selection.leftButton = left;
-			selection.rightButton = right;
-			if (values.Length > 0)
-				selection.SetData(values);
-			return selection;
-		}
-
-		static Button Button(string name, Transform parent)
-		{
-			GameObject go = PrefabBuilders.Ui(name, parent);
-			go.AddComponent<Image>();
-			return go.AddComponent<Button>();
+			return (T)ScreenPrefabs.Selection(typeof(T), name, parent, values);
 		}
 	}
 }

@@ -188,10 +188,12 @@ namespace AncientWarfare3.Host
 			return button;
 		}
 
-		// A selection: its text and its left and right buttons (each with its image).
-		internal static UI_Selection Selection(string name, Transform parent, params string[] values)
+		// A selection (of the given kind): its text and its left and right buttons (each with its image).
+		internal static UI_Selection Selection(string name, Transform parent, params string[] values) => Selection(typeof(UI_Selection), name, parent, values);
+
+		internal static UI_Selection Selection(System.Type type, string name, Transform parent, params string[] values)
 		{
-			UI_Selection selection = Add<UI_Selection>(name, parent);
+			UI_Selection selection = (UI_Selection)Ui(name, parent).AddComponent(type);
 			selection.displayText = Add<Text>("Text", selection.transform);
 			selection.leftButton = Button("Left", selection.transform);
 			Add<Image>("Image", selection.leftButton.transform);

@@ -54,12 +54,7 @@ namespace AncientWarfare3.Host
 			s.mainCollider = s.GetComponent<Collider>();
 		}
 
-		static Transform Part(string name, Component parent)
-		{
-			Transform t = new GameObject(name).transform;
-			t.SetParent(parent.transform, false);
-			return t;
-		}
+		static Transform Part(string name, Component parent) => ObjectPrefabs.Child(name, parent.transform, Vector3.zero);
 
 		// The gun a machine gun or flak cannon fires: the shipped rifle.
 		static ModernWeapon Gun(Transform mount) => UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Equipment/Rifle"), mount).GetComponent<ModernWeapon>();

@@ -142,13 +142,7 @@ namespace AncientWarfare3.Host
 			return go;
 		}
 
-		static Transform Bone(string name, Transform parent, float up = 0f, float right = 0f)
-		{
-			Transform t = new GameObject(name).transform;
-			t.SetParent(parent, false);
-			t.localPosition = new Vector3(right, up, 0f);
-			return t;
-		}
+		static Transform Bone(string name, Transform parent, float up = 0f, float right = 0f) => ObjectPrefabs.Child(name, parent, new Vector3(right, up, 0f));
 
 		// The flag bearer's banner (equipment id 20; a model the arsenal viewer frames): heals the bearer's side around it.
 		static GameObject Banner()
