@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using AncientWarfare3.AW3AI;
 using AncientWarfare3.AW3Aero;
 using AncientWarfare3.ShipMovement;
 using UnityEngine;
@@ -70,10 +71,13 @@ namespace AncientWarfare3.Host
 			return go;
 		}
 
-		// The pilot's seat of a helicopter or drop plane: the crew place its updates need, a rifleman's template.
+		// The pilot's seat of an aircraft: the crew place its updates need (the player takes it when flying it), a rifleman's template.
+		static AirVehicle.UnitPlace[] PilotSeat(Transform aircraft) =>
+			new[] { new AirVehicle.UnitPlace { position = Child("PilotSeat", aircraft, new Vector3(0, 0.5f, 2)), unitPrefab = Resources.Load<GameObject>("Character/UnitTemplates/ut_Modern") } };
+
 		static void Pilot(AirVehicle vehicle)
 		{
-			vehicle.places = new[] { new AirVehicle.UnitPlace { position = Child("PilotSeat", vehicle.transform, new Vector3(0, 0.5f, 2)), unitPrefab = Resources.Load<GameObject>("Character/UnitTemplates/ut_Modern") } };
+			vehicle.places = PilotSeat(vehicle.transform);
 			vehicle.requiredIndex = 0;
 		}
 
@@ -92,14 +96,19 @@ namespace AncientWarfare3.Host
 			return go;
 		}
 
-		// A war plane with no crew (no required pilot): its propeller, controller and AI control that fly it towards its target.
+		// A war plane with its pilot, whose target it flies over (the pilot's priority queue by the battle's target mode:
+		// automatic and ground the infantry's, air the flak cannon's); its propeller, engine sound, controller and AI control.
 		static GameObject Fighter()
 		{
 			GameObject go = Aircraft("Fighter", new Vector3(0, 35, 0));
 			go.AddComponent<WarPlaneController>();
 			go.AddComponent<WarPlaneAIControl>();
 			WarPlane plane = go.AddComponent<WarPlane>();
-			plane.requiredUnitIndex = -1;
+			plane.places = PilotSeat(go.transform);
+			plane.requiredUnitIndex = 0;
+			PriorityQueue units = Resources.Load<PriorityQueue>("CustomAssets/PriorityQueues/Infantry_PriorityQueue");
+			plane.priorityQueues = new[] { units, units, Resources.Load<PriorityQueue>("CustomAssets/PriorityQueues/FlakCannon_PriorityQueue") };
+			plane.planeAudioSource = go.AddComponent<AudioSource>();
 			plane.rotors = new[] { Child("Propeller", go.transform, new Vector3(0, 0, 3)).gameObject.AddComponent<PlaneRotor>() };
 			return go;
 		}

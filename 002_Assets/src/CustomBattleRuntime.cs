@@ -487,7 +487,7 @@ public class CustomBattleRuntime : MonoBehaviour {
 			AirVehicle airVehicle = gameObject.GetComponent<AirVehicle>();
 			if (airVehicle != null) {
 				airVehicle.SetHelicopterData(data.objects[i].helicopterData);
-				airVehicle.SpawnUnits();
+				if (data.objects[i].id != -1) airVehicle.SpawnUnits(); // the player's helicopter has its crew from Armorizer.CreatePlayer, the player in the pilot's place
 			}
 
 			// Release SiegeWeapon

@@ -160,7 +160,7 @@ namespace AncientWarfare3.Tests
 			try
 			{
 				var objects = new List<CustomBattleData.CustomBattleObject> { Placed(-1, Unit.UnitType.Blue, new Vector3(150, 0, 90)) };
-				int[] ids = GameManager.unitDatabase.units.Select(u => u.id).ToArray();
+				int[] ids = GameManager.unitDatabase.units.Where(u => u.equipmentData != null).Select(u => u.id).ToArray(); //the soldiers (not the aircraft)
 				for (int i = 0; i < ids.Length; i++)
 					for (int k = 0; k < 2; k++)
 					{
@@ -288,7 +288,7 @@ namespace AncientWarfare3.Tests
 					CustomBattleEditor.PreparePreviewUnit(go, item);
 					CustomBattleEditorUnit placed = go.GetComponent<CustomBattleEditorUnit>();
 					Assert.Equal((unit.id, Unit.UnitType.Red), (placed.id, placed.unitType));
-					string weapon = GameManager.equipmentDatabase.GetEquipment(unit.isCustomUnit ? unit.customUnitData.data.weaponId : unit.equipmentData.weaponId)?.prefab.name;
+					string weapon = GameManager.equipmentDatabase.GetEquipment(unit.isCustomUnit ? unit.customUnitData.data.weaponId : unit.equipmentData?.weaponId ?? 0)?.prefab.name;
 					Assert.True(weapon == null || UnitArmorizer.GetBone(go, "RightHand_end").Find(weapon + "(Clone)") != null, unit.name + " holds no " + weapon);
 				}
 				EngineLoop.Run(2);

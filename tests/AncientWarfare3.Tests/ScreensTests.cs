@@ -45,18 +45,17 @@ namespace AncientWarfare3.Tests
 			return selection;
 		}
 
-		[Fact]
-		public void TheFirstBattleTutorialStartsFromItsButtonOnItsShippedBattleAndItsFirstStepsRun()
+		// The start run to the main menu, then the main menu's button of that tutorial chapter; the battle it loads
+		// prepared and started.
+		static List<string> TutorialFromItsButton(int chapter, string data)
 		{
 			EngineLoop.Reset();
-			string data = Folder();
 			Assert.Equal(0, Program.Main(new[] { "--data", data, "--frames", "40" }));
 			// The battle runtime's scene (its HUD the shipped one)
 			SceneManager.RegisterScene("CustomBattleRuntime", BattleRuntimeTests.RuntimeScene);
 			List<string> errors = BattleEditorTests.Errors();
-			// The main menu's button of the first battle chapter
 			Button button = new GameObject("TutorialButton").AddComponent<Button>();
-			button.gameObject.AddComponent<TutorialButton>().chapter = 1;
+			button.gameObject.AddComponent<TutorialButton>().chapter = chapter;
 			button.onClick.Invoke();
 			EngineLoop.RunFrame();
 			CustomBattleRuntime runtime = UnityEngine.Object.FindObjectOfType<CustomBattleRuntime>();
@@ -67,6 +66,21 @@ namespace AncientWarfare3.Tests
 			}
 			runtime.startButton.onClick.Invoke();
 			EngineLoop.Run(3);
+			return errors;
+		}
+
+		static void Leave(string data)
+		{
+			SceneManager.LoadScene("MainMenu");
+			EngineLoop.Reset();
+			Directory.Delete(data, true);
+		}
+
+		[Fact]
+		public void TheFirstBattleTutorialStartsFromItsButtonOnItsShippedBattleAndItsFirstStepsRun()
+		{
+			string data = Folder();
+			List<string> errors = TutorialFromItsButton(1, data);
 
 			TutorialSystem tutorial = TutorialSystem.Instance;
 			Assert.Equal("Tutorial 1", CurrentCustomBattleData.data.name);
@@ -79,9 +93,32 @@ namespace AncientWarfare3.Tests
 			Assert.True(tutorial.LockMovement);
 			Assert.False(tutorial.continueButton.gameObject.activeSelf);
 			Assert.True(errors.Count == 0, string.Join("\n", errors.Take(3)));
-			SceneManager.LoadScene("MainMenu");
-			EngineLoop.Reset();
-			Directory.Delete(data, true);
+			Leave(data);
+		}
+
+		// Chapters 2 and 3: the player sits in the unit database's war plane and helicopter, in the pilot's place
+		[Fact]
+		public void TheFlightTutorialsStartFromTheirButtonsWithThePlayerAtThePlanesAndHelicoptersControls()
+		{
+			foreach (int chapter in new[] { 2, 3 })
+			{
+				string data = Folder();
+				List<string> errors = TutorialFromItsButton(chapter, data);
+
+				TutorialSystem tutorial = TutorialSystem.Instance;
+				CharacterMovementController player = CharacterMovementController.Instance;
+				Assert.Equal("Tutorial " + chapter, CurrentCustomBattleData.data.name);
+				Assert.Equal(chapter == 2 ? "Welcome to your first flight lesson." : "Flying helicopters is way easier than planes!", tutorial.messagePanelText.text);
+				if (chapter == 2)
+					Assert.Same(player.GetComponent<Unit>(), player.CurrentWarPlane.places[player.CurrentWarPlane.requiredUnitIndex].unit);
+				else
+					Assert.Same(player.GetComponent<Unit>(), player.CurrentHelicopter.places[player.CurrentHelicopter.requiredIndex].unit);
+				tutorial.continueButton.onClick.Invoke();
+				EngineLoop.Run(2);
+				Assert.StartsWith("You can change the view by pressing C.", tutorial.messagePanelText.text);
+				Assert.True(errors.Count == 0, string.Join("\n", errors.Take(3)));
+				Leave(data);
+			}
 		}
 
 		[Fact]

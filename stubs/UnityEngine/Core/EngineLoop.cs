@@ -44,6 +44,8 @@ namespace UnityEngine
                 RunInvokes();
                 foreach (var b in Snapshot()) if (Runs(b) && b.Msg.lateUpdate != null) Call(b, b.LateUpdateCall);
                 Resume(2);
+                // as Unity: a script made during the frame starts before the frame's Destroy calls are carried out
+                RunStarts();
                 RunDestroys();
                 SceneManager.ProcessPending();
                 behaviours.RemoveAll(b => b.destroyed);
