@@ -98,7 +98,7 @@ namespace AncientWarfare3.Host
 		// (Middle with the head and both arms down to the hands' ends, the legs) and the chest and head as body parts;
 		// one combined renderer for the body. The computer's units carry the equipment the armorizer gives them; the
 		// player's comes from its equipment panel.
-		static GameObject Character(string name, bool player = false)
+		internal static GameObject Character(string name, bool player = false)
 		{
 			GameObject go = new GameObject(name);
 			go.AddComponent<Unit>();

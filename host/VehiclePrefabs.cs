@@ -16,6 +16,7 @@ namespace AncientWarfare3.Host
 			Resources.RegisterPrefab("Objects/Truck", Truck);
 			Resources.RegisterPrefab("Objects/Helicopter", Helicopter);
 			Resources.RegisterPrefab("Objects/Fighter", Fighter);
+			Resources.RegisterPrefab("Objects/FighterPilot", FighterPilot);
 			Resources.RegisterPrefab("Objects/TransportPlane", TransportPlane);
 			Resources.RegisterPrefab("Objects/Galleon", Galleon);
 			Resources.RegisterPrefab("Objects/ShipGunner", ShipGunner);
@@ -71,9 +72,10 @@ namespace AncientWarfare3.Host
 			return go;
 		}
 
-		// The pilot's seat of an aircraft: the crew place its updates need (the player takes it when flying it), a rifleman's template.
-		static AirVehicle.UnitPlace[] PilotSeat(Transform aircraft) =>
-			new[] { new AirVehicle.UnitPlace { position = Child("PilotSeat", aircraft, new Vector3(0, 0.5f, 2)), unitPrefab = Resources.Load<GameObject>("Character/UnitTemplates/ut_Modern") } };
+		// The pilot's seat of an aircraft: the crew place its updates need (the player takes it when flying it), a rifleman's template
+		// unless the aircraft has its own pilot.
+		static AirVehicle.UnitPlace[] PilotSeat(Transform aircraft, string pilot = "Character/UnitTemplates/ut_Modern") =>
+			new[] { new AirVehicle.UnitPlace { position = Child("PilotSeat", aircraft, new Vector3(0, 0.5f, 2)), unitPrefab = Resources.Load<GameObject>(pilot) } };
 
 		static void Pilot(AirVehicle vehicle)
 		{
@@ -104,12 +106,21 @@ namespace AncientWarfare3.Host
 			go.AddComponent<WarPlaneController>();
 			go.AddComponent<WarPlaneAIControl>();
 			WarPlane plane = go.AddComponent<WarPlane>();
-			plane.places = PilotSeat(go.transform);
+			plane.places = PilotSeat(go.transform, "Objects/FighterPilot");
 			plane.requiredUnitIndex = 0;
 			PriorityQueue units = Resources.Load<PriorityQueue>("CustomAssets/PriorityQueues/Infantry_PriorityQueue");
 			plane.priorityQueues = new[] { units, units, Resources.Load<PriorityQueue>("CustomAssets/PriorityQueues/FlakCannon_PriorityQueue") };
 			plane.planeAudioSource = go.AddComponent<AudioSource>();
 			plane.rotors = new[] { Child("Propeller", go.transform, new Vector3(0, 0, 3)).gameObject.AddComponent<PlaneRotor>() };
+			return go;
+		}
+
+		// The fighter's pilot, whose target the plane flies over: a rifleman who sees targets across the battlefield (his
+		// follow distance; the unit manager searches no farther in Conquest and King of the Hill); WarPlane gives him his priority queue.
+		static GameObject FighterPilot()
+		{
+			GameObject go = UnitPrefabs.Character("FighterPilot");
+			go.AddComponent<Modern_AI>().followDistance = 1000f;
 			return go;
 		}
 

@@ -104,7 +104,8 @@ namespace AncientWarfare3.Tests
 				foreach (EnvironmentDatabase.ED_Object e in GameManager.environmentDatabase.objects)
 					Place(editor, CustomBattleEditor.PlacementItemType.Environment, e.name, new Vector3(20 + e.id * 18, 0, 150));
 				//the air vehicles at the height the editor puts them (their controller's default height), the ship at sea
-				placed["Fighter"].transform.position = new Vector3(200, 35, 20);
+				placed["Fighter"].transform.position = new Vector3(560, 35, 270);
+				placed["Fighter"].transform.rotation = Quaternion.Euler(0, -90, 0); //EnableForRuntime sends it 500 m ahead: 200 m past the red spawner
 				placed["Transport Plane"].transform.position = new Vector3(240, 80, 20);
 				placed["Helicopter"].transform.position = new Vector3(180, 30, 100);
 				placed["Galleon"].transform.position = new Vector3(150, 0, 270);
@@ -177,7 +178,7 @@ namespace AncientWarfare3.Tests
 				Helicopter helicopter = UnityEngine.Object.FindObjectOfType<Helicopter>();
 				Flag flag = UnityEngine.Object.FindObjectOfType<Flag>();
 				WarPlane fighter = UnityEngine.Object.FindObjectOfType<WarPlane>();
-				Vector3 fighterTarget = fighter.transform.position + fighter.transform.forward * 500f; //where EnableForRuntime sends it
+				AI pilot = fighter.places[fighter.requiredUnitIndex].unitAI;
 				DropPlane dropPlane = UnityEngine.Object.FindObjectOfType<DropPlane>();
 				float fighterClosest = float.MaxValue, dropPlaneClosest = float.MaxValue, helicopterClosest = float.MaxValue;
 				Vector3? truckPathEnd = null;
@@ -186,14 +187,15 @@ namespace AncientWarfare3.Tests
 				for (int i = 0; i < 60 * 25 && package == null; i++)
 				{
 					EngineLoop.RunFrame();
-					fighterClosest = Mathf.Min(fighterClosest, Vector3.Distance(fighter.transform.position, fighterTarget));
+					System.Threading.Thread.Sleep(1); //the unit manager's worker thread, which gives the pilot his target, its time
+					if (pilot.Target != null) fighterClosest = Mathf.Min(fighterClosest, Vector3.Distance(Flat(fighter.transform.position), Flat(pilot.Target.transform.position)));
 					if (truck.CurrentPath != null && truck.CurrentPath.Count > 0) truckPathEnd = truck.CurrentPath.Last();
 					helicopterClosest = Mathf.Min(helicopterClosest, Vector3.Distance(Flat(helicopter.transform.position), new Vector3(180, 0, 200)));
 					if (dropPlane != null) dropPlaneClosest = Mathf.Min(dropPlaneClosest, Vector3.Distance(Flat(dropPlane.transform.position), new Vector3(240, 0, 200)));
 					ac130 = ac130 ?? UnityEngine.Object.FindObjectOfType<AC130>();
 					package = UnityEngine.Object.FindObjectOfType<AirdropPackage>();
 				}
-				Assert.True(fighterClosest < 15f, "fighter " + fighterClosest);
+				Assert.True(fighterClosest < 15f, "fighter " + fighterClosest); //over the enemy its pilot picked, as near as it drops its bombs
 				Assert.True(dropPlaneClosest < 15f, "drop plane " + dropPlaneClosest);
 				Assert.NotNull(package);
 				Assert.True(Vector3.Distance(ac130.dropPosition - Vector3.up * 5f, package.transform.position) < 0.01f);
