@@ -269,7 +269,7 @@ namespace AncientWarfare3.Tests
 		}
 
 		// The editor puts down each shipped unit and the custom unit as its preview makes them: the database's instance
-		// (the unit's template, or the custom unit's character) made an editor unit with its equipment.
+		// (the unit's template, the custom unit's character, or the aircraft) made an editor unit with its equipment.
 		[Fact]
 		public void TheEditorPlacesEachShippedUnit()
 		{

@@ -21,7 +21,7 @@ namespace UnityEngine
         internal static bool inFrame, inFixed;
         const float FrameStep = 1f / 60f;
 
-        // One frame: time, Start, FixedUpdate, Update, coroutines and Invokes, LateUpdate, end of frame, Destroy, scene loads.
+        // One frame: time, Start, FixedUpdate, Update, coroutines and Invokes, LateUpdate, end of frame, Start of the scripts made in the frame, Destroy, scene loads.
         public static void RunFrame()
         {
             inFrame = true;
