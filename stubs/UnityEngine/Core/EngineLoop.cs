@@ -21,7 +21,7 @@ namespace UnityEngine
         internal static bool inFrame, inFixed;
         const float FrameStep = 1f / 60f;
 
-        // One frame: time, Start, FixedUpdate, Update, coroutines and Invokes, LateUpdate, end of frame, Destroy, scene loads.
+        // One frame: time, Start, FixedUpdate, Update, coroutines and Invokes, LateUpdate, end of frame, Start of the scripts made in the frame, Destroy, scene loads.
         public static void RunFrame()
         {
             inFrame = true;
@@ -44,6 +44,8 @@ namespace UnityEngine
                 RunInvokes();
                 foreach (var b in Snapshot()) if (Runs(b) && b.Msg.lateUpdate != null) Call(b, b.LateUpdateCall);
                 Resume(2);
+                // as Unity: a script made during the frame starts before the frame's Destroy calls are carried out
+                RunStarts();
                 RunDestroys();
                 SceneManager.ProcessPending();
                 behaviours.RemoveAll(b => b.destroyed);
