@@ -1,6 +1,7 @@
 using System;
 using System.Reflection;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using static AncientWarfare3.Host.ScreenPrefabs;
 
@@ -8,7 +9,7 @@ namespace AncientWarfare3.Host
 {
 	// The main menu scene: the MainMenu script with the workshop loaders it starts (each with the text showing how many items
 	// are left), the sun, the camera, the random environment generator (plain environment data per terrain type) with the
-	// creator of the background terrain, and the settings panel it holds.
+	// creator of the background terrain, the settings panel it holds, and the event system with its input module.
 	public static class MainMenuSceneBuilder
 	{
 		public static void Build()
@@ -24,6 +25,7 @@ namespace AncientWarfare3.Host
 			environment.environments = Array.ConvertAll((TerrainType[])Enum.GetValues(typeof(TerrainType)), t => new RandomEnvironmentData { waterIsIce = t == TerrainType.IceOcean });
 			new GameObject("MainMenuEnvironmentCreator").AddComponent<MainMenuEnvironmentCreator>();
 
+			new GameObject("EventSystem").AddComponent<EventSystem>().gameObject.AddComponent<StandaloneInputModule>();
 			GameObject canvas = PrefabBuilders.Ui("MenuCanvas", null);
 			canvas.AddComponent<Canvas>();
 			MainMenu menu = new GameObject("MainMenu").AddComponent<MainMenu>();

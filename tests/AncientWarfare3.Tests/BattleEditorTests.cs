@@ -97,7 +97,7 @@ namespace AncientWarfare3.Tests
 			return EditorScene();
 		}
 
-		// The editor's scene: its canvas with every panel it holds, the loading panel, a camera and the sun.
+		// The editor's scene: its canvas (with the canvas group the editor fades) with every panel it holds, the loading panel, a camera and the sun.
 		internal static CustomBattleEditor EditorScene()
 		{
 			new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
@@ -106,6 +106,7 @@ namespace AncientWarfare3.Tests
 			GameObject canvas = Ui("Canvas", null);
 			canvas.SetActive(false);
 			canvas.AddComponent<Canvas>();
+			canvas.AddComponent<CanvasGroup>();
 			Make(typeof(AsyncOperationPanel), "Loading", canvas, 1);
 			Make(typeof(MessageSystem), "Messages", canvas, 1);
 			CustomBattleEditor editor = canvas.AddComponent<CustomBattleEditor>();
@@ -201,6 +202,25 @@ namespace AncientWarfare3.Tests
 			Assert.Equal("Siege", CurrentCustomBattleData.data.name);
 			Assert.Equal(3, CurrentCustomBattleData.data.objects.Length);
 			Assert.Equal(5, CurrentCustomBattleData.data.gameModeIndex);
+		}
+
+		// The navigation preview's button: each step after an await goes on in a later frame on the main thread; the grid
+		// of the terrain's navigation data is shown in its panel, and the panel's close button takes it away.
+		[Fact]
+		public void NavigationPreviewShowsTheNavigationGridAndClosesIt()
+		{
+			CustomBattleEditor editor = Editor(out string folder);
+			List<string> errors = Errors();
+			editor.previewNavigationButton.onClick.Invoke();
+			for (int i = 0; i < 600 && !editor.navPreviewPanel.gameObject.activeSelf; i++) EngineLoop.RunFrame();
+			Assert.Equal("", string.Join("\n", errors.Take(1)));
+			Assert.True(editor.navPreviewPanel.gameObject.activeSelf);
+			Assert.NotEmpty(GameObject.Find("NavGrid").GetComponent<MeshFilter>().sharedMesh.triangles);
+
+			editor.navPreviewPanel.closeButton.onClick.Invoke();
+			EngineLoop.RunFrame();
+			Assert.Null(GameObject.Find("NavGrid"));
+			Assert.False(editor.navPreviewPanel.gameObject.activeSelf);
 		}
 
 		[Fact]

@@ -282,6 +282,27 @@ namespace AncientWarfare3.Tests
 			}
 		}
 
+		// The main menu's random battle panel: its game mode and era toggles, the closed equipment panel, at most 40 units of one era.
+		static RandomBattlePanel RandomBattlePanel()
+		{
+			GameObject canvas = Ui("Canvas");
+			canvas.SetActive(false);
+			canvas.AddComponent<Canvas>();
+			RandomBattlePanel panel = Ui("RandomBattlePanel", canvas).AddComponent<RandomBattlePanel>();
+			UI_ToggleButton Toggle(string name) => (UI_ToggleButton)Make(typeof(UI_ToggleButton), name, panel.gameObject, 1);
+			panel.gameModeToggles = new[] { "Deathmatch", "ReachPoint", "ZombieSurvival" }.Select((n, i) => new RandomBattlePanel.Tuple_Int_ToggleButton { item1 = i, item2 = Toggle(n) }).ToArray();
+			panel.unitEraToggles = new[] { Unit.UnitEra.Medieval, Unit.UnitEra.Modern, Unit.UnitEra.WWII }.Select(e => new RandomBattlePanel.Tuple_UnitEra_ToggleButton { item1 = e, item2 = Toggle(e.ToString()) }).ToArray();
+			foreach (var era in panel.unitEraToggles) Ui("Label", era.item2.gameObject).AddComponent<Text>();
+			panel.equipmentPanel = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/EquipmentPanel"), canvas.transform).GetComponent<EquipmentPanel>();
+			panel.equipmentPanel.gameObject.SetActive(false);
+			Fill(panel, 1);
+			panel.maxUnitAmountSelection.SetIndexFromInt(40);
+			panel.maxDifferentErasSelection.SetIndexFromInt(1);
+			canvas.SetActive(true);
+			EngineLoop.RunFrame();
+			return panel;
+		}
+
 		// The main menu's random battle panel greys out the eras without a unit to fight with; Play generates a battle
 		// of the eras left on and the runtime loads it.
 		[Fact]
@@ -291,21 +312,7 @@ namespace AncientWarfare3.Tests
 			List<string> errors = Errors();
 			try
 			{
-				GameObject canvas = Ui("Canvas");
-				canvas.SetActive(false);
-				canvas.AddComponent<Canvas>();
-				RandomBattlePanel panel = Ui("RandomBattlePanel", canvas).AddComponent<RandomBattlePanel>();
-				UI_ToggleButton Toggle(string name) => (UI_ToggleButton)Make(typeof(UI_ToggleButton), name, panel.gameObject, 1);
-				panel.gameModeToggles = new[] { "Deathmatch", "ReachPoint", "ZombieSurvival" }.Select((n, i) => new RandomBattlePanel.Tuple_Int_ToggleButton { item1 = i, item2 = Toggle(n) }).ToArray();
-				panel.unitEraToggles = new[] { Unit.UnitEra.Medieval, Unit.UnitEra.Modern, Unit.UnitEra.WWII }.Select(e => new RandomBattlePanel.Tuple_UnitEra_ToggleButton { item1 = e, item2 = Toggle(e.ToString()) }).ToArray();
-				foreach (var era in panel.unitEraToggles) Ui("Label", era.item2.gameObject).AddComponent<Text>();
-				panel.equipmentPanel = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/EquipmentPanel"), canvas.transform).GetComponent<EquipmentPanel>();
-				panel.equipmentPanel.gameObject.SetActive(false);
-				Fill(panel, 1);
-				panel.maxUnitAmountSelection.SetIndexFromInt(40);
-				panel.maxDifferentErasSelection.SetIndexFromInt(1);
-				canvas.SetActive(true);
-				EngineLoop.RunFrame();
+				RandomBattlePanel panel = RandomBattlePanel();
 				Assert.Equal(new[] { true, true, false }, panel.unitEraToggles.Select(t => t.item2.interactable));
 
 				panel.gameModeToggles[0].item2.IsOn = true;
@@ -321,6 +328,36 @@ namespace AncientWarfare3.Tests
 				Assert.Equal(battle.objects.Count(o => !o.isObject), UnityEngine.Object.FindObjectsOfType<AI>().Length);
 				// (a unit the generator puts in the river finds no walkable ground: an error the game logs, not an exception)
 				Assert.True(!errors.Any(e => e.Contains("Exception")), string.Join("\n", errors.Take(3)));
+			}
+			finally
+			{
+				Stop(folder);
+			}
+		}
+
+		// Quick play puts the player in the place of a random unit of his side, with that unit's equipment: in a rifleman's
+		// place the battle loads, starts, and the player holds the rifle.
+		[Fact]
+		public void QuickPlayInARiflemansPlaceStartsWithThePlayerHoldingTheRifle()
+		{
+			string folder = Start();
+			List<string> errors = Errors();
+			try
+			{
+				RandomBattlePanel panel = RandomBattlePanel();
+				int rifle = GameManager.unitDatabase.units.Single(n => n.name == "Rifleman").equipmentData.weaponId;
+				int tries = 0;
+				do panel.quickPlayButton.onClick.Invoke();
+				while (CurrentCustomBattleData.data.equipmentData.primaryWeaponId != rifle && ++tries < 200);
+				Assert.Equal(rifle, CurrentCustomBattleData.data.equipmentData.primaryWeaponId);
+				EngineLoop.RunFrame();
+				CustomBattleRuntime runtime = UnityEngine.Object.FindObjectOfType<CustomBattleRuntime>();
+				Assert.True(RunUntil(() => runtime.startButton.transform.parent.gameObject.activeSelf, 5000));
+				runtime.startButton.onClick.Invoke();
+				EngineLoop.Run(2);
+				Assert.True(!errors.Any(e => e.Contains("Exception")), string.Join("\n", errors.Take(3)));
+				CharacterHelpComponent player = UnityEngine.Object.FindObjectsOfType<CharacterHelpComponent>().Single(n => n.isPlayer);
+				Assert.Equal(GameManager.equipmentDatabase.GetPrefab(rifle).name + "(Clone)", player.currentModernWeapon.name);
 			}
 			finally
 			{

@@ -172,13 +172,15 @@ namespace AncientWarfare3.Tests
 			EngineLoop.Reset();
 		}
 
+		// At the main menu the start reaches (its event system keeps the selection), F1 opens the console GameManager.Init made.
 		[Fact]
 		public void AConsoleCommandTypedWithItsSuggestionClickedRunsAndPrintsItsOutput()
 		{
-			Start();
-			// As GameManager.Init makes the console
-			DebugConsole console = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/DebugConsole")).GetComponent<DebugConsole>();
-			EngineLoop.RunFrame();
+			EngineLoop.Reset();
+			string data = Folder();
+			Assert.Equal(0, Program.Main(new[] { "--data", data, "--frames", "40" }));
+			Assert.True(GameManager.IsMainMenu);
+			DebugConsole console = DebugConsole.Instance;
 			Assert.False(console.IsOpen);
 			Input.PressKey(console.activationKey);
 			EngineLoop.RunFrame();
@@ -198,7 +200,7 @@ namespace AncientWarfare3.Tests
 			EngineLoop.RunFrame();
 			Assert.Contains("System specs:", console.consoleText.text);
 			Assert.Equal("", input.text);
-			EngineLoop.Reset();
+			Leave(data);
 		}
 	}
 }

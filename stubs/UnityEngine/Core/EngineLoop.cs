@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using System.Runtime.CompilerServices;
+using System.Threading;
 using UnityEngine.SceneManagement;
 
 namespace UnityEngine
@@ -21,15 +22,18 @@ namespace UnityEngine
         internal static bool inFrame, inFixed;
         const float FrameStep = 1f / 60f;
 
-        // One frame: time, Start, FixedUpdate, Update, coroutines and Invokes, LateUpdate, end of frame, Start of the scripts made in the frame, Destroy, scene loads.
+        // One frame: time, Start, what awaits posted, FixedUpdate, Update, coroutines and Invokes, LateUpdate, end of frame, Start of the scripts made in the frame, Destroy, scene loads.
         public static void RunFrame()
         {
             inFrame = true;
             Application.mainThread = Environment.CurrentManagedThreadId;
+            if (SynchronizationContext.Current != UnitySynchronizationContext.instance)
+                SynchronizationContext.SetSynchronizationContext(UnitySynchronizationContext.instance);
             try
             {
                 Time.Advance(FrameStep);
                 RunStarts();
+                UnitySynchronizationContext.instance.Execute();
                 int n = 0;
                 while (Time.fixedTime + Time.fixedDeltaTime <= Time.time + 1e-5f && n++ < 8)
                 {
@@ -69,6 +73,7 @@ namespace UnityEngine
             foreach (var so in scriptables) so.destroyed = true;
             objects.Clear(); behaviours.Clear(); pendingStart.Clear(); scriptables.Clear(); routines.Clear();
             invokes.Clear(); pendingDestroy.Clear(); timedDestroy.Clear();
+            UnitySynchronizationContext.instance.Clear();
             buildingPrefab = 0;
             inFrame = inFixed = false;
             Resources.Clear();

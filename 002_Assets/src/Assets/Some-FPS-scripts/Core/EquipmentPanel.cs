@@ -68,10 +68,10 @@ public class EquipmentPanel : MonoBehaviour
             this.siegeWeapon = siegeWeapon;
             this.vehicleId = vehicleId;
 
-            this.primaryAttachmentData = primaryAttachmentData;
-            this.secondaryAttachmentData = secondaryAttachmentData;
-            this.tertiaryAttachmentData = tertiaryAttachmentData;
-            this.quaternaryAttachmentData = quaternaryAttachmentData;
+            this.primaryAttachmentData = primaryAttachmentData ?? this.primaryAttachmentData;
+            this.secondaryAttachmentData = secondaryAttachmentData ?? this.secondaryAttachmentData;
+            this.tertiaryAttachmentData = tertiaryAttachmentData ?? this.tertiaryAttachmentData;
+            this.quaternaryAttachmentData = quaternaryAttachmentData ?? this.quaternaryAttachmentData;
 
             this.bodyClothingColors = bodyClothingColors;
             this.legClothingColors = legClothingColors;
