@@ -102,7 +102,7 @@ namespace AncientWarfare3.Host
 		}
 
 		// A ModernWeapon with its muzzle and shell port, taking bullets and shells from the pools.
-		static ModernWeapon Firearm(string name, Weapon.WeaponAnimationType type, ModernWeapon.AnimType animType, BulletDatabase.Caliber caliber, ModernWeapon.Caliber caliberName,
+		internal static ModernWeapon Firearm(string name, Weapon.WeaponAnimationType type, ModernWeapon.AnimType animType, BulletDatabase.Caliber caliber, ModernWeapon.Caliber caliberName,
 			float rpm, int magazine, float damage, float bulletForce, Unit.UnitEra era)
 		{
 			GameObject go = Body(name, true);
@@ -135,7 +135,7 @@ namespace AncientWarfare3.Host
 			return weapon.magazinePrefab;
 		}
 
-		static void Rocket(GameObject go, float damage)
+		internal static void Rocket(GameObject go, float damage)
 		{
 			Grenade rocket = go.AddComponent<Grenade>();
 			rocket.impactDamage = damage;

@@ -6,13 +6,13 @@ using UnityEngine;
 
 namespace AncientWarfare3.Host
 {
-	// The object database's vehicles, aircraft and ship, and the aircraft the airdrop and the air strike load by path,
-	// made of the game's components with the fields their scripts read.
+	// The object database's vehicles, aircraft and ship (and their red forms), and the aircraft the airdrop and the air
+	// strike load by path, made of the game's components with the fields their scripts read.
 	public static class VehiclePrefabs
 	{
 		public static void Register()
 		{
-			Resources.RegisterPrefab("Objects/Jeep", () => GroundVehicle("Jeep").gameObject);
+			Resources.RegisterPrefab("Objects/Jeep", Jeep);
 			Resources.RegisterPrefab("Objects/Truck", Truck);
 			Resources.RegisterPrefab("Objects/Helicopter", Helicopter);
 			Resources.RegisterPrefab("Objects/Fighter", Fighter);
@@ -25,6 +25,14 @@ namespace AncientWarfare3.Host
 			Resources.RegisterPrefab("Prefabs/Jet", Jet);
 			Resources.RegisterPrefab("Prefabs/AirdropPackage", AirdropPackage);
 			Resources.RegisterPrefab("Prefabs/Parachute", Parachute);
+			Resources.RegisterPrefab("Objects/HelicopterRocket", HelicopterRocket);
+			Resources.RegisterPrefab("Objects/HelicopterCrew", HelicopterCrew);
+			Resources.RegisterPrefab("Objects/Jeep_Red", Red(Jeep));
+			Resources.RegisterPrefab("Objects/Truck_Red", Red(Truck));
+			Resources.RegisterPrefab("Objects/Helicopter_Red", Red(Helicopter));
+			Resources.RegisterPrefab("Objects/Fighter_Red", Red(Fighter));
+			Resources.RegisterPrefab("Objects/TransportPlane_Red", Red(TransportPlane));
+			Resources.RegisterPrefab("Objects/Galleon_Red", Red(Galleon));
 		}
 
 		static Transform Child(string name, Transform parent, Vector3 local) => ObjectPrefabs.Child(name, parent, local);
@@ -83,7 +91,9 @@ namespace AncientWarfare3.Host
 			vehicle.requiredIndex = 0;
 		}
 
-		// A helicopter with its pilot, flying at its target or the waypoints the editor gives it; its rotor turns.
+		// A helicopter with its pilot, flying at its target or the waypoints the editor gives it; its rotor turns. The pilot
+		// sees as far as its attack range and fires its two rockets at his target (HelicopterData.useMissles); its gunner's
+		// place mans the machine gun, which finds its own targets.
 		static GameObject Helicopter()
 		{
 			GameObject go = Aircraft("Helicopter", Vector3.zero);
@@ -93,13 +103,25 @@ namespace AncientWarfare3.Host
 			controller.minFlatAttackDistance = 30f;
 			controller.maxFlatAttackDistance = 80f;
 			Helicopter helicopter = go.AddComponent<Helicopter>();
-			Pilot(helicopter);
+			AirVehicle.UnitPlace pilot = PilotSeat(go.transform, "Objects/HelicopterCrew")[0];
+			helicopter.places = new[] { pilot, new AirVehicle.UnitPlace { position = Child("GunnerSeat", go.transform, new Vector3(1, 0.5f, 0)), unitPrefab = pilot.unitPrefab } };
+			helicopter.requiredIndex = 0;
+			helicopter.attackRange = 150f;
+			helicopter.minAttackRange = 30f;
+			Transform mount = Child("GunMount", go.transform, new Vector3(1.5f, 0, 0)), barrel = Child("GunBarrel", mount, Vector3.zero);
+			helicopter.weapons = new[]
+			{
+				new AirVehicle.AirVehicleWeapon { isDefaultWeapon = false, requiredUnitIndex = 0, projectilePrefab = Resources.Load<GameObject>("Objects/HelicopterRocket"),
+					projectileSpawnPoints = new[] { Child("RocketLeft", go.transform, new Vector3(-1.5f, -0.5f, 0.5f)), Child("RocketRight", go.transform, new Vector3(1.5f, -0.5f, 0.5f)) } },
+				new AirVehicle.AirVehicleWeapon { weapon = Gun(barrel, Vector3.zero), horizontalRotator = mount, verticalRotator = barrel, findOwnTarget = true, maxAttackDistance = 100f, requiredUnitIndex = 1 }
+			};
 			helicopter.rotorData = new[] { new Helicopter.RotorData { t = Child("Rotor", go.transform, new Vector3(0, 2, 0)), axis = Vector3.up, speed = 720f } };
 			return go;
 		}
 
 		// A war plane with its pilot, whose target it flies over (the pilot's priority queue by the battle's target mode:
-		// automatic and ground the infantry's, air the flak cannon's); its propeller, engine sound, controller and AI control.
+		// automatic and ground the infantry's, air the flak cannon's); its propeller, engine sound, controller and AI control;
+		// a bomb hanging under it and one more in its bay (the editor's bomb capacity), its nose gun firing at air targets.
 		static GameObject Fighter()
 		{
 			GameObject go = Aircraft("Fighter", new Vector3(0, 35, 0));
@@ -112,6 +134,10 @@ namespace AncientWarfare3.Host
 			plane.priorityQueues = new[] { units, units, Resources.Load<PriorityQueue>("CustomAssets/PriorityQueues/FlakCannon_PriorityQueue") };
 			plane.planeAudioSource = go.AddComponent<AudioSource>();
 			plane.rotors = new[] { Child("Propeller", go.transform, new Vector3(0, 0, 3)).gameObject.AddComponent<PlaneRotor>() };
+			plane.bombSpawnPoints = new[] { Child("BombMount", go.transform, new Vector3(0, -1, 0)) };
+			plane.invisibleBombPoint = Child("BombBay", go.transform, new Vector3(0, -1.5f, -1));
+			plane.invisibleBombCapacity = 1;
+			plane.modernWeapons = new[] { Gun(go.transform, new Vector3(0, 0, 3.5f)) };
 			return go;
 		}
 
@@ -142,8 +168,9 @@ namespace AncientWarfare3.Host
 			return go;
 		}
 
-		// The ship: tagged "Ship", its deck's movement grid (3 x 7 nodes 2 m apart), the points its crew jumps off at and
-		// a cannon facing each way (front, left, right, back) with its gunner and ball.
+		// The ship: tagged "Ship", its deck's movement grid (3 x 7 nodes 2 m apart), its bow and stern ends (which the editor
+		// checks are in deep water), the points its crew jumps off at and a cannon facing each way (front, left, right, back)
+		// with its gunner and ball.
 		static GameObject Galleon()
 		{
 			GameObject go = ObjectPrefabs.Mesh("Galleon");
@@ -161,6 +188,8 @@ namespace AncientWarfare3.Host
 			}
 			deck.gridData.Nodes = nodes;
 			Ship ship = go.AddComponent<Ship>();
+			ship.frontEndTransform = Child("FrontEnd", go.transform, new Vector3(0, 0, 8));
+			ship.backEndTransform = Child("BackEnd", go.transform, new Vector3(0, 0, -8));
 			ship.jumpOffPoints = new ShipJumpOffPoint[2];
 			for (int i = 0; i < 2; i++)
 			{
@@ -238,5 +267,56 @@ namespace AncientWarfare3.Host
 			go.AddComponent<Parachute>();
 			return go;
 		}
+
+		// The jeep: a ground vehicle driving at the enemies its priority queue picks, a rifleman at its gun place shooting them.
+		static GameObject Jeep()
+		{
+			Vehicle jeep = GroundVehicle("Jeep");
+			jeep.priorityQueue = Resources.Load<PriorityQueue>("CustomAssets/PriorityQueues/Infantry_PriorityQueue");
+			Transform seat = Child("GunnerSeat", jeep.transform, new Vector3(0, 1.5f, -0.5f));
+			jeep.places = new[] { new Vehicle.Place { unitSpawnPos = seat, rotationObject = seat, spawnAtStart = true, unitId = 2 } };
+			return jeep.gameObject;
+		}
+
+		// An aircraft's machine gun: the game's firearm where it is mounted, firing along the mount's forward axis.
+		static ModernWeapon Gun(Transform mount, Vector3 local)
+		{
+			ModernWeapon gun = EquipmentPrefabs.Firearm("MachineGun", Weapon.WeaponAnimationType.Rifle, ModernWeapon.AnimType.Rifle, BulletDatabase.Caliber._5_56x45mm, ModernWeapon.Caliber._556mm,
+				900f, 200, 35f, 400f, Unit.UnitEra.Modern);
+			gun.transform.SetParent(mount, false);
+			gun.transform.localPosition = local;
+			gun.dontAutoSetPosition = true;
+			gun.bulletDirection = Vector3.forward;
+			return gun;
+		}
+
+		// The helicopter's pilot and gunner: riflemen (the rifle is equipment 3) looking for the infantry's targets, as far as
+		// the helicopter's attack range.
+		static GameObject HelicopterCrew()
+		{
+			GameObject go = UnitPrefabs.Character("HelicopterCrew");
+			go.GetComponent<UnitEquipment>().data.weaponId = 3;
+			go.AddComponent<Modern_AI>().priorityQueue = Resources.Load<PriorityQueue>("CustomAssets/PriorityQueues/Infantry_PriorityQueue");
+			return go;
+		}
+
+		// A helicopter's rocket: it flies to its target and explodes there.
+		static GameObject HelicopterRocket()
+		{
+			GameObject go = ObjectPrefabs.Mesh("HelicopterRocket");
+			go.AddComponent<CapsuleCollider>();
+			EquipmentPrefabs.Rocket(go, 300f);
+			go.AddComponent<HelicopterRocket>();
+			return go;
+		}
+
+		// The red form of an object database vehicle, aircraft or ship: the editor takes a placed object's side from its prefab.
+		static System.Func<GameObject> Red(System.Func<GameObject> build) => () =>
+		{
+			GameObject go = build();
+			go.name = "Red" + go.name;
+			go.GetComponent<Unit>().unitType = Unit.UnitType.Red;
+			return go;
+		};
 	}
 }

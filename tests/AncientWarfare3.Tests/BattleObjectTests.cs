@@ -67,6 +67,23 @@ namespace AncientWarfare3.Tests
 			return go.GetComponent<CustomBattleEditorUnit>();
 		}
 
+		// A click on the surface at that point: the hit the engine's raycast gives there, then the editor's placement test of
+		// its preview and the placement, as its Update makes them on a click.
+		static CustomBattleEditorUnit Click(CustomBattleEditor editor, Collider surface, Vector3 point)
+		{
+			BindingFlags flags = BindingFlags.Instance | BindingFlags.NonPublic;
+			CustomBattleEditor.PreviewData preview = (CustomBattleEditor.PreviewData)typeof(CustomBattleEditor).GetField("currentPreviewData", flags).GetValue(editor);
+			GameObject go = preview.preview[0];
+			go.transform.position = point;
+			object hit = new RaycastHit { point = point, normal = Vector3.up };
+			typeof(RaycastHit).GetField("m_Collider", flags).SetValue(hit, surface);
+			object result = typeof(CustomBattleEditor).GetMethod("PreviewPlacementTest", flags).Invoke(editor, new[] { go, hit, true, new LayerMask(), false });
+			Assert.True(((CustomBattleEditor.PlacementTestResult)result).allowPlacement, ((CustomBattleEditor.PlacementTestResult)result).errorMessage);
+			object references = typeof(CustomBattleEditor).GetField("currentReferenceData", flags).GetValue(editor);
+			typeof(CustomBattleEditor).GetMethod("PlacePreview", flags).Invoke(editor, new[] { go, hit, result, true, preview, references, false });
+			return go.GetComponent<CustomBattleEditorUnit>();
+		}
+
 		static Vector3 Flat(Vector3 v) => new Vector3(v.x, 0, v.z);
 
 		static void NoErrors(IEnumerable<string> errors) => Assert.True(!errors.Any(), string.Join("\n", errors.Take(2)));
@@ -90,7 +107,7 @@ namespace AncientWarfare3.Tests
 				EngineLoop.Run(2);
 				CustomBattleEditor editor = CustomBattleEditor.Instance;
 
-				// the object tab lists something in each filter category; one object of each kind and each environment object put down in rows
+				// the object tab lists something in each filter category; one object of each kind and each environment object put down in rows (14 objects a row)
 				ObjectDatabase.OD_Object[] objects = GameManager.objectDatabase.objects;
 				editor.placementTypeSwitch.SelectedIndex = (int)CustomBattleEditor.PlacementItemType.Object;
 				foreach (ObjectDatabase.OD_Object.ObjectFilterCategory category in Enum.GetValues(typeof(ObjectDatabase.OD_Object.ObjectFilterCategory)))
@@ -99,7 +116,7 @@ namespace AncientWarfare3.Tests
 					Assert.Equal(objects.Count(n => n.category == category || category == ObjectDatabase.OD_Object.ObjectFilterCategory.All), editor.placementListView.data.Count);
 					Assert.NotEmpty(editor.placementListView.data);
 				}
-				var placed = objects.ToDictionary(n => n.name, n => Place(editor, CustomBattleEditor.PlacementItemType.Object, n.name, new Vector3(20 + n.id * 18, 0, 100)));
+				var placed = objects.ToDictionary(n => n.name, n => Place(editor, CustomBattleEditor.PlacementItemType.Object, n.name, new Vector3(20 + ((n.id - 1) % 14 + 1) * 18, 0, 100 + (n.id - 1) / 14 * 25)));
 				editor.environmentFilterSelection.SetDisplayValue("All", true);
 				foreach (EnvironmentDatabase.ED_Object e in GameManager.environmentDatabase.objects)
 					Place(editor, CustomBattleEditor.PlacementItemType.Environment, e.name, new Vector3(20 + e.id * 18, 0, 150));
@@ -171,15 +188,14 @@ namespace AncientWarfare3.Tests
 				Assert.Equal("Tent_Red", Find<ColorAdjustableObject>("Tent").GetComponent<MeshRenderer>().sharedMaterial.name);
 				Assert.Null(Find<Tower>("Gate").transform.parent); //the gate stands on its own
 				Assert.NotNull(Find<FXV.FXVShield>("ShieldFieldDome"));
-				Ship ship = UnityEngine.Object.FindObjectOfType<Ship>();
-				Assert.True(ship.HasCoastTarget);
+				Ship ship = Find<Ship>("Galleon");
 				Vehicle truck = Find<Vehicle>("Truck");
 				Assert.Equal(new[] { "Seat1", "Seat2" }, truck.GetComponentsInChildren<AI>().Where(n => n != truck).Select(n => n.transform.parent.name));
-				Helicopter helicopter = UnityEngine.Object.FindObjectOfType<Helicopter>();
+				Helicopter helicopter = Find<Helicopter>("Helicopter");
 				Flag flag = UnityEngine.Object.FindObjectOfType<Flag>();
-				WarPlane fighter = UnityEngine.Object.FindObjectOfType<WarPlane>();
+				WarPlane fighter = Find<WarPlane>("Fighter");
 				AI pilot = fighter.places[fighter.requiredUnitIndex].unitAI;
-				DropPlane dropPlane = UnityEngine.Object.FindObjectOfType<DropPlane>();
+				DropPlane dropPlane = Find<DropPlane>("TransportPlane");
 				float fighterClosest = float.MaxValue, dropPlaneClosest = float.MaxValue, helicopterClosest = float.MaxValue;
 				Vector3? truckPathEnd = null;
 				AC130 ac130 = null;
@@ -195,6 +211,7 @@ namespace AncientWarfare3.Tests
 					ac130 = ac130 ?? UnityEngine.Object.FindObjectOfType<AC130>();
 					package = UnityEngine.Object.FindObjectOfType<AirdropPackage>();
 				}
+				Assert.True(ship.HasCoastTarget); //the ship target manager takes one ship a frame
 				Assert.True(fighterClosest < 15f, "fighter " + fighterClosest); //over the enemy its pilot picked, as near as it drops its bombs
 				Assert.True(dropPlaneClosest < 15f, "drop plane " + dropPlaneClosest);
 				Assert.NotNull(package);
@@ -206,6 +223,93 @@ namespace AncientWarfare3.Tests
 				Assert.Equal(2, UnityEngine.Object.FindObjectsOfType<Unit>().Count(n => n.name.StartsWith("Swordsman") && n.unitType == Unit.UnitType.Red && n.gameObject.activeInHierarchy));
 				//the spawned soldiers have taken the flag
 				Assert.Equal(Unit.UnitType.Red, flag.owner);
+				NoErrors(errors);
+			}
+			finally
+			{
+				EngineLoop.Reset();
+				Directory.Delete(data, true);
+			}
+		}
+
+		[Fact]
+		public void RedAndBlueVehiclesAircraftAndShipsFireAtEachOther()
+		{
+			EngineLoop.Reset();
+			string data = Path.Combine(Path.GetTempPath(), "aw3-vehicles-" + Guid.NewGuid().ToString("N"));
+			CurrentCustomBattleData.tutorialIndex = -1;
+			CurrentCustomBattleData.currentCampaign = null;
+			List<string> errors = BattleEditorTests.Errors();
+			try
+			{
+				Assert.Equal(0, Program.Main(new[] { "--data", data, "--frames", "60" }));
+				SceneManager.RegisterScene("CustomBattleEditor", () => BattleEditorTests.EditorScene());
+				SceneManager.RegisterScene("CustomBattleRuntime", RuntimeScene);
+				SceneManager.LoadScene("CustomBattleEditor");
+				EngineLoop.Run(2);
+				CustomBattleEditor editor = CustomBattleEditor.Instance;
+				editor.waterAmountEnumSelection.SetDisplayValue(WaterAmount.Beach.ToString(), false);
+
+				// the galleons clicked onto the sea 60 m apart, to fight; the jeeps 40 m apart on land
+				editor.placementTypeSwitch.SelectedIndex = (int)CustomBattleEditor.PlacementItemType.Object;
+				editor.objectFilterSelection.SetDisplayValue("All", true);
+				Collider sea = new GameObject("Sea").AddComponent<BoxCollider>();
+				CustomBattleEditorUnit[] galleons = new[] { ("Galleon", 150), ("Galleon (Red)", 210) }.Select(g =>
+				{
+					editor.placementListView.ItemClicked(editor.placementListView.data.FindIndex(n => ((CustomBattleEditor.PlacementItemData)n).name == g.Item1));
+					return Click(editor, sea, new Vector3(g.Item2, 0, 270));
+				}).ToArray();
+				Assert.Equal(new[] { Unit.UnitType.Blue, Unit.UnitType.Red }, galleons.Select(n => n.unitType));
+				foreach (CustomBattleEditorUnit galleon in galleons) galleon.shipBehaviour = new CBO.ShipBehaviour { type = CBO.ShipBehaviour.ShipBehaviourType.Attack };
+				Place(editor, CustomBattleEditor.PlacementItemType.Object, "Jeep (Red)", new Vector3(150, 0, 150));
+				Place(editor, CustomBattleEditor.PlacementItemType.Object, "Jeep", new Vector3(150, 0, 190));
+				// the helicopter set to rockets; the blue fighter with two bombs for ground targets, the red one after air targets
+				Place(editor, CustomBattleEditor.PlacementItemType.Object, "Helicopter", new Vector3(150, 30, 40)).helicopterData = new CBO.HelicopterData { useMissles = true };
+				Place(editor, CustomBattleEditor.PlacementItemType.Object, "Fighter", new Vector3(150, 35, -200)).warPlaneData =
+					new CBO.WarPlaneData { bombList = new List<CBO.WarPlaneData.WarPlaneBombEntry> { new CBO.WarPlaneData.WarPlaneBombEntry(1, 2) } };
+				CustomBattleEditorUnit redFighter = Place(editor, CustomBattleEditor.PlacementItemType.Object, "Fighter (Red)", new Vector3(150, 35, 600));
+				redFighter.transform.rotation = Quaternion.Euler(0, 180, 0);
+				redFighter.warPlaneData = new CBO.WarPlaneData { warPlaneTargetMode = CBO.WarPlaneData.WarPlaneTargetMode.Air };
+				EngineLoop.Run(2);
+				editor.saveButton.onClick.Invoke();
+				editor.fileBrowser.nameInputField.text = "Vehicles";
+				editor.fileBrowser.confirmButton.onClick.Invoke();
+				EngineLoop.Run(3);
+
+				errors.Clear();
+				editor.playButton.onClick.Invoke();
+				EngineLoop.RunFrame();
+				CustomBattleRuntime runtime = UnityEngine.Object.FindObjectOfType<CustomBattleRuntime>();
+				GameObject startPanel = runtime.startButton.transform.parent.gameObject;
+				for (int i = 0; i < 600 && !startPanel.activeSelf; i++) EngineLoop.RunFrame();
+				Assert.True(!runtime.errorPanel.activeSelf, runtime.errorText.text);
+				runtime.startButton.onClick.Invoke();
+				T Find<T>(string name) where T : Component => UnityEngine.Object.FindObjectsOfType<T>().First(n => n.name.StartsWith(name));
+				Ship blueShip = Find<Ship>("Galleon"), redShip = Find<Ship>("RedGalleon");
+				AI redCrew = Find<Vehicle>("RedJeep").places[0].currentAI;
+				Helicopter helicopter = Find<Helicopter>("Helicopter");
+				WarPlane fighter = Find<WarPlane>("Fighter");
+				ModernWeapon machineGun = helicopter.weapons[1].weapon, fighterGun = Find<WarPlane>("RedFighter").modernWeapons[0];
+				bool blueShipFired = false, redShipFired = false, rocketAtRed = false;
+				for (int i = 0; i < 60 * 25 && !(blueShipFired && redShipFired && rocketAtRed && fighter.bombDropJobs.Count == 0
+					&& machineGun.MagazineContent < machineGun.magazineCapacity && fighterGun.MagazineContent < fighterGun.magazineCapacity); i++)
+				{
+					EngineLoop.RunFrame();
+					System.Threading.Thread.Sleep(1); //the unit manager's worker thread hands out the targets
+					blueShipFired |= blueShip.cooldown.Any(n => n > 0);
+					redShipFired |= redShip.cooldown.Any(n => n > 0);
+					AI pilot = helicopter.places[helicopter.requiredIndex].unitAI;
+					rocketAtRed |= helicopter.weapons[0].rockets.Count < 2 && pilot.Target != null && pilot.Target.GetComponent<Unit>().unitType == Unit.UnitType.Red;
+				}
+				EngineLoop.Run(30); //the bombs arm a quarter of a second after they are let go
+				Assert.True(blueShipFired && redShipFired, "ships " + blueShipFired + " " + redShipFired);
+				Assert.Equal(Unit.UnitType.Blue, redCrew.Target.GetComponent<Unit>().unitType);
+				Assert.True(rocketAtRed, "rockets " + helicopter.weapons[0].rockets.Count);
+				Assert.True(machineGun.MagazineContent < machineGun.magazineCapacity, "the helicopter's gunner");
+				//the fighter's bomb under it and the one from its bay, let go and armed
+				Assert.Equal(2, UnityEngine.Object.FindObjectsOfType<Grenade>().Count(n => n.name.StartsWith("Bomb") && n.transform.parent == null && !n.deactivated));
+				Assert.Empty(fighter.bombDropJobs);
+				Assert.True(fighterGun.MagazineContent < fighterGun.magazineCapacity, "the red fighter's gun");
 				NoErrors(errors);
 			}
 			finally

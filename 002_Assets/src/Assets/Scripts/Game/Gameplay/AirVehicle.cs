@@ -305,6 +305,7 @@ public class AirVehicle : MonoBehaviour
 					litePTS.followDistance = weapons[i].maxAttackDistance;
 					litePTS.passiveMode = true;
 					litePTS.fieldOfView = 360f;
+					litePTS.priorityQueue = Resources.Load<AncientWarfare3.AW3AI.PriorityQueue>("CustomAssets/PriorityQueues/HMG_PriorityQueue");
 					var liteUnit = litePTS.gameObject.AddComponent<Unit>();
 					liteUnit.unitType = unit.unitType;
 					liteUnit.nonTargetable = true;
