@@ -21,7 +21,7 @@ namespace UnityEngine
         internal static bool inFrame, inFixed;
         const float FrameStep = 1f / 60f;
 
-        // One frame: time, Start, FixedUpdate, Update, coroutines and Invokes, LateUpdate, end of frame, Start of the scripts made in the frame, Destroy, scene loads.
+        // One frame: time, Start, Destroy of what went between frames, FixedUpdate, Update, coroutines and Invokes, LateUpdate, end of frame, Start of the scripts made in the frame, Destroy, scene loads.
         public static void RunFrame()
         {
             inFrame = true;
@@ -30,6 +30,8 @@ namespace UnityEngine
             {
                 Time.Advance(FrameStep);
                 RunStarts();
+                // what a test or the host destroyed between frames goes as at the end of the frame before: it gets no Update
+                DestroyPending();
                 int n = 0;
                 while (Time.fixedTime + Time.fixedDeltaTime <= Time.time + 1e-5f && n++ < 8)
                 {
@@ -134,6 +136,11 @@ namespace UnityEngine
             float now = Time.time;
             for (int i = timedDestroy.Count - 1; i >= 0; i--)
                 if (timedDestroy[i].Value <= now) { pendingDestroy.Add(timedDestroy[i].Key); timedDestroy.RemoveAt(i); }
+            DestroyPending();
+        }
+
+        static void DestroyPending()
+        {
             for (int guard = 0; guard < 8 && pendingDestroy.Count > 0; guard++)
             {
                 var list = pendingDestroy.ToArray();
