@@ -57,7 +57,7 @@ namespace AncientWarfare3.Host
 		static Transform Part(string name, Component parent) => ObjectPrefabs.Child(name, parent.transform, Vector3.zero);
 
 		// The gun a machine gun or flak cannon fires: the shipped rifle.
-		static ModernWeapon Gun(Transform mount) => UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Equipment/Rifle"), mount).GetComponent<ModernWeapon>();
+		internal static ModernWeapon Gun(Transform mount) => UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Equipment/Rifle"), mount).GetComponent<ModernWeapon>();
 
 		static GameObject StoneShot => Resources.Load<GameObject>("SiegeWeapons/Projectiles/Stone");
 

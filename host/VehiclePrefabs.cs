@@ -25,12 +25,17 @@ namespace AncientWarfare3.Host
 			Resources.RegisterPrefab("Prefabs/Jet", Jet);
 			Resources.RegisterPrefab("Prefabs/AirdropPackage", AirdropPackage);
 			Resources.RegisterPrefab("Prefabs/Parachute", Parachute);
+			Resources.RegisterPrefab("Vehicles/Tank", Tank);
+			Resources.RegisterPrefab("Vehicles/MLRS", MLRS);
+			Resources.RegisterPrefab("Vehicles/MLRSRocket", MLRSRocket);
+			Resources.RegisterPrefab("Vehicles/GroundDrone", GroundDrone);
+			Resources.RegisterPrefab("Objects/Zeppelin", Zeppelin);
 		}
 
 		static Transform Child(string name, Transform parent, Vector3 local) => ObjectPrefabs.Child(name, parent, local);
 
 		// A wheeled vehicle with no crew: its one axis of wheels, engine sound, and the body whose colour scheme the editor sets.
-		static Vehicle GroundVehicle(string name)
+		static Vehicle GroundVehicle(string name, System.Type vehicle = null)
 		{
 			GameObject go = ObjectPrefabs.Mesh(name);
 			go.AddComponent<Unit>().unitType = Unit.UnitType.Blue;
@@ -41,7 +46,7 @@ namespace AncientWarfare3.Host
 			VehicleController controller = go.AddComponent<VehicleController>();
 			controller.axis = new[] { new VehicleController.Axis { isRotationAxis = true, isEngineAxis = true, leftWheel = Wheel("WheelLeft", go.transform, -1), rightWheel = Wheel("WheelRight", go.transform, 1) } };
 			go.AddComponent<ColorChangeableVehicle>().renderers = new Renderer[] { go.GetComponent<MeshRenderer>() };
-			return go.AddComponent<Vehicle>();
+			return (Vehicle)go.AddComponent(vehicle ?? typeof(Vehicle));
 		}
 
 		static VehicleController.WheelData Wheel(string name, Transform parent, float side)
@@ -236,6 +241,103 @@ namespace AncientWarfare3.Host
 		{
 			GameObject go = ObjectPrefabs.Mesh("Parachute");
 			go.AddComponent<Parachute>();
+			return go;
+		}
+
+		// What a vehicle of the unit database aims at (its data asset names only its prefab): the infantry's targets, all around.
+		static void Targeting(AI ai, float followDistance, float attackDistance)
+		{
+			ai.priorityQueue = Resources.Load<PriorityQueue>("CustomAssets/PriorityQueues/Infantry_PriorityQueue");
+			ai.followDistance = followDistance;
+			ai.attackDistance = attackDistance;
+			ai.fieldOfView = 360f;
+		}
+
+		// A turret or launcher turning about its local z, which is up, and facing its local -y, as the game's models are.
+		static Transform Turret(string name, Transform parent, Vector3 local)
+		{
+			Transform turret = Child(name, parent, local);
+			turret.localRotation = Quaternion.Euler(-90, 0, 0);
+			return turret;
+		}
+
+		// The tank: a ground vehicle whose turret turns to its target and fires the bullet pool's rounds at it; its hull is the
+		// bounds the editor keeps clear of other units.
+		static GameObject Tank()
+		{
+			Tank tank = (Tank)GroundVehicle("Tank", typeof(Tank));
+			Targeting(tank, 100f, 60f);
+			tank.gameObject.AddComponent<PrefabBounds>().bounds = new Bounds(new Vector3(0, 1.5f, 0), new Vector3(4, 3, 7));
+			Transform turret = Turret("Turret", tank.transform, new Vector3(0, 2.5f, 0));
+			tank.weapons = new[]
+			{
+				new Tank.TankWeapon
+				{
+					weapon = turret.gameObject, bulletSpawnPoint = Child("Muzzle", turret, new Vector3(0, -3, 0)), useMainTarget = true,
+					horizontalRotationTransform = turret, verticalRotationTransform = turret, horizontalRotationSpeed = 10f,
+					projectileId = ObjectPoolExSettings.ObjectPoolId.Bullet, realCaliber = BulletDatabase.Caliber._12_7x99mm,
+					damage = 150f, shootTimerRange = new Vector2(1, 2), bulletForce = 300f, attackRange = 60f, customSoundEffectRange = 300f, customSoundEffectVolume = 1f,
+				}
+			};
+			return tank.gameObject;
+		}
+
+		// The rocket launcher: a tank without guns whose MLRS turns the launcher to the target and fires the rockets of its rack
+		// one at a time.
+		static GameObject MLRS()
+		{
+			Tank tank = (Tank)GroundVehicle("MLRS", typeof(Tank));
+			Targeting(tank, 250f, 200f);
+			MLRS mlrs = tank.gameObject.AddComponent<MLRS>();
+			mlrs.hRotationTransform = Turret("Launcher", tank.transform, new Vector3(0, 2, -1));
+			mlrs.vRotationTransform = Child("Rack", mlrs.hRotationTransform, Vector3.zero);
+			mlrs.colliders = new Collider[] { tank.GetComponent<BoxCollider>() };
+			mlrs.rocketPrefab = Resources.Load<GameObject>("Vehicles/MLRSRocket");
+			mlrs.rocketSpawnPoints = new[] { Child("Rocket1", mlrs.vRotationTransform, new Vector3(-0.5f, 0, 0)), Child("Rocket2", mlrs.vRotationTransform, new Vector3(0.5f, 0, 0)) };
+			return tank.gameObject;
+		}
+
+		// The MLRS rocket: the bomb's body and explosion, flying off its rack at the target with its smoke trail.
+		static GameObject MLRSRocket()
+		{
+			GameObject go = Object.Instantiate(Resources.Load<GameObject>("Bombs/Bomb"));
+			go.name = "MLRSRocket";
+			go.GetComponent<Rigidbody>().isKinematic = true;
+			go.AddComponent<MLRS_Rocket>().trailParticleSystem = go.AddComponent<ParticleSystem>();
+			return go;
+		}
+
+		// The ground drone: a walking machine (its walk and idle animations) whose turret turns to the target and fires its two
+		// guns in turn.
+		static GameObject GroundDrone()
+		{
+			GameObject go = ObjectPrefabs.Mesh("GroundDrone");
+			go.AddComponent<Unit>().unitType = Unit.UnitType.Blue;
+			go.AddComponent<BoxCollider>();
+			go.AddComponent<HealthComponent>();
+			go.AddComponent<Animation>();
+			GroundDrone drone = go.AddComponent<GroundDrone>();
+			Targeting(drone, 80f, 50f);
+			drone.rotationTransform = Child("Turret", go.transform, new Vector3(0, 2, 0));
+			drone.mw = new[] { SiegeWeaponPrefabs.Gun(drone.rotationTransform), SiegeWeaponPrefabs.Gun(drone.rotationTransform) };
+			return go;
+		}
+
+		// The zeppelin: a war plane with its crew, which its ZeppelinController flies slowly, at its height, over the target the
+		// crew picks (their priority queues by the battle's target mode, as the fighter's).
+		static GameObject Zeppelin()
+		{
+			GameObject go = Aircraft("Zeppelin", new Vector3(0, 40, 0));
+			ZeppelinController controller = go.AddComponent<ZeppelinController>();
+			controller.speed = 8f;
+			controller.rotationSpeed = 20f;
+			WarPlane plane = go.AddComponent<WarPlane>();
+			plane.defaultFlyHeight = 40f;
+			plane.flyHeightVariance = 0f;
+			plane.places = PilotSeat(go.transform, "Objects/FighterPilot");
+			plane.requiredUnitIndex = 0;
+			PriorityQueue units = Resources.Load<PriorityQueue>("CustomAssets/PriorityQueues/Infantry_PriorityQueue");
+			plane.priorityQueues = new[] { units, units, Resources.Load<PriorityQueue>("CustomAssets/PriorityQueues/FlakCannon_PriorityQueue") };
 			return go;
 		}
 	}

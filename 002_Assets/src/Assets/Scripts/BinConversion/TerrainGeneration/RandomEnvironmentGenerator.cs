@@ -104,6 +104,20 @@ public class RandomEnvironmentGenerator : MonoBehaviour
         {
             min = Mathf.Min(min, v.y);
         }
+        //The battle's terrain holes (trenches) cut as CustomTerrain.CutHole cuts them; the editor cuts its own once placed
+        if (runtime)
+        {
+            foreach (TerrainHole hole in TerrainHole.Instances)
+            {
+                for (int i = 0; i < verts.Count; i++)
+                {
+                    if (hole.AreaContainsPoint(verts[i] * scale))
+                    {
+                        verts[i] = new Vector3(verts[i].x, (hole.transform.position.y - hole.depth) / scale, verts[i].z);
+                    }
+                }
+            }
+        }
         CurrentHeightmap = new TerrainHeightmap(verts, size);
 
         //Terrain mesh: cell (x, z) has the triangles (v, v + 1, v + n) and (v + n, v + 1, v + n + 1)
