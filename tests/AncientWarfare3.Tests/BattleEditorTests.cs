@@ -116,6 +116,7 @@ namespace AncientWarfare3.Tests
 			item.nameScrollRect.content = Ui("Content", item.nameScrollRect.gameObject).GetComponent<RectTransform>();
 			item.variantsButton.image = item.variantsButton.gameObject.AddComponent<Image>();
 			editor.placementListView.itemPrefab = item;
+			editor.controlsPanelItemPrefab = ((Component)Make(typeof(ControlsPanelItem), "ControlsItem", canvas, 1)).gameObject; //the controls a preview shows
 			foreach (FieldInfo f in typeof(EquipmentPanel).GetFields())
 				if (f.GetValue(editor.equipmentPanel) is UI_ListView list)
 					list.itemPrefab = (EquipmentPanelItem)Make(typeof(EquipmentPanelItem), "EquipmentItem", canvas, 1);

@@ -45,9 +45,14 @@ namespace AncientWarfare3.Tests
 		// The item of that name clicked in the placement list's tab, then its preview put down as a click does.
 		static CustomBattleEditorUnit Place(CustomBattleEditor editor, CustomBattleEditor.PlacementItemType tab, string name, Vector3 position)
 		{
+			Select(editor, tab, name);
+			return PutDown(editor, position);
+		}
+
+		static void Select(CustomBattleEditor editor, CustomBattleEditor.PlacementItemType tab, string name)
+		{
 			editor.placementTypeSwitch.SelectedIndex = (int)tab;
 			editor.placementListView.ItemClicked(editor.placementListView.data.FindIndex(n => ((CustomBattleEditor.PlacementItemData)n).name == name));
-			return PutDown(editor, position);
 		}
 
 		// A game-mode object's button, then its preview put down.
@@ -67,7 +72,70 @@ namespace AncientWarfare3.Tests
 			return go.GetComponent<CustomBattleEditorUnit>();
 		}
 
+		// The click that puts the preview down, as the editor's preview update does it: the mouse ray's hit on the collider at
+		// the point (the physics engine's part) adjusts the preview's position, passes the placement test and places it.
+		static CustomBattleEditorUnit Click(CustomBattleEditor editor, Collider collider, Vector3 point)
+		{
+			object hit = new RaycastHit { point = point, normal = Vector3.up };
+			typeof(RaycastHit).GetField("m_Collider", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(hit, collider);
+			object Call(string method, params object[] args) => typeof(CustomBattleEditor).GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(editor, args);
+			object Field(string name) => typeof(CustomBattleEditor).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(editor);
+			CustomBattleEditor.PreviewData preview = (CustomBattleEditor.PreviewData)Field("currentPreviewData");
+			GameObject go = preview.preview[0];
+			object[] adjust = { preview, go, hit };
+			go.transform.position = (Vector3)Call("PreviewAdjustPosition", adjust);
+			var result = (CustomBattleEditor.PlacementTestResult)Call("PreviewPlacementTest", go, adjust[2], false, (LayerMask)LayerMask.GetMask("TerrainPlane"), false);
+			Assert.True(result.allowPlacement, result.errorMessage);
+			Call("PlacePreview", go, adjust[2], result, true, preview, Field("currentReferenceData"), false);
+			return go.GetComponent<CustomBattleEditorUnit>();
+		}
+
 		static Vector3 Flat(Vector3 v) => new Vector3(v.x, 0, v.z);
+
+		// From the start to the editor's scene, the runtime's scene registered for Play.
+		static CustomBattleEditor OpenEditor(string data)
+		{
+			Assert.Equal(0, Program.Main(new[] { "--data", data, "--frames", "60" }));
+			Assert.True(GameManager.IsMainMenu);
+			SceneManager.RegisterScene("CustomBattleEditor", () => BattleEditorTests.EditorScene());
+			SceneManager.RegisterScene("CustomBattleRuntime", RuntimeScene);
+			SceneManager.LoadScene("CustomBattleEditor");
+			EngineLoop.Run(2);
+			return CustomBattleEditor.Instance;
+		}
+
+		// The battle saved through the file browser, everything placed deleted, the battle loaded back.
+		static void SaveAndLoadBack(CustomBattleEditor editor, string name, List<string> errors)
+		{
+			editor.saveButton.onClick.Invoke();
+			editor.fileBrowser.nameInputField.text = name;
+			editor.fileBrowser.confirmButton.onClick.Invoke();
+			EngineLoop.Run(3);
+			foreach (CustomBattleEditorUnit unit in CustomBattleEditorUnit.Instances.ToArray()) UnityEngine.Object.Destroy(unit.gameObject);
+			EngineLoop.RunFrame();
+			errors.Clear();
+			editor.loadButton.onClick.Invoke();
+			editor.fileBrowser.nameInputField.text = name;
+			editor.fileBrowser.confirmButton.onClick.Invoke();
+			for (int i = 0; i < 20 && AsyncOperationPanel.Instance.IsActive; i++) EngineLoop.RunFrame();
+			EngineLoop.RunFrame();
+		}
+
+		// Play: the runtime loads the battle, without an error, up to its start button.
+		static CustomBattleRuntime Play(CustomBattleEditor editor, List<string> errors)
+		{
+			errors.Clear();
+			editor.playButton.onClick.Invoke();
+			EngineLoop.RunFrame();
+			CustomBattleRuntime runtime = UnityEngine.Object.FindObjectOfType<CustomBattleRuntime>();
+			GameObject startPanel = runtime.startButton.transform.parent.gameObject; //shown once the battle is prepared
+			for (int i = 0; i < 600 && !startPanel.activeSelf; i++) EngineLoop.RunFrame();
+			EngineLoop.Run(2);
+			NoErrors(errors);
+			Assert.True(CustomBattleRuntime.BattlePrepared);
+			Assert.True(!runtime.errorPanel.activeSelf, runtime.errorText.text);
+			return runtime;
+		}
 
 		static void NoErrors(IEnumerable<string> errors) => Assert.True(!errors.Any(), string.Join("\n", errors.Take(2)));
 
@@ -82,13 +150,7 @@ namespace AncientWarfare3.Tests
 			List<string> errors = BattleEditorTests.Errors();
 			try
 			{
-				Assert.Equal(0, Program.Main(new[] { "--data", data, "--frames", "60" }));
-				Assert.True(GameManager.IsMainMenu);
-				SceneManager.RegisterScene("CustomBattleEditor", () => BattleEditorTests.EditorScene());
-				SceneManager.RegisterScene("CustomBattleRuntime", RuntimeScene);
-				SceneManager.LoadScene("CustomBattleEditor");
-				EngineLoop.Run(2);
-				CustomBattleEditor editor = CustomBattleEditor.Instance;
+				CustomBattleEditor editor = OpenEditor(data);
 
 				// the object tab lists something in each filter category; one object of each kind and each environment object put down in rows
 				ObjectDatabase.OD_Object[] objects = GameManager.objectDatabase.objects;
@@ -99,7 +161,7 @@ namespace AncientWarfare3.Tests
 					Assert.Equal(objects.Count(n => n.category == category || category == ObjectDatabase.OD_Object.ObjectFilterCategory.All), editor.placementListView.data.Count);
 					Assert.NotEmpty(editor.placementListView.data);
 				}
-				var placed = objects.ToDictionary(n => n.name, n => Place(editor, CustomBattleEditor.PlacementItemType.Object, n.name, new Vector3(20 + n.id * 18, 0, 100)));
+				var placed = objects.ToDictionary(n => n.name, n => Place(editor, CustomBattleEditor.PlacementItemType.Object, n.name, new Vector3(38 + (n.id - 1) % 14 * 18, 0, 100 + (n.id - 1) / 14 * 25)));
 				editor.environmentFilterSelection.SetDisplayValue("All", true);
 				foreach (EnvironmentDatabase.ED_Object e in GameManager.environmentDatabase.objects)
 					Place(editor, CustomBattleEditor.PlacementItemType.Environment, e.name, new Vector3(20 + e.id * 18, 0, 150));
@@ -130,38 +192,18 @@ namespace AncientWarfare3.Tests
 				editor.airdropEnumSelection.SetDisplayValue(CustomBattleData.AirdropInterval._30s.ToString(), false);
 				EngineLoop.Run(2);
 
-				editor.saveButton.onClick.Invoke();
-				editor.fileBrowser.nameInputField.text = "Objects";
-				editor.fileBrowser.confirmButton.onClick.Invoke();
-				EngineLoop.Run(3);
-				foreach (CustomBattleEditorUnit unit in CustomBattleEditorUnit.Instances.ToArray()) UnityEngine.Object.Destroy(unit.gameObject);
-				EngineLoop.RunFrame();
-				errors.Clear();
-				editor.loadButton.onClick.Invoke();
-				editor.fileBrowser.nameInputField.text = "Objects";
-				editor.fileBrowser.confirmButton.onClick.Invoke();
-				for (int i = 0; i < 20 && AsyncOperationPanel.Instance.IsActive; i++) EngineLoop.RunFrame();
-				EngineLoop.RunFrame();
+				SaveAndLoadBack(editor, "Objects", errors);
 
 				NoErrors(errors);
 				CustomBattleEditorUnit[] loaded = CustomBattleEditorUnit.Instances.ToArray();
 				Assert.Equal(objects.Select(n => n.id), loaded.Where(n => n.isObject).Select(n => n.id).OrderBy(n => n));
-				Assert.Equal(new[] { 1, 2, 3 }, loaded.Where(n => n.isEnvironment).Select(n => n.id).OrderBy(n => n));
+				Assert.Equal(GameManager.environmentDatabase.objects.Select(n => n.id), loaded.Where(n => n.isEnvironment).Select(n => n.id).OrderBy(n => n));
 				Assert.Equal(new[] { -7, -6, -5, -4, -3, -2 }, loaded.Where(n => n.id < 0).Select(n => n.id).OrderBy(n => n));
 				CustomBattleEditorUnit jeep = loaded.Single(n => n.isObject && n.id == 5);
 				Assert.Equal("GroundVehicle_Snow", jeep.GetComponent<MeshRenderer>().sharedMaterial.name);
 
 				// Play: the runtime loads the battle
-				errors.Clear();
-				editor.playButton.onClick.Invoke();
-				EngineLoop.RunFrame();
-				CustomBattleRuntime runtime = UnityEngine.Object.FindObjectOfType<CustomBattleRuntime>();
-				GameObject startPanel = runtime.startButton.transform.parent.gameObject; //shown once the battle is prepared
-				for (int i = 0; i < 600 && !startPanel.activeSelf; i++) EngineLoop.RunFrame();
-				EngineLoop.Run(2);
-				NoErrors(errors);
-				Assert.True(CustomBattleRuntime.BattlePrepared);
-				Assert.True(!runtime.errorPanel.activeSelf, runtime.errorText.text);
+				CustomBattleRuntime runtime = Play(editor, errors);
 
 				// Start: the battle runs
 				runtime.startButton.onClick.Invoke();
@@ -177,7 +219,7 @@ namespace AncientWarfare3.Tests
 				Assert.Equal(new[] { "Seat1", "Seat2" }, truck.GetComponentsInChildren<AI>().Where(n => n != truck).Select(n => n.transform.parent.name));
 				Helicopter helicopter = UnityEngine.Object.FindObjectOfType<Helicopter>();
 				Flag flag = UnityEngine.Object.FindObjectOfType<Flag>();
-				WarPlane fighter = UnityEngine.Object.FindObjectOfType<WarPlane>();
+				WarPlane fighter = Find<WarPlane>("Fighter");
 				AI pilot = fighter.places[fighter.requiredUnitIndex].unitAI;
 				DropPlane dropPlane = UnityEngine.Object.FindObjectOfType<DropPlane>();
 				float fighterClosest = float.MaxValue, dropPlaneClosest = float.MaxValue, helicopterClosest = float.MaxValue;
@@ -206,6 +248,140 @@ namespace AncientWarfare3.Tests
 				Assert.Equal(2, UnityEngine.Object.FindObjectsOfType<Unit>().Count(n => n.name.StartsWith("Swordsman") && n.unitType == Unit.UnitType.Red && n.gameObject.activeInHierarchy));
 				//the spawned soldiers have taken the flag
 				Assert.Equal(Unit.UnitType.Red, flag.owner);
+				NoErrors(errors);
+			}
+			finally
+			{
+				EngineLoop.Reset();
+				Directory.Delete(data, true);
+			}
+		}
+	
+
+		// What the editor and the runtime tell apart: the unit database's tank, MLRS and ground drone; the zeppelin, the towers
+		// with a dog cage and a horse stable, two castle wall pieces (the second snapped to the first's attachment point), a
+		// bridge over the river, a barricade (an obstacle) with a lantern hung on it, a trench and ruins (an environment obstacle)
+		// placed in the editor, saved, loaded back and played on a flat plain with a river along x at z 38..81 (seed 777).
+		// Physics queries hit nothing here: the test gives the editor the hits of its mouse ray where a placement needs them and,
+		// in the battle, the dependency the ray under the lantern finds; the grid's nodes under the barricade, found by an
+		// overlap test, cannot be left out.
+		[Fact]
+		public void VehiclesTowersAndBuildingPartsPlacedInTheEditorDoTheirPartInTheBattle()
+		{
+			EngineLoop.Reset();
+			string data = Path.Combine(Path.GetTempPath(), "aw3-objects-" + Guid.NewGuid().ToString("N"));
+			CurrentCustomBattleData.tutorialIndex = -1;
+			CurrentCustomBattleData.currentCampaign = null;
+			List<string> errors = BattleEditorTests.Errors();
+			try
+			{
+				CustomBattleEditor editor = OpenEditor(data);
+				//the battle's scene grows trees of the plains
+				SceneManager.RegisterScene("CustomBattleRuntime", () =>
+				{
+					RuntimeScene();
+					RandomEnvironmentData plains = UnityEngine.Object.FindObjectOfType<RandomEnvironmentGenerator>().environments[(int)TerrainType.Plains];
+					plains.treeAmount = 400;
+					plains.treeObjects = new[] { new RandomEnvironmentData.EnvironmentObject { prefab = TerrainGenerationTests.Quad("Tree") } };
+				});
+				editor.terrainBiomeSelection.SetDisplayValue(TerrainType.Plains.ToString(), false);
+				editor.terrainTopologyEnumSelection.SetDisplayValue(TerrainHeightType.Flat.ToString(), false);
+				editor.waterAmountEnumSelection.SetDisplayValue(WaterAmount.River.ToString(), false);
+				editor.placeTreesToggle.SetIsOnWithoutEvent(true);
+				editor.seedInputField.text = "777";
+				editor.EditTerrainPanelRebuild();
+				EngineLoop.Run(70);
+				Assert.True(RandomEnvironmentGenerator.CurrentHeightmap.GetExactHeight(150, 44) < -1f);
+
+				var blue = new[] { "Tank", "MLRS", "Ground Drone" }.Select((n, i) => Place(editor, CustomBattleEditor.PlacementItemType.BlueUnit, n, new Vector3(60 + i * 40, 0, 120))).ToArray();
+				for (int i = 0; i < 3; i++)
+					Place(editor, CustomBattleEditor.PlacementItemType.RedUnit, "Rifleman", new Vector3(60 + i * 40, 0, i == 1 ? 200 : 160));
+				Place(editor, CustomBattleEditor.PlacementItemType.RedUnit, "Rifleman", new Vector3(240, 0, 230)); //by the dog cage
+				editor.objectFilterSelection.SetDisplayValue("All", true);
+				editor.environmentFilterSelection.SetDisplayValue("All", true);
+				CustomBattleEditorUnit Put(string name, Vector3 position) => Place(editor, CustomBattleEditor.PlacementItemType.Object, name, position);
+				Put("Zeppelin", new Vector3(200, 40, 120));
+				Put("Dog Cage Tower", new Vector3(240, 0, 200));
+				Put("Horse Stable", new Vector3(30, 0, 250));
+				Put("Bridge", new Vector3(150, 0, 44.5f)); //level with the banks its ends stand on
+				Put("Barricade", new Vector3(100, 0, 260));
+				Put("Lantern", new Vector3(100, 1.5f, 260)); //on the barricade
+				Put("Trench", new Vector3(270, 0, 249));
+				Place(editor, CustomBattleEditor.PlacementItemType.Environment, "Ruins", new Vector3(150, 0, 220));
+				//the first wall piece clicked on the ground; the editor then shows the next one at its attachment points, one clicked
+				Select(editor, CustomBattleEditor.PlacementItemType.Object, "Castle Wall");
+				Collider terrain = CustomTerrain.Instance.GetComponent<MeshCollider>();
+				CustomBattleEditorUnit wall = Click(editor, terrain, new Vector3(200, 0, 260));
+				Collider next = wall.GetComponent<ModularBuilding>().AttachmentPoints.First(n => n.transform.localPosition.z > 0).GetComponentInChildren<MeshCollider>();
+				Assert.True(next.gameObject.activeInHierarchy);
+				CustomBattleEditorUnit snapped = Click(editor, next, new Vector3(200.7f, 0, 263.2f));
+				Assert.Equal(new Vector3(200, 0, 264), snapped.transform.position);
+				EngineLoop.Run(2);
+
+				SaveAndLoadBack(editor, "Kinds", errors);
+				NoErrors(errors);
+				CustomBattleEditorUnit[] loaded = CustomBattleEditorUnit.Instances.ToArray();
+				Assert.Equal(blue.Select(n => n.id), loaded.Where(n => n.unitType == Unit.UnitType.Blue && !n.isObject).Select(n => n.id).OrderBy(n => n));
+				string[] names = { "Zeppelin", "Dog Cage Tower", "Horse Stable", "Castle Wall", "Castle Wall", "Bridge", "Barricade", "Lantern", "Trench" };
+				Assert.Equal(names.OrderBy(n => n), loaded.Where(n => n.isObject).Select(n => GameManager.objectDatabase.objects[n.id - 1].name).OrderBy(n => n));
+				Assert.Contains(loaded, n => n.GetComponent<CastleBuildingPart>() != null && n.transform.position == new Vector3(200, 0, 264));
+
+				CustomBattleRuntime runtime = Play(editor, errors);
+				T Find<T>(string name) where T : Component => UnityEngine.Object.FindObjectsOfType<T>().First(n => n.name.StartsWith(name));
+				// The trench cut 1.5 m into the ground, the trees keep away from the ruins
+				TerrainHeightmap map = RandomEnvironmentGenerator.CurrentHeightmap;
+				Assert.Equal((-1.5f, 0f), (map.GetExactHeight(270, 249), map.GetExactHeight(270, 240)));
+				Vector3[] trees = CustomTerrain.Instance.GetComponentsInChildren<MeshFilter>().Where(n => n.name == "Tree").SelectMany(n => n.sharedMesh.vertices).ToArray();
+				Assert.NotEmpty(trees);
+				Assert.DoesNotContain(trees, v => Vector3.Distance(Flat(v), new Vector3(150, 0, 220)) < 15f);
+				// The navigation grid holds the bridge's deck over the river, joined to the ground at its ends; its walkable
+				// object and the barricade's obstacle are gone once the grid is calculated
+				LandMovementSystemData grid = LandMovementSystemManager.Instance.GetData(LandMovementSystemLayer.Unit);
+				LandMovementSurfaceObject deck = Find<LandMovementSurfaceObject>("Bridge");
+				LandMovementSystemNode[] deckNodes = deck.providedNodeIndices.Select(i => grid.nodes[i]).ToArray();
+				Assert.Equal(93, deckNodes.Length);
+				Assert.All(deckNodes, n => Assert.True(n.Walkable && n.worldPos.y == 0.5f));
+				Assert.Contains(deckNodes, n => n.worldPos == new Vector3(150, 0.5f, 44.5f) && map.GetExactHeight(150, 44.5f) < -1f);
+				Assert.Contains(deckNodes[0].neighbours, i => i < 300 * 300 && grid.nodes[i].Walkable);
+				Assert.Null(deck.GetComponentInChildren<WalkableObject>());
+				Assert.False(Find<Transform>("Barricade").Find("Blocker").gameObject.activeSelf);
+				// The castle wall pieces joined at their ends
+				CastleBuildingPart[] walls = UnityEngine.Object.FindObjectsOfType<CastleBuildingPart>().OrderBy(n => n.transform.position.z).ToArray();
+				Assert.Equal(new[] { walls[1], walls[0] }, walls.Select(n => n.attachmentPoints.Select(a => a.attachedPart).Single(a => a != null)));
+				Assert.Equal(walls[1].GetComponent<ModularBuilding>(), walls[0].GetComponent<ModularBuilding>().AttachmentPoints.Single(n => n.attachedPart != null).attachedPart);
+				// The wolf waits out of its cage, the horses out of their stable, of the side holding it
+				Wolf_AI wolf = UnityEngine.Object.FindObjectOfType<Wolf_AI>();
+				Assert.Null(wolf.transform.parent);
+				Tower stable = Find<Tower>("HorseStable");
+				Horse[] horses = UnityEngine.Object.FindObjectsOfType<Horse>();
+				Assert.Equal(2, horses.Length);
+				Assert.All(horses, n => Assert.True(n.transform.parent == null && n.GetComponent<Unit>().unitType == stable.Owner && stable.Owner != Unit.UnitType.None));
+
+				// The battle: the tank and the MLRS fire at red units, the drone takes one as its target, the zeppelin flies to
+				// its crew's, the wolf goes for one and its cage breaks open
+				runtime.startButton.onClick.Invoke();
+				Tank tank = Find<Tank>("Tank"), mlrs = Find<Tank>("MLRS");
+				GroundDrone drone = UnityEngine.Object.FindObjectOfType<GroundDrone>();
+				WarPlane zeppelin = Find<WarPlane>("Zeppelin");
+				Vector3 zeppelinStart = zeppelin.transform.position;
+				DogCage cage = UnityEngine.Object.FindObjectOfType<DogCage>();
+				bool Red(AI ai) => ai.Target != null && ai.Target.unitType == Unit.UnitType.Red;
+				bool tankFired = false;
+				Assert.True(UnitAITests.RunUntil(() =>
+				{
+					tankFired |= Red(tank) && UnityEngine.Object.FindObjectsOfType<Projectile>().Any(n => n.damage == 150f && n.ownerType == Unit.UnitType.Blue
+						&& Vector3.Angle(n.GetComponent<Rigidbody>().velocity, tank.Target.transform.position - n.transform.position) < 10f);
+					return tankFired && Red(mlrs) && UnityEngine.Object.FindObjectsOfType<MLRS_Rocket>().Any(n => n.transform.parent == null) && Red(drone)
+						&& Vector3.Distance(zeppelin.transform.position, zeppelinStart) > 10f && Red(wolf) && cage == null;
+				}, 60 * 30), $"tank {tankFired}, MLRS {Red(mlrs)}, drone {Red(drone)}, zeppelin {zeppelin.transform.position}, wolf {Red(wolf)}, cage {cage != null}");
+				Assert.Null(Find<Transform>("DogCageTower").GetComponent<Tower>());
+
+				// The lantern hangs on the barricade (the dependency the runtime's ray under it finds): it falls when that goes
+				GameObject barricade = Find<Transform>("Barricade").gameObject, lantern = Find<Transform>("Lantern").gameObject;
+				lantern.GetComponent<RuntimeDependencyObject>().SetDependsOn(barricade, false, 1.5f);
+				barricade.GetComponent<RuntimeDependencyObject>().AddPlacedOn(lantern);
+				barricade.GetComponent<HealthComponent>().ForceKill();
+				Assert.False(lantern.GetComponent<Rigidbody>().isKinematic);
 				NoErrors(errors);
 			}
 			finally

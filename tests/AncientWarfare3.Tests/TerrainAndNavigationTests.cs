@@ -23,7 +23,7 @@ namespace AncientWarfare3.Tests
 		}
 
 		// An object of four vertices, so that a combined mesh counts the objects placed.
-		static GameObject Quad(string name)
+		internal static GameObject Quad(string name)
 		{
 			GameObject g = new GameObject(name);
 			Mesh mesh = new Mesh();
