@@ -40,6 +40,8 @@ namespace AncientWarfare3.Host
 			Resources.RegisterPrefab("Prefabs/Projectiles/Bullet", () => Projectile("Bullet"));
 			Resources.RegisterPrefab("Prefabs/Projectiles/Arrow", () => Projectile("Arrow"));
 			Resources.RegisterPrefab("Prefabs/Projectiles/Shell", Shell);
+			Resources.RegisterPrefab("Equipment/HealStick", HealStick);
+			Resources.RegisterPrefab("Prefabs/Projectiles/HealStickProjectile", HealStickProjectile);
 		}
 
 		static GameObject Sword()
@@ -289,5 +291,29 @@ namespace AncientWarfare3.Host
 		}
 
 		static GameObject Part(string name, Transform parent, Vector3 localPosition) => ObjectPrefabs.Child(name, parent, localPosition).gameObject;
+
+		// The healer's heal stick (equipment id 23): an advanced weapon throwing the healing projectile of its pool.
+		static GameObject HealStick()
+		{
+			GameObject go = Body("HealStick", true);
+			HealStickWeapon stick = go.AddComponent<HealStickWeapon>();
+			stick.displayName = "Heal Stick";
+			stick.type = Weapon.WeaponAnimationType.HealStick;
+			stick.projectileId = ObjectPoolExSettings.ObjectPoolId.HealStickProjectile;
+			stick.projectileSpawnPos = Part("ProjectileSpawnPoint", go.transform, new Vector3(0f, 0.8f, 0f)).transform;
+			stick.effectSoundVolume = 1f;
+			stick.effectSoundRange = 30f;
+			return go;
+		}
+
+		// The heal stick's projectile: flies with its rigidbody and heals what it lands on.
+		static GameObject HealStickProjectile()
+		{
+			GameObject go = new GameObject("HealStickProjectile");
+			go.AddComponent<Rigidbody>();
+			go.AddComponent<SphereCollider>();
+			go.AddComponent<HealStickProjectile>();
+			return go;
+		}
 	}
 }

@@ -27,7 +27,6 @@ namespace AncientWarfare3.Host
 			Resources.RegisterPrefab("Objects/StoneWall", StoneWall);
 			Resources.RegisterPrefab("Objects/CastleGate", CastleGate);
 			Resources.RegisterPrefab("Objects/Catapult", Catapult);
-			Resources.RegisterPrefab("Objects/CatapultProjectile", CatapultProjectile);
 			Resources.RegisterPrefab("Objects/Sign", Sign);
 			Resources.RegisterPrefab("Objects/Tent", Tent);
 			Resources.RegisterPrefab("Objects/UnitSpawner", UnitSpawner);
@@ -75,16 +74,11 @@ namespace AncientWarfare3.Host
 			return go;
 		}
 
-		// The hostage: a passive unit with the equipment its type dresses it in.
+		// The hostage: a character body (its body parts make a killed hostage lose its Unit) with the equipment its type
+		// dresses it in.
 		static GameObject HostageUnit()
 		{
-			GameObject go = new GameObject("HostageUnit");
-			go.AddComponent<Unit>().unitType = Unit.UnitType.Blue;
-			go.AddComponent<Animator>();
-			go.AddComponent<CapsuleCollider>();
-			go.AddComponent<HealthComponent>();
-			go.AddComponent<CharacterHelpComponent>();
-			go.AddComponent<UnitEquipment>();
+			GameObject go = UnitPrefabs.Character("HostageUnit");
 			go.AddComponent<Hostage>();
 			return go;
 		}
@@ -129,39 +123,26 @@ namespace AncientWarfare3.Host
 			return tower;
 		}
 
-		// A castle gate: the wall (a tower) holding the gate (a tower of its own, released at the battle's start).
+		// A castle gate: the wall (a tower) holding the gate (a tower of its own, released at the battle's start) and the
+		// point in front of it where ladder carriers set their ladders.
 		static GameObject CastleGate()
 		{
 			Tower wall = Tower("CastleGate");
 			Tower gate = Tower("Gate");
 			gate.transform.SetParent(wall.transform, false);
 			wall.gameObject.AddComponent<CastleGate>().gate = gate;
+			Child("LadderAttachPoint", wall.transform, new Vector3(0, 0, -2)).gameObject.AddComponent<LadderAttachPoint>();
 			return wall.gameObject;
 		}
 
-		// A catapult: the arm that throws and the stone it reloads.
+		// A catapult with its crewman: a character whose equipment holds the catapult (EquipmentPanel's siege weapon 1), which
+		// the armorizer mounts and hands him; he aims as far as it throws.
 		static GameObject Catapult()
 		{
-			GameObject go = Mesh("Catapult");
-			go.AddComponent<BoxCollider>();
-			go.AddComponent<HealthComponent>();
-			Catapult catapult = go.AddComponent<Catapult>();
-			catapult.unitSpawnPos = Child("ControlUnit", go.transform, new Vector3(0, 0, -2));
-			catapult.unitRotationTransform = go.transform;
-			catapult.mechanics = Child("Arm", go.transform, new Vector3(0, 1, 0));
-			catapult.mechanics.gameObject.AddComponent<Animation>();
-			catapult.projectileSpawnPoint = Child("Bucket", catapult.mechanics, new Vector3(0, 1, -2));
-			catapult.projectile = Resources.Load<GameObject>("Objects/CatapultProjectile");
-			catapult.mainCollider = go.GetComponent<BoxCollider>();
-			return go;
-		}
-
-		static GameObject CatapultProjectile()
-		{
-			GameObject go = Mesh("CatapultProjectile");
-			go.AddComponent<Rigidbody>();
-			go.AddComponent<SphereCollider>();
-			go.AddComponent<CatapultProjectile>();
+			GameObject go = UnitPrefabs.Character("Catapult");
+			Ancient_AI crew = go.AddComponent<Ancient_AI>();
+			crew.attackDistance = crew.followDistance = 100f;
+			go.GetComponent<UnitEquipment>().data.siegeWeaponPrefab = 1;
 			return go;
 		}
 

@@ -102,6 +102,7 @@ namespace AncientWarfare3.Host
 			UI_Selection era = Selection("Era", panel);
 			UI_EnumSelection eras = era.gameObject.AddComponent<UI_EnumSelection>();
 			eras.targetEnum = "Unit+UnitEra";
+			eras.startValue = Unit.UnitEra.All.ToString();
 			eras.selection = era;
 			return (Button("ResetFilter", parent), panel, eras, Add<InputField>("Search", panel),
 				Selection("WeaponType", panel, "All", "Modern", "Classic", "Melee", "Ranged"));

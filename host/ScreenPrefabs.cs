@@ -22,6 +22,8 @@ namespace AncientWarfare3.Host
 			Resources.RegisterPrefab("Prefabs/MultiplayerStatsPanel", MultiplayerStatsPanel);
 			Resources.RegisterPrefab("Prefabs/Networking/NetworkPlayerCamera", NetworkPlayerCamera);
 			Resources.RegisterPrefab("Prefabs/Tooltip", Tooltip);
+			Resources.RegisterPrefab("Prefabs/Healthbar", Healthbar);
+			Resources.RegisterPrefab("Prefabs/UnitSelectionMarker", () => ObjectPrefabs.Mesh("UnitSelectionMarker"));
 			PanelPrefabs.Register();
 		}
 
@@ -61,7 +63,7 @@ namespace AncientWarfare3.Host
 			hud.controlUnitPanel = Ui("ControlUnitPanel", panel);
 			hud.strategieModeToggle = Add<Toggle>("StrategyMode", panel);
 			hud.strategieModeTooltip = hud.strategieModeToggle.gameObject.AddComponent<TextTooltip>();
-			hud.strategiePanel = Ui("StrategyPanel", panel);
+			hud.strategiePanel = StrategyPanel(panel);
 			return root;
 		}
 
@@ -99,8 +101,6 @@ namespace AncientWarfare3.Host
 			KingOfTHeHillHUD koth = Add<KingOfTHeHillHUD>("KingOfTheHillHUD", root.transform);
 			(koth.blueProgress, koth.redProgress, koth.blueText, koth.redText) = Sides(koth.transform);
 			hud.kothHUD = koth;
-			// closed: its Update reads the King of the Hill module unchecked, and would run in the frame HUD.Start removes it
-			koth.gameObject.SetActive(false);
 			ZombieModeHUD zombies = Add<ZombieModeHUD>("ZombieModeHUD", root.transform);
 			zombies.airdropImage = Add<Image>("Airdrop", zombies.transform);
 			zombies.timeLeftProgress = Add<Image>("TimeLeft", zombies.transform);
@@ -262,5 +262,41 @@ namespace AncientWarfare3.Host
 		// A game mode HUD's blue and red progress images and texts.
 		static (Image, Image, TextMeshProUGUI, TextMeshProUGUI) Sides(Transform parent) =>
 			(Add<Image>("BlueProgress", parent), Add<Image>("RedProgress", parent), Add<TextMeshProUGUI>("BlueText", parent), Add<TextMeshProUGUI>("RedText", parent));
+
+		// The spectator's strategy mode: the toggles for health bars, paths, automatic defending and control of the selected
+		// units only and the side it controls (each with its tooltip), the selection frame, the move or attack marker with
+		// their sprites, the paths' material, and the health bar and selection marker it puts on units.
+		static GameObject StrategyPanel(Transform parent)
+		{
+			StrategyModePanel strategy = Add<StrategyModePanel>("StrategyPanel", parent);
+			Toggle Toggle(string name)
+			{
+				Toggle toggle = Add<Toggle>(name, strategy.transform);
+				toggle.gameObject.AddComponent<TextTooltip>();
+				return toggle;
+			}
+			strategy.healthBarToggle = Toggle("HealthBars");
+			strategy.pathToggle = Toggle("Paths");
+			strategy.autoDefendingToggle = Toggle("AutoDefending");
+			strategy.selectedOnlyToggle = Toggle("SelectedOnly");
+			strategy.factionSelection = Selection("Faction", strategy.transform, "Blue", "Red", "Zombies");
+			strategy.factionSelection.gameObject.AddComponent<TextTooltip>();
+			strategy.selectionRt = Ui("Selection", strategy.transform).GetComponent<RectTransform>();
+			strategy.interactionRt = Add<Image>("Interaction", strategy.transform).rectTransform;
+			strategy.attackSprite = Resources.Load<Sprite>("Sprites/UI/Attack");
+			strategy.moveSprite = Resources.Load<Sprite>("Sprites/UI/Move");
+			strategy.pathRendererMaterial = Resources.Load<Material>("Materials/PathRenderer");
+			strategy.healthbarPrefab = Resources.Load<GameObject>("Prefabs/Healthbar");
+			strategy.unitSelectionMarkerPrefab = Resources.Load<GameObject>("Prefabs/UnitSelectionMarker");
+			return strategy.gameObject;
+		}
+
+		// A unit's health bar over its head, filled by its shader.
+		static GameObject Healthbar()
+		{
+			GameObject go = ObjectPrefabs.Mesh("Healthbar");
+			go.AddComponent<Healthbar>();
+			return go;
+		}
 	}
 }

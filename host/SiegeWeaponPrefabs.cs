@@ -12,7 +12,7 @@ namespace AncientWarfare3.Host
 		{
 			Resources.RegisterPrefab("SiegeWeapons/Projectiles/Stone", Stone);
 			Resources.RegisterPrefab("SiegeWeapons/Projectiles/FireArrow", FireArrow);
-			Siege<Catapult>("CatapultPrefab", s => { s.projectile = StoneShot; s.mechanics = Part("Mechanics", s); s.projectileSpawnPoint = Part("ProjectileSpawnPoint", s); s.mainCollider = s.GetComponent<Collider>(); });
+			Siege<Catapult>("CatapultPrefab", Catapult);
 			Siege<Ballista>("BallistaPrefab", Ballista);
 			Siege<Ballista>("MovingBallistaPrefab", Ballista);
 			Siege<Hwacha>("HwachaPrefab", s => { s.projectile = Resources.Load<GameObject>("SiegeWeapons/Projectiles/FireArrow"); s.bulletSpawnPoints = new[] { Part("Spawn1", s), Part("Spawn2", s) }; s.mainCollider = s.GetComponent<Collider>(); });
@@ -100,6 +100,17 @@ namespace AncientWarfare3.Host
 			animal.riderPos.localPosition = new Vector3(0, 1.6f, 0);
 			animal.factionRenderers = new Renderer[] { go.AddComponent<MeshRenderer>() };
 			return go;
+		}
+
+		// The catapult: its arm, whose throwing animation's event (CatapultMechanics) lets the stone in its bucket go.
+		static void Catapult(Catapult s)
+		{
+			s.projectile = StoneShot;
+			s.mechanics = Part("Mechanics", s);
+			s.mechanics.gameObject.AddComponent<Animation>();
+			s.mechanics.gameObject.AddComponent<CatapultMechanics>();
+			s.projectileSpawnPoint = Part("ProjectileSpawnPoint", s.mechanics);
+			s.mainCollider = s.GetComponent<Collider>();
 		}
 	}
 }

@@ -54,7 +54,15 @@ namespace AncientWarfare3.Host
 				return go;
 			});
 
-		static void Skeleton(GameObject go) => JsonUtility.FromJsonOverwrite("{\"isSkeleton\":true}", go.GetComponent<Unit>());
+		// A skeleton: its body takes its side's unit material (the unit creator's skeleton mode colours it).
+		static void Skeleton(GameObject go)
+		{
+			JsonUtility.FromJsonOverwrite("{\"isSkeleton\":true}", go.GetComponent<Unit>());
+			MaterialChanger colors = go.AddComponent<MaterialChanger>();
+			colors.renderers = new Renderer[] { go.GetComponent<CharacterBodyParts>().combinedRenderer };
+			colors.blueMaterial = Resources.Load<Material>("Materials/Units/BlueUnit");
+			colors.redMaterial = Resources.Load<Material>("Materials/Units/RedUnit");
+		}
 
 		// A zombie: of no faction, biting with its mouth when it holds no weapon. Character/Zombie is the one the zombie
 		// survival scene's ZombieMode spawns.
@@ -95,7 +103,7 @@ namespace AncientWarfare3.Host
 		}
 
 		// The character body: the unit with its movement collider, animator, health, helpers and equipment; the armature
-		// (Middle with the head and both arms down to the hands' ends, the legs) and the chest and head as body parts;
+		// (Middle with the head and both arms down to the hands' ends, the legs down to the feet) and the chest and head as body parts;
 		// one combined renderer for the body. The computer's units carry the equipment the armorizer gives them; the
 		// player's comes from its equipment panel.
 		internal static GameObject Character(string name, bool player = false)
@@ -106,13 +114,13 @@ namespace AncientWarfare3.Host
 			go.AddComponent<Animator>();
 			Transform armature = Bone("Armature", go.transform);
 			Transform middle = Bone("Middle", armature, 1.2f);
-			Transform head = Bone("Head_end", middle, 0.6f);
+			Transform head = Bone("Head_end", Bone("Head 1", middle, 0.5f), 0.1f);
 			Transform leftArm = Bone("LeftArm", middle, 0.4f, -0.3f), rightArm = Bone("RightArm", middle, 0.4f, 0.3f);
 			Transform leftHand = Bone("LeftHand_end", Bone("LeftHand", leftArm, -0.3f), -0.3f);
 			Transform rightHand = Bone("RightHand_end", Bone("RightHand", rightArm, -0.3f), -0.3f);
 			Transform leftLeg = Bone("LegLeft 1", armature, 0.9f, -0.15f), rightLeg = Bone("LegRight 1", armature, 0.9f, 0.15f);
-			Bone("Leg2Left 1", leftLeg, -0.45f);
-			Bone("Leg2Right 1", rightLeg, -0.45f);
+			Bone("FootLeft 1", Bone("Leg2Left 1", leftLeg, -0.45f), -0.4f);
+			Bone("FootRight 1", Bone("Leg2Right 1", rightLeg, -0.45f), -0.4f);
 
 			CharacterBodyParts body = go.AddComponent<CharacterBodyParts>();
 			middle.gameObject.AddComponent<BoxCollider>();
