@@ -87,8 +87,8 @@ namespace AncientWarfare3.Tests
 			canvas.SetActive(true);
 		}
 
-		static CustomBattleData.CustomBattleObject Placed(int id, Unit.UnitType side, Vector3 position, CustomUnitCreator.CustomUnitData custom = null) =>
-			new CustomBattleData.CustomBattleObject(id, side, false, false, false, position, new Vector3(0, side == Unit.UnitType.Blue ? 0 : 180, 0),
+		static CustomBattleData.CustomBattleObject Placed(int id, Unit.UnitType side, Vector3 position, CustomUnitCreator.CustomUnitData custom = null, bool isObject = false) =>
+			new CustomBattleData.CustomBattleObject(id, side, isObject, false, false, position, new Vector3(0, side == Unit.UnitType.Blue ? 0 : 180, 0),
 				new CustomBattleData.CustomBattleObject.UnitBehaviour(), custom != null, custom);
 
 		static CustomBattleData Battle(int gameMode, params CustomBattleData.CustomBattleObject[] objects) =>
@@ -115,8 +115,11 @@ namespace AncientWarfare3.Tests
 		}
 
 
-		// A thrown axe hitting the unit's body part, as the physics engine hands the projectile its collision.
-		static void Throw(GameObject unit, string bodyPart)
+		// A thrown axe hitting the unit's body part.
+		static void Throw(GameObject unit, string bodyPart) => Hit(UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Equipment/ThrowingAxe")), unit, bodyPart);
+
+		// The projectile hitting the unit's body part, as the physics engine hands the projectile its collision.
+		static void Hit(GameObject projectile, GameObject unit, string bodyPart)
 		{
 			Collider other = UnitArmorizer.GetBone(unit, bodyPart).GetComponent<Collider>();
 			object contact = new ContactPoint();
@@ -124,7 +127,7 @@ namespace AncientWarfare3.Tests
 			Collision collision = (Collision)Activator.CreateInstance(typeof(Collision), true);
 			collision.GetType().GetProperty("collider").SetValue(collision, other);
 			collision.GetType().GetProperty("contacts").SetValue(collision, new[] { (ContactPoint)contact });
-			UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Equipment/ThrowingAxe")).SendMessage("OnCollisionEnter", collision);
+			projectile.SendMessage("OnCollisionEnter", collision);
 		}
 
 		static void Stop(string folder)
@@ -184,6 +187,15 @@ namespace AncientWarfare3.Tests
 					Throw(healer.gameObject, "Middle");
 				var healing = new HashSet<AI>();
 				Assert.True(RunUntil(() => ais.All(ai => !(ai is Healer_AI) || healing.Contains(ai) || ai.Target != null && ai.Target.unitType == ai.Unit.unitType && healing.Add(ai))));
+				// with their heal sticks: the projectile a healer throws from its pool heals the one it lands on
+				HealStickProjectile shot = null;
+				Assert.True(RunUntil(() => (shot = UnityEngine.Object.FindObjectOfType<HealStickProjectile>()) != null));
+				Healer_AI thrower = ais.OfType<Healer_AI>().OrderBy(h => Vector3.Distance(h.transform.position, shot.transform.position)).First();
+				HealthComponent wounded = thrower.Target.GetComponent<HealthComponent>();
+				float health = wounded.Health;
+				Hit(shot.gameObject, wounded.gameObject, "Middle");
+				Assert.Equal(health + 25f, wounded.Health);
+				Assert.False(shot.gameObject.activeSelf); //back in its pool
 
 				// Red falls to thrown axes, hits on the head as the physics engine delivers them: Blue wins
 				while (UnityEngine.Object.FindObjectsOfType<Unit>().FirstOrDefault(u => u.unitType == Unit.UnitType.Red && u.GetComponent<HealthComponent>().Health > 0) is Unit red)
@@ -221,7 +233,8 @@ namespace AncientWarfare3.Tests
 		}
 
 		// Units the game modes spawn with a siege weapon (EquipmentPanel.GetSiegeWeapon, each of the 17) or a mount
-		// control it in the running battle.
+		// control it in the running battle; the object database's crewed catapult loads and throws its stone, a ladder
+		// carrier sets his ladder at the castle gate, and the spectator's strategy mode opens over the battle.
 		[Fact]
 		public void EachSiegeWeaponAndMountGoesIntoBattleWithItsUnit()
 		{
@@ -229,7 +242,12 @@ namespace AncientWarfare3.Tests
 			List<string> errors = Errors();
 			try
 			{
-				Load(Battle(0, Placed(1, Unit.UnitType.Blue, new Vector3(100, 0, 100)), Placed(1, Unit.UnitType.Red, new Vector3(100, 0, 200))), errors).startButton.onClick.Invoke();
+				Load(Battle(0, Placed(1, Unit.UnitType.Blue, new Vector3(100, 0, 100)), Placed(1, Unit.UnitType.Red, new Vector3(100, 0, 200)),
+					Placed(4, Unit.UnitType.Blue, new Vector3(150, 0, 80), isObject: true), Placed(3, Unit.UnitType.Red, new Vector3(250, 0, 220), isObject: true),
+					Placed(5, Unit.UnitType.Red, new Vector3(250, 0, 240))), errors).startButton.onClick.Invoke();
+				Catapult catapult = UnityEngine.Object.FindObjectsOfType<Catapult>().Single();
+				CatapultProjectile stone = catapult.projectileSpawnPoint.GetComponentInChildren<CatapultProjectile>(); //loaded
+				Assert.True(stone.deactivated);
 				for (int i = 1; i <= 19; i++)
 				{
 					GameObject unit = GameManager.unitDatabase.GetPrefabInstance(1, i % 2 == 0 ? Unit.UnitType.Blue : Unit.UnitType.Red);
@@ -242,6 +260,32 @@ namespace AncientWarfare3.Tests
 					Assert.True(i <= 17 ? ai.isSiegeControlUnit && unit.GetComponentInChildren<SiegeWeapon>() != null : ai.isRider, "siege weapon or mount " + i);
 				}
 				EngineLoop.Run(300);
+				Assert.True(errors.Count == 0, string.Join("\n", errors.Take(3)));
+
+				// The ladder carrier's ladder stands at the gate's attach point
+				Transform attachPoint = UnityEngine.Object.FindObjectOfType<LadderAttachPoint>().transform;
+				Assert.True(RunUntil(() => UnityEngine.Object.FindObjectsOfType<Ladder>().Any(l => l.transform.position == attachPoint.position)));
+
+				// The catapult sees its crew's target (the sighting the physics engine's ray reports): its arm swings, and the
+				// arm animation's event lets the stone fly at the target; it reloads
+				typeof(SiegeWeapon).GetField("lastVisibilityResult", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(catapult, true);
+				typeof(SiegeWeapon).GetField("visibilityTestTimer", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(catapult, float.MaxValue);
+				Assert.True(RunUntil(() => catapult.timer > 2f)); //the shot's cooldown: the arm's animation plays
+				Unit target = catapult.controlUnit.GetComponent<AI>().Target;
+				catapult.mechanics.GetComponent<CatapultMechanics>().AnimEvent();
+				Vector3 velocity = stone.GetComponent<Rigidbody>().velocity;
+				Assert.Null(stone.transform.parent);
+				Assert.False(stone.deactivated);
+				Vector3 aim = target.transform.position - stone.transform.position;
+				Assert.True(Vector3.Angle(new Vector3(velocity.x, 0, velocity.z), new Vector3(aim.x, 0, aim.z)) < 10f);
+				EngineLoop.Run(200);
+				Assert.NotSame(stone, catapult.projectileSpawnPoint.GetComponentInChildren<CatapultProjectile>());
+
+				// Strategy mode: its panel opens and puts a health bar over each soldier
+				SpectateHUD.Instance.strategieModeToggle.isOn = true;
+				EngineLoop.RunFrame();
+				Assert.True(StrategyModePanel.Instance.gameObject.activeInHierarchy);
+				Assert.All(UnityEngine.Object.FindObjectsOfType<AI>().Where(ai => ai.GetComponent<CharacterBodyParts>() != null), ai => Assert.NotNull(ai.GetComponentInChildren<Healthbar>()));
 				Assert.True(errors.Count == 0, string.Join("\n", errors.Take(3)));
 			}
 			finally

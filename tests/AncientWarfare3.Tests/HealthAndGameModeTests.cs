@@ -107,6 +107,20 @@ namespace AncientWarfare3.Tests
 		// from the "Prefabs/Flag" prefab, and the unit database that GamemodeModule spawns from.
 		static EndGamePanel Battle(int gameMode, bool captureAllToWin, List<GameObject> flags, params (Vector3 position, Unit.UnitType start)[] flagSettings)
 		{
+			Setup();
+			foreach (var settings in flagSettings)
+			{
+				GameObject flag = (GameObject)Object.Instantiate(Resources.Load("Prefabs/Flag"));
+				flag.transform.position = settings.position;
+				flag.GetComponent<Flag>().owner = settings.start;
+				flag.GetComponent<Flag>().captureState = settings.start == Unit.UnitType.Blue ? 1 : settings.start == Unit.UnitType.Red ? -1 : 0;
+				flags.Add(flag);
+			}
+			return EndPanel(gameMode, captureAllToWin, flags);
+		}
+
+		static void Setup()
+		{
 			EngineLoop.Reset();
 			GameManager.SimulateCustomBattleRuntime();
 			AncientWarfare3.Host.Program.Register(); //the shipped flag and units
@@ -117,16 +131,10 @@ namespace AncientWarfare3.Tests
 			GameObject steam = new GameObject("SteamManager");
 			steam.AddComponent<SteamManager>();
 			steam.AddComponent<SteamAchievements>();
+		}
 
-			foreach (var settings in flagSettings)
-			{
-				GameObject flag = (GameObject)Object.Instantiate(Resources.Load("Prefabs/Flag"));
-				flag.transform.position = settings.position;
-				flag.GetComponent<Flag>().owner = settings.start;
-				flag.GetComponent<Flag>().captureState = settings.start == Unit.UnitType.Blue ? 1 : settings.start == Unit.UnitType.Red ? -1 : 0;
-				flags.Add(flag);
-			}
-
+		static EndGamePanel EndPanel(int gameMode, bool captureAllToWin, List<GameObject> flags, Unit player = null, List<Unit> hostages = null)
+		{
 			GameObject canvas = new GameObject("EndGamePanel");
 			canvas.AddComponent<Canvas>();
 			EndGamePanel panel = canvas.AddComponent<EndGamePanel>();
@@ -135,7 +143,7 @@ namespace AncientWarfare3.Tests
 			panel.backgroundText = new GameObject("Text").AddComponent<Text>();
 			panel.endMenu = new GameObject("EndMenu");
 			panel.endMenuButtons = new Button[0];
-			panel.Init(null, false, gameMode, null, flags, captureAllToWin, null, null, null, new global::Tuple<string, Sprite, System.Action, bool>[0]);
+			panel.Init(player, false, gameMode, null, flags, captureAllToWin, null, hostages, null, new global::Tuple<string, Sprite, System.Action, bool>[0]);
 			return panel;
 		}
 
@@ -237,17 +245,49 @@ namespace AncientWarfare3.Tests
 			EndGamePanel panel = Battle(3, false, flags, (new Vector3(0f, 0f, 0f), Unit.UnitType.Red));
 			KingOfTheHillModule module = new KingOfTheHillModule(new List<global::Tuple<int, Unit.UnitType, int, CustomUnitCreator.CustomUnitData>>(), 7, new Vector3[0], new Vector3[0], null, null, 2f, flags[0].GetComponent<Flag>());
 			UnitManagerV2.Instance.KingOfTheHillModule = module;
+			UnitManagerV2.Instance.gameType = UnitManagerV2.GameType.KingOfTheHill;
 			module.Init(new EquipmentPanel.EquipmentPanelData(-1, -1, -1, -1, -1, -1, -1, -1, -1, -1, -1, -1, -1, false, false, -1, -1));
 			CustomBattleRuntime.SimulateLoaded();
 			panel.StartWork();
+			// the player's HUD, as the runtime adds it: its King of the Hill part shows both sides' time
+			HUD hud = Object.Instantiate(Resources.Load<GameObject>("Prefabs/HUD")).GetComponent<HUD>();
 
 			EngineLoop.Run(60);
 			Assert.InRange(module.RedTimeLeft, 0.95f, 1.05f);
 			Assert.Equal(2f, module.BlueTimeLeft);
+			Assert.Equal(("2s", "1s"), (hud.kothHUD.blueText.text, hud.kothHUD.redText.text));
 			Assert.False(panel.Ended);
 			EngineLoop.Run(70);
 			Assert.True(panel.Ended);
 			Assert.Equal("Red Victory!", panel.backgroundText.text);
+		}
+
+		// An evacuation battle with the player and two hostages as CustomBattleRuntime sets them up (from "Prefabs/HostageUnit",
+		// in their clothes): it goes on while one lives and is lost once both are killed.
+		[Fact]
+		public void KillingBothHostagesEndsTheEvacuationBattle()
+		{
+			Setup();
+			Unit player = new GameObject("Player").AddComponent<Unit>();
+			List<Unit> hostages = new List<Unit>();
+			for (int i = 0; i < 2; i++)
+			{
+				GameObject hostage = (GameObject)Object.Instantiate(Resources.Load("Prefabs/HostageUnit"));
+				hostage.transform.position = new Vector3(i * 3f, 0f, 20f);
+				hostage.GetComponent<Hostage>().ChangeVisuals(CustomBattleData.CustomBattleObject.HostageData.HostageType.Naked);
+				hostages.Add(hostage.GetComponent<Unit>());
+			}
+			EndGamePanel panel = EndPanel(6, false, null, player, hostages);
+			CustomBattleRuntime.SimulateLoaded();
+			panel.StartWork();
+
+			hostages[0].GetComponent<HealthComponent>().AddDamage(1000f);
+			EngineLoop.Run(30);
+			Assert.False(panel.Ended);
+			hostages[1].GetComponent<HealthComponent>().AddDamage(1000f);
+			EngineLoop.Run(30);
+			Assert.True(panel.Ended);
+			Assert.Equal("You failed! All hostages got killed!", panel.backgroundText.text);
 		}
 	}
 }
