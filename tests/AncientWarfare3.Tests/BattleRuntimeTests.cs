@@ -352,6 +352,15 @@ namespace AncientWarfare3.Tests
 				EngineLoop.RunFrame();
 				Assert.Equal(new[] { true, true, false }, panel.unitEraToggles.Select(t => t.item2.interactable));
 
+				// the player's equipment panel opened, its filter reset to its start: all eras
+				var warnings = new List<string>();
+				Application.logMessageReceived += (text, stack, type) => { if (type == LogType.Warning) warnings.Add(text); };
+				panel.choosePlayerEquipmentButton.onClick.Invoke();
+				EngineLoop.RunFrame();
+				panel.equipmentPanel.resetFilterButton.onClick.Invoke();
+				Assert.Equal("All", panel.equipmentPanel.eraEnumSelection.selection.displayText.text);
+				Assert.DoesNotContain(warnings, w => w.Contains("UnitEra"));
+
 				panel.gameModeToggles[0].item2.IsOn = true;
 				panel.unitEraToggles[0].item2.IsOn = true;
 				panel.playButton.onClick.Invoke();

@@ -77,13 +77,15 @@ namespace AncientWarfare3.Tests
 			string data = Path.Combine(Path.GetTempPath(), "aw3-start-" + Guid.NewGuid().ToString("N"));
 			try
 			{
-				// The first start: the player opens the settings, picks another crosshair colour and a shorter shadow distance
+				// The first start: the player opens the settings, picks another crosshair and colour and a shorter shadow distance
 				Assert.Equal(0, Program.Main(new[] { "--data", data, "--frames", "60" }));
 				GameObject panel = MainMenu.Instance.settingsPanel;
 				Assert.False(panel.activeSelf);
 				SettingsPanelManager.Instance.ShowPanel();
 				UI_Selection crosshairColor = Array.Find(panel.GetComponentsInChildren<IntSelectionPlayerPrefs>(), p => p.settingsVariableName == "crosshairColor").GetComponent<UI_Selection>();
 				crosshairColor.rightButton.onClick.Invoke();
+				UI_Selection crosshair = Array.Find(panel.GetComponentsInChildren<RangedIntSelectionPlayerPrefs>(), p => p.settingsVariableName == "crosshairType").GetComponent<UI_Selection>();
+				crosshair.rightButton.onClick.Invoke();
 				SettingsPanel settings = panel.GetComponent<SettingsPanel>();
 				settings.categorySwitch.buttons[1].onClick.Invoke();
 				panel.GetComponentInChildren<GraphicsSettingsPanel>().shadowDistanceSelection.leftButton.onClick.Invoke();
@@ -91,17 +93,18 @@ namespace AncientWarfare3.Tests
 				Assert.False(panel.activeSelf);
 
 				// The next start, the game's settings as a new process has them, before the settings are opened
-				Settings.crosshairColor = 0;
+				Settings.crosshairColor = Settings.crosshairType = 0;
 				QualitySettings.shadowDistance = 150f;
 				EngineLoop.Reset();
 				Assert.Equal(0, Program.Main(new[] { "--data", data, "--frames", "60" }));
 				Assert.False(MainMenu.Instance.settingsPanel.activeSelf);
 				Assert.Equal((int)Crosshair.CrosshairColor.Black, Settings.crosshairColor);
+				Assert.Equal(1, Settings.crosshairType);
 				Assert.Equal(GraphicSettings.ShadowDistance.High.ToFloat(), QualitySettings.shadowDistance);
 			}
 			finally
 			{
-				Settings.crosshairColor = 0;
+				Settings.crosshairColor = Settings.crosshairType = 0;
 				EngineLoop.Reset();
 				Directory.Delete(data, true);
 			}
