@@ -269,16 +269,16 @@ namespace AncientWarfare3.Host
 		static GameObject StrategyPanel(Transform parent)
 		{
 			StrategyModePanel strategy = Add<StrategyModePanel>("StrategyPanel", parent);
-			Toggle Toggle(string name)
+			Toggle Switch(string name)
 			{
 				Toggle toggle = Add<Toggle>(name, strategy.transform);
 				toggle.gameObject.AddComponent<TextTooltip>();
 				return toggle;
 			}
-			strategy.healthBarToggle = Toggle("HealthBars");
-			strategy.pathToggle = Toggle("Paths");
-			strategy.autoDefendingToggle = Toggle("AutoDefending");
-			strategy.selectedOnlyToggle = Toggle("SelectedOnly");
+			strategy.healthBarToggle = Switch("HealthBars");
+			strategy.pathToggle = Switch("Paths");
+			strategy.autoDefendingToggle = Switch("AutoDefending");
+			strategy.selectedOnlyToggle = Switch("SelectedOnly");
 			strategy.factionSelection = Selection("Faction", strategy.transform, "Blue", "Red", "Zombies");
 			strategy.factionSelection.gameObject.AddComponent<TextTooltip>();
 			strategy.selectionRt = Ui("Selection", strategy.transform).GetComponent<RectTransform>();
