@@ -91,6 +91,8 @@ namespace AncientWarfare3.Tests
 				Assert.Equal(creator.skeletonUnitPrefab.name + "(Clone)", creator.currentUnit.name);
 				Assert.Same(creator.currentUnit.GetComponent<CharacterBodyParts>().combinedRenderer, creator.currentUnitRenderer);
 				Assert.Equal("BlueUnit", creator.currentUnitRenderer.sharedMaterial.name);
+				EngineLoop.Run(5);
+				Assert.NotNull(creator.currentUnit.GetComponent<Unit>()); //shown standing, not fallen
 				Assert.True(errors.Count == 0, string.Join("\n", errors.Take(3)));
 			}
 			finally

@@ -112,7 +112,7 @@ public class HealthComponent : MonoBehaviour
             return;
 
         health = value;
-        if (kill || health <= 0f)
+        if (kill)
             Die();
         else
             maxHealth = value;
