@@ -121,6 +121,7 @@ namespace AncientWarfare3.Host
 			weapon.projectileId = ObjectPoolExSettings.ObjectPoolId.Bullet;
 			weapon.shellId = ObjectPoolExSettings.ObjectPoolId.Shell;
 			weapon.createShotParticleEffect = false;
+			weapon.recoilSettings.speed = 10f;
 			weapon.audioData = Resources.Load<WeaponAudioData>(Sounds + "WeaponAudioData");
 			weapon.bulletSpawnPoint = Part("BulletSpawnPoint", go.transform, new Vector3(0f, 0.6f, 0f)).transform;
 			weapon.bulletShellSpawnPoint = Part("ShellSpawnPoint", go.transform, new Vector3(0.03f, 0.2f, 0f)).transform;

@@ -72,15 +72,25 @@ namespace AncientWarfare3.Host
 			ai.priorityQueue = Resources.Load<PriorityQueue>("CustomAssets/PriorityQueues/DefaultZombie_PriorityQueue");
 		}
 
-		// The player: the character with the movement controller, the rest places of its carried weapons, the camera's
-		// target and its targeting entry for the unit manager, which counts it on its side.
+		// The player: the character with the movement controller, the rest places of its carried weapons, what it picks
+		// up in reach, the camera's target and its targeting entry for the unit manager, which counts it on its side.
 		static GameObject Player()
 		{
 			GameObject go = Character("CharacterPrefab", true);
 			go.GetComponent<Unit>().isPlayer = true;
 			go.GetComponent<CharacterHelpComponent>().isPlayer = true;
 			go.AddComponent<CharacterController>();
-			go.AddComponent<PlayerRecoilAnimation>();
+			// The recoil moves the arms (the armour bones) and the hands
+			PlayerRecoilAnimation recoil = go.AddComponent<PlayerRecoilAnimation>();
+			recoil.leftHand = UnitArmorizer.GetBone(go, "LeftHand");
+			recoil.rightHand = UnitArmorizer.GetBone(go, "RightHand");
+			go.AddComponent<CharacterInteractionManager>();
+			// The fists it strikes with while it holds no weapon
+			CharacterUnarmedController unarmed = go.AddComponent<CharacterUnarmedController>();
+			unarmed.unarmedWeaponObject = Bone("Fists", UnitArmorizer.GetBone(go, "RightHand_end")).gameObject;
+			unarmed.unarmedWeaponObject.AddComponent<BoxCollider>();
+			unarmed.unarmedWeaponObject.AddComponent<Rigidbody>();
+			unarmed.unarmedWeapon = unarmed.unarmedWeaponObject.AddComponent<AncientWeapon>();
 			PlayerHelpComponent rest = go.AddComponent<PlayerHelpComponent>();
 			Transform middle = UnitArmorizer.GetBone(go, "Middle");
 			rest.primaryWeaponRestTransform = Bone("PrimaryRest", middle);

@@ -76,22 +76,107 @@ namespace AncientWarfare3.Tests
 			Directory.Delete(data, true);
 		}
 
+		// The user's key press in the next frame.
+		static void Press(KeyCode key)
+		{
+			Input.PressKey(key);
+			EngineLoop.RunFrame();
+		}
+
+		static void Continue(TutorialSystem tutorial)
+		{
+			tutorial.continueButton.onClick.Invoke();
+			EngineLoop.Run(2);
+		}
+
+		// The chapter's steps by the player's keys: the view, the melee lesson with the sword it starts with, then the
+		// rifle and the grenade by the water tower, picked up, the rifle fired and reloaded, the grenade thrown.
 		[Fact]
-		public void TheFirstBattleTutorialStartsFromItsButtonOnItsShippedBattleAndItsFirstStepsRun()
+		public void TheFirstBattleTutorialStartsFromItsButtonOnItsShippedBattleAndThePlayerFightsPicksUpShootsAndThrowsByItsKeys()
 		{
 			string data = Folder();
 			List<string> errors = TutorialFromItsButton(1, data);
 
 			TutorialSystem tutorial = TutorialSystem.Instance;
+			InputControls keys = InputControls.Current;
 			Assert.Equal("Tutorial 1", CurrentCustomBattleData.data.name);
 			Assert.Equal("This level will teach you the basic character controls.", tutorial.messagePanelText.text);
 			Assert.True(tutorial.continueButton.gameObject.activeSelf);
 			Assert.Equal("300", HUD.Instance.healthItem.valueText.text);
-			tutorial.continueButton.onClick.Invoke();
-			EngineLoop.Run(2);
+			Continue(tutorial);
 			Assert.Equal("You can change the view by pressing \"C\". Change the view twice to continue.", tutorial.messagePanelText.text);
 			Assert.True(tutorial.LockMovement);
 			Assert.False(tutorial.continueButton.gameObject.activeSelf);
+			Press(keys.changeViewKey.code);
+			Press(keys.changeViewKey.code);
+			Assert.StartsWith("You can move the character", tutorial.messagePanelText.text);
+			Continue(tutorial);
+			Continue(tutorial);
+			Assert.Equal("To continue kill the unit in front of you.", tutorial.messagePanelText.text);
+
+			// Each stroke of the attack key swings the sword; the engine's part: its blade meets the unit in front.
+			CharacterMovementController player = CharacterMovementController.Instance;
+			CharacterHelpComponent hands = player.GetComponent<CharacterHelpComponent>();
+			AncientWeapon sword = hands.currentAncientWeapon;
+			Assert.Equal("Sword(Clone)", sword.name);
+			AI enemy = UnityEngine.Object.FindObjectsOfType<AI>().OrderBy(ai => Vector3.Distance(ai.transform.position, player.transform.position)).First();
+			HealthComponent enemyHealth = enemy.GetComponent<HealthComponent>();
+			float health = enemyHealth.Health;
+			Assert.False(sword.allowDamage);
+			for (int stroke = 0; stroke < 10 && enemyHealth.Health > 0; stroke++)
+			{
+				Assert.True(UnitAITests.RunUntil(() => !sword.deactivated));
+				Press(keys.attackKey.code);
+				Assert.True(sword.allowDamage);
+				UnitAITests.Contact(sword, enemy);
+				Assert.True(enemyHealth.Health < health);
+				health = enemyHealth.Health;
+			}
+			EngineLoop.Run(2);
+			Assert.Equal("Your character can pick up 2 weapons, 1 shield and a grenade or healthpack.", tutorial.messagePanelText.text);
+			Continue(tutorial);
+			Assert.StartsWith("To continue, walk to the water tower", tutorial.messagePanelText.text);
+
+			// Beside each in turn (the user walks there), the interaction key takes it: the rifle in hand, the grenade
+			// at its rest place.
+			ModernWeapon rifle = UnityEngine.Object.FindObjectsOfType<ModernWeapon>().Single(weapon => weapon.transform.parent == null);
+			Grenade grenade = UnityEngine.Object.FindObjectsOfType<Grenade>().Single(weapon => weapon.transform.parent == null);
+			foreach (Transform item in new[] { rifle.transform, grenade.transform })
+			{
+				player.transform.position = item.position + Vector3.right;
+				EngineLoop.Run(5);
+				Press(keys.interactKey.code);
+				Assert.NotNull(item.parent);
+			}
+			Assert.Same(rifle, hands.currentModernWeapon);
+			Assert.Same(grenade.GetComponent<SupportEquipment>(), player.GetComponent<CharacterWeaponTracker>().support);
+			EngineLoop.Run(2);
+			Assert.StartsWith("You can change your weapon by pressing", tutorial.messagePanelText.text);
+
+			// The attack key fires a bullet from its pool; the arms recoil and come back.
+			Assert.Equal(30, rifle.MagazineContent);
+			Press(keys.attackKey.code);
+			Assert.Equal(29, rifle.MagazineContent);
+			Projectile bullet = Assert.Single(UnityEngine.Object.FindObjectsOfType<Projectile>(), projectile => projectile.isFromPlayer);
+			Assert.Equal("DontDestroyOnLoad", bullet.gameObject.scene.name);
+			PlayerRecoilAnimation recoil = player.GetComponent<PlayerRecoilAnimation>();
+			Assert.True(recoil.IsPlaying);
+			Assert.True(UnitAITests.RunUntil(() => !recoil.IsPlaying, 60));
+
+			// The reload key starts the reload; the engine's part: its animation's events.
+			Press(keys.reloadKey.code);
+			Assert.True(player.GetComponent<AnimationHelper>().isReloading);
+			foreach (string animationEvent in new[] { "DropMagazine", "GrabMagazine", "InsertMagazine" })
+				player.SendMessage(animationEvent);
+			Assert.Equal(30, rifle.MagazineContent);
+
+			// The throw key throws the grenade; the engine's part: the animation's events take it in hand and let it go.
+			Press(keys.throwKey.code);
+			foreach (string animationEvent in new[] { "GrabSupport", "ThrowSupport" })
+				player.SendMessage(animationEvent);
+			Assert.Null(grenade.transform.parent);
+			Assert.False(grenade.GetComponent<Rigidbody>().isKinematic);
+			Assert.NotEqual(Vector3.zero, grenade.GetComponent<Rigidbody>().velocity);
 			Assert.True(errors.Count == 0, string.Join("\n", errors.Take(3)));
 			Leave(data);
 		}

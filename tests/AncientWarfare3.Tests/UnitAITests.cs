@@ -96,7 +96,7 @@ namespace AncientWarfare3.Tests
 		static AncientWeapon Sword(AI ai) => ai.GetComponent<CharacterHelpComponent>().currentAncientWeapon;
 
 		// Stands in for the physics engine: the swinging blade touches the other unit's body.
-		static void Contact(AncientWeapon weapon, AI other)
+		internal static void Contact(AncientWeapon weapon, AI other)
 		{
 			object contact = new ContactPoint();
 			SetProperty(contact, "thisCollider", weapon.GetComponent<Collider>());

@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine (UnityEngine.Input, KeyCode): plain, no device is read: nothing is pressed, axes are 0, the mouse is at zero;
-// a key goes down only where a test presses it (PressKey, standing for the user's key press).
+// a key goes down only where a test presses it (PressKey, standing for the user's key press), and is held in that frame.
 namespace UnityEngine
 {
     // Unity's values for the keys the game names.
@@ -26,7 +26,7 @@ namespace UnityEngine
             pressedFrame = Time.frameCount + 1;
         }
 
-        public static bool GetKey(KeyCode key) => false;
+        public static bool GetKey(KeyCode key) => GetKeyDown(key);
         public static bool GetKeyDown(KeyCode key)
         {
             if (Time.frameCount > pressedFrame) pressed = KeyCode.None;

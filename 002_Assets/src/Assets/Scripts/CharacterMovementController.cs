@@ -1,8 +1,8 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-// The player's character: walks, runs, jumps, swims and climbs ladders by input, or steers what it controls
-// (vehicle, siege weapon; the air vehicles have their own player controllers)
+// The player's character: walks, runs, jumps, swims, climbs ladders, fights, shoots, throws and picks up by input, or
+// steers what it controls (vehicle, siege weapon; the air vehicles have their own player controllers)
 public class CharacterMovementController : MonoBehaviour
 {
     public static CharacterMovementController Instance { get; private set; }
@@ -29,6 +29,11 @@ public class CharacterMovementController : MonoBehaviour
     private Animator an;
     private CharacterAnimationPolisher animPolisher;
     private HealthComponent hc;
+    private CharacterHelpComponent helpComponent;
+    private CharacterAnimationHelper animationHelper;
+    private AnimationHelper gunHelper;
+    private CharacterWeaponTracker weaponTracker;
+    private CharacterInteractionManager interactionManager;
     private bool frozen;
     private bool canSwim = true;
     private float verticalVelocity;
@@ -57,6 +62,11 @@ public class CharacterMovementController : MonoBehaviour
         an = gameObject.GetComponent<Animator>();
         animPolisher = gameObject.GetComponent<CharacterAnimationPolisher>();
         hc = gameObject.GetComponent<HealthComponent>();
+        helpComponent = gameObject.GetComponent<CharacterHelpComponent>();
+        animationHelper = gameObject.GetComponent<CharacterAnimationHelper>();
+        gunHelper = gameObject.GetComponent<AnimationHelper>();
+        weaponTracker = gameObject.GetComponent<CharacterWeaponTracker>();
+        interactionManager = gameObject.GetComponent<CharacterInteractionManager>();
         unarmedController = gameObject.GetComponent<CharacterUnarmedController>();
         Nc = gameObject.GetComponent<NoiseController>();
         if (Nc == null)
@@ -150,6 +160,8 @@ public class CharacterMovementController : MonoBehaviour
             return;
         }
 
+        UseEquipmentKeys();
+
         float yaw = Input.GetAxis("Mouse X") * Settings.mouseSensitivity;
         transform.Rotate(0f, yaw, 0f);
 
@@ -203,6 +215,72 @@ public class CharacterMovementController : MonoBehaviour
             transform.position += motion;
 
         SetMovement(h, v, yaw, !moving ? 0 : IsRunning ? 2 : 1);
+    }
+
+    // Pick-ups, weapon choice, throws, shots and reloads, melee attacks and defence by the player's keys
+    private void UseEquipmentKeys()
+    {
+        InputControls controls = InputControls.Current;
+        if (Input.GetKeyDown(controls.interactKey.code) && interactionManager.SelectedReceivable != null)
+            Receive(interactionManager.SelectedReceivable);
+
+        KeyCode[] weaponKeys = { controls.weapon1Key.code, controls.weapon2Key.code, controls.weapon3Key.code, controls.weapon4Key.code };
+        for (int i = 0; i < weaponKeys.Length; i++)
+            if (Input.GetKeyDown(weaponKeys[i]))
+                animationHelper.UseEquipment(i + 1);
+
+        if (Input.GetKeyDown(controls.equipmentKey.code))
+            animationHelper.ThrowGrenade();
+        if (Input.GetKeyDown(controls.throwKey.code))
+        {
+            if (weaponTracker.support != null)
+                animationHelper.ThrowGrenade();
+            else
+                animationHelper.ThrowCurrentWeapon();
+        }
+
+        if (helpComponent.currentModernWeapon != null)
+        {
+            int layer = helpComponent.GetCurrentWeaponLayer();
+            if (Input.GetKey(controls.attackKey.code))
+                gunHelper.Shoot(layer);
+            else
+                gunHelper.StopShooting();
+            if (Input.GetKeyDown(controls.reloadKey.code))
+                gunHelper.Reload(layer);
+            return;
+        }
+
+        animationHelper.Defend(Input.GetKey(controls.defendKey.code));
+        float wheel = Input.GetAxis("Mouse ScrollWheel");
+        if (Input.GetKeyDown(controls.attackKey.code))
+            animationHelper.Attack(Input.GetKey(controls.secondaryAttackKey.code) ? CharacterAnimationHelper.AttackType.LeftToRight : CharacterAnimationHelper.AttackType.RightToLeft);
+        else if (Input.GetKeyDown(controls.stabAttackKey.code) || wheel > 0f)
+            animationHelper.Attack(CharacterAnimationHelper.AttackType.Stab);
+        else if (Input.GetKeyDown(controls.topAttackKey.code) || wheel < 0f)
+            animationHelper.Attack(CharacterAnimationHelper.AttackType.TopToBottom);
+    }
+
+    // What the interaction manager selected: weapon, shield or support equipment taken in hand, an airdrop package opened
+    private void Receive(IReceivableObject receivable)
+    {
+        GameObject item = receivable.GetGameObject();
+        switch (receivable.GetReceivableObjectType())
+        {
+            case IReceivableObjectType.AncientWeapon:
+            case IReceivableObjectType.ModernWeapon:
+                animationHelper.PickUpWeapon(item.GetComponent<Weapon>());
+                break;
+            case IReceivableObjectType.Shield:
+                animationHelper.PickupShield(item.GetComponent<Shield>());
+                break;
+            case IReceivableObjectType.SupportEquipment:
+                animationHelper.PickupSupport(item.GetComponent<SupportEquipment>());
+                break;
+            case IReceivableObjectType.InvokeInteract:
+                item.GetComponent<AirdropPackage>().Interact();
+                break;
+        }
     }
 
     private void SetMovement(float h, float v, float yaw, int walkingState)
