@@ -51,6 +51,9 @@ namespace AncientWarfare3.Tests
 		{
 			EngineLoop.Reset();
 			Assert.Equal(0, Program.Main(new[] { "--data", data, "--frames", "40" }));
+			// as a fresh start leaves the game: no campaign level running
+			CurrentCustomBattleData.currentCampaign = null;
+			CurrentCustomBattleData.currentCampaignSave = null;
 			// The battle runtime's scene (its HUD the shipped one)
 			SceneManager.RegisterScene("CustomBattleRuntime", BattleRuntimeTests.RuntimeScene);
 			List<string> errors = BattleEditorTests.Errors();

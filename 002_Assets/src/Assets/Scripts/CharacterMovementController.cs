@@ -160,7 +160,8 @@ public class CharacterMovementController : MonoBehaviour
             return;
         }
 
-        UseEquipmentKeys();
+        if (helpComponent != null)
+            UseEquipmentKeys();
 
         float yaw = Input.GetAxis("Mouse X") * Settings.mouseSensitivity;
         transform.Rotate(0f, yaw, 0f);
