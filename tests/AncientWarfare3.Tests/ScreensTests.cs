@@ -184,7 +184,9 @@ namespace AncientWarfare3.Tests
 			Leave(data);
 		}
 
-		// Chapters 2 and 3: the player sits in the unit database's war plane and helicopter, in the pilot's place
+		// Chapters 2 and 3: the player sits in the unit database's war plane and helicopter, in the pilot's place. Through
+		// the steps to the flight through the markers, where the aircraft's attack is held back, then to the attack: the
+		// plane's guns fire while the attack key is held and the throw key drops a bomb; it fires the helicopter's rockets.
 		[Fact]
 		public void TheFlightTutorialsStartFromTheirButtonsWithThePlayerAtThePlanesAndHelicoptersControls()
 		{
@@ -193,6 +195,7 @@ namespace AncientWarfare3.Tests
 				string data = Folder();
 				List<string> errors = TutorialFromItsButton(chapter, data);
 
+				InputControls keys = InputControls.Current;
 				TutorialSystem tutorial = TutorialSystem.Instance;
 				CharacterMovementController player = CharacterMovementController.Instance;
 				Assert.Equal("Tutorial " + chapter, CurrentCustomBattleData.data.name);
@@ -201,9 +204,49 @@ namespace AncientWarfare3.Tests
 					Assert.Same(player.GetComponent<Unit>(), player.CurrentWarPlane.places[player.CurrentWarPlane.requiredUnitIndex].unit);
 				else
 					Assert.Same(player.GetComponent<Unit>(), player.CurrentHelicopter.places[player.CurrentHelicopter.requiredIndex].unit);
-				tutorial.continueButton.onClick.Invoke();
-				EngineLoop.Run(2);
+				Continue(tutorial);
 				Assert.StartsWith("You can change the view by pressing C.", tutorial.messagePanelText.text);
+				Press(keys.changeViewKey.code);
+				Press(keys.changeViewKey.code);
+				for (int step = 3; step <= 6; step++) Continue(tutorial);
+				Assert.Equal("Learn to fly by hitting all the red marked areas in the sky.", tutorial.messagePanelText.text);
+				Continue(tutorial);
+
+				ModernWeapon gun = chapter == 2 ? player.CurrentWarPlane.modernWeapons[0] : null;
+				List<HelicopterRocket> rockets = chapter == 3 ? player.CurrentHelicopter.weapons[0].rockets : null;
+				int rocketCount = rockets?.Count ?? 0;
+				Assert.True(tutorial.LockVehicleAttack);
+				Press(keys.attackKey.code);
+				Press(keys.throwKey.code);
+				Assert.True(chapter == 2 ? gun.MagazineContent == gun.magazineCapacity && player.CurrentWarPlane.bombDropJobs.Count == 18 : rockets.Count == rocketCount);
+				// the engine's part: the aircraft flies through each marker
+				foreach (Transform marker in UnityEngine.Object.FindObjectsOfType<Transform>().Where(n => n.name.StartsWith("PlaneTargetTutorialMarker")))
+					UnityEngine.Object.Destroy(marker.gameObject);
+				EngineLoop.Run(2);
+				Continue(tutorial);
+				Continue(tutorial);
+				Assert.False(tutorial.LockVehicleAttack);
+
+				if (chapter == 2)
+				{
+					Press(keys.attackKey.code);
+					Assert.True(gun.MagazineContent < gun.magazineCapacity);
+					Press(keys.throwKey.code);
+					Assert.Equal(17, player.CurrentWarPlane.bombDropJobs.Count);
+					GameObject bomb = UnityEngine.Object.FindObjectsOfType<Grenade>().Single(n => n.name.StartsWith("Bomb")).gameObject;
+					Assert.Null(bomb.transform.parent);
+					Assert.False(bomb.GetComponent<Rigidbody>().isKinematic);
+				}
+				else
+				{
+					HelicopterRocket rocket = rockets[0];
+					Press(keys.throwKey.code);
+					Assert.Equal(rocketCount - 1, rockets.Count);
+					Vector3 start = rocket.transform.position;
+					EngineLoop.Run(5);
+					Assert.Null(rocket.transform.parent);
+					Assert.True(Vector3.Distance(start, rocket.transform.position) > 1f);
+				}
 				Assert.True(errors.Count == 0, string.Join("\n", errors.Take(3)));
 				Leave(data);
 			}

@@ -6,6 +6,8 @@ public class PlayerHelicopterController : MonoBehaviour
 
     private HelicopterController hc;
 
+    private AirVehicle av;
+
     private Transform t;
 
     private float _horizontal;
@@ -46,6 +48,7 @@ public class PlayerHelicopterController : MonoBehaviour
     {
         PlayerHelicopterController.instance = this;
         this.hc = base.gameObject.GetComponent<HelicopterController>();
+        this.av = base.gameObject.GetComponent<AirVehicle>();
         this.hc.isPlayerControlled = true;
         this.t = base.gameObject.transform;
         this.Height = this.t.position.y;
@@ -85,5 +88,26 @@ public class PlayerHelicopterController : MonoBehaviour
         this.Speed = (this.t.position - previousPosition).magnitude * 60f;
         this.Throttle = this._vertical;
         this.Height = this.t.position.y;
+        if (TutorialSystem.Instance == null || !TutorialSystem.Instance.LockVehicleAttack)
+        {
+            this.FireRockets(Input.GetKey(InputControls.Current.throwKey.code));
+        }
+    }
+
+    // While the throw key is held, a rocket of each rocket weapon flies ahead as far as the attack range, one each reload time
+    private void FireRockets(bool held)
+    {
+        foreach (AirVehicle.AirVehicleWeapon weapon in this.av.weapons)
+        {
+            weapon.timer -= Time.deltaTime;
+            if (!held || weapon.timer > 0f || weapon.rockets.Count == 0)
+            {
+                continue;
+            }
+            HelicopterRocket rocket = weapon.rockets[0];
+            weapon.rockets.RemoveAt(0);
+            rocket.Activate(this.t.position + this.t.forward * this.av.attackRange);
+            weapon.timer = Random.Range(weapon.timerRange.x, weapon.timerRange.y);
+        }
     }
 }
