@@ -92,9 +92,15 @@ namespace AncientWarfare3.Tests
 
 		static Vector3 Flat(Vector3 v) => new Vector3(v.x, 0, v.z);
 
-		// From the start to the editor's scene, the runtime's scene registered for Play.
-		static CustomBattleEditor OpenEditor(string data)
+		// From a fresh start in a new data folder (as it leaves them: no tutorial or campaign running) to the editor's scene,
+		// the runtime's scene registered for Play; the errors logged from then on.
+		static CustomBattleEditor OpenEditor(out string data, out List<string> errors)
 		{
+			EngineLoop.Reset();
+			data = Path.Combine(Path.GetTempPath(), "aw3-objects-" + Guid.NewGuid().ToString("N"));
+			CurrentCustomBattleData.tutorialIndex = -1;
+			CurrentCustomBattleData.currentCampaign = null;
+			errors = BattleEditorTests.Errors();
 			Assert.Equal(0, Program.Main(new[] { "--data", data, "--frames", "60" }));
 			Assert.True(GameManager.IsMainMenu);
 			SceneManager.RegisterScene("CustomBattleEditor", () => BattleEditorTests.EditorScene());
@@ -137,20 +143,20 @@ namespace AncientWarfare3.Tests
 			return runtime;
 		}
 
+		static void Close(string data)
+		{
+			EngineLoop.Reset();
+			Directory.Delete(data, true);
+		}
+
 		static void NoErrors(IEnumerable<string> errors) => Assert.True(!errors.Any(), string.Join("\n", errors.Take(2)));
 
 		[Fact]
 		public void EachObjectPlacedInTheEditorIsSavedLoadedBackAndLoadedByTheBattleRuntime()
 		{
-			EngineLoop.Reset();
-			string data = Path.Combine(Path.GetTempPath(), "aw3-objects-" + Guid.NewGuid().ToString("N"));
-			//as a fresh start leaves them: no tutorial or campaign running
-			CurrentCustomBattleData.tutorialIndex = -1;
-			CurrentCustomBattleData.currentCampaign = null;
-			List<string> errors = BattleEditorTests.Errors();
+			CustomBattleEditor editor = OpenEditor(out string data, out List<string> errors);
 			try
 			{
-				CustomBattleEditor editor = OpenEditor(data);
 
 				// the object tab lists something in each filter category; one object of each kind and each environment object put down in rows (14 objects a row)
 				ObjectDatabase.OD_Object[] objects = GameManager.objectDatabase.objects;
@@ -252,8 +258,7 @@ namespace AncientWarfare3.Tests
 			}
 			finally
 			{
-				EngineLoop.Reset();
-				Directory.Delete(data, true);
+				Close(data);
 			}
 		}
 
@@ -267,14 +272,9 @@ namespace AncientWarfare3.Tests
 		[Fact]
 		public void VehiclesTowersAndBuildingPartsPlacedInTheEditorDoTheirPartInTheBattle()
 		{
-			EngineLoop.Reset();
-			string data = Path.Combine(Path.GetTempPath(), "aw3-objects-" + Guid.NewGuid().ToString("N"));
-			CurrentCustomBattleData.tutorialIndex = -1;
-			CurrentCustomBattleData.currentCampaign = null;
-			List<string> errors = BattleEditorTests.Errors();
+			CustomBattleEditor editor = OpenEditor(out string data, out List<string> errors);
 			try
 			{
-				CustomBattleEditor editor = OpenEditor(data);
 				//the battle's scene grows trees of the plains
 				SceneManager.RegisterScene("CustomBattleRuntime", () =>
 				{
@@ -385,22 +385,16 @@ namespace AncientWarfare3.Tests
 			}
 			finally
 			{
-				EngineLoop.Reset();
-				Directory.Delete(data, true);
+				Close(data);
 			}
 		}
 
 		[Fact]
 		public void RedAndBlueVehiclesAircraftAndShipsFireAtEachOther()
 		{
-			EngineLoop.Reset();
-			string data = Path.Combine(Path.GetTempPath(), "aw3-vehicles-" + Guid.NewGuid().ToString("N"));
-			CurrentCustomBattleData.tutorialIndex = -1;
-			CurrentCustomBattleData.currentCampaign = null;
-			List<string> errors = BattleEditorTests.Errors();
+			CustomBattleEditor editor = OpenEditor(out string data, out List<string> errors);
 			try
 			{
-				CustomBattleEditor editor = OpenEditor(data);
 				editor.waterAmountEnumSelection.SetDisplayValue(WaterAmount.Beach.ToString(), false);
 
 				// the galleons clicked onto the sea 60 m apart, to fight; the jeeps 40 m apart on land
@@ -458,8 +452,7 @@ namespace AncientWarfare3.Tests
 			}
 			finally
 			{
-				EngineLoop.Reset();
-				Directory.Delete(data, true);
+				Close(data);
 			}
 		}
 	}
