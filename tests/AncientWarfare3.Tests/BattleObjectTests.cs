@@ -143,8 +143,10 @@ namespace AncientWarfare3.Tests
 			return runtime;
 		}
 
+		// Back to the main menu, as the game leaves a battle (its scene flags off), the world cleared and the data folder deleted.
 		static void Close(string data)
 		{
+			SceneManager.LoadScene("MainMenu");
 			EngineLoop.Reset();
 			Directory.Delete(data, true);
 		}

@@ -53,6 +53,13 @@ namespace AncientWarfare3.Tests
 			return prepare;
 		}
 
+		// Back to the main menu, as the game leaves a battle (its scene flags off), and the world cleared.
+		static void Leave()
+		{
+			SceneManager.LoadScene("MainMenu");
+			EngineLoop.Reset();
+		}
+
 		static string NewFolder()
 		{
 			string folder = Path.Combine(Path.GetTempPath(), "aw3-campaign-" + Guid.NewGuid().ToString("N"));
@@ -204,6 +211,7 @@ namespace AncientWarfare3.Tests
 			Assert.Equal(("Gergovia", 0), (CurrentCustomBattleData.data.name, CurrentCustomBattleData.data.gameModeIndex));
 			Assert.Equal(1, CurrentCustomBattleData.currentCampaign.levels[1].levelData.gameModeIndex);
 			Assert.Empty(errors);
+			Leave();
 		}
 
 		// The end game panel as the scenes hold it: its background with its text and the end menu.
@@ -309,6 +317,7 @@ namespace AncientWarfare3.Tests
 			Assert.Equal(("Gallic War", "Thanks for playing!", "Main Menu"), (prepare.campaignNameText.text, prepare.levelNameText.text, prepare.playButton.GetComponentInChildren<Text>().text));
 			Assert.Equal(2, CurrentCustomBattleData.currentCampaignSave.unlockedIndex);
 			Assert.Empty(errors);
+			Leave();
 		}
 
 		[Fact]
@@ -357,6 +366,7 @@ namespace AncientWarfare3.Tests
 			Assert.Equal((7, 3, 4), (equipment.primaryWeaponId, equipment.primaryAttachmentData.item1, equipment.primaryAttachmentData.item2));
 			Assert.Equal("Gallic War II", ((CampaignsPanel.CampaignItemData)Assert.Single(campaigns.listView.data)).name);
 			Assert.Empty(errors);
+			Leave();
 		}
 	}
 }
