@@ -391,6 +391,9 @@ namespace AncientWarfare3.Tests
 			}
 		}
 
+		// The object database's red and blue vehicles, aircraft and galleons (clicked onto the sea) placed in the editor, saved,
+		// loaded back and played: the ships fire at each other, the red jeep's crew takes a blue target, the helicopter's rockets
+		// and gunner fire, the fighter lets its two bombs go and the red one fires its gun.
 		[Fact]
 		public void RedAndBlueVehiclesAircraftAndShipsFireAtEachOther()
 		{
