@@ -307,11 +307,17 @@ namespace AncientWarfare3.Tests
 				Put("Bridge", new Vector3(150, 0, 44.5f)); //level with the banks its ends stand on
 				Put("Barricade", new Vector3(100, 0, 260));
 				Put("Lantern", new Vector3(100, 1.5f, 260)); //on the barricade
-				Put("Trench", new Vector3(270, 0, 249));
 				Place(editor, CustomBattleEditor.PlacementItemType.Environment, "Ruins", new Vector3(150, 0, 220));
+				//the trench clicked on the ground stands on it and cuts the editor's terrain under it by its depth
+				Select(editor, CustomBattleEditor.PlacementItemType.Object, "Trench");
+				Collider terrain = CustomTerrain.Instance.GetComponent<MeshCollider>();
+				TerrainHole trench = Click(editor, terrain, new Vector3(270, 0, 250)).GetComponent<TerrainHole>();
+				Assert.Equal(0f, trench.transform.position.y);
+				Vector3[] cut = CustomTerrain.Instance.GetComponent<MeshFilter>().sharedMesh.vertices.Where(v => trench.AreaContainsPoint(v * 3f)).ToArray();
+				Assert.NotEmpty(cut);
+				Assert.All(cut, v => Assert.Equal(-1.5f, v.y * 3f, 3));
 				//the first wall piece clicked on the ground; the editor then shows the next one at its attachment points, one clicked
 				Select(editor, CustomBattleEditor.PlacementItemType.Object, "Castle Wall");
-				Collider terrain = CustomTerrain.Instance.GetComponent<MeshCollider>();
 				CustomBattleEditorUnit wall = Click(editor, terrain, new Vector3(200, 0, 260));
 				Collider next = wall.GetComponent<ModularBuilding>().AttachmentPoints.First(n => n.transform.localPosition.z > 0).GetComponentInChildren<MeshCollider>();
 				Assert.True(next.gameObject.activeInHierarchy);

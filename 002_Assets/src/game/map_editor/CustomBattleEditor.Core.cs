@@ -422,7 +422,7 @@ public partial class CustomBattleEditor : MonoBehaviour
         return mask;
     }
 
-    // The position of the preview for a ground hit: bridges level themselves, animals, siege weapons, equipment and terrain holes get their height offsets.
+    // The position of the preview for a ground hit: bridges level themselves, animals, siege weapons and equipment get their height offsets; a terrain hole stands on the uncut ground, cut once placed.
     private Vector3 PreviewAdjustPosition(in PreviewData previewData, GameObject preview, ref RaycastHit hit)
     {
         BridgePlacement bridgePlacement = preview.GetComponent<BridgePlacement>();
@@ -441,9 +441,6 @@ public partial class CustomBattleEditor : MonoBehaviour
         SiegeWeapon siegeWeapon = preview.GetComponentInFirstChildRow<SiegeWeapon>();
         if (siegeWeapon != null)
             position.y += siegeWeapon.CorrectionHeight;
-        TerrainHole terrainHole = preview.GetComponent<TerrainHole>();
-        if (terrainHole != null)
-            position.y += terrainHole.depth;
         return position;
     }
 
