@@ -615,6 +615,8 @@ public class CharacterAnimationHelper : MonoBehaviour
     {
         if (helpComponent.currentAncientWeapon == weaponTracker.primaryWeapon) weaponTracker.primaryWeapon = null;
         if (helpComponent.currentAncientWeapon == weaponTracker.secondaryWeapon) weaponTracker.secondaryWeapon = null;
+        if (helpComponent.currentAncientWeapon == weaponTracker.tertiaryWeapon) weaponTracker.tertiaryWeapon = null;
+        if (helpComponent.currentAncientWeapon == weaponTracker.quaternaryWeapon) weaponTracker.quaternaryWeapon = null;
 
         AncientWeapon weapon = helpComponent.currentAncientWeapon;
         weapon.ResetWeapon();
