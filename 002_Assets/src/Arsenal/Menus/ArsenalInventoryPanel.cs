@@ -352,7 +352,7 @@ public class ArsenalInventoryPanel : MonoBehaviour
             }
             else if (arg.GetComponent<AncientWeapon>() != null)
             {
-                if (weaponTypeFilter.Index > 1)
+                if (weaponTypeFilter.Index == 2)
                 {
                     return true;
                 }
