@@ -67,7 +67,7 @@ public sealed class DynamicMeshCombiner
                     count = count + (MaterialCombine[i][j].GetComponent<MeshFilter>().sharedMesh.vertices.Length);
                     if(count >= 60000)
                     {
-                        count = 0;
+                        count = MaterialCombine[i][j].GetComponent<MeshFilter>().sharedMesh.vertices.Length;
                         vertexCount.Add((tmpList.ToArray(), materials[i]));
                         tmpList = new List<MeshFilter>();
                     }
@@ -96,7 +96,7 @@ public sealed class DynamicMeshCombiner
                     combined.transform = Matrix4x4.TRS(vertexCount[i].Item1[j].transform.position, vertexCount[i].Item1[j].transform.rotation, vertexCount[i].Item1[j].transform.localScale);
                 }
                 combine[j] = combined;
-                if (i == 0)
+                if (!createCollider)
                 {
                     createCollider = vertexCount [i].Item1 [j].GetComponent<MeshCollider> ();
                 }
@@ -158,7 +158,7 @@ public sealed class DynamicMeshCombiner
                 if(count >= 60000)
                 {
                     colliderCombines.Add(tmpCombine.ToArray());
-                    count = 0;
+                    count = sourceObjects[i].GetComponent<MeshCollider>().sharedMesh.vertices.Length;
                     tmpCombine = new List<GameObject>();
                 }
                 tmpCombine.Add(sourceObjects[i]);
