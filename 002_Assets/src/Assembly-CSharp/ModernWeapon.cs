@@ -131,6 +131,9 @@ public class ModernWeapon : Weapon, IReceivableObject
 		{
 			this.thisCollider
 		};
+		this.baseRecoilSettings = this.recoilSettings;
+		this.baseBulletForce = this.bulletForce;
+		this.attachmentBaseStored = true;
 		this.AttachmentSetup();
 		if (this.isFlameThrower)
 		{
@@ -206,6 +209,11 @@ public class ModernWeapon : Weapon, IReceivableObject
 	{
 		this.bullet = GameManager.bulletDatabase.GetDefaultBulletStruct(this.realCaliber);
 		this.accuracy = this.originalAccuracy;
+		if (this.attachmentBaseStored)
+		{
+			this.recoilSettings = this.baseRecoilSettings;
+			this.bulletForce = this.baseBulletForce;
+		}
 		this.hAccuracy = this.accuracy;
 		this.vAccuracy = this.accuracy;
 		if (this.attachmentStartData != null)
@@ -1288,6 +1296,12 @@ public class ModernWeapon : Weapon, IReceivableObject
 	public GameObject lastBullet;
 
 	private bool started;
+
+	private PlayerRecoilAnimation.RecoilSettings baseRecoilSettings;
+
+	private float baseBulletForce;
+
+	private bool attachmentBaseStored;
 
 	private static Vector3 currentAimPosition;
 
