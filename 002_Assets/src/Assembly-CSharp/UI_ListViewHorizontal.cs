@@ -59,7 +59,7 @@ public class UI_ListViewHorizontal : UI_ListView
             }
             lastNormalizedPos = sr.horizontalNormalizedPosition;
         });
-        startXPos = -itemPrefab.GetComponent<RectTransform>().sizeDelta.x * 0.5f - itemMargin;
+        startXPos = itemPrefab.GetComponent<RectTransform>().sizeDelta.x * 0.5f + itemMargin;
     }
 
     protected override void Update ()
@@ -159,7 +159,7 @@ public class UI_ListViewHorizontal : UI_ListView
         var dif = startXPos;
         for ( int i = 0; i < items.Count; i++ )
         {
-            items[i].rectTransform.localPosition = new Vector2(dif + (items[i].rectTransform.rect.width + itemMargin),
+            items[i].rectTransform.localPosition = new Vector2(dif,
                 items[i].rectTransform.sizeDelta.y * -0.5f);
             dif += items[i].rectTransform.sizeDelta.x + itemMargin;
             data[i].DrawItem(items[i], IsItemSelected(items[i]), items[i].id);
@@ -172,7 +172,7 @@ public class UI_ListViewHorizontal : UI_ListView
     {
         for ( int i = 0; i < items.Count; i++ )
         {
-            data[i].DrawItem(items[i], IsItemSelected(items[i]), items[i].id);
+            data[items[i].id].DrawItem(items[i], IsItemSelected(items[i]), items[i].id);
         }
     }
 
