@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System;
+using System.Globalization;
 using UnityEngine;
 
 public class UI_RangedQuarterFloatSelection : UI_Selection
@@ -54,7 +55,7 @@ public class UI_RangedQuarterFloatSelection : UI_Selection
         get
         {
             // replace here because , and . as decimal separators cause problems
-            return float.Parse(displayData[index].Replace(",", "."));
+            return float.Parse(displayData[index].Replace(",", "."), CultureInfo.InvariantCulture);
         }
     }
 
