@@ -55,16 +55,22 @@ public class UI_Selection : MonoBehaviour, IPointerExitHandler
             {
                 leftButton.interactable = false;
                 rightButton.interactable = false;
-                buttonImages[0].color = blockedButtonColor;
-                buttonImages[1].color = blockedButtonColor;
+                if (buttonImages != null)
+                {
+                    buttonImages[0].color = blockedButtonColor;
+                    buttonImages[1].color = blockedButtonColor;
+                }
                 displayText.color = blockedTextColor;
             }
             else
             {
                 leftButton.interactable = true;
                 rightButton.interactable = true;
-                buttonImages[0].color = defaultButtonColors[0];
-                buttonImages[1].color = defaultButtonColors[1];
+                if (buttonImages != null)
+                {
+                    buttonImages[0].color = defaultButtonColors[0];
+                    buttonImages[1].color = defaultButtonColors[1];
+                }
                 displayText.color = defaultTextColor;
             }
         }
