@@ -335,7 +335,8 @@ public class UI_StackPanel : MonoBehaviour
         {
             for(int x = 0; x < items[i].Count; x++)
             {
-                data[i * rowSize + x].DrawItem(items[i][x], items[i][x].id == selectedId, items[i][x].id);
+                if ( items[i][x].id <= data.Count - 1 && items[i][x].id >= 0 )
+                    data[items[i][x].id].DrawItem(items[i][x], items[i][x].id == selectedId, items[i][x].id);
             }
         }
     }
