@@ -78,6 +78,7 @@ public class ClothingTextureMaterialPool<T> where T : struct, IEquatable<T>
 				UnityEngine.Object.Destroy(this.materials[i].modifiedMaterial);
 			}
 		}
+		this.materials.Clear();
 	}
 
 	private class MaterialPoolMaterial
