@@ -232,12 +232,12 @@ public abstract class SiegeWeapon : MonoBehaviour, IMountableObject
                     if (!ExecuteVisibilityTest(controlUnitAI.Target.transform, currentTargetPos)) // not visible
                     {
                         isMoving = true;
-                        agent.IsStopped = false;
+                        if (agent != null) agent.IsStopped = false;
                     }
                     else // visible
                     {
                         isMoving = false;
-                        agent.IsStopped = true;
+                        if (agent != null) agent.IsStopped = true;
                     }
                 }
                 #endregion
