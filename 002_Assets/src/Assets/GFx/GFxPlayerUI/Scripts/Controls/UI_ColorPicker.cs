@@ -79,15 +79,18 @@ public class UI_ColorPicker : MonoBehaviour, IPointerDownHandler, IDragHandler {
 		float h, s, v;
 		Color.RGBToHSV(color, out h, out s, out v);
 
-		if (notify) {
+		//Set to pixel
+		currentSelection = new Vector2Int(Mathf.RoundToInt(s * textureSize.x), Mathf.RoundToInt(v * textureSize.y));
+
+		if (notify && colorSlider.value != h) {
 			colorSlider.value = h;
 		} else {
 			colorSlider.SetValueWithoutNotify(h);
 			UpdateTexture();
+			if (notify) {
+				onColorChanged?.Invoke();
+			}
 		}
-
-		//Set to pixel
-		currentSelection = new Vector2Int(Mathf.RoundToInt(s * textureSize.x), Mathf.RoundToInt(v * textureSize.y));
 	}
 
 	public void OnPointerDown(PointerEventData eventData) {
