@@ -182,7 +182,7 @@ public class UI_ListView : MonoBehaviour {
 	/// </summary>
 	public virtual void ForceDrawAllItems() {
 		for (int i = 0; i < items.Count; i++) {
-			data[i].DrawItem(items[i], IsItemSelected(items[i]), items[i].id);
+			data[items[i].id].DrawItem(items[i], IsItemSelected(items[i]), items[i].id);
 		}
 	}
 
