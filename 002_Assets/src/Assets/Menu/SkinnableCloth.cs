@@ -18,6 +18,7 @@ public class SkinnableCloth : MonoBehaviour
         MeshFilter meshFilter = gameObject.GetComponent<MeshFilter>();
 
         Material[] sharedMaterials = gameObject.GetComponent<MeshRenderer>().sharedMaterials;
+        DestroyImmediate(gameObject.GetComponent<MeshRenderer>());
         var THIS = gameObject.AddComponent<SkinnedMeshRenderer>();
 
         var newMesh = Instantiate(meshFilter.sharedMesh);
@@ -64,7 +65,7 @@ public class SkinnableCloth : MonoBehaviour
 
         for (int i = 0; i < bindPoses.Length; i++)
         {
-            var localToWorld = boneTransforms[i].localToWorldMatrix;
+            var localToWorld = boneTransforms[i].worldToLocalMatrix;
             var worldToLocal = THIS.transform.localToWorldMatrix;
 
             bindPoses[i] = localToWorld * worldToLocal;
