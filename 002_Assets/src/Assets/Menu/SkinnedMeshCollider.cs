@@ -25,6 +25,8 @@ public class SkinnedMeshCollider : MonoBehaviour
     void Update()
     {
         targetRenderer.BakeMesh(ownMesh);
+        mc.sharedMesh = null;
+        mc.sharedMesh = ownMesh;
     }
 
     private void OnDestroy()
