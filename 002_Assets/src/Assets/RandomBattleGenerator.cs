@@ -101,7 +101,14 @@ public static class RandomBattleGenerator
 
         System.Random r = new System.Random();
         int gameModeIndex = r.Next(0, 5);
-        if (source.allowDeathmatch)
+        for (int attempt = 0; attempt < 100 && !GameModeAllowed(source, gameModeIndex); attempt++)
+        {
+            gameModeIndex = r.Next(0, 5);
+        }
+        if (GameModeAllowed(source, gameModeIndex))
+        {
+        }
+        else if (source.allowDeathmatch)
         {
             gameModeIndex = 0;
         }
@@ -184,7 +191,7 @@ public static class RandomBattleGenerator
             blueEras.Add(source.allowedEras[0]);
             redEras.Add(source.allowedEras[0]);
         }
-        else if(source.maxDifferentEras == 1)
+        else if(source.maxDifferentEras == 1 && source.allowedEras.Length > 0)
         {
             Unit.UnitEra chosenUnitEra = source.allowedEras[UnityEngine.Random.Range(0, source.allowedEras.Length)];
             blueEras.Add(chosenUnitEra);
@@ -465,7 +472,7 @@ public static class RandomBattleGenerator
                 totalUnitAmount = possibleUnitAmount;
             }
 
-            while (totalUnitAmount > 0 && availableLines.Count > 0)
+            while (totalUnitAmount > 0 && availableLines.Count > 0 && units.Length > 0)
             {
                 int ranLineIndex = UnityEngine.Random.Range(0, availableLines.Count);
                 if (ranLineIndex >= availableLines.Count)
