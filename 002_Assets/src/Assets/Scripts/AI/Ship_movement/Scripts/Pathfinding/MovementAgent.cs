@@ -111,7 +111,7 @@ namespace AncientWarfare3.ShipMovement
 					if (isStopped == IsStoppedType.BetweenNodes)
 					{
 						lastNodePos = currentNode.movementGrid.LocalToWorldMatrix.MultiplyPoint3x4(currentNode.FastPosition);
-						nextNodePos = path[0].movementGrid.LocalToWorldMatrix.MultiplyPoint3x4(path[0].FastPosition);
+						nextNodePos = nextNode.movementGrid.LocalToWorldMatrix.MultiplyPoint3x4(nextNode.FastPosition);
 
 						direction = nextNodePos - lastNodePos;
 						pos = lastNodePos + direction.normalized * distanceToNextNode;
@@ -132,6 +132,8 @@ namespace AncientWarfare3.ShipMovement
 		{
 
 			currentGrid = grid;
+			if (currentNode != null)
+				currentNode.isFree = true;
 			currentNode = null;
 			PlaceOnGrid();
 		}
@@ -178,7 +180,7 @@ namespace AncientWarfare3.ShipMovement
 					nextNode = path[0];
 					distanceToNextNode = traverseProgress;
 				}
-				else this.isStopped = IsStoppedType.Full;
+				else if (this.isStopped != IsStoppedType.BetweenNodes) this.isStopped = IsStoppedType.Full;
 			}
 			else { this.isStopped = IsStoppedType.Not; }
 		}
