@@ -110,12 +110,12 @@ public class CustomTerrain : MonoBehaviour
 				{
 					if (terrainHole.AreaContainsPoint(position + iceVertices[k] * 3f, 1f))
 					{
-						for (int l = checked(triangles.Count - 1); l >= 0; l = checked(l + -1))
+						for (int l = checked(triangles.Count - 3); l >= 0; l = checked(l + -3))
 						{
-							if (triangles[l] == k)
+							if (triangles[l] == k || triangles[checked(l + 1)] == k || triangles[checked(l + 2)] == k)
 							{
-								removedIndices.Add(triangles[l]);
-								triangles.RemoveAt(l);
+								removedIndices.AddRange(triangles.GetRange(l, 3));
+								triangles.RemoveRange(l, 3);
 							}
 						}
 					}
@@ -141,6 +141,19 @@ public class CustomTerrain : MonoBehaviour
 		base.gameObject.GetComponent<MeshFilter>().sharedMesh.vertices = vertices;
 		base.gameObject.GetComponent<MeshFilter>().sharedMesh.RecalculateNormals();
 		base.gameObject.GetComponent<MeshCollider>().sharedMesh = base.gameObject.GetComponent<MeshFilter>().sharedMesh;
+		for (int j = checked(this.iceColliderRemovedData.Count - 1); j >= 0; j = checked(j + -1))
+		{
+			Tuple<MeshCollider, TerrainHole, List<int>> data = this.iceColliderRemovedData[j];
+			if (data.item2 == terrainHole)
+			{
+				Mesh mesh = data.item1.sharedMesh;
+				List<int> triangles = mesh.triangles.ToList<int>();
+				triangles.AddRange(data.item3);
+				mesh.triangles = triangles.ToArray();
+				data.item1.sharedMesh = mesh;
+				this.iceColliderRemovedData.RemoveAt(j);
+			}
+		}
 	}
 
 	public void SetOriginalHeights(float[] heights)
