@@ -1,3 +1,4 @@
+using System.Globalization;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -17,7 +18,7 @@ public class InputFieldFloatLimiter : MonoBehaviour
 		inputField.onEndEdit.AddListener(delegate
 		{
 			float result = float.MinValue;
-			if (float.TryParse(inputField.text, out result) && (result < min || result > max))
+			if (float.TryParse(inputField.text.Replace(",", "."), NumberStyles.Float, CultureInfo.InvariantCulture, out result) && (result < min || result > max))
 			{
 				result = Mathp.Clamp(result, min, max);
 				inputField.text = result.ToString().Replace(",", ".");
