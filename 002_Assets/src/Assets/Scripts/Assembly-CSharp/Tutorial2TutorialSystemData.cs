@@ -188,6 +188,7 @@ public class Tutorial2TutorialSystemData : TutorialSystemData {
                 TutorialSystem.Instance.ShowSmallMessage($"Looks like you don't have any bombs left. Just try it again.");
                 TutorialSystem.Instance.ShowContinueButton();
                 TutorialSystem.Instance.LockScreen = true;
+                restart = true;
             }
         }
     }
