@@ -401,7 +401,8 @@ public class CharacterBodyParts : MonoBehaviour
         {
             CutJointFromMesh(destroyedCombinedMeshInstance, joint);
         }
-        smr.sharedMesh = mesh;
+        if (smr.sharedMesh != destroyedCombinedMeshInstance)
+            smr.sharedMesh = mesh;
     }
 
     private void CutJointFromMesh(Mesh m, CharacterJoint joint)
