@@ -66,6 +66,7 @@ public class CharacterInteractionManager : MonoBehaviour
                 selectedRaycastReceivable = null;
                 return;
             }
+            selectedRaycastReceivable = null;
         }
         else
         {
