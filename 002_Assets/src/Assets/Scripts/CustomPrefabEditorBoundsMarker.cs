@@ -12,13 +12,13 @@ public class CustomPrefabEditorBoundsMarker : MonoBehaviour {
         go.transform.localPosition = Vector3.zero;
         go.transform.localRotation = Quaternion.identity;
         LineRenderer lr = go.AddComponent<LineRenderer>();
-        lr.useWorldSpace = true;
+        lr.useWorldSpace = false;
         lr.widthMultiplier = width;
         lr.sharedMaterial = material;
         lr.loop = true;
 
         List<Vector3> positions = new List<Vector3>();
-        for(int y = 0; y < (int) size.z; y++) {
+        for(int y = 0; y < (int) size.y; y++) {
             positions.Add(new Vector3(0f,     y, 0f));
             positions.Add(new Vector3(size.x, y, 0f));
             positions.Add(new Vector3(size.x, y, size.z));
