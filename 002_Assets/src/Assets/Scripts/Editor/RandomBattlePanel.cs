@@ -78,6 +78,8 @@ public class RandomBattlePanel : MonoBehaviour
     private void QuickPlayButtonClicked()
     {
         UnityEngine.Random.InitState(new System.Random().Next(-1000000, 1000000));
+        CurrentCustomBattleData.currentCampaign = null;
+        CurrentCustomBattleData.currentCampaignSave = null;
         CurrentCustomBattleData.data = RandomBattleGenerator.GenerateCustomBattle(RandomBattleData.CreateRandom(), false);
         SceneManager.LoadScene("CustomBattleRuntime", LoadSceneMode.Single);
     }
