@@ -193,7 +193,6 @@ namespace UnityEngine {
             foreach (Renderer child in obj.GetComponentsInChildren<Renderer> ()) {
                 if (child.enabled && child.gameObject.activeInHierarchy) {
                     Bounds childBounds = child.bounds;
-                    childBounds.center += child.transform.localPosition;
                     childBounds.size.Scale (child.transform.lossyScale);
                     if (boundsBool) {
                         bounds = childBounds;
