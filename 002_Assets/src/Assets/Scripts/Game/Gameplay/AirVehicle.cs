@@ -436,7 +436,7 @@ public class AirVehicle : MonoBehaviour
 		{
 			if (!isInWayPointMode)
 			{
-				if (places[requiredIndex].unit != null)
+				if (requiredIndex != -1 && places[requiredIndex].unit != null)
 				{
 					if (places[requiredIndex].unitAI.Target != null)
 					{
@@ -532,7 +532,7 @@ public class AirVehicle : MonoBehaviour
 
 		bool requiredUnitIsEmpty = false;
 
-		if (places[requiredIndex].unit != null && places[requiredIndex].unitAI == null)
+		if (requiredIndex != -1 && places[requiredIndex].unit != null && places[requiredIndex].unitAI == null)
 		{
 			requiredUnitIsEmpty = true;
 		}
@@ -644,7 +644,7 @@ public class AirVehicle : MonoBehaviour
 							{
 								if (weapons[i].timer <= 0)
 								{
-									if (places[weapons[i].requiredUnitIndex].unitAI.Target != null)
+									if (weapons[i].requiredUnitIndex != -1 && places[weapons[i].requiredUnitIndex].unitAI.Target != null)
 									{
 										if (weapons[i].rockets.Count > 0)
 										{
