@@ -153,7 +153,7 @@ public class Grenade : MonoBehaviour {
             foreach (Collider col in Physics.OverlapSphere(pos, impactDamageRange)) {
                 HealthComponent health = null;
                 if ((health = col.GetComponent<HealthComponent>()) != null) {
-                    bool killed = health.AddDamage(impactDamage * (impactDamageRange - Vector3.Distance(pos, col.transform.position) / impactDamageRange));
+                    bool killed = health.AddDamage(impactDamage * ((impactDamageRange - Vector3.Distance(pos, col.transform.position)) / impactDamageRange));
 
                     foreach(Rigidbody rb in col.GetComponentsInChildren<Rigidbody>()){
                         rb.AddExplosionForce(500, pos, impactDamageRange, explosionUpForce * 0.5f);
@@ -187,7 +187,7 @@ public class Grenade : MonoBehaviour {
                 }
                 else if (col.transform.root.GetComponent<Tower>() != null && hitEnemies.Contains(col.transform.root) == false) {
                     if (col.transform.root.GetComponent<HealthComponent>() != null) {
-                        bool destroyed = col.transform.root.GetComponent<HealthComponent>().AddDamage(impactDamage * (impactDamageRange - Vector3.Distance(pos, col.transform.position) / impactDamageRange));
+                        bool destroyed = col.transform.root.GetComponent<HealthComponent>().AddDamage(impactDamage * ((impactDamageRange - Vector3.Distance(pos, col.transform.position)) / impactDamageRange));
 
                         foreach (Rigidbody rb in col.GetComponentsInChildren<Rigidbody>()) {
                             rb.AddExplosionForce(500, pos, impactDamageRange, explosionUpForce * 0.5f);
