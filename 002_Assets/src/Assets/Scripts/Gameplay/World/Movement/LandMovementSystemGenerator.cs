@@ -217,7 +217,10 @@ public static class LandMovementSystemGenerator
                 int zIndex = (int)Math.Floor((double)(_z / bucketSize));
                 int yIndex = (int)Math.Floor((double)(y / bucketSize)) + yBucketAmount / 2 + 1;
 
-                nodeBuckets[xIndex, yIndex, zIndex].Add(flatIndex);
+                if (xIndex >= 0 && yIndex >= 0 && zIndex >= 0 && xIndex < bucketAmount && yIndex < yBucketAmount && zIndex < bucketAmount)
+                {
+                    nodeBuckets[xIndex, yIndex, zIndex].Add(flatIndex);
+                }
             }
         }
 
@@ -545,7 +548,7 @@ public static class LandMovementSystemGenerator
                     {
                         float xBucketDecimals = xBucket - (float)Math.Truncate(xBucket);
                         float zBucketDecimals = zBucket - (float)Math.Truncate(zBucket);
-                        float yBucketDecimals = Mathp.Abs(yBucket % 1);
+                        float yBucketDecimals = yBucket - Mathf.Floor(yBucket);
 
                         float[] sides = new float[] { xBucketDecimals, yBucketDecimals, zBucketDecimals };
 
@@ -874,10 +877,10 @@ public static class LandMovementSystemGenerator
 
         int minXRound = Mathp.RoundToInt(minX);
 
-        int lxLength = (int)(Mathp.Abs(minXRound - Mathp.RoundToInt(maxX)) / nodeDistance);
+        int lxLength = Mathp.Abs(minXRound - Mathp.RoundToInt(maxX));
 
         int minZRound = Mathp.RoundToInt(minZ);
-        int lzLength = (int)(Mathp.Abs(minZRound - Mathp.RoundToInt(maxZ)) / nodeDistance);
+        int lzLength = Mathp.Abs(minZRound - Mathp.RoundToInt(maxZ));
 
         data.worldNodeReferenceXOffset = minXRound;
         data.worldNodeReferenceZOffset = minZRound;
