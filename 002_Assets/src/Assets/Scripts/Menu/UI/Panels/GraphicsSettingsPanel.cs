@@ -169,6 +169,7 @@ public class GraphicsSettingsPanel : MonoBehaviour {
         }
 
         QualitySettings.SetQualityLevel(settings.qualityLevel);
+        QualitySettings.vSyncCount = settings.vsync ? 1 : 0;
         QualitySettings.shadowResolution = settings.shadowResolution.ToUnityEnum();
         QualitySettings.shadowDistance = settings.shadowDistance.ToFloat();
 
