@@ -72,7 +72,9 @@ namespace MELDEVEX.CastleGenerator {
                     Int2 centerPos = new Int2((int) (castle.GetLength(0) * 0.5 - roomGridSize_x * 0.5f + ((int) Math.Round(previousRoomSize.x * rd.NextDouble()) - 1)), (int) (castle.GetLength(1) * 0.5 - roomGridSize_y * 0.5f + ((int) Math.Round(previousRoomSize.y * rd.NextDouble()) - 1)));
                     for (int x = 0; x < roomGridSize_x; x++){
                         for (int y = 0; y < roomGridSize_y; y++){
-                            castle[centerPos.x + x, centerPos.y + y].type = Tile.TileType.InnerCastle;
+                            int px = centerPos.x + x, py = centerPos.y + y;
+                            if (px < 0 || py < 0 || px >= castle.GetLength(0) || py >= castle.GetLength(1)) continue;
+                            castle[px, py].type = Tile.TileType.InnerCastle;
                         }
                     }
                 }
