@@ -108,7 +108,7 @@ public partial class CustomBattleEditor : MonoBehaviour
 				if (customBattleEditorUnit.isEquipment && customBattleEditorUnit.GetComponent<MeshRenderer>() != null)
 				{
 					Bounds bounds = customBattleEditorUnit.GetComponent<MeshRenderer>().bounds;
-					float num = bounds.size.y * 0.5f - bounds.size.y * 0.5f * (bounds.center.y - customBattleEditorUnit.transform.position.y);
+					float num = bounds.size.y * 0.5f - (bounds.center.y - customBattleEditorUnit.transform.position.y);
 					position.y += num;
 				}
 				animal = customBattleEditorUnit.GetComponentInFirstChildRow<Animal>();
