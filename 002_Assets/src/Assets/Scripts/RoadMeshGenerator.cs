@@ -169,10 +169,10 @@ public static class RoadMeshGenerator
 
         Vector3 up = Vector3.up;
 
-        for (int i = 0; i < path.Length - 1; i++)
+        for (int i = 0; i < path.Length; i++)
         {
             var pos = path[i];
-            var nextPos = path[i + 1];
+            var nextPos = i < path.Length - 1 ? path[i + 1] : pos + (pos - path[Mathf.Max(i - 1, 0)]);
 
             var dir = (Quaternion.Euler(0f, 90f, 0f) * (nextPos - pos)).normalized;
             var oppositeDir = (Quaternion.Euler(0f, -90f, 0f) * (nextPos - pos)).normalized;
@@ -234,10 +234,10 @@ public static class RoadMeshGenerator
             }
         }
 
-        for (int i = 0; i < path.Length - 1; i++)
+        for (int i = 0; i < path.Length; i++)
         {
             var pos = path[i];
-            var nextPos = path[i + 1];
+            var nextPos = i < path.Length - 1 ? path[i + 1] : pos + (pos - path[Mathf.Max(i - 1, 0)]);
 
             var dir = (Quaternion.Euler(0f, -90f, 0f) * (nextPos - pos)).normalized;
             var oppositeDir = (Quaternion.Euler(0f, 90f, 0f) * (nextPos - pos)).normalized;
