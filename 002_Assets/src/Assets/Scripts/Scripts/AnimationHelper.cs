@@ -209,7 +209,7 @@ public class AnimationHelper : MonoBehaviour {
 		if (helper.isPlayer) {
 			//Check ammo database
 			ammoData = weaponTracker.ammunition.bullets.FirstOrDefault(n => n.item1 == helper.currentModernWeapon.realCaliber);
-			if (ammoData == null || ammoData.item2 <= 0) {
+			if ((helper.currentModernWeapon.currentFireMode != ModernWeapon.Firemode.GL || helper.currentModernWeapon.CurrentUnderbarrelGL == null) && (ammoData == null || ammoData.item2 <= 0)) {
 				return 0f;
 			}
 			if (helper.currentModernWeapon.currentFireMode != ModernWeapon.Firemode.GL || helper.currentModernWeapon.CurrentUnderbarrelGL == null) {
