@@ -170,8 +170,8 @@ public class Armor : MonoBehaviour, IReceivableObject {
 		//bullet pen higher than armor pen
 		armorHp -= bullet.armorDamage * armorHpMultiplier;
 
-		//Get armoring high pen multiplier
-		return Armor.GetHighPenMultiplier(armorPen, bullet.pen);
+		//Armor is fully penetrated, return 1 for damage multiplier
+		return 1f;
 	}
 
 	public static int ArmorClassToPen (Armor.ArmorClass ac) {
