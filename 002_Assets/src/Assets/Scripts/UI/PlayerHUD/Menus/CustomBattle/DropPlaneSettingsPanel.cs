@@ -199,7 +199,7 @@ public class DropPlaneSettingsPanel : EditorObjectSettingsPanel
 
         // setting size of the marker to the drop radius
         Projector proj = currentDropLocationMarker.GetComponentInChildren<Projector>();
-        if (proj != null)
+        if (proj != null && dp != null)
         {
             proj.aspectRatio = 1;
             proj.orthographicSize = dp.dropRadius;
