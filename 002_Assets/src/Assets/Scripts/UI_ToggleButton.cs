@@ -17,9 +17,10 @@ public class UI_ToggleButton : MonoBehaviour
         get => isOn;
         set
         {
-            if (isOn != value)
-                onValueChanged?.Invoke();
+            bool changed = isOn != value;
             isOn = value;
+            if (changed)
+                onValueChanged?.Invoke();
             Draw();
         }
     }
