@@ -39,9 +39,9 @@ public class UI_Vector3Field : MonoBehaviour
         float yValue = 0;
         float zValue = 0;
 
-        float.TryParse(xInputField.text,System.Globalization.NumberStyles.AllowDecimalPoint, new System.Globalization.NumberFormatInfo(){NumberDecimalSeparator = "."} ,out xValue);
-        float.TryParse(yInputField.text,System.Globalization.NumberStyles.AllowDecimalPoint, new System.Globalization.NumberFormatInfo(){NumberDecimalSeparator = "."} ,out yValue);
-        float.TryParse(zInputField.text,System.Globalization.NumberStyles.AllowDecimalPoint, new System.Globalization.NumberFormatInfo(){NumberDecimalSeparator = "."} ,out zValue);
+        float.TryParse(xInputField.text,System.Globalization.NumberStyles.AllowDecimalPoint | System.Globalization.NumberStyles.AllowLeadingSign, new System.Globalization.NumberFormatInfo(){NumberDecimalSeparator = "."} ,out xValue);
+        float.TryParse(yInputField.text,System.Globalization.NumberStyles.AllowDecimalPoint | System.Globalization.NumberStyles.AllowLeadingSign, new System.Globalization.NumberFormatInfo(){NumberDecimalSeparator = "."} ,out yValue);
+        float.TryParse(zInputField.text,System.Globalization.NumberStyles.AllowDecimalPoint | System.Globalization.NumberStyles.AllowLeadingSign, new System.Globalization.NumberFormatInfo(){NumberDecimalSeparator = "."} ,out zValue);
 
         value.x = xValue;
         value.y = yValue;
