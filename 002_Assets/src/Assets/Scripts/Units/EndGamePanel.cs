@@ -193,8 +193,8 @@ public class EndGamePanel : MonoBehaviour
                 {
                     if (UnitManagerV2.Instance.BlueAmount <= 0 && UnitManagerV2.Instance.RedAmount <= 0)
                     {
-                        EndGame("Game Over!", redMaterial);
                         endCondition = EndGameCondition.GameOver;
+                        EndGame("Game Over!", redMaterial);
                     }
 
                     break;
@@ -230,13 +230,16 @@ public class EndGamePanel : MonoBehaviour
                     {
                         if (UnitManagerV2.Instance.RedAmount > 0)
                         {
+                            endCondition = EndGameCondition.RedVictory;
                             EndGame("Red Victory!", redMaterial);
                         }
                         if (UnitManagerV2.Instance.NoneAmount > 0)
                         {
+                            endCondition = EndGameCondition.GameOver;
                             EndGame("Zombie Victory!", zombieMaterial);
                         }
 
+                        endCondition = EndGameCondition.GameOver;
                         EndGame("Blue Guys Lost!", redMaterial);
                         break;
                     }
@@ -244,13 +247,16 @@ public class EndGamePanel : MonoBehaviour
                     {
                         if (UnitManagerV2.Instance.BlueAmount > 0)
                         {
+                            endCondition = EndGameCondition.BlueVictory;
                             EndGame("Blue Victory!", blueMaterial);
                         }
                         if (UnitManagerV2.Instance.NoneAmount > 0)
                         {
+                            endCondition = EndGameCondition.GameOver;
                             EndGame("Zombie Victory!", zombieMaterial);
                         }
 
+                        endCondition = EndGameCondition.GameOver;
                         EndGame("Red Guys Lost!", redMaterial);
                         break;
                     }
@@ -258,13 +264,16 @@ public class EndGamePanel : MonoBehaviour
                     {
                         if (UnitManagerV2.Instance.RedAmount > 0)
                         {
+                            endCondition = EndGameCondition.RedVictory;
                             EndGame("Red Victory!", redMaterial);
                         }
                         if (UnitManagerV2.Instance.BlueAmount > 0)
                         {
+                            endCondition = EndGameCondition.BlueVictory;
                             EndGame("Blue Victory!", blueMaterial);
                         }
 
+                        endCondition = EndGameCondition.GameOver;
                         EndGame("Zombies Lost!", redMaterial);
                         break;
                     }
@@ -286,6 +295,7 @@ public class EndGamePanel : MonoBehaviour
                     if (UnitManagerV2.Instance.RedAmount <= 0 && UnitManagerV2.Instance.NoneAmount <= 0
                         && UnitSpawnerFinished(Unit.UnitType.Red) && UnitSpawnerFinished(Unit.UnitType.None))
                     {
+                        endCondition = EndGameCondition.BlueVictory;
                         EndGame("Blue Victory!", blueMaterial);
                     }
                     break;
@@ -295,6 +305,7 @@ public class EndGamePanel : MonoBehaviour
                     if (UnitManagerV2.Instance.BlueAmount <= 0 && UnitManagerV2.Instance.NoneAmount <= 0
                         && UnitSpawnerFinished(Unit.UnitType.Blue) && UnitSpawnerFinished(Unit.UnitType.None))
                     {
+                        endCondition = EndGameCondition.RedVictory;
                         EndGame("Red Victory!", redMaterial);
                     }
                     break;
@@ -304,6 +315,7 @@ public class EndGamePanel : MonoBehaviour
                     if (UnitManagerV2.Instance.BlueAmount <= 0 && UnitManagerV2.Instance.RedAmount <= 0
                         && UnitSpawnerFinished(Unit.UnitType.Blue) && UnitSpawnerFinished(Unit.UnitType.Red))
                     {
+                        endCondition = EndGameCondition.GameOver;
                         EndGame("Zombie Victory!", zombieMaterial);
                     }
                     break;
