@@ -235,7 +235,7 @@ public class UnitSpawner : MonoBehaviour
 			}
 			prefinishedTimer -= Time.deltaTime;
 			timer -= Time.deltaTime;
-			if (spawnIterations <= 0)
+			if (spawnIterations <= 0 || queue.queue.Count == 0)
 			{
 				if (prefinishedTimer <= 0f)
 				{
