@@ -44,7 +44,7 @@ public class WaterPhysics : MonoBehaviour
         thisCollider = gameObject.GetComponent<Collider>();
     }
 
-    private void Update()
+    private void FixedUpdate()
     {
         float depth = 0;
         float volume = 0;
