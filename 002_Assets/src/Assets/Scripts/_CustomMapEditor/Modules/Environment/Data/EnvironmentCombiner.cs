@@ -218,6 +218,10 @@ public static class EnvironmentCombiner
                 {
                     CombineInstance ci = new CombineInstance();
                     ci.mesh = objects[i].GetMesh();
+                    if (ci.mesh == null)
+                    {
+                        continue;
+                    }
                     ci.transform = Matrix4x4.TRS(objects[i].transform.position, objects[i].transform.rotation, objects[i].transform.localScale);
 
                     if (combinedVertCount + ci.mesh.vertexCount >= 65535)
