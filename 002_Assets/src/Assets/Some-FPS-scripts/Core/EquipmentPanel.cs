@@ -1224,7 +1224,9 @@ public class EquipmentPanel : MonoBehaviour
                 for (int i = 0; i < playerData.faceEquipments.Length; i++)
                 {
                     var fe = playerData.faceEquipments[i];
-                    faceID.Add(((EquipmentPanelItemData)faceD.First(n => ((EquipmentPanelItemData)n).item.id == fe.id), fe.colors));
+                    var match = (EquipmentPanelItemData)faceD.FirstOrDefault(n => ((EquipmentPanelItemData)n).item.id == fe.id);
+                    if (match != null)
+                        faceID.Add((match, fe.colors));
                 }
             }
 
