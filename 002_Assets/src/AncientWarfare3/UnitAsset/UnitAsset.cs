@@ -391,9 +391,9 @@ public class UnitAsset : ScriptableObject
         #region Clone
         internal PassiveUnitSettings Clone()
         {
-            var boneModifications = new PassiveUnitController.BoneModification[this.boneModifications.Length];
+            var boneModifications = this.boneModifications == null ? null : new PassiveUnitController.BoneModification[this.boneModifications.Length];
 
-            for (int i = 0; i < boneModifications.Length; i++)
+            for (int i = 0; boneModifications != null && i < boneModifications.Length; i++)
                 boneModifications[i] = this.boneModifications[i].Clone();
 
             return new PassiveUnitSettings(this.animationName,

@@ -115,7 +115,7 @@ public class PassiveUnitController : MonoBehaviour
                 transforms.Rotate(this.settings.armatureRotationOffset, Space.World);
             }
         }
-        for (int j = 0; j < this.settings.boneModifications.Length; j++)
+        for (int j = 0; this.settings.boneModifications != null && j < this.settings.boneModifications.Length; j++)
         {
             this.settings.boneModifications[j].originalY = this.settings.boneModifications[j].bone.localPosition.z;
         }
@@ -132,7 +132,7 @@ public class PassiveUnitController : MonoBehaviour
             this.ai.AddLandMovementAgent();
             this.agentCreated = true;
         }
-        for (int i = 0; i < this.settings.boneModifications.Length; i++)
+        for (int i = 0; this.settings.boneModifications != null && i < this.settings.boneModifications.Length; i++)
         {
             Vector3 vector3 = this.settings.boneModifications[i].bone.localPosition;
             if (!this.isFleeing)
@@ -202,7 +202,7 @@ public class PassiveUnitController : MonoBehaviour
         this.ai.agent.speed = this.ai.movementSpeed;
         this.an.CrossFade("Legs_Idle", 0.3f);
         this.an.CrossFade("Body_PassiveUnit_HandsUp", 0.3f);
-        for (int i = 0; i < this.settings.boneModifications.Length; i++)
+        for (int i = 0; this.settings.boneModifications != null && i < this.settings.boneModifications.Length; i++)
         {
             Vector3 vector3 = this.settings.boneModifications[i].bone.localPosition;
             vector3.z = this.settings.boneModifications[i].originalY;
@@ -246,7 +246,7 @@ public class PassiveUnitController : MonoBehaviour
         this.an.CrossFade("Legs_Idle", 0.3f);
         this.an.CrossFade("Body_PassiveUnit_HandsUp", 0.3f);
         this.ResetEquipment();
-        for (int i = 0; i < this.settings.boneModifications.Length; i++)
+        for (int i = 0; this.settings.boneModifications != null && i < this.settings.boneModifications.Length; i++)
         {
             Vector3 vector3 = this.settings.boneModifications[i].bone.localPosition;
             this.settings.boneModifications[i].yModification = this.settings.boneModifications[i].originalY * 100f;
