@@ -13,7 +13,7 @@ public class PenetrationRayProjectile : MonoBehaviour
     {
         this.SuperInvoke(() => {
             Vector3 vector3 = direction.normalized * this.range;
-            RaycastHit[] raycastHitArray = Physics.RaycastAll(this.transform.position, vector3);
+            RaycastHit[] raycastHitArray = Physics.RaycastAll(this.transform.position, vector3, this.range);
             for (int i = 0; i < raycastHitArray.Length; i++)
             {
                 if (raycastHitArray[i].transform.root != this.owner)
@@ -31,7 +31,7 @@ public class PenetrationRayProjectile : MonoBehaviour
                     particleSystem.transform.position = raycastHitArray[i].point;
                     particleSystem.transform.rotation = Quaternion.LookRotation(raycastHitArray[i].normal);
                     particleSystem.Play();
-                    UnityEngine.Object.Destroy(particleSystem, 2f);
+                    UnityEngine.Object.Destroy(particleSystem.gameObject, 2f);
                 }
             }
             this.transform.Translate(vector3);
