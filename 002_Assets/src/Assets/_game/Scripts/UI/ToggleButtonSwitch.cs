@@ -165,8 +165,8 @@ public class ToggleButtonSwitch : MonoBehaviour
 
         for (int i = 0; i < index.Length; i++)
         {
-            if ((i != 0) && (selectedIndex == i))
-                selectedIndex = 0;
+            if ((index[i] != 0) && (selectedIndex == index[i]))
+                SelectedIndex = 0;
 
             if (index[i] > 0 && index[i] < buttons.Length)
                 buttons[index[i]].interactable = false;
