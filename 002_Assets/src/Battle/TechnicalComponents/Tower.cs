@@ -117,6 +117,7 @@ public class Tower : MonoBehaviour
             {
                 partRenderer.Add(parts[i].GetComponent<Renderer>());
                 partRigidbody.Add(parts[i].GetComponent<Rigidbody>());
+                partCollider.Add(parts[i].GetComponent<Collider>());
             }
         }
 
@@ -171,7 +172,7 @@ public class Tower : MonoBehaviour
             if (placementColliders[i].GetType() == typeof(BoxCollider))
             {
                 // Place Units On Top
-                hit = Physics.OverlapBox(placementColliders[i].transform.TransformPoint(Vector3.zero) + ((BoxCollider)placementColliders[i]).center + Vector3.up * 0.1f, ((BoxCollider)placementColliders[i]).size * 0.5f, placementColliders[i].transform.rotation, LayerMask.GetMask("Character_MovementCollider"));
+                hit = Physics.OverlapBox(placementColliders[i].transform.TransformPoint(Vector3.zero) + ((BoxCollider)placementColliders[i]).center + Vector3.up * 0.1f, Vector3.Scale(((BoxCollider)placementColliders[i]).size, placementColliders[i].transform.localScale) * 0.5f, placementColliders[i].transform.rotation, LayerMask.GetMask("Character_MovementCollider"));
                 for (int j = 0; j < hit.Length; j++)
                 {
                     unit = null;
