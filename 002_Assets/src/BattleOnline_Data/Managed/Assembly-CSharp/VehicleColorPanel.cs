@@ -135,7 +135,8 @@ public class VehicleColorPanel : EditorObjectSettingsPanel
 		{
 			if (this.units[i] != null)
 			{
-				this.units[i].vehicleColorSettings = (CustomBattleData.CustomBattleObject.VehicleColorSettings)settings;
+				this.units[i].vehicleColorSettings = new CustomBattleData.CustomBattleObject.VehicleColorSettings();
+				this.units[i].vehicleColorSettings.materialIndex = ((CustomBattleData.CustomBattleObject.VehicleColorSettings)settings).materialIndex;
 				if (this.units[i].GetComponent<ColorChangeableVehicle>() != null)
 				{
 					this.units[i].GetComponent<ColorChangeableVehicle>().SetMaterial(VehicleColorPanel.GetMaterial(this.units[i].vehicleColorSettings.materialIndex));
