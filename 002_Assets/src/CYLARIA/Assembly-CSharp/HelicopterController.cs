@@ -119,6 +119,9 @@ public class HelicopterController : MonoBehaviour, IAirVehicleController {
 				Quaternion b = Quaternion.LookRotation(vector3);
 				base.transform.rotation = Quaternion.RotateTowards(base.transform.rotation, b, Time.deltaTime * rotationSpeed);
 				Vector3 eulerAngles = base.transform.rotation.eulerAngles;
+				if (eulerAngles.x > 180f) {
+					eulerAngles.x -= 360f;
+				}
 				if (eulerAngles.x < 0f - xAxisRotationRestriction) {
 					base.transform.rotation = Quaternion.Euler(0f - xAxisRotationRestriction, eulerAngles.y, eulerAngles.z);
 				}
@@ -133,6 +136,7 @@ public class HelicopterController : MonoBehaviour, IAirVehicleController {
 			}
 			else {
 				vector3.y /= 3f;
+				vector3.Normalize();
 				if (!dontAutoTarget) {
 					target = base.transform.position + vector3 * minFlatAttackDistance * 3f;
 				} else {
