@@ -213,7 +213,10 @@ public class CharacterWeaponTracker : MonoBehaviour
                 var def = defaultBulletAmounts.FirstOrDefault(n => n.item1 == w2.realCaliber);
                 if (calibers.Contains(w2.realCaliber))
                 {
-                    b.First(n => n.item1 == w2.realCaliber).item2 += (def != null && w2.magazineCapacity <= def.item2 ? def.item2 : w2.magazineCapacity) * defaultMagazineAmount;
+                    var existing = b.First(n => n.item1 == w2.realCaliber);
+                    int add_amount = (def != null && w2.magazineCapacity <= def.item2 ? def.item2 : w2.magazineCapacity) * defaultMagazineAmount;
+                    existing.item2 += add_amount;
+                    existing.item3 += add_amount;
                 }
                 else
                 {
