@@ -529,6 +529,10 @@ public class EditTerrainPanel : MonoBehaviour
                 if (loadedRoads[loadedRoads.Count - 1].item1.points.Count > 1)
                 {
                     DrawRoads(new List<Tuple<CustomBattleData.CustomTerrainData.RoadData, GameObject>>() { loadedRoads[loadedRoads.Count - 1] }, true);
+                    for (int j = 0; j < currentRoadNodes.Count; j++)
+                    {
+                        currentRoadNodes[j].GetComponent<RoadNode>().SetRoadPointIndex(loadedRoads.Count - 1, j);
+                    }
                 }
             }
         }
