@@ -491,7 +491,7 @@ namespace AncientWarfare3.ShipMovement
                 {
                     if (openList[i].f < currentNode.f || openList[i].f == currentNode.f)
                     {
-                        if (openList[i].h < currentNode.h)
+                        if (openList[i].f < currentNode.f || openList[i].h < currentNode.h)
                         {
                             currentNode = openList[i];
                         }
