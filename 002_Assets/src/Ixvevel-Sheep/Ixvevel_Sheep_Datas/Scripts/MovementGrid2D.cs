@@ -183,7 +183,7 @@ namespace AncientWarfare3.ShipMovement
             Node2D startNode = NodeFromPos(start);
             Node2D targetNode = NodeFromPos(target);
 
-            if (!targetNode.isFree) {
+            if (startNode == null || targetNode == null || !targetNode.isFree) {
                 return new List<Vector3>();
             }
 
@@ -196,7 +196,7 @@ namespace AncientWarfare3.ShipMovement
                 Node2D currentNode = openList[0];
                 for (int i = 1; i < openList.Count; i++) {
                     if (openList[i].f < currentNode.f || openList[i].f == currentNode.f) {
-                        if (openList[i].h < currentNode.h) {
+                        if (openList[i].f < currentNode.f || openList[i].h < currentNode.h) {
                             currentNode = openList[i];
                         }
                     }
@@ -369,11 +369,14 @@ namespace AncientWarfare3.ShipMovement
                     // falls kein gültiges object => nächste iteration
                     if (workingJob.ship == null)
                     {
+                        watch.Reset();
+                        Thread.Sleep(minElapsedMiliseconds);
                         continue;
                     }
 
                     // calculate path
                     workingJob.ship.UpdatePath(CalcPath(workingJob.start, workingJob.target, workingJob.ship));
+                    workingJob = new MovementGrid2DJob();
                     
                     watch.Stop();
                     int elapsedMilliseconds = (int) watch.ElapsedMilliseconds;
