@@ -26,7 +26,7 @@ public class Jet : MonoBehaviour
 
 		targetPos.y = 150;
 
-		endPosition = (targetPos - gameObject.transform.position) * 100.0f;
+		endPosition = gameObject.transform.position + (targetPos - gameObject.transform.position) * 100.0f;
 
 		Vector3 dir = (targetPos - gameObject.transform.position).normalized;
 
