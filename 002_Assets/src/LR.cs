@@ -104,6 +104,8 @@ public static class LR
 		ctm.transform.GetComponent<RectTransform>().sizeDelta = new Vector2(width, 0);
 		ctm.fontSize = size;
 		ctm.text = text;
+
+		tmIndex++;
 	}
 
 	private static void PrepareCLR(Color color, float width)
@@ -127,18 +129,6 @@ public static class LR
                 { }
             }
 
-			tmIndex = 0;
-
-			for (int i = tm.Count; i >= lastFrameCount + 1; i--)
-			{
-				try
-				{
-					GameObject.Destroy(tm[i].gameObject);
-					tm.RemoveAt(i);
-				}
-				catch
-				{ }
-			}
 		}
 
 		if (index >= lr.Count)
