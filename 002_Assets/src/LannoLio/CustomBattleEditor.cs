@@ -329,7 +329,7 @@ public partial class CustomBattleEditor : MonoBehaviour {
                         testResult = PreviewPlacementTest(previewData.preview[i], raycastHitNoGrid, false, GetRaycastMask(in fakeData), true);
 
                         // Check for recursive parent placed units
-                        List<CustomBattleEditorUnit> extendList = customBattleEditorUnit.placedOn.Clone();
+                        List<CustomBattleEditorUnit> extendList = customBattleEditorUnit != null && customBattleEditorUnit.placedOn != null ? customBattleEditorUnit.placedOn.Clone() : new List<CustomBattleEditorUnit>();
                         int maxIterations = 10_000;
                         while (maxIterations > 0 && extendList.Count > 0) {
                             CustomBattleEditorUnit unit = extendList[0];
@@ -427,6 +427,10 @@ public partial class CustomBattleEditor : MonoBehaviour {
         for (int i = 0; i < previewData.preview.Length; i++) {
             GameObject preview = previewData.preview[i];
 
+            if (preview == null) {
+                continue;
+            }
+
             IAirVehicleController airVehicleController = preview.GetComponent<IAirVehicleController>();
             WarPlane warPlane = preview.GetComponent<WarPlane>();
             BridgePlacement bridgePlacement = preview.GetComponent<BridgePlacement>();
@@ -437,10 +441,6 @@ public partial class CustomBattleEditor : MonoBehaviour {
             LayerMask raycastMask = GetRaycastMask(in previewData);
 
             bool tryPlaceWarplane = previewData.isVehicle;
-
-            if (preview == null) {
-                continue;
-            }
 
             if (previewData.preview.Length <= 1 || i < formationList.Count) {
                 bool raycastHit;
