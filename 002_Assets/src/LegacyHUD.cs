@@ -338,6 +338,7 @@ public class LegacyHUD : MonoBehaviour
                 if (modernWeaponPanel.activeInHierarchy)
                 {
                     modernWeaponPanel.SetActive(false);
+                    currentPlayerWeapon = null;
                     return;
                 }
             }
