@@ -74,6 +74,14 @@ public class MultiplayerPanel : MonoBehaviour {
 
     static MultiplayerPanel instance;
 
+    System.Action<Lobby> onLobbyEntered;
+    System.Action<Lobby> onLobbyDataChanged;
+    System.Action<Lobby, Friend> onLobbyMemberJoined;
+    System.Action<Lobby, Friend> onLobbyMemberLeave;
+    System.Action<Lobby, Friend> onLobbyMemberDataChanged;
+    System.Action<Lobby, Friend, string> onChatMessage;
+    System.Action<Friend, Lobby> onLobbyInvite;
+
     void Awake() {
         instance = this;
 
@@ -166,7 +174,7 @@ public class MultiplayerPanel : MonoBehaviour {
             ShowInvitePanel();
         });
 
-        SteamMatchmaking.OnLobbyEntered += (lobby) => {
+        SteamMatchmaking.OnLobbyEntered += onLobbyEntered = (lobby) => {
             print("<color=#42f483>You entered a lobby</color>");
             chatText.text = "";
             CurrentLobby = lobby;
@@ -174,24 +182,24 @@ public class MultiplayerPanel : MonoBehaviour {
             ShowCurrentLobby();
         };
 
-        SteamMatchmaking.OnLobbyDataChanged += (lobby) => {
+        SteamMatchmaking.OnLobbyDataChanged += onLobbyDataChanged = (lobby) => {
             print("<color=yellow>Current lobby data changed</color>");
         };
 
         //lobby member got added
-        SteamMatchmaking.OnLobbyMemberJoined += (lobby, member) => {
+        SteamMatchmaking.OnLobbyMemberJoined += onLobbyMemberJoined = (lobby, member) => {
             AddToChat($"<color=#42f483>{member.Name} joined the lobby</color>");
             ShowCurrentLobby();
         };
 
         //lobby member got removed
-        SteamMatchmaking.OnLobbyMemberLeave += (lobby, member) => {
+        SteamMatchmaking.OnLobbyMemberLeave += onLobbyMemberLeave = (lobby, member) => {
             AddToChat($"<color=red>{member.Name} left the lobby</color>");
             ShowCurrentLobby();
         };
 
         //lobby member data changed
-        SteamMatchmaking.OnLobbyMemberDataChanged += (lobby, member) => {
+        SteamMatchmaking.OnLobbyMemberDataChanged += onLobbyMemberDataChanged = (lobby, member) => {
             print("<color=yellow>OnLobbyMemberDataChanged</color>");
 
             if (lp_PlayerListView.data != null) {
@@ -222,12 +230,13 @@ public class MultiplayerPanel : MonoBehaviour {
             }
         };
 
-        SteamMatchmaking.OnChatMessage += (lobby, member, message) => {
+        SteamMatchmaking.OnChatMessage += onChatMessage = (lobby, member, message) => {
             bool sentByOwner = member.Id.Value == lobby.Owner.Id.Value;
 
             if (message.StartsWith("/kick ")) {
                 if (sentByOwner && ulong.Parse(message.Substring(message.IndexOf("/kick ") + 6)) == SteamClient.SteamId.Value) {
                     lobby.Leave();
+                    CurrentLobby = null;
                     UpdateLobbyList();
                 }
 
@@ -255,7 +264,7 @@ public class MultiplayerPanel : MonoBehaviour {
         };
 
         //recieved a steam lobby invite
-        SteamMatchmaking.OnLobbyInvite += (friend, lobby) => {
+        SteamMatchmaking.OnLobbyInvite += onLobbyInvite = (friend, lobby) => {
             ShowInviteNotification(friend, lobby);
             print("<color=#42f483>Received a Steam lobby invite</color>");
         };
@@ -516,6 +525,7 @@ public class MultiplayerPanel : MonoBehaviour {
             HideInviteNotification();
 
             CurrentLobby?.Leave();
+            CurrentLobby = null;
 
             var result = await targetLobby.Join();
             if (result != RoomEnter.Success) {
@@ -592,6 +602,13 @@ public class MultiplayerPanel : MonoBehaviour {
 
     void OnDestroy() {
         CurrentLobby?.Leave();
+        SteamMatchmaking.OnLobbyEntered -= onLobbyEntered;
+        SteamMatchmaking.OnLobbyDataChanged -= onLobbyDataChanged;
+        SteamMatchmaking.OnLobbyMemberJoined -= onLobbyMemberJoined;
+        SteamMatchmaking.OnLobbyMemberLeave -= onLobbyMemberLeave;
+        SteamMatchmaking.OnLobbyMemberDataChanged -= onLobbyMemberDataChanged;
+        SteamMatchmaking.OnChatMessage -= onChatMessage;
+        SteamMatchmaking.OnLobbyInvite -= onLobbyInvite;
     }
 
     public class LobbyItemData : UI_ListView.UI_ListViewItemData {
