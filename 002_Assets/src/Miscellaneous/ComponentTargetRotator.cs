@@ -45,7 +45,7 @@ public class ChildTargetRotator
                 break;
         }
         currentRotationProgress = 0;
-        currentRotationSpeed = rotationSpeed / Mathp.Abs(startRot - targetRot);
+        currentRotationSpeed = rotationSpeed / Mathp.Abs(Mathf.DeltaAngle(startRot, targetRot));
     }
 
     public void Update()
