@@ -72,7 +72,7 @@ public class AsyncOperationPanel : MonoBehaviour
 			fastProgressImage.enabled = Settings.fastBattleLoading;
 		}
 
-		if (forceSlowLoading)
+		if (forceSlowLoading && fastLoadingPanel != null)
 		{
 			loadingBackgroundImage.enabled = true;
 			fastLoadingPanel.gameObject.SetActive(false);
