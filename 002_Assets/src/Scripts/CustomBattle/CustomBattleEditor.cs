@@ -219,6 +219,7 @@ public partial class CustomBattleEditor : MonoBehaviour
         tex2D.Apply();
         RenderTexture.active = null;
 
+        Destroy(newCameraObj);
         return tex2D;
     }
 
