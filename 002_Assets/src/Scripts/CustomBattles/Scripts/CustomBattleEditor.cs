@@ -42,7 +42,7 @@ public partial class CustomBattleEditor : MonoBehaviour
 
         bounds.center += source.position;
 
-        foreach (var hit in Physics.OverlapBox(source.position, bounds.extents, source.rotation, LayerMask.GetMask("Character_MovementCollider", "EnvironmentObjects")))
+        foreach (var hit in Physics.OverlapBox(bounds.center, bounds.extents, source.rotation, LayerMask.GetMask("Character_MovementCollider", "EnvironmentObjects")))
         {
             if (hit.transform.root != source)
                 return false;
