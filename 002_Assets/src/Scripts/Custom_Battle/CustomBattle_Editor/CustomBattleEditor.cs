@@ -217,7 +217,7 @@ public partial class CustomBattleEditor : MonoBehaviour
 				{
 					preview.transform.position = hit.transform.position;
 					preview.transform.rotation = Quaternion.LookRotation(hit.transform.parent.transform.forward);
-					castleBuildingSystemCustomAngleIndex = Mathp.Clamp(castleBuildingSystemCustomAngleIndex, 0, ap.allowedRotations.Length);
+					castleBuildingSystemCustomAngleIndex = Mathp.Clamp(castleBuildingSystemCustomAngleIndex, 0, ap.allowedRotations.Length - 1);
                     //Instant Angle change, but only when height var isn't active
                     if (!noPositionSelect || !museumBuilding.allowHeightVariation)
                     {
@@ -326,7 +326,7 @@ public partial class CustomBattleEditor : MonoBehaviour
 					preview.transform.position = otherCastleBuildingPart.CalculateNeighbourPoint(cb, attachmentPoint);
 					preview.transform.rotation = Quaternion.LookRotation(otherCastleBuildingPart.transform.TransformDirection(attachmentPoint.direction));
 
-					castleBuildingSystemCustomAngleIndex = Mathp.Clamp(castleBuildingSystemCustomAngleIndex, 0, cb.allowedRotations.Length);
+					castleBuildingSystemCustomAngleIndex = Mathp.Clamp(castleBuildingSystemCustomAngleIndex, 0, cb.allowedRotations.Length - 1);
 
 					if (cb.useFixedRotations)
 					{
