@@ -537,7 +537,11 @@ public static class UnitArmorizer
 
 		if (customUnit != null && unitEquipment.data != null && Array.IndexOf(healerWeaponIds, unitEquipment.data.weaponId) != -1)
 		{
-			unit.GetComponent<AI>().priorityQueue = Resources.Load<PriorityQueue>("CustomAssets/PriorityQueues/Healer_PriorityQueue");
+			AI healerAI = unit.GetComponent<AI>();
+			if (healerAI != null)
+			{
+				healerAI.priorityQueue = Resources.Load<PriorityQueue>("CustomAssets/PriorityQueues/Healer_PriorityQueue");
+			}
 		}
 
 		if (unitEquipment.data != null && unitEquipment.data.weaponId == 281)
