@@ -230,6 +230,7 @@ public class NavMeshGenerator : MonoBehaviour
 			list2.Add(item2);
 		}
 		NavMeshData data = NavMeshBuilder.BuildNavMeshData(settings, list2, new Bounds(new Vector3(0F, 0F, 0F), new Vector3(1200f, 100f, 1200f)), base2.transform.position, base2.transform.rotation);
+		instances.Add(NavMesh.AddNavMeshData(data));
 		AsyncOperation asyncOperation = NavMeshBuilder.UpdateNavMeshDataAsync(data, settings, list2, new Bounds(new Vector3(0F, 0F, 0F), new Vector3(1200f, 100f, 1200f)));
 		asyncOperation.completed += delegate (AsyncOperation a)
 		{
