@@ -396,7 +396,12 @@ public class UnitManagerV2 : MonoBehaviour
                     dm = result.Item1;
                     am = result.Item2;
                 }
-                catch { continue; }
+                catch
+                {
+                    sw.Reset();
+                    lock (workerThreadSyncLock) { workerThreadFinished = true; }
+                    continue;
+                }
 
                 for (int i = 0; i < units.Count; i++)
                 {
@@ -861,7 +866,7 @@ public class UnitManagerV2 : MonoBehaviour
         {
             if (coverPoints[i].IsBlocked && coverPoints[i] != oldCoverPoint) { continue; }
 
-            float toPos = Vector3.Distance(unitPos, targetPos);
+            float toPos = Vector3.Distance(unitPos, coverPoints[i].worldPos);
             float dst = targetDst;
 
             Vector3 targetPointDir = targetPos - coverPoints[i].worldPos;
