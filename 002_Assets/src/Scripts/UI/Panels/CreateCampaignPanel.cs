@@ -386,6 +386,8 @@ public class CreateCampaignPanel : MonoBehaviour
                 queryResult = await campaignsPanel.Workshop.RequestItems(ownItemsPage, SteamWorkshopOrder.RankedByPublicationDate,
                     "",
                     SteamWorkshopUserQueryType.Published, true);
+
+                if (!queryResult.HasValue) break;
                 
                 foreach (var item in queryResult.Value.Entries)
                 {
