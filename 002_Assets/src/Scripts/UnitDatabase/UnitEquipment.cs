@@ -246,6 +246,24 @@ public class UnitEquipment : MonoBehaviour
             if (this.bpColors != null)
                 eq.bpColors = (SerializableColor[])this.bpColors.Clone();
 
+            if (this.helmetColors != null)
+                eq.helmetColors = (SerializableColor[])this.helmetColors.Clone();
+
+            if (this.chestPlateColors != null)
+                eq.chestPlateColors = (SerializableColor[])this.chestPlateColors.Clone();
+
+            if (this.armPlateColors != null)
+                eq.armPlateColors = (SerializableColor[])this.armPlateColors.Clone();
+
+            if (this.lowerArmPlateColors != null)
+                eq.lowerArmPlateColors = (SerializableColor[])this.lowerArmPlateColors.Clone();
+
+            if (this.legPlateColors != null)
+                eq.legPlateColors = (SerializableColor[])this.legPlateColors.Clone();
+
+            if (this.lowerLegPlateColors != null)
+                eq.lowerLegPlateColors = (SerializableColor[])this.lowerLegPlateColors.Clone();
+
             return eq;
         }
 
