@@ -215,6 +215,9 @@ public sealed class Modern_AI : AI
         if (timer < 1f)
             timer = 1f;
 
+        if (weapon.MagazineContent <= 0)
+            Invoke("Reload", timer);
+
         if (weapon.currentBayonet == null)
         {
             an.Play("Punch");
