@@ -180,6 +180,7 @@ public class LandMovementAgent : MonoBehaviour
                 CurrentNode = node;
                 CurrentNode.blockedByUnit = true;
                 CurrentNode.dynamicPenalty += dynamicPenaltyAmount;
+                penaltyNodes.Add(CurrentNode);
 
                 transform.position = node.worldPos; // Start from the node
                 CurrentNodeChanged();
@@ -434,7 +435,11 @@ public class LandMovementAgent : MonoBehaviour
     public void Warp(Vector3 position)
     {
         thisTransform.position = position;
+        if (CurrentNode != null)
+            CurrentNode.blockedByUnit = false;
         CurrentNode = LandMovementSystemManager.Instance.GetNodeFromPosition(agentLayer, position);
+        if (CurrentNode != null)
+            CurrentNode.blockedByUnit = true;
         ClearPath();
     }
 
