@@ -78,7 +78,19 @@ public class SteamImageDownloadQueue
                 str = currentJob.url;
             }
 
-            byte[] data = new WebClient().DownloadData(str);
+            byte[] data;
+            try
+            {
+                data = new WebClient().DownloadData(str);
+            }
+            catch (WebException)
+            {
+                lock (jobLock)
+                {
+                    currentJob = null;
+                }
+                continue;
+            }
 
             lock (jobLock)
             {
