@@ -1200,6 +1200,9 @@ public class SteamWorkshopPanel : MonoBehaviour
                                             cg.interactable = true;
                                             cg.alpha = 1f;
                                             d_loadButtonText.text = "Play";
+                                            working = false;
+                                            SetLoadingPanel(false);
+                                            ShowMessage("Couldn't load the selected workshop battle!", true);
                                             return;
                                         }
 
@@ -1213,6 +1216,8 @@ public class SteamWorkshopPanel : MonoBehaviour
                                     return;
                                 }
                             }
+
+                            ShowMessage("Couldn't load the selected workshop battle!", true);
                         }
                         else
                         {
@@ -1225,6 +1230,9 @@ public class SteamWorkshopPanel : MonoBehaviour
                             "Couldn't load the selected workshop item! The selected item has no content or is not installed!",
                             true);
                     }
+
+                    working = false;
+                    SetLoadingPanel(false);
                 });
                 d_loadButton.interactable = true;
             }
@@ -1289,6 +1297,9 @@ public class SteamWorkshopPanel : MonoBehaviour
                                             cg.interactable = true;
                                             cg.alpha = 1f;
                                             d_loadButton2Text.text = "Load";
+                                            working = false;
+                                            SetLoadingPanel(false);
+                                            ShowMessage("Couldn't load the selected workshop item!", true);
                                         }
 
                                         cg.interactable = true;
@@ -1312,6 +1323,8 @@ public class SteamWorkshopPanel : MonoBehaviour
                                     return;
                                 }
                             }
+
+                            ShowMessage("Couldn't load the selected workshop item!", true);
                         }
                         else
                         {
@@ -1324,6 +1337,9 @@ public class SteamWorkshopPanel : MonoBehaviour
                             "Couldn't load the selected workshop item! The selected item has no content or is not installed!",
                             true);
                     }
+
+                    working = false;
+                    SetLoadingPanel(false);
                 });
                 d_loadButton2.interactable = true;
             }
