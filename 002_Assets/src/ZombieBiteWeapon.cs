@@ -47,6 +47,7 @@ public class ZombieBiteWeapon : MonoBehaviour
 			return;
 		}
 
+		thisRoot = transform.root;
 		if (col.transform.root == thisRoot)
 		{
 			return;
