@@ -58,7 +58,7 @@ public class TwoChildAxisRotator
 
     public void TargetChanged(Vector3 targetPos)
     {
-        if (currentTargetPos == targetPos)
+        if (currentTargetPos == targetPos && currentDir == targetPos - transform.position)
         {
             return;
         }
