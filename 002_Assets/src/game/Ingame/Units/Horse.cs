@@ -63,6 +63,7 @@ public class Horse : Animal
         {
             agent.SetDestination(currentTargetPos + (!left ? t.right : -t.right) * attackOffset, false);
             s++;
+            sResetTimer = 2.5f;
         }
 
         if (d < attackStartDistance && !riderAI.isModern && s == 1)
