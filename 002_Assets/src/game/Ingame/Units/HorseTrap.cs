@@ -24,13 +24,14 @@ public class HorseTrap : MonoBehaviour
         hc = col.transform.root.GetComponent<HealthComponent>();
 
         Transform t = col.transform.root;
+        HealthComponent target = hc;
 
         if(hc != null)
         {
             this.SuperInvoke(() =>
             {
-                if(hc != null)
-                hc.ForceKill();
+                if(target != null)
+                target.ForceKill();
                 Vector3 dir = t.forward;
                 float power = 100;
 
