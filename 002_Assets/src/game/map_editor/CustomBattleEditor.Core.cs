@@ -433,7 +433,7 @@ public partial class CustomBattleEditor : MonoBehaviour
         if (previewData.isEquipment && meshRenderer != null)
         {
             Bounds bounds = meshRenderer.bounds;
-            position.y += bounds.size.y * 0.5f - bounds.size.y * 0.5f * (bounds.center.y - preview.transform.position.y);
+            position.y += bounds.size.y * 0.5f - (bounds.center.y - preview.transform.position.y);
         }
         Animal animal = preview.GetComponentInFirstChildRow<Animal>();
         if (animal != null)
