@@ -169,6 +169,35 @@ namespace AncientWarfare3.Tests
 			}
 		}
 
+		// The workshop panels' icon queue (SteamWorkshopPanel): a preview image that cannot be read is skipped, and the
+		// icons queued after it still arrive through Dispatch.
+		[Fact]
+		public void IconQueueSkipsAnUnreadablePreviewAndDeliversTheNextIcon()
+		{
+			string dir = TempFolder();
+			string icon = Path.Combine(dir, "preview.png");
+			File.WriteAllBytes(icon, new Texture2D(16, 9).EncodeToPNG());
+			var queue = new SteamImageDownloadQueue();
+			queue.Start();
+			try
+			{
+				queue.AddJob(new SteamImageDownloadQueue.DownloadJob(0, new Uri(Path.Combine(dir, "missing.png")).AbsoluteUri));
+				queue.AddJob(new SteamImageDownloadQueue.DownloadJob(1, new Uri(icon).AbsoluteUri));
+				SteamImageDownloadQueue.DownloadJobEx job = null;
+				for (int i = 0; i < 500 && job == null; i++) { Thread.Sleep(10); job = queue.Dispatch(); }
+
+				Assert.NotNull(job);
+				Assert.Equal(1, job.id);
+				Texture2D t = new Texture2D(2, 2);
+				Assert.True(t.LoadImage(job.downloadedData));
+				Assert.Equal(16, t.width);
+			}
+			finally
+			{
+				queue.Stop();
+			}
+		}
+
 		static CustomPrefabData Wall() => new CustomPrefabData(new SerializableVector3(1, 0, 2), new[]
 		{
 			new CustomBattleData.CustomBattleObject { id = 12, isObject = true, pos = new SerializableVector3(3, 0, 4) },
