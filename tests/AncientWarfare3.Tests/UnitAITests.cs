@@ -186,5 +186,25 @@ namespace AncientWarfare3.Tests
 			Assert.Null(guard.Target);
 			Assert.Equal(post, guard.transform.position);
 		}
+
+		// A rider on the shipped horse (seated as the armorizer seats him): the horse carries him at his target and swerves
+		// for the ride-by once close; when the target gets away before the strike, the horse takes up the chase again.
+		[Fact]
+		public void HorseFollowsItsRiderAgainWhenTheTargetGetsAwayBeforeTheRideBy()
+		{
+			EngineLoop.Reset();
+			AncientWarfare3.Host.Program.Register(); //the shipped horse
+			FlatGround(40);
+			Ancient_AI rider = Soldier(Unit.UnitType.Blue, new Vector3(20, 0, 5), 0);
+			Horse horse = UnityEngine.Object.Instantiate(GameManager.HorsePrefab).GetComponent<Horse>();
+			horse.transform.position = rider.transform.position;
+			horse.SetRider(rider.Unit);
+			Ancient_AI red = Soldier(Unit.UnitType.Red, new Vector3(20, 0, 20), 180, AI.UnitBehaviour.Guard);
+			Battle(rider, red);
+
+			Assert.True(RunUntil(() => rider.Target == red.Unit && Vector3.Distance(horse.transform.position, red.transform.position) < 5f));
+			red.GetComponent<LandMovementAgent>().Warp(new Vector3(20, 0, 35));
+			Assert.True(RunUntil(() => Vector3.Distance(horse.transform.position, red.transform.position) < horse.attackModeDistance));
+		}
 	}
 }
