@@ -472,6 +472,9 @@ namespace AncientWarfare3.Tests
 				Sea(40, (x, z) => z >= 36 ? 1f : x >= 16 && x <= 24 && z >= 17 && z <= 19 ? -2f : x >= 15 && x <= 25 && z >= 16 && z <= 20 ? -6f : -12f);
 				new GameObject("UnitManager").AddComponent<UnitManagerV2>(); //the ship's gunners join it
 				Ship ship = Warship(Unit.UnitType.Blue, new Vector3(60f, 0f, 15f), ShipBehaviourType.Landing);
+				// a path asked for first from off the grid (no node there) finds none; the worker goes on with the next
+				MovementGrid2D.Instance.AddJob(new MovementGrid2D.MovementGrid2DJob(ship, new Vector3(-30f, 0f, 15f), new Vector3(60f, 0f, 108f)));
+				Thread.Sleep(200);
 				EngineLoop.RunFrame();
 				MovementAgent sailor = new GameObject("Sailor").AddComponent<MovementAgent>();
 				sailor.transform.position = ship.transform.position + Vector3.up;
