@@ -397,6 +397,37 @@ namespace AncientWarfare3.Tests
 			}
 		}
 
+		// A red unit spawner left with an empty queue and a blue soldier in a Normal battle: the spawner finishes without an
+		// error and, red having nobody, blue wins.
+		[Fact]
+		public void AUnitSpawnerWithAnEmptyQueueFinishesAndTheBattleEnds()
+		{
+			CustomBattleEditor editor = OpenEditor(out string data, out List<string> errors);
+			try
+			{
+				//the end game panel on the canvas beside the runtime's panel, which hides once the battle starts
+				SceneManager.RegisterScene("CustomBattleRuntime", () =>
+				{
+					RuntimeScene();
+					UnityEngine.Object.FindObjectOfType<CustomBattleRuntime>().endGamePanel = CampaignTests.EndPanel(BattleEditorTests.Ui("EndGamePanel"));
+				});
+				Place(editor, CustomBattleEditor.PlacementItemType.BlueUnit, "Rifleman", new Vector3(60, 0, 120));
+				editor.objectFilterSelection.SetDisplayValue("All", true);
+				Place(editor, CustomBattleEditor.PlacementItemType.Object, "Unit Spawner", new Vector3(60, 0, 200)).GetComponent<UnitSpawner>()
+					.SetQueue(new UnitSpawner.SpawningQueue(Unit.UnitType.Red, new List<UnitSpawner.SpawningQueue.SpawningQueueEntry>(), 1));
+				EngineLoop.Run(2);
+				CustomBattleRuntime runtime = Play(editor, errors);
+				runtime.startButton.onClick.Invoke();
+				Assert.True(UnitAITests.RunUntil(() => runtime.endGamePanel.Ended, 60 * 10), "not ended");
+				Assert.Equal("Blue Victory!", runtime.endGamePanel.backgroundText.text);
+				NoErrors(errors);
+			}
+			finally
+			{
+				Close(data);
+			}
+		}
+
 		// The object database's red and blue vehicles, aircraft and galleons (clicked onto the sea) placed in the editor, saved,
 		// loaded back and played: the ships fire at each other, the red jeep's crew takes a blue target, the helicopter's rockets
 		// and gunner fire, the fighter lets its two bombs go and the red one fires its gun.

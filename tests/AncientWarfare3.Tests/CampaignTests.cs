@@ -320,6 +320,42 @@ namespace AncientWarfare3.Tests
 			Leave();
 		}
 
+		// An Elimination level (game mode 5) lost: the runtime's unit manager (it counts each side alive until its worker
+		// runs), the player and the blue target he must keep alive; the target falls while red stands, so nothing advances.
+		[Fact]
+		public async Task LosingAnEliminationLevelUnlocksNothing()
+		{
+			string folder = NewFolder();
+			CampaignsPanel campaigns = Menu(folder);
+			List<string> errors = Errors();
+			Campaign war = new Campaign { name = "Gallic War", description = "Caesar", levels = new[] { Level("Gergovia"), Level("Alesia") } };
+			foreach (Campaign.CampaignLevel level in war.levels) level.levelData.gameModeIndex = 5;
+			await campaigns.Workshop.CreateItem(new TWorkshopItemData(war.name, war.description, TWorkshopItemData.WorkshopVisibility.Public), war);
+			Unit target = null;
+			SceneManager.RegisterScene("CustomBattleRuntime", () =>
+			{
+				new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
+				new GameObject("UnitManager").AddComponent<UnitManagerV2>();
+				Unit player = new GameObject("Player").AddComponent<Unit>();
+				target = new GameObject("Vercingetorix").AddComponent<Unit>();
+				player.unitType = target.unitType = Unit.UnitType.Blue;
+				EndGamePanel panel = EndPanel(Ui("EndGamePanel", null));
+				panel.Init(player, true, 5, null, null, false, target, null, null, new global::Tuple<string, Sprite, Action, bool>[0]);
+				panel.StartWork();
+			});
+			Open(campaigns).playButton.onClick.Invoke();
+			EngineLoop.RunFrame();
+			CampaignSave save = CurrentCustomBattleData.currentCampaignSave;
+
+			UnityEngine.Object.Destroy(target.gameObject);
+			EngineLoop.Run(3);
+			Assert.Equal("Red Victory!", EndGamePanel.Instance.backgroundText.text);
+			Assert.Equal((0, 0), (save.levelIndex, save.unlockedIndex));
+			Assert.Null(UnityEngine.Object.FindObjectOfType<CampaignPreparePanel>());
+			Assert.Empty(errors);
+			Leave();
+		}
+
 		[Fact]
 		public async Task OwnCampaignLoadedBackIntoTheCreatePanelKeepsItsLevelsInOrderAndItsUpdateReplacesThePublishedOne()
 		{
