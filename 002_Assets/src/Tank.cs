@@ -369,10 +369,10 @@ public class Tank : Vehicle
                         }
                         targetRot2.y = 0;
 
-                        Vector3 magicDir = weapons[i].customAngleDirection == Vector3.zero ? -weapons[i].horizontalRotationTransform.up : weapons[i].horizontalRotationTransform.TransformDirection(weapons[i].customAngleDirection);
-                        magicDir.y = 0;
+                        Vector3 weaponDirection = weapons[i].customAngleDirection == Vector3.zero ? -weapons[i].horizontalRotationTransform.up : weapons[i].horizontalRotationTransform.TransformDirection(weapons[i].customAngleDirection);
+                        weaponDirection.y = 0;
 
-                        float hAngle = -Vector3.SignedAngle(targetRot2.normalized, magicDir, Vector3.up);
+                        float hAngle = -Vector3.SignedAngle(targetRot2.normalized, weaponDirection, Vector3.up);
 
                         if (Mathp.Abs(hAngle) > 1f)
                         {

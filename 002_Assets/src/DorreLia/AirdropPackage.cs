@@ -145,11 +145,11 @@ public class AirdropPackage : MonoBehaviour, IReceivableObject
             }
         }
 
-        PlayerHungerThirstController ache = CharacterMovementController.Instance.GetComponent<PlayerHungerThirstController>();
-        if (ache != null)
+        PlayerHungerThirstController hungerThirst = CharacterMovementController.Instance.GetComponent<PlayerHungerThirstController>();
+        if (hungerThirst != null)
         {
-            ache.Eat(2000);
-            ache.Drink(2000);
+            hungerThirst.Eat(2000);
+            hungerThirst.Drink(2000);
         }
 
         Destroy(gameObject);

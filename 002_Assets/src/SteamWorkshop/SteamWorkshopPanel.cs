@@ -202,13 +202,13 @@ public class SteamWorkshopPanel : MonoBehaviour
         {
             // Block out one screenshot in case no screenshot is found
             emptyScreenshot = isPrefabEditor ? new Texture2D(1280, 720) : new Texture2D(1920, 1080);
-            var barray = isPrefabEditor ? new Color[1280 * 720] : new Color[1920 * 1080];
-            for (var i = 0; i < barray.Length; i++)
+            var clearPixels = isPrefabEditor ? new Color[1280 * 720] : new Color[1920 * 1080];
+            for (var i = 0; i < clearPixels.Length; i++)
             {
-                barray[i] = new Color(0, 0, 0, 0);
+                clearPixels[i] = new Color(0, 0, 0, 0);
             }
 
-            emptyScreenshot.SetPixels(barray);
+            emptyScreenshot.SetPixels(clearPixels);
         }
 
         screenshots = new Texture2D[3];

@@ -19,7 +19,7 @@ public class SkinnableCloth : MonoBehaviour
 
         Material[] sharedMaterials = gameObject.GetComponent<MeshRenderer>().sharedMaterials;
         DestroyImmediate(gameObject.GetComponent<MeshRenderer>());
-        var THIS = gameObject.AddComponent<SkinnedMeshRenderer>();
+        var skinnedRenderer = gameObject.AddComponent<SkinnedMeshRenderer>();
 
         var newMesh = Instantiate(meshFilter.sharedMesh);
 
@@ -66,7 +66,7 @@ public class SkinnableCloth : MonoBehaviour
         for (int i = 0; i < bindPoses.Length; i++)
         {
             var localToWorld = boneTransforms[i].worldToLocalMatrix;
-            var worldToLocal = THIS.transform.localToWorldMatrix;
+            var worldToLocal = skinnedRenderer.transform.localToWorldMatrix;
 
             bindPoses[i] = localToWorld * worldToLocal;
         }
@@ -74,12 +74,12 @@ public class SkinnableCloth : MonoBehaviour
         newMesh.boneWeights = boneWeights;
         newMesh.bindposes = bindPoses;
 
-        THIS.bones = boneTransforms;
-        if (boneTransforms.Length > 0) THIS.rootBone = boneTransforms[0];
+        skinnedRenderer.bones = boneTransforms;
+        if (boneTransforms.Length > 0) skinnedRenderer.rootBone = boneTransforms[0];
 
-        THIS.sharedMesh = newMesh;
-        THIS.sharedMaterials = sharedMaterials;
-        THIS.forceMatrixRecalculationPerRender = true;
+        skinnedRenderer.sharedMesh = newMesh;
+        skinnedRenderer.sharedMaterials = sharedMaterials;
+        skinnedRenderer.forceMatrixRecalculationPerRender = true;
 
         if (meshFilter != null) Destroy(meshFilter);
     }

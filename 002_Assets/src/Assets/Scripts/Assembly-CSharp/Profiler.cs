@@ -86,9 +86,9 @@ public class Profiler : IDisposable
 						customData[i].data = oldLong;
 						break;
 					case CustomDataType.Float:
-						float oldFlot = (float)customData[i].data;
-						oldFlot += (float)data.data;
-						customData[i].data = oldFlot;
+						float oldFloat = (float)customData[i].data;
+						oldFloat += (float)data.data;
+						customData[i].data = oldFloat;
 						break;
 					case CustomDataType.Double:
 						double oldDouble = (double)customData[i].data;

@@ -419,13 +419,13 @@ public partial class CustomBattleEditor : MonoBehaviour
                 }
             }
 
-            Tower townwal = cu.GetComponent<Tower>();
-            if (townwal != null)
+            Tower tower = cu.GetComponent<Tower>();
+            if (tower != null)
             {
-                for (int i = 0; i < townwal.parts.Length; i++)
+                for (int i = 0; i < tower.parts.Length; i++)
                 {
-                    if (townwal.parts[i] != null)
-                        Destroy(townwal.parts[i].gameObject);
+                    if (tower.parts[i] != null)
+                        Destroy(tower.parts[i].gameObject);
                 }
             }
 
@@ -531,7 +531,7 @@ public partial class CustomBattleEditor : MonoBehaviour
             }
         }
 
-        bool plyaerChosen = false;
+        bool playerChosen = false;
         List<Renderer> list = new List<Renderer>(64);
         for (int i = 0; i < currentSelectionData.selectedUnits.Count; i++)
         {
@@ -559,7 +559,7 @@ public partial class CustomBattleEditor : MonoBehaviour
 
             bool isShip = currentSelectionData.selectedUnits[i].tag == "Ship";
             CustomBattleEditorUnit main = currentSelectionData.selectedUnits[i].GetComponent<CustomBattleEditorUnit>();
-            FindSelectedRenderer(ref list, ref plyaerChosen, main);
+            FindSelectedRenderer(ref list, ref playerChosen, main);
             bool ignoreParticles = main.GetComponent<ParticleSystem>() != null;
 
             foreach (var renderer in list)
@@ -639,7 +639,7 @@ public partial class CustomBattleEditor : MonoBehaviour
                 }
 
                 if (main.id == -1)
-                    plyaerChosen = true;
+                    playerChosen = true;
             }
         }
 
@@ -652,7 +652,7 @@ public partial class CustomBattleEditor : MonoBehaviour
         if (currentSelectionData.selectedUnits.Count > 0)
         {
             EnableAllSettingsPanels();
-            if (plyaerChosen)
+            if (playerChosen)
                 playerSettingsPanel.gameObject.SetActive(true);
 
             PositionAllPanelsOnScreen();

@@ -384,14 +384,14 @@ public class AirVehicle : MonoBehaviour
 		{
 			for (int i = 0; i < places.Length; i++)
 			{
-				var sussyUnit = Instantiate(places[i].unitPrefab);
-				sussyUnit.transform.SetParent(places[i].position, true);
-				sussyUnit.transform.localPosition = new Vector3(0, 0, 0);
-				sussyUnit.transform.localRotation = Quaternion.identity;
+				var spawnedUnit = Instantiate(places[i].unitPrefab);
+				spawnedUnit.transform.SetParent(places[i].position, true);
+				spawnedUnit.transform.localPosition = new Vector3(0, 0, 0);
+				spawnedUnit.transform.localRotation = Quaternion.identity;
 
-				places[i].unit = sussyUnit.GetComponent<Unit>();
+				places[i].unit = spawnedUnit.GetComponent<Unit>();
 				places[i].unit.unitType = unit.unitType;
-				places[i].unitAI = sussyUnit.GetComponent<AI>();
+				places[i].unitAI = spawnedUnit.GetComponent<AI>();
 				places[i].unitAI.attackDistance = attackRange;
 				places[i].unitAI.followDistance = attackRange;
 
@@ -404,7 +404,7 @@ public class AirVehicle : MonoBehaviour
 					places[i].unitAI.minAttackDistance = minAttackRange;
 				}
 
-				UnitArmorizer.ArmorizeUnit(sussyUnit);
+				UnitArmorizer.ArmorizeUnit(spawnedUnit);
 				var components = places[i].unit.GetComponentsInFirstChildRow<Renderer>();
 				foreach (var comp in components)
 				{

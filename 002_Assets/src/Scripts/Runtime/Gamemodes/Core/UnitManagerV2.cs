@@ -912,9 +912,9 @@ public class UnitManagerV2 : MonoBehaviour
 
                     Vector3 flat = dstRay;
                     flat.y = 0;
-                    float subtuse = flat.magnitude;
+                    float horizontalDistance = flat.magnitude;
                     //This is the opposite, because rather than "a - b" it's another way around "flipped"
-                    float result = Mathf.Atan(dstRay.y / subtuse) * Mathf.Rad2Deg;
+                    float result = Mathf.Atan(dstRay.y / horizontalDistance) * Mathf.Rad2Deg;
 
                     angleResults[i, i2] = units[i].useAngleDetection ? result : 0;
                     angleResults[i2, i] = units[i2].useAngleDetection ? -result : 0;

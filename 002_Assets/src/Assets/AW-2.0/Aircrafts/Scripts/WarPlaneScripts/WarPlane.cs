@@ -321,12 +321,12 @@ public class WarPlane : MonoBehaviour
 
             if (places[requiredUnitIndex].unitAI.Target != null && targetCooldown <= 0f)
             {
-                ITargeting possiblyDodgie = places[requiredUnitIndex].unitAI.Target.GetComponent<ITargeting>();
-                if(possiblyDodgie != null)
+                ITargeting targetInfo = places[requiredUnitIndex].unitAI.Target.GetComponent<ITargeting>();
+                if(targetInfo != null)
                 {
                     if(!isZeppelin)
                     {
-                        if (!UClassificationHelper.HasFlag(possiblyDodgie.CurrentClassification, UClassification.Is_Air_Vehicle))
+                        if (!UClassificationHelper.HasFlag(targetInfo.CurrentClassification, UClassification.Is_Air_Vehicle))
                         {
                             currentTargetPos = places[requiredUnitIndex].unitAI.Target.transform.position + Vector3.up * defaultFlyHeight;
                             wpAIControl.SetTarget(currentTargetPos);

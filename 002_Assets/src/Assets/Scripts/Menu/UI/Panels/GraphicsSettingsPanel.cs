@@ -90,9 +90,9 @@ public class GraphicsSettingsPanel : MonoBehaviour {
         bulletImpactEffectsSelection.onValueChanged += ValueChanged;
     }
 
-    private void SetEnumValues(UI_Selection selection, Type emumType) {
+    private void SetEnumValues(UI_Selection selection, Type enumType) {
         List<string> list = new List<string>();
-        foreach (object item in emumType.GetEnumValues())
+        foreach (object item in enumType.GetEnumValues())
         {
             list.Add(item.ToString());
         }
