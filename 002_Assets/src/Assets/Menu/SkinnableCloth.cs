@@ -65,10 +65,10 @@ public class SkinnableCloth : MonoBehaviour
 
         for (int i = 0; i < bindPoses.Length; i++)
         {
-            var localToWorld = boneTransforms[i].worldToLocalMatrix;
-            var worldToLocal = skinnedRenderer.transform.localToWorldMatrix;
+            var worldToLocal = boneTransforms[i].worldToLocalMatrix;
+            var localToWorld = skinnedRenderer.transform.localToWorldMatrix;
 
-            bindPoses[i] = localToWorld * worldToLocal;
+            bindPoses[i] = worldToLocal * localToWorld;
         }
 
         newMesh.boneWeights = boneWeights;
