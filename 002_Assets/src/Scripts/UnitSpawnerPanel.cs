@@ -69,7 +69,7 @@ public class UnitSpawnerPanel : EditorObjectSettingsPanel {
 
 		foreach (var unit in GameManager.unitDatabase.customUnits) {
 			if(unit.customUnitData == null || unit.customUnitData.data == null) continue;
-			if (unit.customUnitData.data.CanBeUsedInSpawnerAndTransportVehicle())
+			if (unit.customUnitData.data.CannotBeUsedInSpawnerAndTransportVehicle())
 				continue;
 
 			availableUnits.Add(new Tuple<int, string, CustomUnitCreator.CustomUnitData, Sprite, Sprite, string>(10000, unit.name, unit.customUnitData, unit.blueIcon, unit.redIcon, unit.description));

@@ -174,7 +174,7 @@ public class UnitEquipment : MonoBehaviour
                 ArrayExtensions.AreEqual(a.lowerLegPlateColors, b.lowerLegPlateColors);
         }
 
-        internal bool CanBeUsedInSpawnerAndTransportVehicle()
+        internal bool CannotBeUsedInSpawnerAndTransportVehicle()
         {
             return useHorse || useElephant || siegeWeaponPrefab > 0;
         }

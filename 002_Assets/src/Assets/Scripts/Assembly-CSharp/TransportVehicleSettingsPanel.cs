@@ -174,7 +174,7 @@ public class TransportVehicleSettingsPanel : EditorObjectSettingsPanel
 		}
 		foreach (UnitDatabase.UD_Unit customUnit in GameManager.unitDatabase.customUnits)
 		{
-			if (!(customUnit.customUnitData == null) && !(customUnit.customUnitData.data == null) && !customUnit.customUnitData.data.CanBeUsedInSpawnerAndTransportVehicle())
+			if (!(customUnit.customUnitData == null) && !(customUnit.customUnitData.data == null) && !customUnit.customUnitData.data.CannotBeUsedInSpawnerAndTransportVehicle())
 			{
 				allUnits.Add(customUnit.Clone());
 				unitAmount.Add(new Tuple<int, int, CustomUnitCreator.CustomUnitData>(10000, 0, allUnits[allUnits.Count - 1].customUnitData));

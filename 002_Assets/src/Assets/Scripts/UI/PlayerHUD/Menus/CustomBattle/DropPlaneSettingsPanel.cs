@@ -110,7 +110,7 @@ public class DropPlaneSettingsPanel : EditorObjectSettingsPanel
                 continue;
             if (unit.customUnitData.data == null)
                 continue;
-            if (unit.customUnitData.data.CanBeUsedInSpawnerAndTransportVehicle())
+            if (unit.customUnitData.data.CannotBeUsedInSpawnerAndTransportVehicle())
                 continue;
 
             allUnits.Add(unit.Clone());
