@@ -2,8 +2,6 @@ using UnityEngine;
 
 public class HorseTrap : MonoBehaviour
 {
-    private HealthComponent hc;
-
     private void OnTriggerEnter(Collider col)
     {
         if (GameManager.IsCustomBattleEditor)
@@ -21,17 +19,16 @@ public class HorseTrap : MonoBehaviour
             return;
         }
 
-        hc = col.transform.root.GetComponent<HealthComponent>();
+        HealthComponent hc = col.transform.root.GetComponent<HealthComponent>();
 
         Transform t = col.transform.root;
-        HealthComponent target = hc;
 
         if(hc != null)
         {
             this.SuperInvoke(() =>
             {
-                if(target != null)
-                target.ForceKill();
+                if(hc != null)
+                hc.ForceKill();
                 Vector3 dir = t.forward;
                 float power = 100;
 
@@ -42,8 +39,6 @@ public class HorseTrap : MonoBehaviour
                         rb.AddForce(dir.normalized * power);
                     }
                 }
-
-                hc = null;
 
             }, 0.2f);
         }
