@@ -374,11 +374,14 @@ namespace AncientWarfare3.Tests
 				CustomBattleData battle = CurrentCustomBattleData.data;
 				Assert.Equal(0, battle.gameModeIndex);
 				Assert.NotEmpty(battle.objects);
+				CustomBattleData.CustomBattleObject[] objects = battle.objects;
 				Assert.All(battle.objects.Where(o => !o.isObject), o => Assert.Equal(Unit.UnitEra.Medieval, GameManager.unitDatabase.GetUnit(o.id).area));
 				EngineLoop.RunFrame();
 				CustomBattleRuntime runtime = UnityEngine.Object.FindObjectOfType<CustomBattleRuntime>();
 				Assert.True(RunUntil(() => runtime.startButton.transform.parent.gameObject.activeSelf, 5000));
 				Assert.Equal(battle.objects.Count(o => !o.isObject), UnityEngine.Object.FindObjectsOfType<AI>().Length);
+				// the runtime shuffles and plays a clone: the chosen battle keeps its own objects
+				Assert.Same(objects, battle.objects);
 				// (a unit the generator puts in the river finds no walkable ground: an error the game logs, not an exception)
 				Assert.True(!errors.Any(e => e.Contains("Exception")), string.Join("\n", errors.Take(3)));
 			}
