@@ -270,6 +270,9 @@ namespace AncientWarfare3.Tests
 			TWorkshopItemData tower = new TWorkshopItemData("Stone tower", "Not yet", TWorkshopItemData.WorkshopVisibility.Private);
 			Assert.Equal(Result.OK, (await prefabs.CreateItem(tower, Wall())).Result);
 			Assert.Equal(2, (await Find(prefabs, "stone")).Length);
+			// the unit workshop's update panel opens with the item's own visibility
+			Item own = (await Find(prefabs, "stone")).Single(i => i.Title == "Stone tower");
+			Assert.Equal(TWorkshopItemData.WorkshopVisibility.Private, new CustomUnitCreatorWorkshopPanel.SteamWorkshopUnitItemData(own).visibility);
 			Assert.Empty((await battles.RequestItems(1, SteamWorkshopOrder.RankedByVote, "")).Value.Entries);
 
 			SteamClient.SetLocalUserForTest(76561198000000003UL, "Other");

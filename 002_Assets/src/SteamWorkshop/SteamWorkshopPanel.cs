@@ -1393,7 +1393,7 @@ public class SteamWorkshopPanel : MonoBehaviour
         u_submitButtonLoading.SetActive(false);
 
         u_updateIconToggle.IsOn = true;
-        u_visibleSelection.Index = 0;
+        u_visibleSelection.Index = data.queryItem.IsPrivate ? 2 : data.queryItem.IsFriendsOnly ? 1 : 0;
 
         u_updateButton.onClick.RemoveAllListeners();
 

@@ -22,6 +22,8 @@ namespace Steamworks.Ugc
         public uint VotesDown => (uint)(record?.VotesDown.Count ?? 0);
         public ulong NumUniqueSubscriptions => (ulong)(record?.Subscribers.Count ?? 0);
         public string PreviewImageUrl => LocalUgc.PreviewUrl(record);
+        public bool IsFriendsOnly => record?.Visibility == 1;
+        public bool IsPrivate => record?.Visibility == 2;
 
         public bool IsSubscribed => LocalUgc.IsSubscribed(Id);
         public bool IsInstalled => LocalUgc.IsInstalled(SteamClient.SteamId, Id);

@@ -908,6 +908,7 @@ public class CustomUnitCreatorWorkshopPanel : MonoBehaviour
             this.upvotes = queryItem.VotesUp;
             this.downvotes = queryItem.VotesDown;
             this.iconUrl = queryItem.PreviewImageUrl;
+            this.visibility = queryItem.IsPrivate ? TWorkshopItemData.WorkshopVisibility.Private : queryItem.IsFriendsOnly ? TWorkshopItemData.WorkshopVisibility.Friends : TWorkshopItemData.WorkshopVisibility.Public;
         }
 
         public override void DrawItem(UI_StackPanelItem item, bool isSelected, int index)
